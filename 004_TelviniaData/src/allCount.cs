@@ -1,0 +1,6 @@
+namespace Telvinia.Data
+{
+	public class allCount : brutonetto
+	{
+	}
+}

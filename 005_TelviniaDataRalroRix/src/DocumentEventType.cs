@@ -1,0 +1,10 @@
+namespace Telvinia.Data.RalroRix
+{
+	public enum DocumentEventType
+	{
+		Unknown,
+		Insert,
+		Remove,
+		Replace
+	}
+}

@@ -1,0 +1,9 @@
+namespace Telvinia.Data.RalroRix
+{
+	public enum DocumentFormat
+	{
+		Font,
+		FgColor,
+		BgColor
+	}
+}

@@ -1,0 +1,10 @@
+namespace Telvinia.Data.RalroRix
+{
+	public enum FieldType
+	{
+		Tag,
+		Textlist,
+		Placeholder,
+		Unknown
+	}
+}

@@ -1,0 +1,4 @@
+namespace Telvinia.Data.RalroRix
+{
+	public delegate void FormatEventHandler(object sender, FormatEventArgs e);
+}

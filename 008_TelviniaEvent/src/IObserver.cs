@@ -1,0 +1,7 @@
+namespace Telvinia.Event
+{
+    public interface IObserver
+    {
+        void Update( string name, WindowInfo type, params object[] data );
+    }//interface
+}

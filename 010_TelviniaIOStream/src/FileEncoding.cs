@@ -1,0 +1,7 @@
+namespace Telvinia.IO.Stream
+{
+    public enum FileEncoding
+    {
+        UCS2BigEndian, UCS2LittleEndian, UTF8, Other
+    }
+}

@@ -1,0 +1,14 @@
+using System.Drawing;
+using System.IO;
+
+namespace Rtf
+{
+    internal class AutoColorTableEntry : ColorTableEntry
+    {
+        internal AutoColorTableEntry() : base(Color.Black) { }
+        protected internal override void emit(StreamWriter w)
+        {
+            base.terminate(w);
+        }
+    }
+}

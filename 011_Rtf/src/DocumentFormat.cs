@@ -1,0 +1,6 @@
+namespace Rtf
+{
+    internal class DocumentFormat
+    {
+    }
+}

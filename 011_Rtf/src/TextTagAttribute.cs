@@ -1,0 +1,19 @@
+using System;
+
+namespace Rtf
+{
+    [AttributeUsage(System.AttributeTargets.Field)]
+    class TextTagAttribute : System.Attribute
+    {
+        protected object value;
+        public TextTagAttribute(object o)
+        {
+            this.value = o;
+        }
+        protected internal string getString()
+        {
+            return value.ToString();
+        }
+
+    }
+}

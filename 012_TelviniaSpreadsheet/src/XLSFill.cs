@@ -1,0 +1,10 @@
+namespace Telvinia.Spreadsheet
+{
+    public class XLSFill : BaseFill
+    {
+        public XLSFill()
+            : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Telvinia.Spreadsheet
+{
+    public class XMLExcelFill : BaseFill
+    {
+        public XMLExcelFill()
+            : base()
+        {
+        }
+    }
+}

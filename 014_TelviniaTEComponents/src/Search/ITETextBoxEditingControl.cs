@@ -1,0 +1,33 @@
+using Telvinia.Data.RalroRix;
+using Telvinia.Data;
+using System.Windows.Forms;
+
+namespace Telvinia.TE.Components.Search
+{
+    public enum CellPosEnum {
+        NOTSET = 0,
+        None = 1,
+        End = 2,
+        Start = 3,
+        Between = 4
+    };
+
+    /// <summary>
+    /// Interface for editor control.
+    /// </summary>
+    public interface ITETextBoxEditingControl
+    {
+        IDocument Document { get; set; }
+
+        /// <summary>
+        /// caretposition can be undefined.
+        /// use the searchengine to retrieve the row and colmun of the cell to make sure you have a valid position
+        /// </summary>
+        IPosition CaretPosition { get; set; }
+
+        /// <summary>Retrieve keyboard focus for the text content</summary>
+        /// <returns>Whether or not the operation succeeded.</returns>
+        bool Focus();
+    }
+
+}

@@ -1,0 +1,25 @@
+using System.Windows.Forms;
+
+namespace Telvinia.TE.Forms
+{
+    /// <summary>
+    /// Move caret to start of document.
+    /// </summary>
+    class CaretMarkDocStart : CaretDocStart
+    {
+        public override bool Run( TETextBox textbox )
+        {
+            TextArea ta = textbox.TextArea;
+            if (ta.Caret.Line == 0 && ta.Caret.Column == 0) {
+                return false;
+            }
+            Telvinia.Data.IPosition Pos = Telvinia.Data.PositionFactory.Create(ta.Caret.Line, ta.Caret.Column);
+            ta._SelectionLocked = ta.Document.HasSelected;
+            base.Run( textbox );
+            Telvinia.Data.IPosition Pos2 = Telvinia.Data.PositionFactory.Create(0, 0);
+            ta.ExtendSelection(Pos, Pos2);
+            ta._SelectionLocked = false;
+            return true;
+        }
+    }
+}

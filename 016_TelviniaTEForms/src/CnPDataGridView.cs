@@ -1,0 +1,115 @@
+namespace Telvinia.TE.Forms
+{
+    using System;
+    using System.Windows.Forms;
+    using System.Runtime.InteropServices;
+    using Telvinia.TE.Components;
+
+    public class CnPDataGridView : DataGridView
+    {
+        [DllImport("user32.dll", EntryPoint = "SendMessage")]
+        private static extern int SendMessage(IntPtr hwnd, int msg, int wParam, int lParam);
+        
+        private const int WM_CUT = 0x0300;
+        private const int WM_COPY = 0x0301;
+        private const int WM_PASTE = 0x0302;
+        private const int WM_CLEAR = 0x0303;
+
+        private bool m_cut;
+        private bool m_copy;
+        private bool m_paste;
+        private bool m_delete;
+
+        public CnPDataGridView()
+        :this(true, true, true, true)
+        {
+        }
+        
+        public CnPDataGridView(bool supportall)
+        :this(supportall, supportall, supportall, supportall)
+        {
+        }
+        public CnPDataGridView(bool cut, bool copy, bool paste, bool delete)
+        {
+            this.m_cut = cut;
+            this.m_copy = copy;
+            this.m_delete = delete;
+            this.m_paste = paste;
+        }
+
+        public bool SupportCut
+        {
+            get { return this.m_cut; }
+            set { this.m_cut = value; }
+        }
+
+        public bool SupportCopy
+        {
+            get { return this.m_copy; }
+            set { this.m_copy = value; }
+        }
+
+        public bool SupportPaste
+        {
+            get { return this.m_paste; }
+            set { this.m_paste = value; }
+        }
+
+        public bool SupportDelete
+        {
+            get { return this.m_delete; }
+            set { this.m_delete = value; }
+        }
+
+        protected override void WndProc(ref Message m)
+        {
+            if (this.CurrentCell == null || this.IsCurrentCellInEditMode)
+            {
+                if (IsCurrentCellInEditMode && EditingControl != null && m.Msg == 0x0102)
+                {
+                    SendMessage(((TETextBoxEditingControl)this.EditingControl).TextArea.Handle, 
+                        m.Msg, (int)m.WParam, (int)m.LParam);
+                }
+                base.WndProc(ref m);
+                return;
+            }
+            switch (m.Msg)
+            {
+                case WM_CUT:
+                    {
+                        if (m_cut && this.BeginEdit(true))
+                            SendMessage(this.EditingControl.Handle, WM_CUT, 0, 0);
+                        break;
+                    }
+                case WM_COPY:
+                    {
+                        if (m_copy && !string.IsNullOrEmpty(this.CurrentCell.Value as string))
+                        {
+                            string str = this.CurrentCell.Value.ToString();
+                            if (this.Columns.Contains("contenttype"))
+                            {
+                                var ctype = TEContentType.ParseContentType(this["contenttype", CurrentCell.RowIndex].Value.ToString());
+                                
+                                str = StringOps.SubstituteXMLText(str, true, true, ctype);
+                            }
+                            Clipboard.SetText(str);
+                        }
+                        break;
+                    }
+                case WM_PASTE:
+                    {
+                        if (m_paste && this.BeginEdit(true))
+                            SendMessage(this.EditingControl.Handle, WM_PASTE, 0, 0);
+                        break;
+                    }
+                case WM_CLEAR:
+                    {
+                        if (m_delete && this.BeginEdit(true))
+                            SendMessage(this.EditingControl.Handle, WM_CLEAR, 0, 0);
+                        break;
+                    }
+            }
+            base.WndProc(ref m);
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace Telvinia.TE.Forms
+{
+    public delegate bool KeyEventHandler(char ch);
+}

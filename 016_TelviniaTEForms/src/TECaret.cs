@@ -1,0 +1,15 @@
+namespace Telvinia.TE.Forms
+{
+    enum CaretImagePos
+    {
+        Left,
+        Right,
+        None
+    }
+
+    public enum TextCaretMode
+    {
+        Insert,
+        Overwrite
+    }
+}

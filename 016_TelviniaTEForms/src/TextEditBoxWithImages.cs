@@ -1,0 +1,3 @@
+namespace Telvinia.TE.Forms
+{
+}

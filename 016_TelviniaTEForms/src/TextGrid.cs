@@ -1,0 +1,4 @@
+namespace Telvinia.TE.Forms
+{
+    public delegate object GridRowKeyGetter(int row);
+}

@@ -1,0 +1,12 @@
+namespace TEMaster
+{
+    public enum EditState
+    {
+	NotEdited,
+	Edited,
+	Translated,
+	Question,
+	NeedsCorrection,
+	Approved
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+using System.Windows.Forms;
+
+using Telvinia.Globalization;
+using Telvinia.TE.DataSource;
+
+namespace TranslationEditor3
+{
+  public class BulkFilterDigits : AbsBulkFilterDelegate
+  {
+
+    public BulkFilterDigits()
+      : base(FilterBits.Digits, BulkDelegateInitFact.CreateIniObject("mnuViewFilterDigits"))
+    {
+
+    }
+
+    protected override void PrepareFilter()
+    {
+      Delegate = new FilterSimilarity(SimilarityType.Digits, null, null,
+          para.SourceCoumnlName, para.TargetColumnName, para.SourceCulture,
+          para.TargetCulture, true);
+    }
+
+  }
+}

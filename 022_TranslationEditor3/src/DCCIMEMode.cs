@@ -1,0 +1,8 @@
+namespace TranslationEditor3
+{
+	public enum DCCIMEMode
+	{
+		ASCII = 0,
+		Asian,
+	}
+}
