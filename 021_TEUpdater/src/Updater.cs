@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using System.IO;
 using System.Threading;
 using System.Security.Cryptography;
+using FileDownload;
 
 namespace TEUpdater
 {

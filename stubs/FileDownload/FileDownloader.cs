@@ -1,0 +1,142 @@
+// Stand-in for the FileDownloader component (namespace FileDownload), which no registry serves.
+// Downloads a file (http, https or file address) into a folder, synchronously or asynchronously,
+// with progress and completion events, over System.Net.WebClient.
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Net;
+
+namespace FileDownload
+{
+	public class FileDownloadProgressChangedEventArgs : EventArgs
+	{
+		public FileDownloadProgressChangedEventArgs(int progressPercentage) { ProgressPercentage = progressPercentage; }
+		public int ProgressPercentage { get; private set; }
+	}
+
+	public class FileDownloadCompletedEventArgs : EventArgs
+	{
+		public FileDownloadCompletedEventArgs(string result, Exception error, bool canceled)
+		{
+			Result = result;
+			Error = error;
+			Canceled = canceled;
+		}
+		/// <summary>Path of the downloaded file.</summary>
+		public string Result { get; private set; }
+		public Exception Error { get; private set; }
+		public bool Canceled { get; private set; }
+	}
+
+	public class FileDownloader
+	{
+		class TimeoutWebClient : WebClient
+		{
+			public TimeSpan Timeout;
+			protected override WebRequest GetWebRequest(Uri address)
+			{
+				WebRequest request = base.GetWebRequest(address);
+				if (Timeout > TimeSpan.Zero)
+					request.Timeout = (int)Timeout.TotalMilliseconds;
+				return request;
+			}
+		}
+
+		TimeoutWebClient client;
+
+		public event EventHandler<FileDownloadProgressChangedEventArgs> DownloadProgressChanged;
+		public event EventHandler<FileDownloadCompletedEventArgs> DownloadCompleted;
+
+		/// <summary>Replace a file of the same name in the destination folder.</summary>
+		public bool Overwrite { get; set; }
+		public TimeSpan Timeout { get; set; }
+
+		/// <summary>Downloads url into destDir and raises DownloadCompleted before it returns.</summary>
+		public void Download(string url, string destDir)
+		{
+			string target = null;
+			Exception error = null;
+			try
+			{
+				target = Prepare(url, destDir);
+				client.DownloadFile(new Uri(url), target);
+			}
+			catch (Exception ex)
+			{
+				error = ex;
+				Discard(target);
+			}
+			OnCompleted(new FileDownloadCompletedEventArgs(error == null ? target : null, error, false));
+		}
+
+		/// <summary>Starts downloading url into destDir; progress and completion come as events.</summary>
+		public void DownloadAsync(string url, string destDir)
+		{
+			string target = Prepare(url, destDir);
+			client.DownloadProgressChanged += (s, e) =>
+			{
+				EventHandler<FileDownloadProgressChangedEventArgs> h = DownloadProgressChanged;
+				if (h != null)
+					h(this, new FileDownloadProgressChangedEventArgs(e.ProgressPercentage));
+			};
+			client.DownloadFileCompleted += (s, e) =>
+			{
+				if (e.Error != null || e.Cancelled)
+					Discard(target);
+				OnCompleted(new FileDownloadCompletedEventArgs(e.Error == null && !e.Cancelled ? target : null, e.Error, e.Cancelled));
+			};
+			client.DownloadFileAsync(new Uri(url), target);
+		}
+
+		public void DownloadAsyncCancel()
+		{
+			if (client != null)
+				client.CancelAsync();
+		}
+
+		string Prepare(string url, string destDir)
+		{
+			client = new TimeoutWebClient { Timeout = Timeout };
+			string name = Path.GetFileName(new Uri(url).LocalPath);
+			if (string.IsNullOrEmpty(name))
+				name = "download";
+			Directory.CreateDirectory(destDir);
+			string target = Path.Combine(destDir, name);
+			if (File.Exists(target))
+			{
+				if (Overwrite)
+					File.Delete(target);
+				else
+					throw new IOException("File exists: " + target);
+			}
+			return target;
+		}
+
+		static void Discard(string file)
+		{
+			try
+			{
+				if (file != null && File.Exists(file))
+					File.Delete(file);
+			}
+			catch (IOException)
+			{
+			}
+		}
+
+		void OnCompleted(FileDownloadCompletedEventArgs e)
+		{
+			EventHandler<FileDownloadCompletedEventArgs> h = DownloadCompleted;
+			if (h != null)
+				h(this, e);
+		}
+	}
+}
+
+namespace FileDownload
+{
+	/// <summary>Argument type of the updater's DownloadProgressHandler delegate.</summary>
+	public class DownloadEventArgs : EventArgs
+	{
+	}
+}

@@ -1,0 +1,17 @@
+#!/bin/bash
+# Builds the program and the tests, then runs the tests with xunit under Mono inside Xvfb.
+# Prints the runner's output and a last line "N passed, N failed".
+set -o pipefail
+cd "$(dirname "$0")/.."
+[ -f tests/pg-setup.sh ] && bash tests/pg-setup.sh
+dotnet build tests/Tests.csproj -c Release -nologo > /tmp/te3-build.log 2>&1 || { grep -E "error" /tmp/te3-build.log | sort -u; echo "0 passed, 1 failed"; exit 1; }
+out=tests/bin/Release/net48
+cd $out
+MONO_IOMAP=all xvfb-run -a -s "-screen 0 1280x1024x24" mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe Tests.dll -noshadow -nologo 2>&1 | tee /tmp/xunit.out
+rc=${PIPESTATUS[0]}
+line=$(grep -E "Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+" /tmp/xunit.out | tail -1)
+total=$(echo "$line" | sed -E 's/.*Total: ([0-9]+).*/\1/'); failed=$(echo "$line" | sed -E 's/.*Failed: ([0-9]+).*/\1/')
+errors=$(echo "$line" | sed -E 's/.*Errors: ([0-9]+).*/\1/'); skipped=$(echo "$line" | sed -E 's/.*Skipped: ([0-9]+).*/\1/')
+[ -n "$line" ] || { echo "0 passed, 1 failed"; exit 1; }
+echo "$((total - failed - skipped)) passed, $((failed + errors)) failed"
+exit $rc
