@@ -195,7 +195,7 @@ namespace Telvinia.AutoCompletionImp {
                 Point p = getCaretPositionPt();
                 int n = p.X;
                 for (int i = 0; i < _textarea.Document.LineCount && i < p.Y; i++) {
-                    n += _textarea.Document.GetLine(i).Length + 2; // + "\r\n".Length
+                    n += _textarea.Document.GetLine(i).Length + getNewLine().Length;
                 }
                 return n;
             }

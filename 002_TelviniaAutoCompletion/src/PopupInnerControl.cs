@@ -160,7 +160,7 @@ namespace Telvinia.AutoCompletion
             e.Graphics.DrawString(state.LBTexts[e.Index].ToString(), 
                                   Font, Brushes.Black, 
                                   new RectangleF(IconSize.Width + 0f + e.Bounds.X, e.Bounds.Y, 
-                                        e.Graphics.ClipBounds.Width, e.Graphics.ClipBounds.Height));
+                                        e.Bounds.Width - IconSize.Width, e.Bounds.Height)); // libgdiplus draws nothing into an unbounded clip rectangle
             
         }
         //-------------------------------------------------

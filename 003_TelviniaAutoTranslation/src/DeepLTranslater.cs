@@ -15,7 +15,7 @@ namespace Telvinia.AutoTranslation
         public DeepLTranslater(string apikey) : base(apikey)
         {
         }
-        public string template { get { return "https://api.deepl.com/v1/translate?text={0}&source_lang={1}&target_lang={2}&auth_key={3}&preserve_formatting={4}&split_sentences={5}"; } }
+        public string template { get { return TranslationServiceAddresses.DeepL + "/v1/translate?text={0}&source_lang={1}&target_lang={2}&auth_key={3}&preserve_formatting={4}&split_sentences={5}"; } }
         public string BuildReq(string srccul, string tgtcul, string srctxt, bool preserveFormat, bool splitsent, bool taghandling)
         {
             string tout = string.Format(template, srctxt, srccul, tgtcul, ApiKey, preserveFormat ? "1" : "0", splitsent ? "1" : "0");
@@ -107,6 +107,11 @@ namespace Telvinia.AutoTranslation
                     else if (e.Message.Contains("(456)"))
                     {
                         tr.Result = tranlateResultEnum.__limitexceeded__;
+                        return;
+                    }
+                    else
+                    {
+                        tr.Result = tranlateResultEnum.__unknownError__;
                         return;
                     }
                 }

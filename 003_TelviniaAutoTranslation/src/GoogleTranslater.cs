@@ -96,7 +96,7 @@ namespace Telvinia.AutoTranslation
                 }
                 string s = HttpUtility.HtmlEncode(tr.text);
                 string t = HttpUtility.UrlEncode(s);
-                var url = string.Format("https://www.googleapis.com/language/translate/v2?key={0}&source={1}&target={2}&q={3}&callback=handleResponse", ApiKey, tr.srcCul.Name.Split('-')[0], tr.tgtCul.Name.Split('-')[0], t);
+                var url = string.Format(TranslationServiceAddresses.Google + "/language/translate/v2?key={0}&source={1}&target={2}&q={3}&callback=handleResponse", ApiKey, tr.srcCul.Name.Split('-')[0], tr.tgtCul.Name.Split('-')[0], t);
                 var webRequest = (HttpWebRequest)WebRequest.Create(url);
                 webRequest.ContentType = "text/html; charset=utf-8";
                 string response;

@@ -90,10 +90,8 @@ namespace Telvinia.AutoTranslation
             int k = 0;
             while (s[i + k] != '"')
             {
-                if (s[i + k] == '\\')
-                    if (s[i + (++k)] == '"') { k++; }
-                    else { throw new Exception(); }
-                    else { k++; }
+                if (s[i + k] == '\\') { k += 2; }
+                else { k++; }
             }
             string n = s.Substring(i, k);
             i += k+1;
@@ -113,7 +111,7 @@ namespace Telvinia.AutoTranslation
                     ws();
                     J o = val();
                     res.list.Add(o);
-                    if (c == ']') { i++; return res; }
+                    if (c == ']') { i++; ws(); return res; }
                     if (c == ',') { komma(); }
                     else { e(); }
                 }

@@ -18,13 +18,14 @@ namespace Telvinia.AutoTranslation
         }
         public override void DoWork2(TranslationRequest tr)
         {
-            if (Culs3.Count == 0)
+            if (Culs3 == null || Culs3.Count == 0)
             {
                 tr.Result = tranlateResultEnum.__langListMissing__;
+                return;
             }
             try
             {
-                string url = "https://api.microsofttranslator.com/V1/Http.svc/Translate?appId=YOUR_APP_ID&from=" + CultureToLanguage(tr.srcCul) + "&to=" + CultureToLanguage(tr.tgtCul);
+                string url = TranslationServiceAddresses.Microsoft + "/V1/Http.svc/Translate?appId=YOUR_APP_ID&from=" + CultureToLanguage(tr.srcCul) + "&to=" + CultureToLanguage(tr.tgtCul);
                 HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(url);
                 webRequest.Method = "POST";
                 webRequest.ContentType = "text/plain";
@@ -63,7 +64,7 @@ namespace Telvinia.AutoTranslation
             try
             {
                 var a = new List<string>();
-                string url = "http://api.microsofttranslator.com/V1/Http.svc/GetLanguages?appId=YOUR_APP_ID";
+                string url = TranslationServiceAddresses.MicrosoftLanguages + "/V1/Http.svc/GetLanguages?appId=YOUR_APP_ID";
                 WebRequest request = WebRequest.Create(url);
                 WebResponse response = request.GetResponse();
                 using (StreamReader read = new StreamReader(response.GetResponseStream()))

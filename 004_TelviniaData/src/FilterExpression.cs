@@ -307,6 +307,8 @@ namespace Telvinia.Data {
                 clone = new FilterExpression(this.Field, this.FilterText, this.Operator, this.Aggregate, type);
             } else if (this.Function != 0) {
                 clone = new FilterExpression(this.Field, this.FilterText, this.Operator, this.Function, type);
+            } else if (this.useList) {
+                clone = new FilterExpression(this.Field, this.FilterTextList, this.Operator, type);
             } else {
                 clone = new FilterExpression(this.Field, this.FilterText, this.Operator, type);
             }

@@ -67,6 +67,8 @@ namespace Telvinia.Data {
 		/// </summary>
 		public int Start { get; set; }
 		public int Stop { get; set; }
+		public IPositionRO StartPos { get; set; }
+		public IPositionRO StopPos { get; set; }
 
 		#region IDocSegment 
 

@@ -96,10 +96,10 @@ namespace Telvinia.Data {
 				this.capacity=value;
 
 				while(this.undonodes.Count>this.capacity)
-					this.undonodes.RemoveAt(0);
+					this.undonodes.RemoveAt(this.undonodes.Count-1);
 
 				while(this.redonodes.Count>this.capacity)
-					this.redonodes.RemoveAt(0);
+					this.redonodes.RemoveAt(this.redonodes.Count-1);
 			}
 		}
 
@@ -175,7 +175,7 @@ namespace Telvinia.Data {
 			value=new HistoryNode();
 			value.Row=GetRow(from.ID);
 
-			if(value.Row==null) return this.PeekUndo();
+			if(value.Row==null) { this.undonodes.RemoveAt(0); return this.PeekUndo(); } // row gone: drop its node
 
 			value.Column=from.Column;
 
@@ -194,7 +194,7 @@ namespace Telvinia.Data {
 
 			val.Row=this.GetRow(from.ID);
 
-			if(val.Row==null) return this.Undo(); // -> recursion while suspend not recognized
+			if(val.Row==null) { locked=false; return this.Undo(); } // row gone: try the next node
 
 			// push it to redo stack
 			this.redonodes.Insert(0,from);
@@ -215,7 +215,7 @@ namespace Telvinia.Data {
 			value=new HistoryNode();
 			value.Row=GetRow(from.ID);
 
-			if(value.Row==null) return this.PeekRedo();
+			if(value.Row==null) { this.redonodes.RemoveAt(0); return this.PeekRedo(); } // row gone: drop its node
 
 			value.Column=from.Column;
 
@@ -234,7 +234,7 @@ namespace Telvinia.Data {
 
 			val.Row=this.GetRow(from.ID);
 
-			if(val.Row==null) return this.Redo(); // -> recursion while suspend not recognized
+			if(val.Row==null) { locked=false; return this.Redo(); } // row gone: try the next node
 
 			// push it to Undo stack
 			this.undonodes.Insert(0,from);

@@ -25,6 +25,9 @@ namespace Telvinia.Data {
 		public override int Line { get; set; }
 
 		public override int offset { get; set; }
+		public override Point toPoint() {
+			return new Point(Column,Line);
+		}
 		#endregion
 	}
 	[Serializable()]

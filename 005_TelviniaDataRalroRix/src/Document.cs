@@ -217,6 +217,18 @@ namespace Telvinia.Data.RalroRix
 			_selection_end = PositionFactory.Create(doc._selection_end);
 		}
 
+		/// <summary>
+		/// A document read back from the clipboard gets its selection segment and a new undo
+		/// stack, which are not serialized.
+		/// </summary>
+		[System.Runtime.Serialization.OnDeserialized]
+		private void _OnDeserialized(System.Runtime.Serialization.StreamingContext context)
+		{
+			_selection = SelectionFactory.Create();
+			_selection.Changed += _SelectionChanged;
+			_undostack = new UndoStack(this);
+		}
+
 		#endregion	// Constructors
 		#region Properties
 
@@ -247,7 +259,7 @@ namespace Telvinia.Data.RalroRix
 		public override string ToString()
 		{
 			// Shows each Environment.NewLine as a pilcrow, so lines "ab" and "c" give "ab¶c".
-			return this.GetText().Replace("\r\n","¶");
+			return this.GetText().Replace(Environment.NewLine,"¶");
 		}
 
 		/// <summary>
@@ -537,7 +549,6 @@ namespace Telvinia.Data.RalroRix
 				for(int i=_linemanager.TotalLines-1; i < pos.Line; i++)
 				{
 					_linemanager.InsertNewLine(i, _linemanager.GetLengthWONLCR(i));
-					tmp.Line += i;
 				}
 			}
 
@@ -1546,7 +1557,7 @@ namespace Telvinia.Data.RalroRix
 				if (_offset > l)
 				{
 					_offset -= l;
-					_cnt += 2;
+					_cnt += Environment.NewLine.Length;
 				}
 				else
 				{
@@ -1568,11 +1579,11 @@ namespace Telvinia.Data.RalroRix
 				}
 				else
 				{
-					_offset -= (_linemanager.GetLengthWONLCR(_count)+2);
+					_offset -= (_linemanager.GetLengthWONLCR(_count)+Environment.NewLine.Length);
 				}
 			}
 			
-			int nOffset = (offset - (_count * 2));
+			int nOffset = (offset - (_count * Environment.NewLine.Length));
 			
 			return nOffset;
 		}
@@ -2750,8 +2761,9 @@ namespace Telvinia.Data.RalroRix
 			{
 				linemerged = false;
 
-				// k2 starts at Int32.MaxValue, so the Math.Min below takes the first real start.
-				k2 = SelectionFactory.CreateFromOffsetAndLength(Int32.MaxValue, k.Length, k.ID);
+				// k2 starts as the merged segment at its place in this buffer; a segment's Stop
+				// stays when its Start is set.
+				k2 = SelectionFactory.CreateFromOffsetAndLength(k.Start+offset, k.Length, k.ID);
 
 				foreach(GeneralSelection our_line in our.Keys)
 				{
@@ -2768,7 +2780,6 @@ namespace Telvinia.Data.RalroRix
 							if(k.Start == 0 && our_line.Stop == offset)
 							{
 								k2.Start = our_line.Start;
-								k2.Length += our_line.Length;
 								// Absorbed segments are removed only after all merged segments are
 								// placed, so every comparison sees the original segments.
 								toRemove.Add(our_line);

@@ -1,5 +1,3 @@
-using Telvinia.CondF;
-using Telvinia.Collections;
 using Telvinia.Data.RalroRix.Formatting;
 using Telvinia.TE;
 

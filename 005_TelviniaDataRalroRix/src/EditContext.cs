@@ -96,13 +96,12 @@ namespace Telvinia.Data.RalroRix
         {
             Caret = EmptyPosition.Instance; 
 
-            PropertyDescriptorCollection pdc = TypeDescriptor.GetProperties(this);
-            foreach (PropertyDescriptor pd in pdc)
+            // the counters are public int fields: all back to -1 (not available)
+            foreach (FieldInfo fi in GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
             {
-                if (pd.GetType() == typeof(int))
+                if (fi.FieldType == typeof(int))
                 {
-                    DefaultValueAttribute dva = (DefaultValueAttribute)pd.Attributes[typeof(DefaultValueAttribute)];
-                    pd.SetValue(this, -1);
+                    fi.SetValue(this, -1);
                 }
             }
 

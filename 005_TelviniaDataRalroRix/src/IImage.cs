@@ -6,7 +6,8 @@ namespace Telvinia.Data.RalroRix
 	{
 		Control,
 		Text,
-		Unknown
+		Unknown,
+		Path
 	}
 
 	public interface IImage : ICloneable

@@ -25,7 +25,10 @@ namespace Telvinia.Data.RalroRix
             doc.DefaultFormat.BgColor = _def_bg_color;
             doc.DefaultFormat.FgColor = _def_fg_color;
 
+		    // the parsed text is no edit to undo (as in the other parsers)
+		    doc.UndoStack.AcceptChanges = false;
 		    doc.Insert(0, 0, data);
+		    doc.UndoStack.AcceptChanges = true;
 	
 		    return doc;
 	    }

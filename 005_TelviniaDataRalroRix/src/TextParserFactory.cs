@@ -8,7 +8,7 @@ namespace Telvinia.Data.RalroRix {
 			Telvinia.TE.Components.TEContentType type = Telvinia.TE.Components.TEContentType.ParseContentType(contenttype);
 
 			switch (type.Value) {
-				case Telvinia.TE.Components.TEContentTypes.WinCCFlexible:
+				case Telvinia.TE.Components.TEContentTypes.WinCCFlex:
 					return new TextParserWinCCFlex();
 				case Telvinia.TE.Components.TEContentTypes.TIAV11:
 					return new TextParserTIAV11();
@@ -22,7 +22,7 @@ namespace Telvinia.Data.RalroRix {
 				return new TextParser();
 
 			switch (contenttype.Value) {
-				case Telvinia.TE.Components.TEContentTypes.WinCCFlexible:
+				case Telvinia.TE.Components.TEContentTypes.WinCCFlex:
 					return new TextParserWinCCFlex();
 				case Telvinia.TE.Components.TEContentTypes.TIAV11:
 					return new TextParserTIAV11();

@@ -467,7 +467,7 @@ namespace Telvinia.Data.RalroRix
 		
 		public override string GetData(IDocument content)
 		{
-			if(content.ContentType != TEContentTypes.Unstructured){
+			if(content.ContentType != TEContentTypes.WinCCFlex){
 				return content.GetText();
 			}else{
 				return GetData(content, _placeholders);
@@ -561,7 +561,7 @@ namespace Telvinia.Data.RalroRix
 		
 		public override IDocument ParseData(string text)
 		{
-			IDocument doc = new Document(TEContentTypes.Unstructured);
+			IDocument doc = new Document(TEContentTypes.WinCCFlex);
 			doc.DefaultFormat.Font = _def_font;
 			doc.DefaultFormat.FgColor = _def_fg_color;
 			doc.DefaultFormat.BgColor = _def_bg_color;

@@ -69,36 +69,22 @@ namespace Telvinia.Data.SpellCheck {
 			}
 		}
 
-		private string ConvertFromUnicode(string text)
+		// Words go to and come from hunspell as bytes in the dictionary's encoding (a string
+		// marshalled as LPStr would be recoded: ANSI on Windows, UTF-8 on Mono).
+		private byte[] ConvertFromUnicode(string text)
 		{
-			StringBuilder builder = new StringBuilder();
-
-			byte[] bytes = m_encoding.GetBytes(text);
-			foreach (byte b in bytes)
-				builder = builder.Append(Convert.ToChar(b));
-
-			return builder.ToString();
+			return m_encoding.GetBytes(text + "\0");
 		}
 
-		private string ConvertToUnicode(string text)
+		private string ConvertToUnicode(IntPtr text)
 		{
-			if (text.Length == 0)
-				return "";
-
 			List<byte> bytes = new List<byte>();
+			byte b;
+			for (int i = 0; (b = Marshal.ReadByte(text, i)) != 0; i++)
+				bytes.Add(b);
 
-			foreach(char c in text)
-			{
-				int realvalue = Convert.ToInt32(c);
-				if (realvalue < 256)
-				{
-					bytes.Add((byte)realvalue);
-				}
-				else
-				{
-					bytes.Add((byte)'?');
-				}
-			}
+			if (bytes.Count == 0)
+				return "";
 
 			string unicode = m_encoding.GetString(bytes.ToArray());
 			if (unicode.Length > 0 && unicode[unicode.Length - 1] == '\0')
@@ -111,8 +97,7 @@ namespace Telvinia.Data.SpellCheck {
 		/// Checks wheteher the specified word is spelled correctly.
 		/// </summary>
 		public bool Check(string s) {
-			s = this.ConvertFromUnicode(s);
-			return HunspellWrappers.hunspell_spell(m_context, s);
+			return HunspellWrappers.hunspell_spell(m_context, this.ConvertFromUnicode(s));
 		}
 
 		/// <summary>
@@ -124,12 +109,11 @@ namespace Telvinia.Data.SpellCheck {
 
 			int len = 0;
 
-			s = this.ConvertFromUnicode(s);
-			len = HunspellWrappers.hunspell_suggest(this.m_context, s, out ptr);
+			len = HunspellWrappers.hunspell_suggest(this.m_context, this.ConvertFromUnicode(s), out ptr);
 
 			for (int i = 0; i < len; i++) {
 				itr = Marshal.ReadIntPtr(ptr, i * Marshal.SizeOf(typeof(IntPtr)));
-				suggestions.Add(this.ConvertToUnicode(Marshal.PtrToStringAnsi(itr)));
+				suggestions.Add(this.ConvertToUnicode(itr));
 			}
 
 			HunspellWrappers.hunspell_suggest_free(this.m_context, ptr, len);
@@ -147,12 +131,11 @@ namespace Telvinia.Data.SpellCheck {
 
 			int len = 0;
 
-			s = this.ConvertFromUnicode(s);
-			len = HunspellWrappers.hunspell_stem(m_context, s, out ptr);
+			len = HunspellWrappers.hunspell_stem(m_context, this.ConvertFromUnicode(s), out ptr);
 
 			for (int i = 0; i < len; i++) {
 				itr = Marshal.ReadIntPtr(ptr, i * Marshal.SizeOf(typeof(IntPtr)));
-				stems.Add(this.ConvertToUnicode(Marshal.PtrToStringAnsi(itr)));
+				stems.Add(this.ConvertToUnicode(itr));
 			}
 
 			HunspellWrappers.hunspell_suggest_free(this.m_context, ptr, len);
@@ -171,9 +154,10 @@ namespace Telvinia.Data.SpellCheck {
 				
 			HunspellWrappers.hunspell_add(m_context, ConvertFromUnicode(s));
 			m_ownwords.Add(s);
-			m_haschanged = true;
-			if (!m_loading)
+			if (!m_loading) {
+				m_haschanged = true;
 				OnWordAdded(EventArgs.Empty);
+			}
 		}
 
 		/// <summary>
@@ -244,17 +228,17 @@ namespace Telvinia.Data.SpellCheck {
 		[DllImport("libhunspell.dll")]
 		public static extern void hunspell_uninitialize(IntPtr context);
 		[DllImport("libhunspell.dll")]
-		public static extern bool hunspell_spell(IntPtr context, [MarshalAs(UnmanagedType.LPStr)] string word);
+		public static extern bool hunspell_spell(IntPtr context, byte[] word);
 		[DllImport("libhunspell.dll")]
-		public static extern int hunspell_suggest(IntPtr context, [MarshalAs(UnmanagedType.LPStr)] string word, out IntPtr suggs);
+		public static extern int hunspell_suggest(IntPtr context, byte[] word, out IntPtr suggs);
 		[DllImport("libhunspell.dll")]
-		public static extern int hunspell_analyze(IntPtr context, [MarshalAs(UnmanagedType.LPStr)] string word, out IntPtr suggs);
+		public static extern int hunspell_analyze(IntPtr context, byte[] word, out IntPtr suggs);
 		[DllImport("libhunspell.dll")]
-		public static extern int hunspell_stem(IntPtr context, [MarshalAs(UnmanagedType.LPStr)] string word, out IntPtr suggs);
+		public static extern int hunspell_stem(IntPtr context, byte[] word, out IntPtr suggs);
 		[DllImport("libhunspell.dll")]
 		public static extern void hunspell_suggest_free(IntPtr context, IntPtr suggs, int len);
 		[DllImport("libhunspell.dll")]
-		public static extern int hunspell_add(IntPtr context, [MarshalAs(UnmanagedType.LPStr)] string word);
+		public static extern int hunspell_add(IntPtr context, byte[] word);
 		[DllImport("libhunspell.dll")]
 		public static extern IntPtr hunspell_get_dic_encoding(IntPtr context);
 	}

@@ -9,13 +9,13 @@ namespace Telvinia.Diagnostics
   public delegate void ErrorLogHandler(DateTime time, string computer, string user, string version,  string message ); 
   
   [Flags]
-  public enum ErrorType { None=0, Info=1, Error=2, Message=4}
+  public enum ErrorType { None=0, Info=1, Error=2, Message=4, Warning=8, WARNING=Warning, AccessViolation=16}
 
   public static class ErrorManager
   {
     static string logfile= string.Format("LOGFILE_{0}.txt",SystemInformation.ComputerName);
     static string outputfolder=".";
-    static ErrorType logtype= ErrorType.Info | ErrorType.Error | ErrorType.Message;
+    static ErrorType logtype= ErrorType.Info | ErrorType.Error | ErrorType.Message | ErrorType.Warning | ErrorType.AccessViolation;
 
     public static ErrorLogHandler ErrorOccured;
 

@@ -11,6 +11,14 @@ namespace Telvinia.Diagnostics
   public sealed class Win32Helpers
   {
     /// <summary>
+    /// Values for the wParam of SendMessage and PostMessage.
+    /// </summary>
+    public static class Params
+    {
+      public const int None = 0;
+    }
+
+    /// <summary>
     /// Sends the specified message to a window or windows.
     /// </summary>
     /// <param name="hwnd">Handle to the window whose window procedure is to receive the window. </param>

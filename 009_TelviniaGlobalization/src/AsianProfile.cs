@@ -81,6 +81,8 @@ namespace Telvinia.Globalization
 
         public void Add(string s) // add a string to build profile
         {
+            if (s == null)
+                return;
             foreach (char c in s) 
             {
                 int i = Convert.ToInt32(c);
@@ -89,7 +91,7 @@ namespace Telvinia.Globalization
             }
 
             CheckAsianSubtype(s);
-            if (s == null || s.Length == 0)
+            if (s.Length == 0)
                 return;
             stringcount++;
         }

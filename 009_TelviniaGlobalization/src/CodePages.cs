@@ -6,12 +6,6 @@ namespace Telvinia.Globalization
     {
     partial class CodePages
         {
-        private static string chars31;
-        private static Dictionary<string, string> WinCPNames;
-        private static Dictionary<string, string> shortToLong;
-        internal static Dictionary<string, string> pages2;
-        internal static Dictionary<string, string> pages;
-
         private static string setChars31()
             {
             string s = "";

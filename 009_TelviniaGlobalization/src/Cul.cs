@@ -442,7 +442,7 @@ namespace Telvinia.Globalization
 			{
 				CulFac.FromIETF ("kk-KZ", false),
 				new System.Collections.Generic.List<string> {
-					"Tahoma "
+					"Tahoma"
 				}
 			},
 			{

@@ -87,15 +87,15 @@ namespace Telvinia.Globalization
             var p = Cul.GetCultures(System.Globalization.CultureTypes.AllCultures);
             var dic=new SortedDictionary<Cul,object>(CC.IETF);
             
-            try
+            foreach (var item in p)
             {
-                foreach (var item in p)
+                try
                 {
                     dic.Add(item, null);
                 }
-            }
-            catch(Exception ) {
-            
+                catch(Exception ) {
+                
+                }
             }
             return dic;
         }
@@ -179,12 +179,12 @@ namespace Telvinia.Globalization
 
         public int Compare(Cul c1, Cul c2)
         {
-            if(c1==null)
-                if (c2 == null)
+            if(ReferenceEquals(c1, null))
+                if (ReferenceEquals(c2, null))
                     return 0;
                 else
                     return int.MinValue;
-            if (c2 == null)
+            if (ReferenceEquals(c2, null))
                 return int.MaxValue;
             switch (Mode)
             {

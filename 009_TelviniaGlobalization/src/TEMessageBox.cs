@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using LanguageTexts;
+using static Telvinia.Globalization.LanguageTexts;
 
 namespace Telvinia.Globalization
 {

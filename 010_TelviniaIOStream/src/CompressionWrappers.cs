@@ -16,11 +16,11 @@ namespace Telvinia.IO.Stream
 		[DllImport("Telvinia.IO.Compression.dll", CallingConvention = CallingConvention.StdCall)]
 		[return : MarshalAs(UnmanagedType.Bool)]
 		public extern static bool CompressData([In, Out] [MarshalAs(UnmanagedType.LPArray, SizeParamIndex=1)] byte[] inbuf, UInt32 insize, 
-			[In, Out, MarshalAs(UnmanagedType.LPArray, SizeParamIndex=3)] byte[] outbuf, ref UInt32 outsize);
+			[In, Out, MarshalAs(UnmanagedType.LPArray)] byte[] outbuf, ref UInt32 outsize);
 
 		[DllImport("Telvinia.IO.Compression.dll", CallingConvention = CallingConvention.StdCall)]
 		[return : MarshalAs(UnmanagedType.Bool)]
 		public extern static bool DecompressData([In, Out] [MarshalAs(UnmanagedType.LPArray, SizeParamIndex=1)] byte[] inbuf, UInt32 insize, 
-			[In, Out, MarshalAs(UnmanagedType.LPArray, SizeParamIndex=3)] byte[] outbuf, ref UInt32 outsize);
+			[In, Out, MarshalAs(UnmanagedType.LPArray)] byte[] outbuf, ref UInt32 outsize);
 	}
 }

@@ -85,11 +85,29 @@ namespace Telvinia.IO.Stream
 			return count;
 		}
 
+		private byte[] Preamble
+		{
+			get
+			{
+				switch (m_encoding)
+				{
+					case FileEncoding.UCS2LittleEndian: return new byte[] { 0xFF, 0xFE };
+					case FileEncoding.UCS2BigEndian: return new byte[] { 0xFE, 0xFF };
+					case FileEncoding.UTF8: return new byte[] { 0xEF, 0xBB, 0xBF };
+					default: return new byte[0];
+				}
+			}
+		}
+
 		public string ReadLine()
 		{
 			bool isatend = false;
 			int c1 = 0, c2 = 0;
 			StringBuilder b = new StringBuilder();
+
+			// the byte order mark is not part of the first line
+			if (Position == 0)
+				Seek(Preamble.Length, SeekOrigin.Begin);
 
 			if (m_encoding == FileEncoding.UCS2LittleEndian)
 			{
@@ -111,6 +129,17 @@ namespace Telvinia.IO.Stream
 					b.Append(Convert.ToChar(c1*256 + c2));
 				}
 			}
+			else if (m_encoding == FileEncoding.UTF8)
+			{
+				MemoryStream bytes = new MemoryStream();
+				while(c1 != 0x0A)
+				{
+					c1 = ReadByte();
+					if (c1 == -1) { isatend = true; break; }
+					bytes.WriteByte((byte)c1);
+				}
+				b.Append(Encoding.UTF8.GetString(bytes.ToArray()));
+			}
 			else
 			{
 				while(c1 != 0x0A)
@@ -126,6 +155,11 @@ namespace Telvinia.IO.Stream
 			}
 			return b.ToString().TrimEnd("\r\n".ToCharArray());
 		}
+	    public string ReadCSVLine()
+		{
+			return ReadCSVLine(false);
+		}
+
 	    public string ReadCSVLine(bool ignore_quotes)
 		{
 			StringBuilder b = new StringBuilder(); 
@@ -182,7 +216,16 @@ namespace Telvinia.IO.Stream
 		public void WriteLine(string text)
 		{
 			if (m_isreadonly) { throw new InvalidOperationException("File is readonly"); }
-			
+
+			// a file written from its start gets the byte order mark of its encoding
+			if (Position == 0)
+				Write(Preamble, 0, Preamble.Length);
+			if (m_encoding == FileEncoding.UTF8)
+			{
+				byte[] bytes = Encoding.UTF8.GetBytes(text);
+				Write(bytes, 0, bytes.Length);
+			}
+
 			foreach(char c in text)
 			{
 				byte a, b;

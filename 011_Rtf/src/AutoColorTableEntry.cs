@@ -1,7 +1,7 @@
 using System.Drawing;
 using System.IO;
 
-namespace Rtf
+namespace Telvinia.Rtf
 {
     internal class AutoColorTableEntry : ColorTableEntry
     {

@@ -9,7 +9,7 @@ using System.Windows.Forms;
 using System.Collections;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
-namespace Rtf
+namespace Telvinia.Rtf
 {
     [AttributeUsage(AttributeTargets.Property)]
     internal abstract class Tag : Attribute

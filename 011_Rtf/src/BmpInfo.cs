@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.IO;
-namespace Rtf
+namespace Telvinia.Rtf
 {
     internal class BmpInfo : BaseElement
     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 
-namespace Rtf
+namespace Telvinia.Rtf
 {
     internal class ColorTable : HeaderTable
     {

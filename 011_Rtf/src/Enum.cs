@@ -1,3 +1,3 @@
-namespace Rtf
+namespace Telvinia.Rtf
 {
 }

@@ -1,7 +1,7 @@
 using System.IO;
 using System.ComponentModel;
 
-namespace Rtf
+namespace Telvinia.Rtf
 {
     internal class Header : BaseElement
     {

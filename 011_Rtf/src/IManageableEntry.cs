@@ -1,4 +1,4 @@
-namespace Rtf
+namespace Telvinia.Rtf
 {
     public interface IManageableEntry
     {

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace Rtf
+namespace Telvinia.Rtf
 {
     internal class InlCharFormat : InlineFormat
     {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
  
-namespace Rtf {
+namespace Telvinia.Rtf {
     public class Manager<T> where T : BaseElement, IManageableEntry {
         internal IList<T> list = new List<T>();
 

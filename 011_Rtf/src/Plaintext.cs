@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.ComponentModel;
 
-namespace Rtf
+namespace Telvinia.Rtf
 {
     internal class PlainText : BodyElement
     {

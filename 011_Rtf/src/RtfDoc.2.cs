@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 
-namespace Rtf
+namespace Telvinia.Rtf
 {
     public class RtfDoc : BaseElement
     {

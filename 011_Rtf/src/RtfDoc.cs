@@ -4,7 +4,7 @@ using System;
 using System.Windows.Forms;
 using System.Collections.Generic;
 
-namespace Rtf {
+namespace Telvinia.Rtf {
     internal class TextPara : ParaGraph {
 
         #region fields

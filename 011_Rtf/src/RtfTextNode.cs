@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Drawing;
 
-namespace Rtf {
+namespace Telvinia.Rtf {
     internal class TextNode : BodyElement {
         protected internal IEnumerable<BaseElement> _children;
         protected InlCharFormat _format;

@@ -1,6 +1,6 @@
 using System;
 
-namespace Rtf
+namespace Telvinia.Rtf
 {
     [AttributeUsage(System.AttributeTargets.Field)]
     class TextTagAttribute : System.Attribute

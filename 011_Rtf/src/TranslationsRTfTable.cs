@@ -8,7 +8,7 @@ using Telvinia.TE.Forms;
 using System.ComponentModel;
 using Telvinia.Globalization;
 
-namespace Rtf
+namespace Telvinia.Rtf
 {
     internal class TranslationsRTfTable : ParaGraph
     {

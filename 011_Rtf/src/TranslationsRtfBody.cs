@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using System.Linq;
 using System.ComponentModel;
 
-namespace Rtf
+namespace Telvinia.Rtf
 {
     internal class TranslationsRtfBody : Body
     {

@@ -8,7 +8,7 @@ using Telvinia.TE.Forms;
 
 using TEMaster;
 
-namespace Rtf
+namespace Telvinia.Rtf
 {
     internal class TranslationsRtfCell : Cell
     {
@@ -33,7 +33,7 @@ namespace Rtf
                 {
                     case EditState.Approved: pic = Rtf.pics.ES_approved; break;
                     case EditState.Question: pic = Rtf.pics.ES_Question; break;
-                    case EditState.NeedsRevision: pic = Rtf.pics.ES_NeedsCorr; break;
+                    case EditState.NeedsCorrection: pic = Rtf.pics.ES_NeedsCorr; break;
                     case EditState.Translated: pic = Rtf.pics.ES_Translated; break;
                     case EditState.Edited: pic = Rtf.pics.ES_Edited; break;
                     default: pic = Rtf.pics.ES_NotEdited; break;

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using Telvinia.TE.Forms;
 
-namespace Rtf {
+namespace Telvinia.Rtf {
     public class TranslationsRtfDoc {
         #region fields
         protected RtfDoc baseDoc;

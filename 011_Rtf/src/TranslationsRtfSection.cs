@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using Telvinia.TE.Forms;
 using System.ComponentModel;
 
-namespace Rtf
+namespace Telvinia.Rtf
 {
     internal class TranslationsRtfSection : Section
     {

@@ -224,14 +224,20 @@ namespace Telvinia.Spreadsheet
         public override void SetFill(uint rowindex, uint colindex, BaseFill fill)
         {
             m_sheet.Cells.Cell((int)rowindex, (int)colindex).FillPattern = EXLPattern.Solid;
-            m_sheet.Cells.Cell((int)rowindex, (int)colindex).FillPatternBGColorRGB = fill.BackgroundColor.ToArgb();
-            m_sheet.Cells.Cell((int)rowindex, (int)colindex).FillPatternFGColorRGB = fill.ForegroundColor.ToArgb();
+            m_sheet.Cells.Cell((int)rowindex, (int)colindex).FillPatternBGColorRGB = ColorTranslator.ToOle(fill.BackgroundColor);
+            m_sheet.Cells.Cell((int)rowindex, (int)colindex).FillPatternFGColorRGB = ColorTranslator.ToOle(fill.ForegroundColor);
         }
 
         public override void SetFill(uint rowindex, BaseFill fill)
         {
              for (int i = 1; i <= m_sheet.Columns.Count; i++)
              {
+                if (fill.ForegroundColorIndex == 0 && fill.BackgroundColorIndex == 0)
+                {
+                    // no palette index given: the colours are RGB, as the cell overload takes them
+                    SetFill(rowindex, (uint)i, fill);
+                    continue;
+                }
                 m_sheet.Cells.Cell((int)rowindex, i).FillPattern = EXLPattern.Solid;
                 int index = (int)fill.ForegroundColorIndex - 7;
                 if (Enum.IsDefined(typeof(EXLColorIndex), index))

@@ -6,7 +6,6 @@ using OfficeOpenXml.Style;
 using System.Drawing;
 using OfficeOpenXml.ConditionalFormatting;
 using OfficeOpenXml.ConditionalFormatting.Contracts;
-using OfficeOpenXml.Style.ConditionalFormatting;
 
 namespace Telvinia.Spreadsheet
 {
@@ -41,7 +40,7 @@ namespace Telvinia.Spreadsheet
         {
             get
             {
-                return (uint)m_sheet.Dimension.End.Row;
+                return m_sheet.Dimension == null ? 0 : (uint)m_sheet.Dimension.End.Row;   // an empty sheet has no dimension
             }
         }
         #endregion
@@ -66,7 +65,7 @@ namespace Telvinia.Spreadsheet
         public override string[] GetValues(uint rowindex)
         {
             List<string> col = new List<string>();
-            for (int i = 1; i <= m_sheet.Dimension.End.Column; ++i)
+            for (int i = 1; i <= lastColumn(); ++i)
             {
                 col.Add(Convert.ToString(m_sheet.Cells[(int)rowindex, i].Value));
             }
@@ -309,12 +308,12 @@ namespace Telvinia.Spreadsheet
 
         public int lastColumn()
         {
-            return m_sheet.Dimension.End.Column;
+            return m_sheet.Dimension == null ? 0 : m_sheet.Dimension.End.Column;
         }
 
         public int lastRow()
         {
-            return m_sheet.Dimension.End.Row;
+            return m_sheet.Dimension == null ? 0 : m_sheet.Dimension.End.Row;
         }
         private String IndexToName(uint row, uint col)
         {

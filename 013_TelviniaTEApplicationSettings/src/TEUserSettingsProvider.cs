@@ -30,11 +30,10 @@ namespace Telvinia.TE.ApplicationSettings
 		public TEUserSettingsProvider()
 		{
 			// Combines the roaming application data folder with a fixed vendor and product
-			// subfolder. Nothing here creates that folder, so it must already exist when the file
-			// is saved.
+			// subfolder. SetPropertyValues creates that folder when it first saves.
 			m_settingsfilename = Path.Combine(
 				Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-				"TELVINIA GmbH\\TELVINIA Translation Editor 3\\user.config");
+				Path.Combine("TELVINIA GmbH", "TELVINIA Translation Editor 3", "user.config"));
 		}
 
 		/// <summary>
@@ -324,6 +323,7 @@ namespace Telvinia.TE.ApplicationSettings
 			// Save to file
 			if (dirty)
 			{
+				Directory.CreateDirectory(Path.GetDirectoryName(m_settingsfilename));
 				doc.Save(m_settingsfilename);
 			}
 		}

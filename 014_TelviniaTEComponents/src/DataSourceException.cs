@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics;
-using Telvinia.Globalization.LanguageTexts;
+using static Telvinia.Globalization.LanguageTexts;
 
 namespace Telvinia.TE.Components 
 {
@@ -25,7 +25,7 @@ namespace Telvinia.TE.Components
 		}
 		
 		public DataSourceException(string message, Exception inner)
-		      : base()
+		      : base(message, inner)
 		{
 			this.message = message;
 			this.inner = inner;

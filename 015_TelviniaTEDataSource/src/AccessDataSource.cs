@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Data.OleDb;
+using Stubs.JetOleDb; // stand-in for System.Data.OleDb with the Windows-only Jet provider
 using System.Data;
 using Telvinia.IO.Stream;
 using System.IO;
@@ -48,7 +48,7 @@ namespace Telvinia.TE.DataSource
          }
         
         private static String getconstr(string fn) { return "PROVIDER=MICROSOFT.JET.OLEDB.4.0;DATA SOURCE="+fn+";"; }
-        private OleDbConnection createCon() { return createCOn(Filename); }
+        private OleDbConnection createCon() { return createCOn(m_workfilename); }
         private static OleDbConnection createCOn(string fn)
         {            
 
@@ -126,6 +126,7 @@ namespace Telvinia.TE.DataSource
 
         void openTA()
         {
+            if (con.State != System.Data.ConnectionState.Open) con.Open();
             ta = con.BeginTransaction();
         }
         void closeTA(Boolean success=true)
@@ -181,6 +182,7 @@ namespace Telvinia.TE.DataSource
             if (con.State==System.Data.ConnectionState.Open) 
                 con.Close();
             con.Dispose();
+            base.Close();
         }
 
         protected override void SaveTranslations(object data, List<Cul> cultures)
@@ -194,6 +196,7 @@ namespace Telvinia.TE.DataSource
                 return;
 
             DataTable tbl = (DataTable)data;
+            m_workfilestream.Close(); // the edits go into the work file, which the save then copies over the file
             openTA();
             int counter = 0;
             try

@@ -99,7 +99,7 @@ namespace Telvinia.TE.DataSource
         
         public bool hasTgtCul
         {
-            get { return this.Src != null && this.Src.Eff != null; }
+            get { return this.Tgt != null && this.Tgt.Eff != null; }
             
         }
 
@@ -202,6 +202,8 @@ namespace Telvinia.TE.DataSource
 
         public CultureEntry AddInternalCulture(Cul cul, string culturestring)
         {
+            if (culs.Any(p => p.IntCulStr == culturestring))
+                throw new ArgumentException("culture already in the collection", culturestring);
             CultureEntry ce = new CultureEntry(cul, culturestring);
             this.culs.Add(ce);
             return ce;

@@ -631,6 +631,12 @@ namespace Telvinia.TE.DataSource
 					{
 						ds = new WinCCFlex2004DataSource(filename);
 					}
+					// ProTool's probe is the stricter one: it accepts no file that Flex 2005 would
+					// leave, so it is asked before it.
+					else if (ProtoolDataSource.SupportsFormat(filename))
+					{
+						ds = new ProtoolDataSource(filename);
+					}
 					else if (WinCCFlex2005CSVDataSource.SupportsFormat(filename))
 					{
 						ds = new WinCCFlex2005CSVDataSource(filename);
@@ -664,8 +670,8 @@ namespace Telvinia.TE.DataSource
 				case ".xlsx":
 					// As for .csv, the first probe that accepts the content wins, with the simple
 					// spreadsheet reader as the fallback.
-					if (TIAV151DataSource.SupportsFormat(filename))
-					{ ds = new TIAV151DataSource(filename); }
+					if (TIAV11DataSource.SupportsFormat(filename))
+					{ ds = new TIAV11DataSource(filename); }
 					else if (SimpleXLSDataSource.SupportsFormat(filename))
 					{ ds = new SimpleXLSDataSource(filename); }
 					else { throw new DataSourceException(LanguageTexts.DefaultTexts.GetText("session.FileTypeError")); }
@@ -673,6 +679,11 @@ namespace Telvinia.TE.DataSource
 				case ".tf_":
 					if (EPlan5DataSource.SupportsFormat(filename))
 					{ ds = new EPlan5DataSource(filename); }
+					else { throw new DataSourceException(LanguageTexts.DefaultTexts.GetText("session.FileTypeError")); }
+					break;
+				case ".mdb":
+					if (AccessDataSource.SupportsFormat(filename))
+					{ ds = new AccessDataSource(filename); }
 					else { throw new DataSourceException(LanguageTexts.DefaultTexts.GetText("session.FileTypeError")); }
 					break;
 				case ".properties":

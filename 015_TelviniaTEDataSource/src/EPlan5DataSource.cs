@@ -4,14 +4,13 @@ using System.Data;
 using Telvinia.Data;
 using Telvinia.Data.SpellCheck;
 using Telvinia.Diagnostics;
-using Telvinia.TE.Forms.Components;
 using Telvinia.TE.Forms;
 using System.Windows.Forms;
 
 using Telvinia.IO.Stream;
 using Telvinia.TE.Components;
 using Telvinia.Globalization;
-using Telvinia.Globalization.LanguageTexts;
+using static Telvinia.Globalization.LanguageTexts;
 using Telvinia.TE.XML;
 
 namespace Telvinia.TE.DataSource
@@ -192,7 +191,7 @@ namespace Telvinia.TE.DataSource
 
                     row = source.Rows[n++];
 
-                    if (((bool)row[Constants.TE_ROW_CHANGED_INTERNAL]) == false)
+                    if (((bool)row[Constants.FIELD_TRANSLATION_CHANGED]) == false)
                     {
                         // simply keep the original line
                         m_workfilestream.WriteLine(line);
@@ -309,7 +308,7 @@ namespace Telvinia.TE.DataSource
                 newrow = Helpers.NewRow(m_tblCache);
 
                 if (m_recovered)
-                    newrow[Constants.TE_ROW_CHANGED_INTERNAL] = true;
+                    newrow[Constants.FIELD_TRANSLATION_CHANGED] = true;
 
                 int cn = 0;
                 foreach (CultureEntry ent in CulCol.getAllCuls())
@@ -343,10 +342,10 @@ namespace Telvinia.TE.DataSource
                 throw new NotSupportedException("row deletion is not supported.");
             }
             // internal column changes are not taken into account
-            if (e.Column.ColumnName == Constants.TE_ROW_CHANGED_INTERNAL || e.Column.ColumnName == Constants.TE_ROW_NEW_INTERNAL)
+            if (e.Column.ColumnName == Constants.FIELD_TRANSLATION_CHANGED || e.Column.ColumnName == Constants.FIELD_TRANSLATION_NEW)
                 return;
 
-            e.Row[Constants.TE_ROW_CHANGED_INTERNAL] = true;
+            e.Row[Constants.FIELD_TRANSLATION_CHANGED] = true;
 
             // file data changed
             HasChanged = true;
@@ -378,7 +377,7 @@ namespace Telvinia.TE.DataSource
                 row["columntype"] = def.type;
                 row["defaultvalue"] = def.defaultvalue;
 
-                if (def.name != Constants.TE_ROW_CHANGED_INTERNAL)
+                if (def.name != Constants.FIELD_TRANSLATION_CHANGED)
                     row["readonly"] = true;
                 else
                     row["readonly"] = false;

@@ -24,7 +24,20 @@ namespace Telvinia.TE.DataSource
         BSHXLS = 17,
         EPlan5 = 18,
         JavaProperties = 19,
-        IxdalinXML = 20
+        IxdalinXML = 20,
+        // types the other parts name that no data source here produces
+        Tms = 21,
+        TelviniaTranslatorLix = 22,
+        TelviniaTranslatorReviewer = 23,
+        RLE_CSV = 24,
+        ResX = 25,
+        RW2007_DLG_DB = 26,
+        EBCode_XLIFF_XML = 27,
+        RW2007_XML = 28,
+        ABROAD_AT = 29,
+        ProToolDtx = 30,
+        Frame = 31,
+        IEImport = 32
     }
 
     public enum BackupFileFormat
@@ -33,10 +46,6 @@ namespace Telvinia.TE.DataSource
         CsvBak = 1,
         Unknown = 2
     }
-
-    public delegate void DataChangedHandler(int headerid, string columnname);
-
-    public delegate void DataSourceWarningHandler(string textid);
 
     [Flags]
     public enum DatabaseRights
@@ -84,14 +93,18 @@ namespace Telvinia.TE.DataSource
         LastChanged = 0,
         External = 1,
         Internal = 2,
-        Manual = 3
+        Manual = 3,
+        Auto = LastChanged
     }
 
     public enum LengthType
     {
         Pixel = 0,
         Relative = 1,
-        Absolute = 2
+        Absolute = 2,
+        LengthInfo = Pixel,
+        RelativeLength = Relative,
+        AbsoluteLength = Absolute
     }
 
     public enum PartOfSpeech
@@ -101,14 +114,16 @@ namespace Telvinia.TE.DataSource
         Verb = 2,
         Adjective = 3,
         Adverb = 4,
-        Preposition = 5
+        Preposition = 5,
+        Other = 6
     }
 
     public enum SimilarityType
     {
         Digits = 0,
         Characters = 1,
-        Strings = 2
+        Strings = 2,
+        Punctuation = Characters
     }
 
     public enum SourceExistState
@@ -123,7 +138,9 @@ namespace Telvinia.TE.DataSource
     {
         Removal = 0,
         Addition = 1,
-        Modification = 2
+        Modification = 2,
+        Delete = Removal,
+        Insert = Addition
     }
 
     public delegate void TMDataChangedEventHandler(object sender, TMDataChangedEventargs e);
@@ -133,7 +150,14 @@ namespace Telvinia.TE.DataSource
         Term = 0,
         NotTerm = 1,
         Description = 2,
-        Abbreviation = 3
+        Abbreviation = 3,
+        Synonym = 4,
+        Usage = 5,
+        ttWunschterminus = 6,
+        Unwort = NotTerm,
+        ttUnwort = NotTerm,
+        Note = Description,
+        Default = Term
     }
 
     public delegate void UpdateDataHandler(int headerid, string columnname, object newvalue);

@@ -638,7 +638,13 @@ namespace Telvinia.TE.DataSource
 
         public override int GetTermCount(string txt)
         {
-            throw new Exception("The method or operation is not implemented.");
+            int count = 0;
+            foreach (DataRow row in m_tblCache.Rows)
+            {
+                if (txt != "" && Helpers.ContainsTerm(row[CulCol.Src.GetIntColName()].ToString(), txt))
+                    count++;
+            }
+            return count;
         }
 
         public override ValueValidationType IsValidValue(string column, object value)

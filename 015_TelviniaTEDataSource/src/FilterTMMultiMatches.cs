@@ -35,7 +35,7 @@ namespace Telvinia.TE.DataSource
         public override bool lineDelegate(DataRow row)
         {
             if (TM == null) return false;
-            string sourcecolum = table.Columns[3].ColumnName;
+            string sourcecolum = table.Columns[2].ColumnName; // id, contenttype, source, target, ...
             var sourcetext = row[sourcecolum] as string;
             TEContentType contenttype = TEContentType.ParseContentType(row["contenttype"] as string);
             List<SimilarTranslation> matches = TM.GetSimilarTranslations(null, sourcetext, contenttype, sourcecul, targetcul, FileName);

@@ -8,7 +8,7 @@ namespace Telvinia.TE.DataSource
 {
     #region IDataFilter
     #region Text String (LText and Title)
-    public enum LengthComparisonType { Unknown = -1, GreaterThan, SmallerThan, EqualTo }
+    public enum LengthComparisonType { Unknown = -1, GreaterThan, SmallerThan, EqualTo, None = Unknown }
 
     public class FilterLengthAbsolute : IFilter
     {

@@ -381,7 +381,7 @@ namespace Telvinia.TE.DataSource
             {
                 string format = "";
 
-                if (backupformat == BackupFileFormat.XlsBak)
+                if (backupformat == BackupFileFormat.BakCsv)
                 {
                     format = "{0}.{1:D3}{2}{3}";
                 }
@@ -407,7 +407,7 @@ namespace Telvinia.TE.DataSource
         {
             string[] existingBackups = Helpers.GetBackups(filename, backupformat);
             string format = "";
-            if (backupformat == BackupFileFormat.XlsBak)
+            if (backupformat == BackupFileFormat.BakCsv)
             {
                 format = "{0}.{1:D3}{2}{3}";
             }

@@ -319,7 +319,7 @@ namespace Telvinia.TE.DataSource
                     var foundmatches = MultiwordStringOps.SearchMultiWordMatches(c.Culture
                         , targettext_words
                         , targetwords
-                        , ignorecase: bIgnoreCase
+                        , compareLoweredTerm: bIgnoreCase
                     );
 
                     //we are only interested in matches that are high enough
@@ -353,8 +353,8 @@ namespace Telvinia.TE.DataSource
                             targetList.updateMultiple(
                                    targetwords
                                    , marked
-                                   , targetSide: false
-                                   , matchprocent: -1
+                                   , keepMin: false
+                                   , overWriteDefaultPercent: -1
                                );
                         }
                         else
@@ -371,8 +371,8 @@ namespace Telvinia.TE.DataSource
                 targetList.updateMultiple(
                        targetwords
                        , foundmatches
-                       , targetSide: false
-                       , matchprocent: -1
+                       , keepMin: false
+                       , overWriteDefaultPercent: -1
                    );
 
 
@@ -498,8 +498,8 @@ namespace Telvinia.TE.DataSource
             var foundmatches = MultiwordStringOps.SearchMultiWordMatches(sourceculture
                 , terminology_words
                 , sourcewords
-                , ignorecaseFromPercent: 100 
-                , ignorecase: bIgnoreCase
+                , treshhold: 100 
+                , compareLoweredTerm: bIgnoreCase
             );
 
             terminology_max_level = foundmatches.Aggregate(-1, (max, next) => max > next.Percent ? max : next.Percent);

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using System.ComponentModel;
 
 using Telvinia.Globalization;
-using Telvinia.Globalization.LanguageTexts;
+using static Telvinia.Globalization.LanguageTexts;
 using Telvinia.TE.Components;
 using Telvinia.TE.XML;
 

@@ -148,7 +148,7 @@ namespace Telvinia.TE.DataSource
 					break;
 			}
 			Cul[] cultures;
-			cultures = Cul.GetCultures(CultureTypes.InstalledWin32Cultures);
+			cultures = Cul.GetCultures(CultureTypes.SpecificCultures);
 			
 			foreach(Cul cul in cultures)
 			{

@@ -138,7 +138,7 @@ namespace Telvinia.TE.DataSource
 		private static List<string> CreateSupportedCulturesList()
 		{
 			List<string> suppCultsString = new List<string>();
-			Cul[] cultArray = Cul.GetCultures(CultureTypes.FrameworkCultures);
+			Cul[] cultArray = Cul.GetCultures(CultureTypes.AllCultures);
 			foreach (Cul temp in cultArray)
 			{
 				suppCultsString.Add(temp.Name);
@@ -355,7 +355,8 @@ namespace Telvinia.TE.DataSource
 					{
 						JavaProperties tempproperties = new JavaProperties();
 						tempproperties.Clear();
-						tempproperties.Load(workFileStreamList[lang] as FileReaderWriter);
+						// a read-only source has no work copies and reads the files themselves
+						tempproperties.Load((IsReadOnly ? fileStreamList[lang] : workFileStreamList[lang]) as FileReaderWriter);
 						propertyFiles.Add(lang, tempproperties);
 					}
 				}
@@ -417,6 +418,16 @@ namespace Telvinia.TE.DataSource
 					ShiftStreams();
 				return m_tblCache;
 			}
+		}
+
+		public override int MaxCultures
+		{
+			get { return -1; }
+		}
+
+		public override bool CanChangeFonts
+		{
+			get { return false; }
 		}
 
 		public override bool CanAddNewRecords

@@ -119,12 +119,13 @@ namespace Telvinia.TE.DataSource
             }
             if (e.Column.ColumnName == "linelabel")
             {
-                if (e.Row.RowState == DataRowState.Detached)
+                if (e.Row.RowState == DataRowState.Detached || !e.Row.HasVersion(DataRowVersion.Original))
                 {
                     return;
                 }
+                // the label the file still has, to find the node when saving
                 e.Row["OldLineLabel"]=
-                    (string)e.Row["linelabel", DataRowVersion.Current];
+                    (string)e.Row["linelabel", DataRowVersion.Original];
             }
         }
 

@@ -411,8 +411,8 @@ namespace Telvinia.TE.DataSource
 
         private void OnUpdateData(int id, string column, object newval)
         {
-            if (ab != null)
-                ab(id, column, newval);
+            if (UpdateData != null)
+                UpdateData(id, column, newval);
         }
 
         private int FindSourcefileID(long filecrc, string sourcefile, bool fuzzy_match)

@@ -18,10 +18,7 @@ namespace Telvinia.TE.DataSource
     using Telvinia.DbFactory;
     using Telvinia.Diagnostics;
     using Telvinia.Globalization;
-    using Telvinia.Globalization.CultureCollection;
-    using Telvinia.Globalization.Languages;
     using Telvinia.TE.Components;
-    using Telvinia.TE.Words;
     using Telvinia.TE.Forms;
     using Telvinia.TE.XML;
     using System.Xml;
@@ -36,8 +33,6 @@ namespace Telvinia.TE.DataSource
     using System.Data.SqlTypes;
     using Telvinia.Data;
     using Telvinia.Data.RalroRix;
-    using Telvinia.TE.InDesignTags;
-    using Kajabity.Tools.Java;
 
     public partial class PostgreSQLDataSource : IDbDataSource
     {
@@ -483,7 +478,7 @@ namespace Telvinia.TE.DataSource
 
 
         /// <summary>
-        /// Checks a file against the sources recorded in tbl_datasource, by filename and CRC. The
+        /// Checks a file against the sources recorded in tbl_datasource_files, by filename and CRC. The
         /// first row with the same filename decides the result: Identical when the stored CRC
         /// equals the file's CRC, otherwise CRCMismatch. When rows exist but none has that
         /// filename, the result is No; when the table is empty it stays Unknown.
@@ -508,12 +503,12 @@ namespace Telvinia.TE.DataSource
             {
                 // The whole table is loaded and scanned in memory. The filename comparison uses
                 // string equality, so it is exact and case-sensitive.
-                DbDataAdapter myDataAdapter = m_dbfactory.CreateDataAdapter(dbconnection, string.Format("select * from {0};", "tbl_datasource"));
+                DbDataAdapter myDataAdapter = m_dbfactory.CreateDataAdapter(dbconnection, string.Format("select * from {0};", "tbl_datasource_files"));
                 myDataAdapter.Fill(tbl);
             }
             foreach (DataRow row in tbl.Rows)
             {
-                if ((string)row["sourcefilename"] == fileds.Filename)
+                if ((string)row["filename"] == fileds.Filename)
                 {
                     if ((long)row["sourcefilecrc"] == closedxml_crc)
                     {
@@ -970,6 +965,7 @@ namespace Telvinia.TE.DataSource
                     }
 
                     ReadLengthInfo(dbconnection);
+                    Login();
 
                     //any changes from current revision and current revision
                     cmd = m_dbfactory.CreateCommand(dbconnection, "select changed_from_currentrevision from tbl_info");

@@ -71,8 +71,67 @@ namespace Telvinia.TE.DataSource
             }
         }
 
+        private DbConnection m_sessionconnection;
+
+        /// <summary>
+        /// Registers this session in tbl_connectedclients. The connection stays open until Close, so that
+        /// removenotconnectedusers() keeps the session; its server process id is the session id (m_pid)
+        /// of the cell locks, the history and the change log.
+        /// </summary>
+        private void Login()
+        {
+            m_sessionconnection = m_dbfactory.OpenConnection(false);
+            DbCommand _cmd = m_dbfactory.CreateCommand(m_sessionconnection, "select newuserlogin(:username, :hostname)");
+            _cmd.Parameters.Add(m_dbfactory.CreateParameter("username", DbType.String, m_temaster.Username));
+            _cmd.Parameters.Add(m_dbfactory.CreateParameter("hostname", DbType.String, Environment.MachineName));
+            m_pid = Convert.ToInt32(_cmd.ExecuteScalar());
+        }
+
+        /// <summary>
+        /// Removes this session with its cell locks and change log and closes its connection.
+        /// </summary>
+        private void Logout()
+        {
+            if (m_sessionconnection == null)
+                return;
+            try
+            {
+                DbCommand _cmd = m_dbfactory.CreateCommand(m_sessionconnection, "delete from tbl_rowlock where usersessionid=:pid; delete from tbl_changelog where clientid=:pid; delete from tbl_connectedclients where clientconnectionid=:pid;");
+                _cmd.Parameters.Add(m_dbfactory.CreateParameter("pid", DbType.Int32, m_pid));
+                _cmd.ExecuteNonQuery();
+            }
+            catch (DbException ex)
+            {
+                ErrorManager.Write(ex);
+            }
+            m_sessionconnection.Dispose();
+            m_sessionconnection = null;
+        }
+
+        /// <summary>
+        /// Applies the changes of the other sessions (tbl_changelog) to the cache about once a second,
+        /// except while an import suspends polling, until Close sets m_PollStop.
+        /// </summary>
         private void Poll()
         {
+            while (!m_PollStop)
+            {
+                for (int i = 0; i < 10 && !m_PollStop; i++)
+                    System.Threading.Thread.Sleep(100);
+                if (m_PollStop || suspendpolling || m_tblCache == null)
+                    continue;
+                try
+                {
+                    using (DbConnection _conn = m_dbfactory.OpenConnection(false))
+                    {
+                        SynchronizeData(_conn);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    ErrorManager.Write(ex);
+                }
+            }
         }
 
         private void SynchronizeData(DbConnection _conn)
@@ -157,7 +216,7 @@ namespace Telvinia.TE.DataSource
                 }
                 catch (DbException ex)
                 {
-                    if (ex.ErrorCode == 42501)
+                    if ((ex as Npgsql.PostgresException)?.SqlState == "42501")
                         throw new AccessDeniedException(ex);
                     else
                         throw;

@@ -10,18 +10,10 @@ using System.Net;
 using System.Windows.Forms;
 using Telvinia.Globalization;
 using TEMaster;
-using TEDataSource.Helper;
 using Telvinia.TE.Components;
-using Telvinia.IO.FileLock;
-using Ini;
 using Telvinia.Data;
-using Telvinia.XML.Schema;
-using Telvinia.Windows.Forms;
-using TermBase;
-using Telvinia.DB.Factory;
-using Telvinia.FORMS;
+using Telvinia.DbFactory;
 using Telvinia.TE.XML;
-using Telvinia.SpreadSheet;
 
 
 namespace Telvinia.TE.DataSource
@@ -187,7 +179,7 @@ namespace Telvinia.TE.DataSource
             {
 
              DbCommand cmd = m_dbfactory.CreateCommand(conn, String.Format("select count(t1.tid) from tbl_expand tex left join tbl_translation t1 on tex.compressid=t1.tid and culture='{0}' where tex.fullid=tex.compressid and contains_term(t1.txt, :txt)", 
-                                                        CulCol.Src.GetEffColName()));
+                                                        CulCol.Src.Eff.Name));
 
             cmd.Parameters.Add(m_dbfactory.CreateParameter("txt", DbType.String, txt));
 
@@ -648,6 +640,7 @@ namespace Telvinia.TE.DataSource
             if (m_threadpoll != null) { m_threadpoll.Join(); }
 
             m_contextinfo = null;
+            Logout();
 
 
             // lock und connection schliessen
@@ -956,7 +949,7 @@ namespace Telvinia.TE.DataSource
             }
         }
 
-        public override bool RemoveTerminologyConnection(Telvinia.TE.Components.ITerminology terminology)
+        public override bool RemoveTerminologyConnection(ITerminology terminology)
         {
             using (DbConnection conn = m_dbfactory.OpenConnection())
             {

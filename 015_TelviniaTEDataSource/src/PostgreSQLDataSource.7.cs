@@ -6,10 +6,9 @@ using Telvinia.Data;
 using Telvinia.Diagnostics;
 using Telvinia.Globalization;
 using Telvinia.TE.Components;
-using Telvinia.TE.Controller;
 using Telvinia.TE.Forms;
 using Telvinia.DbFactory;
-using Telvinia.TE.TEMaster;
+using TEMaster;
 using System.Data.Common;
 
 namespace Telvinia.TE.DataSource {

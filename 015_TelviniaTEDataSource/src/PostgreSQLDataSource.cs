@@ -18,18 +18,14 @@ using System.Windows.Forms;
 
 using Telvinia.Data;
 using Telvinia.DbFactory;
-using Telvinia.Exceptions;
 using Telvinia.Globalization;
 using Telvinia.IO.Stream;
-using Telvinia.Statistics;
 
 using Telvinia.TE.Components;
-using Telvinia.TE.Components.Exporters;
 using Telvinia.TE.Forms;
 using Telvinia.TE.XML;
 
 using Telvinia.Spreadsheet;
-using Telvinia.TE.Components.Importers;
 
 namespace Telvinia.TE.DataSource
 {

@@ -14,7 +14,6 @@ using TEMaster;
 using Telvinia.DbFactory;
 using Telvinia.Globalization;
 using Telvinia.TE.Components;
-using Telvinia.Forms;
 
 namespace Telvinia.TE.DataSource
 {
@@ -816,7 +815,7 @@ namespace Telvinia.TE.DataSource
             }
             catch (DbException exc)
             {
-                if (exc.ErrorCode == 42501)
+                if ((exc as Npgsql.PostgresException)?.SqlState == "42501")
                     throw new AccessDeniedException(exc);
                 else
                     throw;

@@ -992,7 +992,7 @@ namespace Telvinia.TE.DataSource
                 }
                 catch (DbException e)
                 {
-                    if (e.ErrorCode == 42501)
+                    if ((e as Npgsql.PostgresException)?.SqlState == "42501")
                         throw new AccessDeniedException(e);
                     throw;
                 }

@@ -240,7 +240,9 @@ namespace Telvinia.TE.DataSource
 						continue;
 					}
 
-                    string[] strs = new string[CulCol.Count];
+                    // cultures not being saved keep the line's own text
+                    string[] strs = Helpers.SplitCSVLine(str, m_separator);
+                    Helpers.StripCharacters(strs, true);
                     int counter = 0;
 					foreach(CInfo cinfo in cinfos)
 					{

@@ -252,7 +252,7 @@ namespace Telvinia.TE.DataSource
                 uint culcounter = 0;
                 foreach (CultureEntry culentry in CulCol.getAllCuls())
                 {
-                    curvalue = sheet.GetValue(pos, (uint)m_culturecolumns[culentry.Eff]);
+                    curvalue = sheet.GetValue(pos, (uint)m_culturecolumns[culentry.Int]);
                     if (curvalue == null) curvalue = "";
                     curvalue = curvalue.Replace("\r\n", "\n").Replace("\n", "\r\n");
 

@@ -246,12 +246,114 @@ namespace Telvinia.TE.DataSource
 
         public override void Close()
         {
-            throw new Exception("The method or operation is not implemented.");
+            // a terminology of its own file writes its changes back; an embedded one is saved with its document
+            if (!m_noownfile && m_haschanged)
+            {
+                m_doc.Save(m_filename);
+                m_haschanged = false;
+            }
         }
 
         public override void Dispose()
         {
-            throw new Exception("The method or operation is not implemented.");
+        }
+
+        public override void DeleteTerms(List<ITerm> terms, bool deleterelated)
+        {
+            foreach (ITerm term in terms)
+            {
+                if (term is MainTerm && !m_cache.Terms.ContainsKey((MainTerm)term)) continue;
+                DeleteTerm(term, deleterelated);
+            }
+        }
+
+        /// <summary>
+        /// Adds every word of the source texts that is not yet a term (or abbreviation) as a new term.
+        /// </summary>
+        public override void CreateEntries(System.Data.DataTable dataTable, bool casesensitive, bool translate)
+        {
+            if (m_cache == null || m_cache.Terms == null)
+                return;
+            Cul sourceCulture = m_cache.SourceCulture;
+            Dictionary<string, int> sourcetermdict = new Dictionary<string, int>();
+            foreach (KeyValuePair<MainTerm, TermRelation> keyvalue in m_cache.Terms)
+            {
+                if (!sourcetermdict.ContainsKey(keyvalue.Key.Text))
+                    sourcetermdict.Add(keyvalue.Key.Text, 0);
+                foreach (SubTerm comment in keyvalue.Key.SubTerms.Keys)
+                {
+                    if (comment.Type != TermType.Description && !sourcetermdict.ContainsKey(comment.Text))
+                        sourcetermdict.Add(comment.Text, 0);
+                }
+            }
+            int count = 0;
+            foreach (System.Data.DataRow r in dataTable.Rows)
+            {
+                if (CancellationPending)
+                    return;
+                ReportProgress((count++) * 100 / dataTable.Rows.Count);
+                TEContentType ct = TEContentType.ParseContentType(r["contenttype"]);
+                string txt = StringOps.SubstituteXMLText(r[sourceCulture.ColNameText].ToString(), true, true, ct);
+                foreach (string word in StringOps.SplitWords(txt, true))
+                {
+                    string text = casesensitive ? word : ExtString.ToLower(word, sourceCulture);
+                    if (!sourcetermdict.ContainsKey(text))
+                    {
+                        AddTerm(TermType.Term, text, sourceCulture, "", PartOfSpeech.Unspecified, null);
+                        sourcetermdict.Add(text, 1);
+                        continue;
+                    }
+                    sourcetermdict[text]++;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Merges the term entries of another martif node: unknown entries and language sets are
+        /// added, a known term is replaced when the mode lets the imported one win.
+        /// </summary>
+        public override void ImportXML(System.Xml.XmlNode import, ImportModes importmode)
+        {
+            System.Xml.XmlNode body = m_martifnode.SelectSingleNode("text/body");
+            foreach (System.Xml.XmlNode termentry in import.SelectNodes("text/body/termEntry"))
+            {
+                string id = termentry.Attributes["id"].Value;
+                System.Xml.XmlNode own = body.SelectSingleNode(string.Format("termEntry[@id='{0}']", id));
+                if (own == null)
+                {
+                    body.AppendChild(m_doc.ImportNode(termentry, true));
+                    continue;
+                }
+                foreach (System.Xml.XmlNode tig in termentry.SelectNodes("langSet/tig"))
+                {
+                    System.Xml.XmlNode term = tig.SelectSingleNode("term");
+                    System.Xml.XmlNode owntig = term == null ? null : own.SelectSingleNode(string.Format("langSet/tig[term/@id='{0}']", term.Attributes["id"].Value));
+                    if (owntig == null)
+                    {
+                        System.Xml.XmlNode langset = own.AppendChild(m_doc.ImportNode(tig.ParentNode, false));
+                        langset.AppendChild(m_doc.ImportNode(tig, true));
+                    }
+                    else if (importmode == ImportModes.External
+                        || (importmode == ImportModes.LastChanged && GetChangeDate(tig) > GetChangeDate(owntig)))
+                    {
+                        owntig.ParentNode.ReplaceChild(m_doc.ImportNode(tig, true), owntig);
+                    }
+                }
+            }
+            m_haschanged = true;
+            Cul src = m_cache.SourceCulture, tgt = m_cache.TargetCulture;
+            m_cache = new TerminologyData();
+            m_cache.SourceCulture = src;
+            if (tgt != null)
+                GetTerminology(src, tgt);
+            OnDataChanged();
+        }
+
+        private static DateTime GetChangeDate(System.Xml.XmlNode tig)
+        {
+            System.Xml.XmlNode date = tig.SelectSingleNode("transacGrp[transac='modification']/date");
+            DateTime d;
+            return date != null && DateTime.TryParse(date.InnerText, out d) ? d : DateTime.MinValue;
         }
 
         public override System.Xml.XmlNode GetXML()

@@ -158,7 +158,7 @@ namespace Telvinia.TE.DataSource {
 				OnDataSourceChanged();
 
 				if (e.Row["editstate|" + cult.Name].ToString().Equals(EditState.NotEdited.ToString())) {
-					e.Row["editstate|" + cult.Name] = EditState.InProgress.ToString();
+					e.Row["editstate|" + cult.Name] = EditState.Edited.ToString();
 				}
 
 				OnDataChanged(id, "editstate|" + cult.Name);

@@ -1,6 +1,6 @@
 using System;
 using Telvinia.TE.Components;
-using Telvinia.TE.Xml;
+using Telvinia.TE.XML;
 using System.Windows.Forms;
 using Telvinia.TE.Forms;
 using Telvinia.Data;

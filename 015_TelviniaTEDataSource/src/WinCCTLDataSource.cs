@@ -8,7 +8,7 @@ using Telvinia.Data;
 using Telvinia.IO.Stream;
 using Telvinia.TE.Components;
 using Telvinia.Globalization;
-using Telvinia.Globalization.LanguageTexts;
+using static Telvinia.Globalization.LanguageTexts;
 
 namespace Telvinia.TE.DataSource
 {
@@ -157,7 +157,7 @@ namespace Telvinia.TE.DataSource
                 return CulFac.FromIETF(Culture.DisplayCultures[lang.ToLowerInvariant()]);
             }
 
-            Cul[] installedCultures = Cul.GetCultures(System.Globalization.CultureTypes.InstalledWin32Cultures);
+            Cul[] installedCultures = Cul.GetCultures(System.Globalization.CultureTypes.SpecificCultures);
 
             // first get exact cultures
             foreach (Cul cul in installedCultures)
@@ -318,7 +318,7 @@ namespace Telvinia.TE.DataSource
                     }
                     row = source.Rows[rn++];
 
-                    if (((bool)row[Constants.TE_ROW_CHANGED_INTERNAL]) == false)
+                    if (((bool)row[Constants.FIELD_TRANSLATION_CHANGED]) == false)
                     {
                         // simply keep the original line
                         m_workfilestream.WriteLine(line);
@@ -416,7 +416,7 @@ namespace Telvinia.TE.DataSource
 
             // first column is the Label column, internal for TextLibrary
             // does not contain '"' chars..
-            DataColumn columndecl = new DataColumn(Constants.TE_LINELABEL, typeof(string));
+            DataColumn columndecl = new DataColumn(Constants.FIELD_TRANSLATION_LINELABEL, typeof(string));
             columndecl.AllowDBNull = false;
             columndecl.ReadOnly = true;          
 
@@ -457,10 +457,10 @@ namespace Telvinia.TE.DataSource
             while (Fields != null)
             {
                 newrow = Helpers.NewRow(m_tblCache);
-                newrow[Constants.TE_LINELABEL] = Fields[0];
+                newrow[Constants.FIELD_TRANSLATION_LINELABEL] = Fields[0];
 
                 if (m_recovered)
-                    newrow[Constants.TE_ROW_CHANGED_INTERNAL] = true;
+                    newrow[Constants.FIELD_TRANSLATION_CHANGED] = true;
 
                 int cn = 0;
                 foreach (CultureEntry ent in CulCol.getAllCuls())
@@ -494,10 +494,10 @@ namespace Telvinia.TE.DataSource
                 throw new NotSupportedException("row deletion is not supported.");
             }
             // internal column changes are not taken into account
-            if (e.Column.ColumnName == Constants.TE_ROW_CHANGED_INTERNAL || e.Column.ColumnName == Constants.TE_ROW_NEW_INTERNAL)
+            if (e.Column.ColumnName == Constants.FIELD_TRANSLATION_CHANGED || e.Column.ColumnName == Constants.FIELD_TRANSLATION_NEW)
                 return;
 
-            e.Row[Constants.TE_ROW_CHANGED_INTERNAL] = true;
+            e.Row[Constants.FIELD_TRANSLATION_CHANGED] = true;
 
             // file data changed
             HasChanged = true;
@@ -529,7 +529,7 @@ namespace Telvinia.TE.DataSource
                 row["columntype"] = def.type;
                 row["defaultvalue"] = def.defaultvalue;
 
-                if (def.name != Constants.TE_ROW_CHANGED_INTERNAL)
+                if (def.name != Constants.FIELD_TRANSLATION_CHANGED)
                     row["readonly"] = true;
                 else
                     row["readonly"] = false;
@@ -549,7 +549,7 @@ namespace Telvinia.TE.DataSource
             }
 
             row = descriptions.NewRow();
-            row["columnname"] = Constants.TE_LINELABEL;
+            row["columnname"] = Constants.FIELD_TRANSLATION_LINELABEL;
             row["sourcetable"] = "WinCCTLDataSource";
             row["columntype"] = typeof(string);
             row["readonly"] = true;
@@ -557,7 +557,7 @@ namespace Telvinia.TE.DataSource
             row["visible"] = true;
             row["displayname"] = WinCCTLDataSource.TEXTID;
             row["defaultvalue"] = "";
-            row["xmlexportfield"] = Constants.TE_LINELABEL; 
+            row["xmlexportfield"] = Constants.FIELD_TRANSLATION_LINELABEL; 
             row["isinternal"] = false;
             row["isunique"] = false;
 

@@ -724,6 +724,7 @@ namespace Telvinia.TE.DataSource
 
 				m_filestream.Seek(0, SeekOrigin.Begin);
 				m_workfilestream.Seek(0, SeekOrigin.Begin);
+				m_filestream.SetLength(0);
 
 				while ((elementValue = m_workfilestream.ReadCSVLine()) != null)
 				{

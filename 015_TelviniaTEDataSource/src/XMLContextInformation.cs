@@ -29,11 +29,13 @@ namespace Telvinia.TE.DataSource
         /// Simple wrapper constructor.
         /// </summary>
         /// <param name="contextnode">
-        /// the node that represents the first context information
-        /// entry.
+        /// the contextinfo node that holds the entries, or the translation document that has it.
         /// </param>
         public XMLContextInformation(XmlNode contextnode)
         {
+            // the callers hand in the whole translation document; the entries live in its contextinfo node
+            if (contextnode is XmlDocument)
+                contextnode = contextnode.SelectSingleNode("//dcctranslationfile/contextinfo");
             m_contextnode = contextnode;
             CalcLastCID();
         }

@@ -7,8 +7,16 @@ namespace Telvinia.TE.Forms
 
     public class CnPDataGridView : DataGridView
     {
-        [DllImport("user32.dll", EntryPoint = "SendMessage")]
-        private static extern int SendMessage(IntPtr hwnd, int msg, int wParam, int lParam);
+        // Delivers the message to the target control's WndProc through WinForms (user32's
+        // SendMessage does not reach WinForms controls under Mono).
+        private static int SendMessage(IntPtr hwnd, int msg, int wParam, int lParam)
+        {
+            Control target = Control.FromHandle(hwnd);
+            if (target == null) return 0;
+            object[] args = { Message.Create(hwnd, msg, (IntPtr)wParam, (IntPtr)lParam) };
+            typeof(Control).GetMethod("WndProc", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(target, args);
+            return (int)((Message)args[0]).Result;
+        }
         
         private const int WM_CUT = 0x0300;
         private const int WM_COPY = 0x0301;

@@ -465,7 +465,7 @@ namespace Telvinia.TE.Forms
 			List<ImageInfo> infos = new List<ImageInfo>();
 			int wordLen = 0;
 			Rectangle hint_rect = new Rectangle();
-			hint_rect.Height = Resources.ImageSpellCheck.Height;
+			hint_rect.Height = Properties.Resources.ImageSpellCheck.Height;
 			// get informations
 			text = doc.GetTextMasked(line);
 			positions = doc.GetImagePositions(line);
@@ -563,7 +563,7 @@ namespace Telvinia.TE.Forms
 							hint_rect.Width -= diff;
 							hint_rect.X = clip.X;
 						}
-						g.DrawImageUnscaledAndClipped(Resources.ImageSpellCheck, hint_rect);
+						g.DrawImageUnscaledAndClipped(Properties.Resources.ImageSpellCheck, hint_rect);
 					}
 					rundesc++;
 

@@ -181,17 +181,17 @@ namespace Telvinia.TE.Forms
 			menu.Name = "translationMenu";
 
 			// Cut element
-			ToolStripMenuItem item = new ToolStripMenuItem("&Cut", Resources.ImageCut16x16, (sender, e) => textbox.Cut());
+			ToolStripMenuItem item = new ToolStripMenuItem("&Cut", Properties.Resources.ImageCut16x16, (sender, e) => textbox.Cut());
 			item.ImageTransparentColor = Color.Magenta;
 			item.Name = "Cut";
 			menu.Items.Add(item);
 			// Copy element
-			item = new ToolStripMenuItem("&Copy", Resources.ImageCopy16x16, (sender, e) => textbox.Copy());
+			item = new ToolStripMenuItem("&Copy", Properties.Resources.ImageCopy16x16, (sender, e) => textbox.Copy());
 			item.ImageTransparentColor = Color.Magenta;
 			item.Name = "Copy";
 			menu.Items.Add(item);
 			// Paste element
-			item = new ToolStripMenuItem("&Paste", Resources.ImagePaste16x16, (sender, e) => textbox.Paste(false));
+			item = new ToolStripMenuItem("&Paste", Properties.Resources.ImagePaste16x16, (sender, e) => textbox.Paste(false));
 			item.ImageTransparentColor = Color.Magenta;
 			item.Name = "Paste";
 			menu.Items.Add(item);

@@ -189,6 +189,7 @@ namespace Telvinia.TE.Forms
 		{
 			base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
 			var control = this.DataGridView.EditingControl as TETextBoxEditingControl;
+			control.EditingControlDataGridView = this.DataGridView; // Mono's grid does not hand itself to the editor
 			var column = OwningColumn as TETextBoxColumn;
 			TEContentType contenttype = TEContentType.ParseContentType(TEContentTypes.None);
 
@@ -251,8 +252,16 @@ namespace Telvinia.TE.Forms
 			bool isFirstDisplayedRow)
 		{
 			// Positions the editing panel.
-			Rectangle coord = base.PositionEditingPanel(cellBounds, cellClip, cellStyle,
-				singleVerticalBorderAdded, singleHorizontalBorderAdded, isFirstDisplayedColumn, isFirstDisplayedRow);
+			Rectangle coord;
+			try {
+				coord = base.PositionEditingPanel(cellBounds, cellClip, cellStyle,
+					singleVerticalBorderAdded, singleHorizontalBorderAdded, isFirstDisplayedColumn, isFirstDisplayedRow);
+			} catch (NotImplementedException) {
+				// Mono's grid has no editing panel: the editing control is placed on the cell itself.
+				base.PositionEditingControl(setLocation, setSize, cellBounds, cellClip, cellStyle,
+					singleVerticalBorderAdded, singleHorizontalBorderAdded, isFirstDisplayedColumn, isFirstDisplayedRow);
+				return;
+			}
 
 			// Adjusts the panel with the cell borders.
 			coord.Offset(BorderWidths(this.DataGridView.AdvancedCellBorderStyle).Location);

@@ -192,7 +192,7 @@ namespace Telvinia.TE.Forms
 
             Font = dataGridViewCellStyle.Font;
 
-            BackColor = (rd) ? System.Drawing.SystemColors.Control : (datagridview as SpellCheckDataGridView).getDefaultCellBgColor(rowindex);
+            BackColor = (rd) ? System.Drawing.SystemColors.Control : (datagridview is SpellCheckDataGridView) ? (datagridview as SpellCheckDataGridView).getDefaultCellBgColor(rowindex) : dataGridViewCellStyle.BackColor;
             ForeColor = dataGridViewCellStyle.ForeColor;
             Padding = PADDING;
             ReadOnly = rd;

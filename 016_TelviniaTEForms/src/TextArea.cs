@@ -130,6 +130,8 @@ namespace Telvinia.TE.Forms {
 
             _caret = new TextCaret(this);
             _caret.PositionChanged += new EventHandler(_updateCaretToStatusbar);
+            _caret.PositionChanged += (o, a) => Invalidate(); // the caret is painted in OnPaint
+            LostFocus += (o, a) => Invalidate();
             _InitDocumentBindings();
 
             _cache.Add(IntPtr.Zero);
@@ -898,7 +900,7 @@ namespace Telvinia.TE.Forms {
             IPosition selectionstart = Document.SelectionStart;
             IPosition selectionend = Document.SelectionEnd;
 
-            DataFormats.Format dform = DataFormats.GetFormat(Resources.DATAFORMAT);
+            DataFormats.Format dform = DataFormats.GetFormat(Telvinia.Data.RalroRix.Properties.Resources.DATAFORMAT);
 
             string text = Document.GetText(selectionstart, selectionend) as string;
             Document ddoc = Document.GetSelection(selectionstart, selectionend) as Document;
@@ -923,7 +925,7 @@ namespace Telvinia.TE.Forms {
         /// </summary>
         protected void pasteRalsalioDoc(Boolean queued) {
             IDataObject dat = Clipboard.GetDataObject();
-            DataFormats.Format dform = DataFormats.GetFormat(Resources.DATAFORMAT);
+            DataFormats.Format dform = DataFormats.GetFormat(Telvinia.Data.RalroRix.Properties.Resources.DATAFORMAT);
             Document ddoc = dat.GetData(dform.Name) as Document;
 
             // Modify image copy-behaviour. The flag keepimages simulates the ability
@@ -1303,17 +1305,17 @@ namespace Telvinia.TE.Forms {
 
         private void _SelectionChanged(object sender, EventArgs e) {
             if (!Document.HasSelected && _last_selection_start != null && _last_selection_end != null) {
-                _UpdateLines(new DocumentEventArgs(Document, DocumentEventType.TextChange,
+                _UpdateLines(new DocumentEventArgs(Document, DocumentEventType.Unknown,
                                                     _last_selection_start, _last_selection_end));
                 _last_selection_start = null;
                 _last_selection_end = null;
             } else {
                 if (_last_selection_start != null && _last_selection_end != null) {
-                    _UpdateLines(new DocumentEventArgs(Document, DocumentEventType.TextChange,
+                    _UpdateLines(new DocumentEventArgs(Document, DocumentEventType.Unknown,
                                                        _last_selection_start, _last_selection_end));
                 }
 
-                _UpdateLines(new DocumentEventArgs(Document, DocumentEventType.TextChange,
+                _UpdateLines(new DocumentEventArgs(Document, DocumentEventType.Unknown,
                                                    Document.SelectionStart, Document.SelectionEnd));
 
                 _last_selection_start = Document.SelectionStart;
@@ -1326,7 +1328,7 @@ namespace Telvinia.TE.Forms {
 
         private void _DocumentCleared(object sender, EventArgs e) {
             _ResetInternals();
-            DocumentEventArgs arg = new DocumentEventArgs(Document, DocumentEventType.TextChange,
+            DocumentEventArgs arg = new DocumentEventArgs(Document, DocumentEventType.Unknown,
                                                           PositionFactory.Create(0, 0), PositionFactory.Create(0, 0));
             _DocumentChanged(Document, arg);
         }
@@ -1337,7 +1339,7 @@ namespace Telvinia.TE.Forms {
             IPosition end = PositionFactory.Create(Document.LineCount - 1,
                                                    Document.GetLineLength(Document.LineCount - 1));
 
-            _UpdateLines(new DocumentEventArgs(_document, DocumentEventType.TextChange, start, end));
+            _UpdateLines(new DocumentEventArgs(_document, DocumentEventType.Unknown, start, end));
             OnAreaSizeChanged(EventArgs.Empty);
             Invalidate();
         }
@@ -1352,7 +1354,7 @@ namespace Telvinia.TE.Forms {
 
         private void _ForeColorChanged(object sender, EventArgs e) {
             ForeColor = _textbox.ForeColor;
-            Document.ChangeFormats(DocumentFormat.ForegroundColor, ForeColor);
+            Document.ChangeFormats(DocumentFormat.FgColor, ForeColor);
         }
 
         private void _BackColorChanged(object sender, EventArgs e) {
@@ -1367,6 +1369,8 @@ namespace Telvinia.TE.Forms {
                 _isrtl = false;
             else if (_isrtl == false && RightToLeft == RightToLeft.Yes)
                 _isrtl = true;
+            else
+                return; // no change (Mono also reports it on reparenting): keep the key map a host adjusted
 
             _CreateKeyActions();
             Document = Document;
@@ -1455,6 +1459,10 @@ namespace Telvinia.TE.Forms {
             }
 
             if (Focused) Caret.ValidatePosition();
+            Point caretpos = Point.Empty;
+            if (Focused && Caret.Visible && User32Wrappers.GetCaretPos(ref caretpos))
+                using (Brush caretbrush = new SolidBrush(ForeColor))
+                    e.Graphics.FillRectangle(caretbrush, caretpos.X, caretpos.Y, Math.Max(1, Caret.Size.Width), Caret.Size.Height);
         }
 
         protected override void Dispose(bool disposing) {
@@ -1870,7 +1878,7 @@ namespace Telvinia.TE.Forms {
                 secchange = Document.LineCount - _cache.Count;
                 for (int currline = 0; currline <= lines; currline++) {
                     tmp = e.Start.Line + currline;
-                    delete = update && secchange > 0 && e.Type == DocumentEventType.TextInsert;
+                    delete = update && secchange > 0 && e.Type == DocumentEventType.Insert;
                     if (delete) secchange--;
 
                     _CacheLine(g, tmp, delete);
@@ -2021,7 +2029,7 @@ namespace Telvinia.TE.Forms {
                 _InitDocumentBindings();
                 _ResetInternals();
                 int lineLength = _document.GetLineLength(_document.LineCount - 1) - 1;
-                DocumentEventArgs arg = new DocumentEventArgs(_document, DocumentEventType.TextChange,
+                DocumentEventArgs arg = new DocumentEventArgs(_document, DocumentEventType.Unknown,
                                                               PositionFactory.Create(0, 0),
                                                               PositionFactory.Create(_document.LineCount - 1, lineLength));
                 _DocumentChanged(_document, arg);

@@ -31,7 +31,7 @@ namespace Telvinia.TE.Forms
             area.DragLeave += new EventHandler(this._HandleDragLeave);
             area.QueryContinueDrag += new QueryContinueDragEventHandler(this._HandleQueryContinueDrag);
             area.Leave += new EventHandler(this._Leave);
-            area.KeyDown += new KeyEventHandler(this._HandleKeyDown);
+            area.KeyDown += new System.Windows.Forms.KeyEventHandler(this._HandleKeyDown);
             area.ContextMenuStripChanged += new EventHandler(this._ContextMenuChanged);
         }
         

@@ -43,7 +43,7 @@ namespace Telvinia.TE.Forms
             // already sees the new state of the clicked button.
             this.tsbtnBold.CheckOnClick = true;
             this.tsbtnBold.DisplayStyle = ToolStripItemDisplayStyle.Image;
-            this.tsbtnBold.Image = Resources.ImageBold24;
+            this.tsbtnBold.Image = Properties.Resources.ImageBold24;
             this.tsbtnBold.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.tsbtnBold.Name = "tsbtnBold";
             this.tsbtnBold.Size = new System.Drawing.Size(28, 28);
@@ -51,7 +51,7 @@ namespace Telvinia.TE.Forms
 
             this.tsbtnItalic.CheckOnClick = true;
             this.tsbtnItalic.DisplayStyle = ToolStripItemDisplayStyle.Image;
-            this.tsbtnItalic.Image = Resources.ImageItalic24;
+            this.tsbtnItalic.Image = Properties.Resources.ImageItalic24;
             this.tsbtnItalic.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.tsbtnItalic.Name = "tsbtnItalic";
             this.tsbtnItalic.Size = new System.Drawing.Size(28, 28);
@@ -59,7 +59,7 @@ namespace Telvinia.TE.Forms
             
             this.tsbtnUnderline.CheckOnClick = true;
             this.tsbtnUnderline.DisplayStyle = ToolStripItemDisplayStyle.Image;
-            this.tsbtnUnderline.Image = Resources.ImageUnderline24;
+            this.tsbtnUnderline.Image = Properties.Resources.ImageUnderline24;
             this.tsbtnUnderline.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.tsbtnUnderline.Name = "tsbtnUnderline";
             this.tsbtnUnderline.Size = new System.Drawing.Size(28, 28);
@@ -67,7 +67,7 @@ namespace Telvinia.TE.Forms
 
             this.tsbtnFlash.CheckOnClick = true;
             this.tsbtnFlash.DisplayStyle = ToolStripItemDisplayStyle.Image;
-            this.tsbtnFlash.Image = Resources.ImageFlashing24;
+            this.tsbtnFlash.Image = Properties.Resources.ImageFlashing24;
             this.tsbtnFlash.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.tsbtnFlash.Name = "tsbtnFlash";
             this.tsbtnFlash.Size = new System.Drawing.Size(28, 28);

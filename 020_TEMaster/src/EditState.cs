@@ -7,6 +7,7 @@ namespace TEMaster
 	Translated,
 	Question,
 	NeedsCorrection,
-	Approved
+	Approved,
+	PreTranslated
     }
 }

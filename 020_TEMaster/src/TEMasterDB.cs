@@ -1830,7 +1830,7 @@ namespace TEMaster
                     // delete role from database
                     DbCommand cmd = m_dbfactory.CreateCommand(action,
                         "delete from tbl_roles where id=:roleid;" +
-                        "update tbl_roles set baseroleid=-1 where baseroleid=:roleid;" +
+                        "update tbl_roles set baseroleid=null where baseroleid=:roleid;" +
                         "delete from tbl_userroles where roleid=:roleid;" +
                         "delete from tbl_rolelanguages where roleid=:roleid;" +
                         "delete from tbl_taskroles where roleid=:roleid;" +
@@ -1955,9 +1955,11 @@ namespace TEMaster
                 DbTransaction action = conn.BeginTransaction();
                 try
                 {
+                    Guid projectid = Guid.NewGuid();
                     DbCommand cmd = m_dbfactory.CreateCommand(action,
-                        "insert into tbl_projects (projectname, sourcelanguageid, startdate, duration, createuser, createdate, changeuser, changedate) " +
-                        "values(:projectname, :prjlang, :startdate, :duration, :createuser, :createdate, :changeuser, :changedate);");
+                        "insert into tbl_projects (id, projectname, sourcelanguageid, startdate, duration, createuser, createdate, changeuser, changedate) " +
+                        "values(:prjid, :projectname, :prjlang, :startdate, :duration, :createuser, :createdate, :changeuser, :changedate);");
+                    cmd.Parameters.Add(m_dbfactory.CreateParameter("prjid", DbType.Guid, projectid));
                     cmd.Parameters.Add(m_dbfactory.CreateParameter("projectname", DbType.String, projectname));
                     cmd.Parameters.Add(m_dbfactory.CreateParameter("prjlang", DbType.Guid, projectsourcelanguageid));
                     cmd.Parameters.Add(m_dbfactory.CreateParameter("startdate", DbType.DateTime, ConvertToInvariantDateTime(startdate)));
@@ -1972,9 +1974,14 @@ namespace TEMaster
                     foreach (Database database in databases)
                     {
                         // create database entry
+                        Guid databaseid = Guid.NewGuid();
                         cmd = m_dbfactory.CreateCommand(action,
-                            "insert into tbl_databases(projectid, databasename, server, port, version, versiontext, previousversionid, nextversionid, createuser, createdate, changeuser, changedate) " +
-                            "values(currval('tbl_projects_id_seq'), :database, :server, :port, :version, :versiontext, -1, -1, :createuser, :createdate, :changeuser, :changedate);");
+                            "insert into tbl_databases(id, projectid, databasename, server, port, version, versiontext, previousversionid, nextversionid, createuser, createdate, changeuser, changedate) " +
+                            "values(:dbid, :prjid, :database, :server, :port, :version, :versiontext, :previd, :nextid, :createuser, :createdate, :changeuser, :changedate);");
+                        cmd.Parameters.Add(m_dbfactory.CreateParameter("dbid", DbType.Guid, databaseid));
+                        cmd.Parameters.Add(m_dbfactory.CreateParameter("prjid", DbType.Guid, projectid));
+                        cmd.Parameters.Add(m_dbfactory.CreateParameter("previd", DbType.Guid, database.PreviousVersionId));
+                        cmd.Parameters.Add(m_dbfactory.CreateParameter("nextid", DbType.Guid, database.NextVersionId));
                         cmd.Parameters.Add(m_dbfactory.CreateParameter("database", DbType.String, database.DatabasenameInternal));
                         cmd.Parameters.Add(m_dbfactory.CreateParameter("server", DbType.String, database.Server));
                         cmd.Parameters.Add(m_dbfactory.CreateParameter("port", DbType.String, database.Port.ToString()));
@@ -1993,9 +2000,13 @@ namespace TEMaster
                             foreach (TemplateTask tt in template)
                             {
                                 // insert tasks
+                                Guid newtaskid = Guid.NewGuid();
                                 cmd = m_dbfactory.CreateCommand(action,
-                                    "insert into tbl_tasks(projectid, databaseid, taskdefinitionid, targetlanguageid, text_n_total, text_n_done, taskstate, startdate, duration, createuser, createdate, changeuser, changedate) " +
-                                    "values(currval('tbl_projects_id_seq'), currval('tbl_databases_id_seq'), :taskid, :tgtlangid, :ntotal, 0, :taskstate, :startdate, :duration, :createuser, :createdate, :changeuser, :changedate);");
+                                    "insert into tbl_tasks(id, projectid, databaseid, taskdefinitionid, targetlanguageid, text_n_total, text_n_done, taskstate, startdate, duration, createuser, createdate, changeuser, changedate) " +
+                                    "values(:newtaskid, :prjid, :dbid, :taskid, :tgtlangid, :ntotal, 0, :taskstate, :startdate, :duration, :createuser, :createdate, :changeuser, :changedate);");
+                                cmd.Parameters.Add(m_dbfactory.CreateParameter("newtaskid", DbType.Guid, newtaskid));
+                                cmd.Parameters.Add(m_dbfactory.CreateParameter("prjid", DbType.Guid, projectid));
+                                cmd.Parameters.Add(m_dbfactory.CreateParameter("dbid", DbType.Guid, databaseid));
                                 cmd.Parameters.Add(m_dbfactory.CreateParameter("taskid", DbType.Guid, tt.TaskDefinitionId));
                                 cmd.Parameters.Add(m_dbfactory.CreateParameter("tgtlangid", DbType.Guid, targetlanguageid));
                                 cmd.Parameters.Add(m_dbfactory.CreateParameter("ntotal", DbType.Int32, GetNumberOfTexts(database.DatabasenameInternal, database.Server, database.Port, dbusername, dbpassword)));
@@ -2015,7 +2026,8 @@ namespace TEMaster
                                 {
                                     cmd = m_dbfactory.CreateCommand(action,
                                         "insert into tbl_taskroles(taskid, roleid, translation_r, translation_w, term_r, term_w, tm_r, tm_w, state_r, state_w, createuser, createdate, changeuser, changedate) " +
-                                        "values(currval('tbl_tasks_id_seq'), :roleid, :trr, :trw, :ter, :tew, :tmr, :tmw, :str, :stw, :createuser, :createdate, :changeuser, :changedate);");
+                                        "values(:newtaskid, :roleid, :trr, :trw, :ter, :tew, :tmr, :tmw, :str, :stw, :createuser, :createdate, :changeuser, :changedate);");
+                                    cmd.Parameters.Add(m_dbfactory.CreateParameter("newtaskid", DbType.Guid, newtaskid));
                                     cmd.Parameters.Add(m_dbfactory.CreateParameter("roleid", DbType.Guid, uu.Id));
                                     cmd.Parameters.Add(m_dbfactory.CreateParameter("trr", DbType.Boolean, uu.TransR));
                                     cmd.Parameters.Add(m_dbfactory.CreateParameter("trw", DbType.Boolean, uu.TransW));
@@ -2040,7 +2052,8 @@ namespace TEMaster
                     {
                         cmd = m_dbfactory.CreateCommand(action,
                             "insert into tbl_projectroles (projectid, roleid, cancreatetasks, canassigntasks, canseeproject, caneditproject, createuser, createdate, changeuser, changedate) " +
-                            "values(currval('tbl_projects_id_seq'), :roleid, :cancreatetasks, :canassigntasks, :canseeproject, :caneditproject, :createuser, :createdate, :changeuser, :changedate);");
+                            "values(:prjid, :roleid, :cancreatetasks, :canassigntasks, :canseeproject, :caneditproject, :createuser, :createdate, :changeuser, :changedate);");
+                        cmd.Parameters.Add(m_dbfactory.CreateParameter("prjid", DbType.Guid, projectid));
                         cmd.Parameters.Add(m_dbfactory.CreateParameter("roleid", DbType.Guid, role.Id));
                         cmd.Parameters.Add(m_dbfactory.CreateParameter("cancreatetasks", DbType.Boolean, role.CanCreateTasks));
                         cmd.Parameters.Add(m_dbfactory.CreateParameter("canassigntasks", DbType.Boolean, role.CanAssignTasks));
@@ -2076,9 +2089,11 @@ namespace TEMaster
                 try
                 {
                     // insert tasks
+                    Guid newtaskid = Guid.NewGuid();
                     DbCommand cmd = m_dbfactory.CreateCommand(action,
-                        "insert into tbl_tasks (projectid, databaseid, taskdefinitionid, targetlanguageid, text_n_total, text_n_done, taskstate, startdate, duration, finishdate, createuser, createdate, changeuser, changedate) " +
-                        "values(:projectid, :databaseid, :taskdefinitionid, :targetlanguageid, :ntotal, 0, :taskstate, :startdate, :duration, :finishdate, :createuser, :createdate, :changeuser, :changedate);");
+                        "insert into tbl_tasks (id, projectid, databaseid, taskdefinitionid, targetlanguageid, text_n_total, text_n_done, taskstate, startdate, duration, finishdate, createuser, createdate, changeuser, changedate) " +
+                        "values(:newtaskid, :projectid, :databaseid, :taskdefinitionid, :targetlanguageid, :ntotal, 0, :taskstate, :startdate, :duration, :finishdate, :createuser, :createdate, :changeuser, :changedate);");
+                    cmd.Parameters.Add(m_dbfactory.CreateParameter("newtaskid", DbType.Guid, newtaskid));
                     cmd.Parameters.Add(m_dbfactory.CreateParameter("projectid", DbType.Guid, task.ProjectId));
                     cmd.Parameters.Add(m_dbfactory.CreateParameter("databaseid", DbType.Guid, task.DatabaseId));
                     cmd.Parameters.Add(m_dbfactory.CreateParameter("taskdefinitionid", DbType.Guid, task.TaskDefinitionId));
@@ -2099,7 +2114,8 @@ namespace TEMaster
                     {
                         cmd = m_dbfactory.CreateCommand(action,
                             "insert into tbl_taskroles (taskid, roleid, translation_r, translation_w, term_r, term_w, tm_r, tm_w, state_r, state_w, createuser, createdate, changeuser, changedate) " +
-                            "values(currval('tbl_tasks_id_seq'), :roleid, :transr, :transw, :termr, :termw, :tmr, :tmw, :stater, :statew, :createuser, :createdate, :changeuser, :changedate);");
+                            "values(:newtaskid, :roleid, :transr, :transw, :termr, :termw, :tmr, :tmw, :stater, :statew, :createuser, :createdate, :changeuser, :changedate);");
+                        cmd.Parameters.Add(m_dbfactory.CreateParameter("newtaskid", DbType.Guid, newtaskid));
                         cmd.Parameters.Add(m_dbfactory.CreateParameter("roleid", DbType.Guid, role.Id));
                         cmd.Parameters.Add(m_dbfactory.CreateParameter("transr", DbType.Boolean, role.TransR));
                         cmd.Parameters.Add(m_dbfactory.CreateParameter("transw", DbType.Boolean, role.TransW));
@@ -2187,7 +2203,7 @@ namespace TEMaster
                         {
                             cmd = m_dbfactory.CreateCommand(action,
                                 "insert into tbl_taskroles(taskid, roleid, translation_r, translation_w, term_r, term_w, tm_r, tm_w, state_r, state_w, createuser, createdate, changeuser, changedate) values(:taskid, :roleid, :transr, :transw, :termr, :termw, :tmr, :tmw, :stater, :statew, :createuser, :createdate, :changeuser, :changedate);");
-                            cmd.Parameters.Add(m_dbfactory.CreateParameter("taskid", DbType.Guid, r.TaskId));
+                            cmd.Parameters.Add(m_dbfactory.CreateParameter("taskid", DbType.Guid, taskid));
                             cmd.Parameters.Add(m_dbfactory.CreateParameter("roleid", DbType.Guid, r.Id));
                             cmd.Parameters.Add(m_dbfactory.CreateParameter("transr", DbType.Boolean, r.TransR));
                             cmd.Parameters.Add(m_dbfactory.CreateParameter("transw", DbType.Boolean, r.TransW));
@@ -2362,8 +2378,10 @@ namespace TEMaster
                         {
                             DbCommand cmd = m_dbfactory.CreateCommand(action,
                                 "insert into tbl_databases(projectid, databasename, server, port, version, versiontext, previousversionid, nextversionid, createuser, createdate, changeuser, changedate) " +
-                                "values(:prjid, :dbname, :server, :port, :version, :versiontext, -1, -1, :createuser, :createdate, :changeuser, :changedate);");
+                                "values(:prjid, :dbname, :server, :port, :version, :versiontext, :previd, :nextid, :createuser, :createdate, :changeuser, :changedate);");
                             cmd.Parameters.Add(m_dbfactory.CreateParameter("prjid", DbType.Guid, db.ProjectId));
+                            cmd.Parameters.Add(m_dbfactory.CreateParameter("previd", DbType.Guid, db.PreviousVersionId));
+                            cmd.Parameters.Add(m_dbfactory.CreateParameter("nextid", DbType.Guid, db.NextVersionId));
                             cmd.Parameters.Add(m_dbfactory.CreateParameter("dbname", DbType.String, db.DatabasenameInternal));
                             cmd.Parameters.Add(m_dbfactory.CreateParameter("server", DbType.String, db.Server));
                             cmd.Parameters.Add(m_dbfactory.CreateParameter("port", DbType.String, db.Port.ToString()));

@@ -4,13 +4,14 @@ namespace TEMaster
 {
     public enum TaskType
     {
-	Invalid               =   0,
+	Project               =   0,
 	Preparation           =   1,
 	TerminologyCreation   =   2,
 	TerminologyTranslation=   3,
 	Translation           =   4,
 	Correction            =   5,
 	Revision              =   6,
+	CentralQA             =   7,
 	ReadOnly              = 999,
     }
 
@@ -28,7 +29,7 @@ namespace TEMaster
 	    }
 	    else
 	    {
-		m_taskid = TaskType.Invalid;
+		m_taskid = TaskType.Project;
 	    }
 	}
 

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using Telvinia.DataStuffFw;
-using Telvinia.TE.DataSources.Windows;
 using TranslationEditor3.Windows;
-using Telvinia.Globalization.LanguageTexts;
+using static Telvinia.Globalization.LanguageTexts;
 using TranslationEditor3;
 using Telvinia.TE.LicenseCheck;
 
@@ -190,7 +188,7 @@ namespace TranslationEditor3
                 new NewFilterTM()
                 )
         {
-            bool isLIC = (ValidateLicense.ProgramStyle == LicDte.PrgStyle.StandardPlus);
+            bool isLIC = (ValidateLicense.ProgramStyle == LicDte.PrgStyle.TeExt);
             this.MenuEntrys[7].menuitem.Visible = this.MenuEntrys[8].menuitem.Visible =
                 this.MenuEntrys[9].menuitem.Visible = this.MenuEntrys[10].menuitem.Visible =
                     this.MenuEntrys[11].menuitem.Visible = this.MenuEntrys[12].menuitem.Visible =
@@ -253,7 +251,7 @@ namespace TranslationEditor3
                 )
         {
             // for DD_TE Flags and CodePage are visible only
-            bool isLIC = (ValidateLicense.ProgramStyle == LicDte.PrgStyle.StandardPlus);
+            bool isLIC = (ValidateLicense.ProgramStyle == LicDte.PrgStyle.TeExt);
             this.MenuEntrys[0].menuitem.Visible = this.MenuEntrys[1].menuitem.Visible =
                     isLIC;
 
@@ -292,7 +290,7 @@ namespace TranslationEditor3
         {
             for (int i = 7; i < 7 + 8; i++)
             {
-                this.MenuEntrys[i].menuitem.Visible = ValidateLicense.ProgramStyle == LicDte.PrgStyle.StandardPlus;
+                this.MenuEntrys[i].menuitem.Visible = ValidateLicense.ProgramStyle == LicDte.PrgStyle.TeExt;
             }
         }
 

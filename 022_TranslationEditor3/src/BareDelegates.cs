@@ -32,7 +32,7 @@ namespace TranslationEditor3
             TextParserBase parser = TextParserFactory.GetParser(row["contenttype"].ToString());
             text = paraCB.Callback.Cache.Rows[i][paraCB.Callback.TargetColumnName] as string;
             doc = parser.ParseData(text);
-            doc.ChangeCasing(PositionFactory.Create(0, 0), PositionFactory.Create(doc.LineCount - 1, doc.GetLineLength(doc.LineCount - 1)), CharCasing.ToUpper, paraCB.Callback.TargetCulture);
+            doc.ChangeCasing(PositionFactory.Create(0, 0), PositionFactory.Create(doc.LineCount - 1, doc.GetLineLength(doc.LineCount - 1)), CharCasing.Upper, paraCB.Callback.TargetCulture);
             paraCB.Callback.Cache.Rows[i][paraCB.Callback.TargetColumnName] = parser.GetData(doc);
         }
     }

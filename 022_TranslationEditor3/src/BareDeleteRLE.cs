@@ -1,5 +1,4 @@
 using System;
-using Telvinia.Bulk;
 using System.Data;
 
 namespace TranslationEditor3

@@ -7,14 +7,10 @@ using System.Windows.Forms;
 using System.Data;
 using Telvinia.TE.Components;
 using TEMaster;
-using TranslationEditor3.TextOps;
 using Telvinia.TE.ApplicationSettings;
 using Telvinia.TE.DataSource;
 using Telvinia.TE.XML;
-using Callers = TranslationEditor3.BulkInserter.BulkOpType;
-using TransTypeFilterCB = Telvinia.TE.Forms.BulkMethodSniffer.TransTypeFilterCB;
 using System.Xml;
-using SpecialBulkOperations;
 
 namespace TranslationEditor3{
 	public class BareRemoveLeadWS : AbsBareOpDelegate {

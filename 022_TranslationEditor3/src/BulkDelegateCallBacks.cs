@@ -1,4 +1,3 @@
-using makeUtl;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using Telvinia.DbFactory;
@@ -8,9 +7,6 @@ using System.Windows.Forms;
 using Telvinia.TE.Forms;
 using Telvinia.TE.XML;
 using System.Linq;
-using CAT = Telvinia.AutoTranslation.CatTrans;
-using Glossar = Telvinia.TE.XML.TerminologyParts.Glossary;
-using TE2DataSet = Telvinia.TE.ApplicationSettings.TE2DataSet;
 using TranslationEditor3.Windows;
 
 namespace TranslationEditor3

@@ -180,8 +180,8 @@ namespace TranslationEditor3 {
 			{ "", typeof(FilterSpelling) },
 		};
 		static Dictionary<string, Image> ImageMap = new Dictionary<string, Image> {
-			{ "mnuFormatTextUpperCasing", Resources.Properties.Resources.fmt_change_lowercase },
-			{ "mnuFormatTextLowerCasing", Resources.Properties.Resources.fmt_change_uppercase },
+			{ "mnuFormatTextUpperCasing", Resources.Properties.Resources.fmt_change_uppercase },
+			{ "mnuFormatTextLowerCasing", Resources.Properties.Resources.fmt_change_lowercase },
 			{ "mnuFormatTextChangeCasing", Resources.Properties.Resources.fmt_change_case },
 			{ "mnuFormatTextCapitalize", Resources.Properties.Resources.fmt_change_wordupper },
 			{ "mnuFormatTextKanaFullwidth", Resources.Properties.Resources.fmt_katakana_fullwidth },
@@ -265,7 +265,7 @@ namespace TranslationEditor3 {
 				"progress.Convert",
 				"info.AskFormatAll",
 				"info.AskFormatAllTitle",
-				"info.AutoRevConverttoLowerAfter",
+				"info.AutoRevConverttoUpperBefore",
 				"info.AutoRevConverttoUpperAfter"
 			} },
 			{ "mnuFormatTextLowerCasing", new string[] {
@@ -275,7 +275,7 @@ namespace TranslationEditor3 {
 				"info.AskFormatAll",
 				"info.AskFormatAllTitle",
 				"info.AutoRevConverttoLowerBefore",
-				"info.AutoRevConverttoUpperBefore"
+				"info.AutoRevConverttoLowerAfter"
 			} },
 			{ "mnuFormatTextChangeCasing", new string[] {
 				"frmMain.mnuFormatTextChangeCasing", 

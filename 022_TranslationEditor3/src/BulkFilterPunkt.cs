@@ -25,10 +25,10 @@ namespace TranslationEditor3
 
     public override void PrepareDialog()
     {
+      dialog = new frmSimilarityFilter(para.Session);
+
       LanguageTexts.DefaultTexts.LocalizeControls(dialog, 
         "frmSimilarityFilter");
-
-      dialog = new frmSimilarityFilter(para.Session);
 
       int count = 0;
       foreach (IFilter f in para.Cache.Filters)
@@ -77,7 +77,7 @@ namespace TranslationEditor3
       }
 
       // if chars have to be filtered
-      Delegate = new FilterSimilarity(SimilarityType.Punctuation, dialog.Characters,
+      Delegate = new FilterSimilarity(SimilarityType.Characters, dialog.Characters,
           null, para.SourceCoumnlName, para.TargetColumnName,
           para.Session.DataSource.EffSrcCul, para.Session.DataSource.EffTgtCul, dialog.UseASCII);
     }

@@ -100,7 +100,7 @@ namespace TranslationEditor3
             StateEnum uistate;
             if (State == null) uistate = StateEnum.Unseltec;
             else
-                uistate = State.Value ? StateEnum.Select : StateEnum.Deselc;
+                uistate = State.Value ? StateEnum.Selected : StateEnum.Inverted;
             if (uistate == StateEnum.Unseltec)
             {
                 if (Parameters.TileSizeclass == SizeEnum.sMenu)

@@ -19,7 +19,7 @@ namespace TranslationEditor3 {
 			CanTMRead = (s.TaskRights.CanReadTranslationMemory);
 			Rle = (Exists && (s.DataSource.ApplicationType == ApplicationType.RLE_CSV || ds.ApplicationType == ApplicationType.ResX));
 			_tsvis1 = (Exists && (ds.ApplicationType == ApplicationType.RW2007_DLG_DB || ds.ApplicationType == ApplicationType.EBCode_XLIFF_XML));
-			IsPGSQL_or_IsDCCXML = (Exists && (ds.ApplicationType == ApplicationType.RW2007_XML || ds.ApplicationType == ApplicationType.TELVINIA_XML));
+			IsPGSQL_or_IsDCCXML = (Exists && (ds.ApplicationType == ApplicationType.RW2007_XML || ds.ApplicationType == ApplicationType.TELVINIA_Xml));
 			_escb = s.TaskRights.IsSupportedEditState;
 			CanWCCTag = (Exists && CanTransRead && CanTransWrite && ds.SupportsWinCCTags);
 			Taskrigths = s.TaskRights;

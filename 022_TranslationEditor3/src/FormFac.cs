@@ -1,4 +1,3 @@
-using TranslationEditor.DataSource;
 using TranslationEditor3.Properties;
 
 namespace TranslationEditor3

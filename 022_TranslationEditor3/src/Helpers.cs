@@ -13,7 +13,6 @@ using Telvinia.TE.DataSource;
 using Telvinia.TE.ApplicationSettings;
 using Params = Telvinia.Diagnostics.Win32Helpers.Params;
 using Telvinia.TE.LicenseCheck;
-using IEDataSource = Telvinia.TE.DataSource.IEDataSource;
 using System.IO;
 
 namespace TranslationEditor3
@@ -224,7 +223,7 @@ namespace TranslationEditor3
         public static bool IsNetworkingLicensed()
         {
             LicDte.PrgStyle valid = ValidateLicense.ProgramStyle;
-            if (valid == LicDte.PrgStyle.TelviniaNetworking || valid == LicDte.PrgStyle.Enterprise || valid == LicDte.PrgStyle.NetworkingExtended)
+            if (valid == LicDte.PrgStyle.TeNet || valid == LicDte.PrgStyle.TeEnterprise || valid == LicDte.PrgStyle.TeNetExt)
                 return true;
             else
                 return false;
@@ -367,19 +366,19 @@ namespace TranslationEditor3
         {
             switch (ValidateLicense.licModel)
             {
-                case LicDte.LicenseModel.LPTMatrixDongle:
+                case LicDte.LicenseModel.MatrixDongleLPT:
                     TEMessageBox.LicenseInfo = "Matrix LPT";
                     TEMessageBox.Licensed = true;
                     break;
-                case LicDte.LicenseModel.USBMatrixDongle:
+                case LicDte.LicenseModel.MatrixDongleUSB:
                     TEMessageBox.LicenseInfo = "Matrix USB";
                     TEMessageBox.Licensed = true;
                     break;
-                case LicDte.LicenseModel.USBRockeyNDDongle:
+                case LicDte.LicenseModel.NetRockey4NdUSB:
                     TEMessageBox.LicenseInfo = "RockeyND USB";
                     TEMessageBox.Licensed = true;
                     break;
-                case LicDte.LicenseModel.USBRockeyDongle:
+                case LicDte.LicenseModel.Rockey4DongleUSB:
                     TEMessageBox.LicenseInfo = "Rockey USB";
                     TEMessageBox.Licensed = true;
                     break;
@@ -396,19 +395,19 @@ namespace TranslationEditor3
         {
             switch (ValidateLicense.licModel)
             {
-                case LicDte.LicenseModel.LPTMatrixDongle:
+                case LicDte.LicenseModel.MatrixDongleLPT:
                     TEMessageBox.LicenseInfo = "Matrix LPT";
                     TEMessageBox.Licensed = licensed;
                     break;
-                case LicDte.LicenseModel.USBMatrixDongle:
+                case LicDte.LicenseModel.MatrixDongleUSB:
                     TEMessageBox.LicenseInfo = "Matrix USB";
                     TEMessageBox.Licensed = licensed;
                     break;
-                case LicDte.LicenseModel.USBRockeyNDDongle:
+                case LicDte.LicenseModel.NetRockey4NdUSB:
                     TEMessageBox.LicenseInfo = "RockeyND USB";
                     TEMessageBox.Licensed = licensed;
                     break;
-                case LicDte.LicenseModel.USBRockeyDongle:
+                case LicDte.LicenseModel.Rockey4DongleUSB:
                     TEMessageBox.LicenseInfo = "Rockey USB";
                     TEMessageBox.Licensed = licensed;
                     break;
@@ -441,23 +440,23 @@ namespace TranslationEditor3
         {
             switch (type)
             {
-                case Telvinia.TE.DataSource.ApplicationType.Advanced:
+                case Telvinia.TE.DataSource.ApplicationType.EPlan5:
                     return "EPlan 5";
-                case Telvinia.TE.DataSource.ApplicationType.InTouchWW:
+                case Telvinia.TE.DataSource.ApplicationType.InTouch:
                     return "Intouch";
                 case Telvinia.TE.DataSource.ApplicationType.ProTool:
                     return "ProTool";
-                case Telvinia.TE.DataSource.ApplicationType.Simple:
+                case Telvinia.TE.DataSource.ApplicationType.SimpleXLS:
                     return "Simple";
-                case Telvinia.TE.DataSource.ApplicationType.WinCCVersion70:
+                case Telvinia.TE.DataSource.ApplicationType.WinCC7:
                     return "WinCC 7.0";
-                case Telvinia.TE.DataSource.ApplicationType.WinCCFlexible2004:
+                case Telvinia.TE.DataSource.ApplicationType.WinCCFlex2004:
                     return "WinCC Flexible 2004";
-                case Telvinia.TE.DataSource.ApplicationType.WinCCFlexible2005:
+                case Telvinia.TE.DataSource.ApplicationType.WinCCFlex2005:
                     return "WinCC Flexible 2005";
-                case Telvinia.TE.DataSource.ApplicationType.WC60TxtLib:
+                case Telvinia.TE.DataSource.ApplicationType.WinCCTL:
                     return "WinCC 6.x Text Library";
-                case Telvinia.TE.DataSource.ApplicationType.WC60DiaTxt:
+                case Telvinia.TE.DataSource.ApplicationType.WinCCVF:
                     return "WinCC 6.x Dialog Texts";
                 default:
                     return type.ToString();
@@ -477,30 +476,30 @@ namespace TranslationEditor3
                 if (!_temp.Contains("*.xml"))
                     _temp.Add("*.xml");
             }
-            if (Telvinia.TE.LicenseCheck.ValidateLicense.IsValid(Telvinia.TE.DataSource.Helpers.GetApplicationName(Telvinia.TE.DataSource.ApplicationType.InTouchWW), null)||
-                Telvinia.TE.LicenseCheck.ValidateLicense.IsValid(Telvinia.TE.DataSource.Helpers.GetApplicationName(Telvinia.TE.DataSource.ApplicationType.WC60TxtLib), null)||
-                Telvinia.TE.LicenseCheck.ValidateLicense.IsValid(Telvinia.TE.DataSource.Helpers.GetApplicationName(Telvinia.TE.DataSource.ApplicationType.WC60DiaTxt), null) ||
+            if (Telvinia.TE.LicenseCheck.ValidateLicense.IsValid(Telvinia.TE.DataSource.Helpers.GetApplicationName(Telvinia.TE.DataSource.ApplicationType.InTouch), null)||
+                Telvinia.TE.LicenseCheck.ValidateLicense.IsValid(Telvinia.TE.DataSource.Helpers.GetApplicationName(Telvinia.TE.DataSource.ApplicationType.WinCCTL), null)||
+                Telvinia.TE.LicenseCheck.ValidateLicense.IsValid(Telvinia.TE.DataSource.Helpers.GetApplicationName(Telvinia.TE.DataSource.ApplicationType.WinCCVF), null) ||
                 Telvinia.TE.LicenseCheck.ValidateLicense.IsValid(Telvinia.TE.DataSource.Helpers.GetApplicationName(Telvinia.TE.DataSource.ApplicationType.ProTool), null) ||
-                Telvinia.TE.LicenseCheck.ValidateLicense.IsValid(Telvinia.TE.DataSource.Helpers.GetApplicationName(Telvinia.TE.DataSource.ApplicationType.WinCCFlexible2004), null))
+                Telvinia.TE.LicenseCheck.ValidateLicense.IsValid(Telvinia.TE.DataSource.Helpers.GetApplicationName(Telvinia.TE.DataSource.ApplicationType.WinCCFlex2004), null))
             {
                 if (!_temp.Contains("*.csv"))
                     _temp.Add("*.csv");
             }
-            if (Telvinia.TE.LicenseCheck.ValidateLicense.IsValid(Telvinia.TE.DataSource.Helpers.GetApplicationName(Telvinia.TE.DataSource.ApplicationType.Simple), null))
+            if (Telvinia.TE.LicenseCheck.ValidateLicense.IsValid(Telvinia.TE.DataSource.Helpers.GetApplicationName(Telvinia.TE.DataSource.ApplicationType.SimpleXLS), null))
             {
                 if (!_temp.Contains("*.xls"))
                     _temp.Add("*.xls");
                 if (!_temp.Contains("*.xlsx"))
                     _temp.Add("*.xlsx");
             }
-            if (Telvinia.TE.LicenseCheck.ValidateLicense.IsValid(Telvinia.TE.DataSource.Helpers.GetApplicationName(Telvinia.TE.DataSource.ApplicationType.WinCCFlexible2005), null))
+            if (Telvinia.TE.LicenseCheck.ValidateLicense.IsValid(Telvinia.TE.DataSource.Helpers.GetApplicationName(Telvinia.TE.DataSource.ApplicationType.WinCCFlex2005), null))
             {
                 if (!_temp.Contains("*.csv"))
                     _temp.Add("*.csv");
                 if (!_temp.Contains("*.xls"))
                     _temp.Add("*.xls");
             }
-            if (Telvinia.TE.LicenseCheck.ValidateLicense.IsValid(Telvinia.TE.DataSource.Helpers.GetApplicationName(ApplicationType.WinCCVersion70), null))
+            if (Telvinia.TE.LicenseCheck.ValidateLicense.IsValid(Telvinia.TE.DataSource.Helpers.GetApplicationName(ApplicationType.WinCC7), null))
             {
                 if (!_temp.Contains("*.csv"))
                     _temp.Add("*.csv");
@@ -512,7 +511,7 @@ namespace TranslationEditor3
                 if (!_temp.Contains("*.properties"))
                     _temp.Add("*.properties");
             }
-            if (Telvinia.TE.LicenseCheck.ValidateLicense.IsValid(Telvinia.TE.DataSource.Helpers.GetApplicationName(ApplicationType.WinCCFlexible2008), null))
+            if (Telvinia.TE.LicenseCheck.ValidateLicense.IsValid(Telvinia.TE.DataSource.Helpers.GetApplicationName(ApplicationType.TIA), null))
             {
                 if (!_temp.Contains("*.xlsx"))
                     _temp.Add("*.xlsx");

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
-using Telvinia.Globalization.LanguageTexts;
+using static Telvinia.Globalization.LanguageTexts;
 
 #endregion
 

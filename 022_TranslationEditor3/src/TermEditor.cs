@@ -188,9 +188,9 @@ namespace TranslationEditor3
             // Fill term types
             List<ListItem<TermType>> types = new List<ListItem<TermType>>( new ListItem<TermType>[] {
                                                     new ListItem<TermType>("Term", TermType.Term),
-                                                    new ListItem<TermType>("Unwort", TermType.Unwort),
+                                                    new ListItem<TermType>("Unwort", TermType.NotTerm),
                                                     new ListItem<TermType>("Abkürzung", TermType.Abbreviation),
-                                                    new ListItem<TermType>("Erläuterung", TermType.Note)
+                                                    new ListItem<TermType>("Erläuterung", TermType.Description)
                                                 } );
             // Any SelectedIndexChanged raised by binding is ignored, because m_suspendbuttonchange
             // is still true at this point.
@@ -308,7 +308,7 @@ namespace TranslationEditor3
                 int count = 0;
                 foreach (MainTerm term in m_datasource.Terms.Keys)
                 {
-                    if (term.Type != TermType.Note && Culture.IsSameLanguage(term.Culture, m_datasource.SourceCulture))
+                    if (term.Type != TermType.Description && Culture.IsSameLanguage(term.Culture, m_datasource.SourceCulture))
                     {
                         count++;
                     }
@@ -417,7 +417,7 @@ namespace TranslationEditor3
                 {
                     // chkFilterTerm admits Term and Unwort main terms, and chkFilterAbbrev admits
                     // Abbreviation main terms. Note main terms never become grid rows.
-                    if ((this.chkFilterTerm.Checked && (termpair.Key.Type == TermType.Term || termpair.Key.Type == TermType.Unwort)) ||
+                    if ((this.chkFilterTerm.Checked && (termpair.Key.Type == TermType.Term || termpair.Key.Type == TermType.NotTerm)) ||
                         (this.chkFilterAbbrev.Checked && (termpair.Key.Type == TermType.Abbreviation)))
                     {
                         // Both the entry text and the filter pass through ExtString.ToLower with
@@ -606,14 +606,14 @@ namespace TranslationEditor3
             }
             else if (e.ColumnIndex == 1)
             {
-                if (currentcomparer.CompareMethod == TermComparer.CompareMethods.UsageAscending)
+                if (currentcomparer.CompareMethod == TermComparer.CompareMethods.FrequencyAscending)
                 {
-                    newcomparer.CompareMethod = TermComparer.CompareMethods.UsageDescending;
+                    newcomparer.CompareMethod = TermComparer.CompareMethods.FrequencyDescending;
                     dgvTerms.Columns[1].HeaderCell.SortGlyphDirection = SortOrder.Descending;
                 }
                 else
                 {
-                    newcomparer.CompareMethod = TermComparer.CompareMethods.UsageAscending;
+                    newcomparer.CompareMethod = TermComparer.CompareMethods.FrequencyAscending;
                     dgvTerms.Columns[1].HeaderCell.SortGlyphDirection = SortOrder.Ascending;
                 }
                 dgvTerms.Columns[0].HeaderCell.SortGlyphDirection = SortOrder.None;
@@ -658,14 +658,17 @@ namespace TranslationEditor3
                 }
             }
 
-            // Disable selected index changed event
-            listbox.SelectionMode = SelectionMode.None;
+            // Disable selected index changed event (by detaching the handler: Mono's ListBox throws
+            // when the data source changes while SelectionMode is None)
+            EventHandler handler = listbox == lstSourceTerms ? (EventHandler)HandleSourceTermsSelectedIndexChanged : HandleTargetTermsSelectedIndexChanged;
+            listbox.SelectedIndexChanged -= handler;
 
-            // Update datasource of listbox
+            // Update datasource of listbox, nothing selected
             listbox.DataSource = items;
-            
-            // Reset selection mode to allow for events
-            listbox.SelectionMode = SelectionMode.One;
+            listbox.SelectedIndex = -1;
+
+            // Reattach to allow for events
+            listbox.SelectedIndexChanged += handler;
 
             // Additional selection to new term
             if (selection != null) listbox.SelectedValue = selection;
@@ -1238,7 +1241,7 @@ namespace TranslationEditor3
             m_currentmode = EditMode.NewSubTermSource;
             grpTermDetail.Visible = true;
             btnEdit.Text = "Einfügen";
-            cboType.SelectedValue = TermType.Note;
+            cboType.SelectedValue = TermType.Description;
             txtTerm.Text = "";
             cboLanguage.SelectedValue = m_datasource.SourceCulture;
             cboLanguage.Enabled = false;
@@ -1373,7 +1376,7 @@ namespace TranslationEditor3
             m_currentmode = EditMode.NewSubTermTarget;
             grpTermDetail.Visible = true;
             btnEdit.Text = "Einfügen";
-            cboType.SelectedValue = TermType.Note;
+            cboType.SelectedValue = TermType.Description;
             txtTerm.Text = "";
             cboLanguage.SelectedValue = m_datasource.TargetCulture;
             cboLanguage.Enabled = false;
@@ -1539,7 +1542,7 @@ namespace TranslationEditor3
 
                 textsize = e.Graphics.MeasureString(mt.Text, fnt, new SizeF(sourcetarget.ClientSize.Width, MAX_ENTRY_HEIGHT), StringFormat.GenericTypographic);
 
-                if (mt.Type == TermType.Unwort)
+                if (mt.Type == TermType.NotTerm)
                     textsize.Height = Math.Max(textsize.Height, Resources.Properties.Resources.term_unwort.Height);
             }
             else if (item.Data is SubTerm)
@@ -1547,14 +1550,14 @@ namespace TranslationEditor3
                 SubTerm st = (SubTerm)item.Data;
                 if (this.m_datasource.SubTerms[st].Culture.Equals(this.m_datasource.SourceCulture))
                 {
-                    if (st.Type == TermType.Note)
+                    if (st.Type == TermType.Description)
                         fnt = this.m_sourcefontitalic;
                     else
                         fnt = this.m_sourcefontnormal;
                 }
                 else
                 {
-                    if (st.Type == TermType.Note)
+                    if (st.Type == TermType.Description)
                         fnt = this.m_targetfontitalic;
                     else
                         fnt = this.m_targetfontnormal;
@@ -1597,7 +1600,7 @@ namespace TranslationEditor3
                 if (mt.Culture.Equals(this.m_datasource.SourceCulture)) fnt = this.m_sourcefontnormal;
                 else fnt = this.m_targetfontnormal;
 
-                if (mt.Type == TermType.Unwort)
+                if (mt.Type == TermType.NotTerm)
                 {
                     int iconwidth = Resources.Properties.Resources.term_unwort.Width;
                     e.Graphics.DrawImage(Resources.Properties.Resources.term_unwort, new Rectangle(e.Bounds.X, e.Bounds.Y, 16, 16));
@@ -1614,14 +1617,14 @@ namespace TranslationEditor3
                 SubTerm st = (SubTerm)item.Data;
                 if (this.m_datasource.SubTerms[st].Culture.Equals(this.m_datasource.SourceCulture))
                 {
-                    if (st.Type == TermType.Note)
+                    if (st.Type == TermType.Description)
                         fnt = this.m_sourcefontitalic;
                     else
                         fnt = this.m_sourcefontnormal;
                 }
                 else
                 {
-                    if (st.Type == TermType.Note)
+                    if (st.Type == TermType.Description)
                         fnt = this.m_targetfontitalic;
                     else
                         fnt = this.m_targetfontnormal;

@@ -160,10 +160,10 @@ namespace TranslationEditor3 {
 				if (this.m_positions[t].Bottom < p.Y) {
 					continue;
 				}
-				if (t is MainTerm && ((MainTerm)t).Culture.IsSameLanguage(m_datasource.TargetCulture)) {
+				if (t is MainTerm && Telvinia.Globalization.Culture.IsSameLanguage(((MainTerm)t).Culture, m_datasource.TargetCulture)) {
 					((ISubject)this.Parent).Notify(WindowInfo.MainFormMessage, new object[] { t.Text });
 					break;
-				} else if (t is SubTerm && m_datasource.SubTerms[(SubTerm)t].Culture.IsSameLanguage(m_datasource.TargetCulture)) {
+				} else if (t is SubTerm && Telvinia.Globalization.Culture.IsSameLanguage(m_datasource.SubTerms[(SubTerm)t].Culture, m_datasource.TargetCulture)) {
 					((ISubject)this.Parent).Notify(WindowInfo.MainFormMessage, new object[] { t.Text });
 					break;
 				}
@@ -259,7 +259,7 @@ namespace TranslationEditor3 {
 
 			}
 			if (targettrm == null) {
-				this.m_datasource.Terminology.AddTerm(TermType.Default, (string)e.Data.GetData(typeof(string)), this.m_datasource.SourceCulture, "", PartOfSpeech.Unknown, null);
+				this.m_datasource.Terminology.AddTerm(TermType.Term, (string)e.Data.GetData(typeof(string)), this.m_datasource.SourceCulture, "", PartOfSpeech.Unspecified, null);
 				this.UpdateTerminologyContext();
 				raiseNotification(null);
 				return;
@@ -277,9 +277,9 @@ namespace TranslationEditor3 {
 			}
 
 			if (targettrm is MainTerm) {
-				this.m_datasource.Terminology.AddTerm(TermType.Default, (string)e.Data.GetData(typeof(string)), CI, "", PartOfSpeech.Unknown, m_datasource.Terms[(MainTerm)targettrm]);
+				this.m_datasource.Terminology.AddTerm(TermType.Term, (string)e.Data.GetData(typeof(string)), CI, "", PartOfSpeech.Unspecified, m_datasource.Terms[(MainTerm)targettrm]);
 			} else {
-				this.m_datasource.Terminology.AddTerm(TermType.Default, (string)e.Data.GetData(typeof(string)), CI, "", PartOfSpeech.Unknown, m_datasource.Terms[m_datasource.SubTerms[(SubTerm)targettrm]]);
+				this.m_datasource.Terminology.AddTerm(TermType.Term, (string)e.Data.GetData(typeof(string)), CI, "", PartOfSpeech.Unspecified, m_datasource.Terms[m_datasource.SubTerms[(SubTerm)targettrm]]);
 			}
 			UpdateTerminologyContext();
 			raiseNotification(null);
@@ -326,7 +326,7 @@ namespace TranslationEditor3 {
 				currentfont = m_targetfontnormal;
 			}
 			foreach (MainTerm mt in rel.TermsRelated) {
-				if (!mt.Culture.IsSameLanguage(cultureInfo)) {
+				if (!Telvinia.Globalization.Culture.IsSameLanguage(mt.Culture, cultureInfo)) {
 					continue;
 				}
 				SizeF stringsize = g.MeasureString(mt.Text, currentfont, new Size(this.Width - OFFSET_TERM, MAX_ENTRY_HEIGHT), StringFormat.GenericTypographic);
@@ -461,7 +461,7 @@ namespace TranslationEditor3 {
 				usagefont = m_targetfontitalic;
 			}
 			foreach (MainTerm mt in rel.TermsRelated) {
-				if (!mt.Culture.IsSameLanguage(cultureInfo)) {
+				if (!Telvinia.Globalization.Culture.IsSameLanguage(mt.Culture, cultureInfo)) {
 					continue;
 				}
 				SizeF stringsize = g.MeasureString(mt.Text, setfont, new SizeF(this.Width - OFFSET_TERM, MAX_ENTRY_HEIGHT), StringFormat.GenericTypographic);

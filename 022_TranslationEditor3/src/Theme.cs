@@ -1,12 +1,8 @@
 using System.Drawing;
 using Telvinia.TE.Components;
 using System.Windows.Forms;
-using ST = Telvinia.FileUtilities.SimpleThemer;
-using Ret = Telvinia.Rtf.ColorTable.RTF_TABLE_TAG;
-using Telvinia.Rtf;
 using Telvinia.TE.ApplicationSettings;
 using WeifenLuo.WinFormsUI.Docking;
-using UNC = Telvinia.FileUtilities.SimpleThemer.UpdateNativeControlsController;
 using System.Linq.Expressions;
 
 namespace TranslationEditor3 {

@@ -115,7 +115,7 @@ namespace TranslationEditor3
             {
                 if (licCheck.Valid)
                 {
-                    if (licCheck.LicPart == LicPart.ToolLanguage)
+                    if (licCheck.LicPart == LicPart.LicKey_Language)
                     {
                         string sLanguage = licCheck.KeyIdent;
                         // Each entry gets a localized suffix: the licence-file text when DongleID
@@ -131,7 +131,7 @@ namespace TranslationEditor3
                         }
                         lbxLanguages.Items.Add(sLanguage);
                     }
-                    else if (licCheck.LicPart == LicPart.ToolSW)
+                    else if (licCheck.LicPart == LicPart.LicKey_ImExport)
                     {
                         string sTool = "";
                         // One tool identifier is shortened for display; every other tool is shown
@@ -213,14 +213,14 @@ namespace TranslationEditor3
 				{
                     if (licItem.Valid)
                     {
-                        if (licItem.LicPart == LicPart.ToolLanguage)
+                        if (licItem.LicPart == LicPart.LicKey_Language)
                         {
                             // Every entry is prefixed with a line break, and the Trim when writing
                             // removes the leading one; with no matching entries, the section gets
                             // an empty line.
                             strLanguages = strLanguages + Environment.NewLine + licItem.KeyIdent;
                         }
-                        else if (licItem.LicPart == LicPart.ToolSW)
+                        else if (licItem.LicPart == LicPart.LicKey_ImExport)
                         {
                             strTools = strTools + Environment.NewLine + licItem.KeyIdent;
                         }
@@ -340,7 +340,7 @@ namespace TranslationEditor3
 			// 
             this.picLogoBig.BackColor = System.Drawing.Color.White;
             this.picLogoBig.Dock = System.Windows.Forms.DockStyle.Top;
-			this.picLogoBig.Image = ((System.Drawing.Image)(resources.GetObject("picLogoBig.Image")));
+			this.picLogoBig.Image = global::Resources.Properties.Resources.ImageTELogo;
 			this.picLogoBig.Location = new System.Drawing.Point(0, 0);
 			this.picLogoBig.Name = "picLogoBig";
 			this.picLogoBig.Size = new System.Drawing.Size(482, 64);

@@ -1,6 +1,4 @@
 using System.Windows.Forms;
-using TranslationEditor;
-using TranslationEditor.DataSource;
 using TranslationEditor3.Properties;
 
 namespace TranslationEditor3

@@ -274,7 +274,7 @@ namespace TranslationEditor3
             // linked only through these names, not through indices.
             foreach (LengthComparisonType eType in System.Enum.GetValues(typeof(LengthComparisonType)))
             {
-                if (eType != LengthComparisonType.None)
+                if (eType != LengthComparisonType.Unknown)
                 {
                     cbxLength.Items.Add(GetLengthComparisionTypeName(eType));
                 }
@@ -297,16 +297,16 @@ namespace TranslationEditor3
                 // When neither of the first two radios is checked, including when none is, the
                 // result is AbsoluteLength.
                 if (radLengthInfo.Checked)
-                    return LengthType.LengthInfo;
+                    return LengthType.Pixel;
                 if (radRelativeLength.Checked)
-                    return LengthType.RelativeLength;
-                return LengthType.AbsoluteLength;
+                    return LengthType.Relative;
+                return LengthType.Absolute;
             }
             set
             {
                 switch (value)
                 {
-                    case LengthType.LengthInfo:
+                    case LengthType.Pixel:
                         // A disabled LengthInfo button is never selected; the current mode is then
                         // kept unchanged.
                         if (radLengthInfo.Enabled)
@@ -314,10 +314,10 @@ namespace TranslationEditor3
                             radLengthInfo.Checked = true;
                         }
                         break;
-                    case LengthType.RelativeLength:
+                    case LengthType.Relative:
                         radRelativeLength.Checked = true;
                         break;
-                    case LengthType.AbsoluteLength:
+                    case LengthType.Absolute:
                         radAbsoluteLength.Checked = true;
                         break;
                 }
@@ -430,7 +430,7 @@ namespace TranslationEditor3
             {
                 return LengthComparisonType.EqualTo;
             }
-            return LengthComparisonType.None;
+            return LengthComparisonType.Unknown;
         }
 
         private void cbxLength_SelectedIndexChanged_1(object sender, EventArgs e)

@@ -9,36 +9,20 @@ using System.Collections.Generic;
 using Telvinia;
 using Telvinia.Diagnostics;
 using Telvinia.Globalization;
-using Telvinia.Globalization.LanguageTexts;
+using static Telvinia.Globalization.LanguageTexts;
 using Telvinia.Event;
-using Telvinia.Event.Observer;
-using Telvinia.Exceptions;
 using Telvinia.Data;
 using Telvinia.Data.RalroRix;
-using Telvinia.Data.CliTerminology;
-using Telvinia.Data.CliTranslationMemory;
-using Telvinia.Data.TelviniaTerminology;
-using Telvinia.Data.TmxTranslationMemory;
-using Telvinia.Data.TradosTranslationMemory;
-using Telvinia.Data.TedTranslationMemory;
-using Telvinia.Data.FlatTextFile;
-using Telvinia.Data.FlatTerminology;
-using Telvinia.Data.FlatTranslationMemory;
 using Telvinia.Data.SpellCheck;
-using Telvinia.Data.VersionInformation;
 using Telvinia.Spreadsheet;
-using Telvinia.Rtf;
 using Telvinia.TE.DataSource;
 using Telvinia.TE.XML;
-using Telvinia.TE.XML.SchemaService;
 using Telvinia.TE.Forms;
-using Telvinia.TE.Forms.WaitControl;
 using Telvinia.TE.Components;
 using Telvinia.TE.Components.Search;
 
 using TranslationEditor3.Windows;
 
-using PJLControls;
 
 using Telvinia.IO.Stream;
 using Telvinia.DbFactory;
@@ -136,7 +120,7 @@ namespace TranslationEditor3
 			mnuFileClose.Enabled = hasDataSource;
             mnuFileSave.Enabled = hasDataSource && session_.DataSource.CanSave && session_.DataSource.HasChanged && licenseValid;
             mnuFileSaveAs.Enabled = hasDataSource && session_.DataSource.CanSave && session_.DataSource.CanSaveAs && licenseValid;
-            mnuFileTask.Enabled = hasDataSource && session_.TaskRights.TaskType != SchemaCollaborationType.NONE &&
+            mnuFileTask.Enabled = hasDataSource && session_.TaskRights.TaskType != TEMaster.TaskType.Project &&
                 ((session_.DataSource.ApplicationType == ApplicationType.TelviniaTranslatorLix) || (session_.DataSource.ApplicationType == ApplicationType.TelviniaTranslatorReviewer));
 
 			// enable/disable tool strip entries
@@ -417,7 +401,7 @@ namespace TranslationEditor3
 		}
 		private void HandleDlgsearchSearchStateChanged(object sender, SearchEventArgs args)
         {
-            if (args.Action == SearchAction.CLOSE)
+            if (args.Action == SearchAction.Close)
                 return;
 
             if (m_activewindow == m_wndTranslation)

@@ -9,10 +9,8 @@ using System.Collections.Generic;
 using System.Data;
 
 using TEMaster;
-using Resources;
 using Resources.Properties;
 
-using Telvinia.Rtf;
 using Telvinia.IO.Stream;
 using Telvinia.Data;
 using Telvinia.Drawing;
@@ -20,8 +18,7 @@ using Telvinia.Event;
 using Telvinia.Diagnostics;
 using Telvinia.TE.XML;
 using Telvinia.Globalization;
-using Telvinia.Globalization.BusinessText;
-using Telvinia.Globalization.LanguageTexts;
+using static Telvinia.Globalization.LanguageTexts;
 using Telvinia.Spreadsheet;
 using Telvinia.AutoTranslation;
 using Telvinia.TE.Components;
@@ -29,11 +26,8 @@ using Telvinia.TE.DataSource;
 using Telvinia.TE.Forms;
 using Telvinia.TE.LicenseCheck;
 using Telvinia.TE.ApplicationSettings;
-using Telvinia.TE.ApplicationSettings.Components;
 
 using TranslationEditor3.Windows;
-using TranslationEditor3.Settings;
-using TranslationEditor3.Settings.Components;
 using WeifenLuo.WinFormsUI.Docking;
 
                    
@@ -612,7 +606,7 @@ namespace TranslationEditor3
                         session_.TaskRights =
                             new TaskRights(
                                 session_.TEMaster.GetUserWithEffectiveRights(session_.Username, Guid.Empty, Guid.Empty),
-                                TEMaster.TaskType.NONE);
+                                TEMaster.TaskType.Project);
                     }
 
                     if (session_.TEMaster.TranslationDatabaseExists(dbname))

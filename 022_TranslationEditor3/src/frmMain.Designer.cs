@@ -5,7 +5,6 @@ using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using System.ComponentModel;
-using Resources;
 
 namespace TranslationEditor3
 {
@@ -1139,7 +1138,8 @@ namespace TranslationEditor3
 			dockPaneStripToolWindowGradient1.InactiveTabGradient = tabGradient7;
 			dockPaneStripSkin1.ToolWindowGradient = dockPaneStripToolWindowGradient1;
 			dockPanelSkin1.DockPaneStripSkin = dockPaneStripSkin1;
-			this.m_dockPanelMain.Skin = dockPanelSkin1;
+			// DockPanelSuite 3 has no Skin setter: a theme instead of the skin.
+			this.m_dockPanelMain.Theme = new PlainDockTheme();
 			this.m_dockPanelMain.TabIndex = 0;
 			// 
 			// tsLayout
@@ -1346,7 +1346,7 @@ namespace TranslationEditor3
 			this.ClientSize = new System.Drawing.Size(912, 584);
 			this.Controls.Add(this.m_toolstripMain);
 			this.Controls.Add(this.mnuMainMenu);
-			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
+			this.Icon = global::Resources.Properties.Resources.IconApplication;
 			this.MainMenuStrip = this.mnuMainMenu;
 			this.MinimumSize = new System.Drawing.Size(500, 450);
 			this.Name = "frmMain";
@@ -1371,5 +1371,136 @@ namespace TranslationEditor3
 		}
 		
 		
+		// ---------------------------------------------------------------
+		//	controls created by InitializeComponent
+
+		private WeifenLuo.WinFormsUI.Docking.DockPanel m_dockPanelMain;
+		private System.Windows.Forms.ToolStripContainer m_toolstripMain;
+		private System.Windows.Forms.ToolStripMenuItem mnuDatabase;
+		private System.Windows.Forms.ToolStripMenuItem mnuDatabaseAdmin;
+		private System.Windows.Forms.ToolStripMenuItem mnuDatabaseBackup;
+		private System.Windows.Forms.ToolStripMenuItem mnuDatabaseCreate;
+		private System.Windows.Forms.ToolStripMenuItem mnuDatabaseDelete;
+		private System.Windows.Forms.ToolStripMenuItem mnuDatabaseLogin;
+		private System.Windows.Forms.ToolStripMenuItem mnuDatabaseLogout;
+		private System.Windows.Forms.ToolStripMenuItem mnuDatabaseOpen;
+		private System.Windows.Forms.ToolStripMenuItem mnuDatabaseRestore;
+		private System.Windows.Forms.ToolStripMenuItem mnuDatabaseRevisions;
+		private System.Windows.Forms.ToolStripMenuItem mnuEdit;
+		private System.Windows.Forms.ToolStripMenuItem mnuEditCopy;
+		private System.Windows.Forms.ToolStripMenuItem mnuEditCut;
+		private System.Windows.Forms.ToolStripMenuItem mnuEditDelete;
+		private System.Windows.Forms.ToolStripMenuItem mnuEditPaste;
+		private System.Windows.Forms.ToolStripMenuItem mnuEditRedo;
+		private System.Windows.Forms.ToolStripMenuItem mnuEditSearchReplace;
+		private System.Windows.Forms.ToolStripMenuItem mnuEditUndo;
+		private System.Windows.Forms.ToolStripMenuItem mnuFile;
+		private System.Windows.Forms.ToolStripMenuItem mnuFileClose;
+		private System.Windows.Forms.ToolStripMenuItem mnuFileExit;
+		private System.Windows.Forms.ToolStripMenuItem mnuFileExportTranslation;
+		private System.Windows.Forms.ToolStripMenuItem mnuFileExportXLS;
+		private System.Windows.Forms.ToolStripMenuItem mnuFileImportExportFiles;
+		private System.Windows.Forms.ToolStripMenuItem mnuFileImportTranslation;
+		private System.Windows.Forms.ToolStripMenuItem mnuFileImportXLS;
+		private System.Windows.Forms.ToolStripMenuItem mnuFileOpen;
+		private System.Windows.Forms.ToolStripMenuItem mnuFilePrint;
+		private System.Windows.Forms.ToolStripMenuItem mnuFilePrintPreview;
+		private System.Windows.Forms.ToolStripMenuItem mnuFileProperties;
+		private System.Windows.Forms.ToolStripMenuItem mnuFileRecent;
+		private System.Windows.Forms.ToolStripMenuItem mnuFileSave;
+		private System.Windows.Forms.ToolStripMenuItem mnuFileSaveAs;
+		private System.Windows.Forms.ToolStripMenuItem mnuFileStatistics;
+		private System.Windows.Forms.ToolStripMenuItem mnuFileTask;
+		private System.Windows.Forms.ToolStripMenuItem mnuFileUploadTranslations;
+		private System.Windows.Forms.ToolStripMenuItem mnuFormat;
+		private System.Windows.Forms.ToolStripMenuItem mnuHelp;
+		private System.Windows.Forms.ToolStripMenuItem mnuHelpAbout;
+		private System.Windows.Forms.ToolStripMenuItem mnuHelpContents;
+		private System.Windows.Forms.ToolStripMenuItem mnuHelpDictInstall;
+		private System.Windows.Forms.ToolStripMenuItem mnuHelpUpdateCheck;
+		private System.Windows.Forms.MenuStrip mnuMainMenu;
+		private System.Windows.Forms.ToolStripMenuItem mnuTools;
+		private System.Windows.Forms.ToolStripMenuItem mnuToolsOptions;
+		private System.Windows.Forms.ToolStripMenuItem mnuToolsUserAdministration;
+		private System.Windows.Forms.ToolStripMenuItem mnuView;
+		private System.Windows.Forms.ToolStripMenuItem mnuViewApplyTextFilter;
+		private System.Windows.Forms.ToolStripMenuItem mnuViewAutoTranslation;
+		private System.Windows.Forms.ToolStripMenuItem mnuViewCompressionInfo;
+		private System.Windows.Forms.ToolStripMenuItem mnuViewContextContent;
+		private System.Windows.Forms.ToolStripMenuItem mnuViewContextLinks;
+		private System.Windows.Forms.ToolStripMenuItem mnuViewExpandCell;
+		private System.Windows.Forms.ToolStripMenuItem mnuViewMessages;
+		private System.Windows.Forms.ToolStripMenuItem mnuViewRemoveFilter;
+		private System.Windows.Forms.ToolStripMenuItem mnuViewRevisionContext;
+		private System.Windows.Forms.ToolStripMenuItem mnuViewTerminologyContextWindow;
+		private System.Windows.Forms.ToolStripMenuItem mnuViewTextFilter;
+		private System.Windows.Forms.ToolStripMenuItem mnuViewTranslationMemoryContext;
+		private System.Windows.Forms.StatusStrip stripStatus;
+		private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;
+		private System.Windows.Forms.ToolStripSeparator toolStripSeparator2;
+		private System.Windows.Forms.ToolStripSeparator toolStripSeparator3;
+		private System.Windows.Forms.ToolStripSeparator toolStripSeparator4;
+		private System.Windows.Forms.ToolStrip tsFileEdit;
+		private System.Windows.Forms.ToolStrip tsLayout;
+		private System.Windows.Forms.ToolStrip tsQSFilter;
+		private System.Windows.Forms.ToolStripSeparator tsSepCopyPaste;
+		private System.Windows.Forms.ToolStripSeparator tsSepDeleteUndo;
+		private System.Windows.Forms.ToolStripSeparator tsSepEditPasteSearch;
+		private System.Windows.Forms.ToolStripSeparator tsSepEditRedoCut;
+		private System.Windows.Forms.ToolStripSeparator tsSepFileCloseSave;
+		private System.Windows.Forms.ToolStripSeparator tsSepFileExportDBExportTrans;
+		private System.Windows.Forms.ToolStripSeparator tsSepFileImportPrint;
+		private System.Windows.Forms.ToolStripSeparator tsSepFilePrintStatistics;
+		private System.Windows.Forms.ToolStripSeparator tsSepFilePropRecent;
+		private System.Windows.Forms.ToolStripSeparator tsSepFileRecentEnd;
+		private System.Windows.Forms.ToolStripSeparator tsSepFileRecentExit;
+		private System.Windows.Forms.ToolStripSeparator tsSepFileSaveAsCreateDB;
+		private System.Windows.Forms.ToolStripSeparator tsSepFilter;
+		private System.Windows.Forms.ToolStripSeparator tsSepHelpContentsDict;
+		private System.Windows.Forms.ToolStripSeparator tsSepHelpDictCheck;
+		private System.Windows.Forms.ToolStripSeparator tsSepToolsOption;
+		private System.Windows.Forms.ToolStripSeparator tsSepViewFilterExpand;
+		private System.Windows.Forms.ToolStripSeparator tsbFilterSep;
+		private System.Windows.Forms.ToolStripButton tsbQSDigits;
+		private System.Windows.Forms.ToolStripButton tsbQSFormats;
+		private System.Windows.Forms.ToolStripButton tsbQSIdentity;
+		private System.Windows.Forms.ToolStripButton tsbQSLength;
+		private System.Windows.Forms.ToolStripButton tsbQSLineCount;
+		private System.Windows.Forms.ToolStripButton tsbQSSSimilar;
+		private System.Windows.Forms.ToolStripButton tsbQSSign;
+		private System.Windows.Forms.ToolStripButton tsbQSTMNotUsed;
+		private System.Windows.Forms.ToolStripSeparator tsbQSTMSep;
+		private System.Windows.Forms.ToolStripButton tsbQSTMUsed;
+		private System.Windows.Forms.ToolStripButton tsbQSTermNotUsed;
+		private System.Windows.Forms.ToolStripSeparator tsbQSTermSep;
+		private System.Windows.Forms.ToolStripButton tsbQSTermUsed;
+		private System.Windows.Forms.ToolStripButton tsbQSTermWithout;
+		private System.Windows.Forms.ToolStripButton tsbtnApplyFilter;
+		private System.Windows.Forms.ToolStripButton tsbtnCopy;
+		private System.Windows.Forms.ToolStripButton tsbtnCut;
+		private System.Windows.Forms.ToolStripButton tsbtnDelete;
+		private System.Windows.Forms.ToolStripButton tsbtnLayoutTransDetailTermTM;
+		private System.Windows.Forms.ToolStripButton tsbtnLayoutTransTM;
+		private System.Windows.Forms.ToolStripButton tsbtnLayoutTransTerm;
+		private System.Windows.Forms.ToolStripButton tsbtnLayoutTransTermTM;
+		private System.Windows.Forms.ToolStripButton tsbtnOpen;
+		private System.Windows.Forms.ToolStripButton tsbtnOpenDB;
+		private System.Windows.Forms.ToolStripButton tsbtnPaste;
+		private System.Windows.Forms.ToolStripButton tsbtnRedo;
+		private System.Windows.Forms.ToolStripButton tsbtnRemoveFilter;
+		private System.Windows.Forms.ToolStripButton tsbtnSave;
+		private System.Windows.Forms.ToolStripButton tsbtnSearchReplace;
+		private System.Windows.Forms.ToolStripButton tsbtnUndo;
+		private System.Windows.Forms.ToolStripStatusLabel tssLabelCurLen;
+		private System.Windows.Forms.ToolStripStatusLabel tssLabelCursor;
+		private System.Windows.Forms.ToolStripStatusLabel tssLabelDBType;
+		private System.Windows.Forms.ToolStripStatusLabel tssLabelFilter;
+		private System.Windows.Forms.ToolStripStatusLabel tssLabelInfo;
+		private System.Windows.Forms.ToolStripStatusLabel tssLabelMaxLen;
+		private System.Windows.Forms.ToolStripStatusLabel tssLabelRecords;
+		private System.Windows.Forms.ToolStripStatusLabel tssLabelSelLen;
+		private System.Windows.Forms.ToolStripStatusLabel tssLabelTask;
+		private System.Windows.Forms.ToolStripStatusLabel tssLabelUser;
+		private System.Windows.Forms.ToolStripProgressBar tssProgress;
 	}
 }

@@ -13,26 +13,17 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
-using FileDownloadLib;
 using Telvinia.Data;
-using Telvinia.Data.Document;
-using Telvinia.Data.ShareableData;
 using Telvinia.Diagnostics;
-using Telvinia.Drawing.RevisionGraph;
 using Telvinia.Event;
 using Telvinia.Globalization;
-using Telvinia.Globalization.Resource;
 using Telvinia.IO.Stream;
-using Telvinia.AutoCompleteImp;
 using Telvinia.TE.ApplicationSettings;
 using Telvinia.TE.Components;
 using Telvinia.TE.Forms;
 using Telvinia.TE.LicenseCheck;
 using Telvinia.TE.XML;
 using Telvinia.TE.DataSource;
-using Telvinia.TE.XML.Translation;
-using Telvinia.TMemory;
-using Telvinia.TerminologyProject;
 
 using WeifenLuo.WinFormsUI.Docking;
 
@@ -172,7 +163,7 @@ namespace TranslationEditor3 {
 				return;
 			}
 
-			if (session_.TaskRights.TaskType == TEMaster.TaskType.Project || session_.TaskRights.TaskType == TEMaster.TaskType.Undefined) {
+			if (session_.TaskRights.TaskType == TEMaster.TaskType.Project || session_.TaskRights.TaskType == TEMaster.TaskType.Project) {
 				// regular project: task button always disabled
 				return;
 			}
@@ -186,7 +177,7 @@ namespace TranslationEditor3 {
 					dbLoggedIn=true;
 				}
 
-				if (state == TEMaster.TaskState.Done) {
+				if (state == TEMaster.TaskState.Finished) {
 					int total;
 					string codename;
 					string trim;
@@ -201,8 +192,8 @@ namespace TranslationEditor3 {
 										TEMaster.TaskDefinition def = session_.TEMaster.GetTaskDefinition(t.TaskDefinitionId);
 										if (def != null) {
 											switch ((TEMaster.TaskType)def.TaskStep) {
-												case TEMaster.TaskType.LocalQA:
-												case TEMaster.TaskType.SyncedQA:
+												case TEMaster.TaskType.Correction:
+												case TEMaster.TaskType.Revision:
 												case TEMaster.TaskType.CentralQA:
 													t.TextNTotal = total;
 													session_.TEMaster.UpdateTask(t);
@@ -215,7 +206,7 @@ namespace TranslationEditor3 {
 									task.TextNTotal = total;
 								}
 								break;
-							case TEMaster.TaskType.Terminology:
+							case TEMaster.TaskType.TerminologyCreation:
 								if (dbLoggedIn) {
 									int tot = 0;
 									int done = 0;
@@ -226,7 +217,7 @@ namespace TranslationEditor3 {
 									List<TEMaster.Task> projtasks=session_.TEMaster.GetProjectTasks(task.ProjectId);
 									foreach (TEMaster.Task t in projtasks) {
 										TEMaster.TaskDefinition def = session_.TEMaster.GetTaskDefinition(t.TaskDefinitionId);
-										if (def!=null && def.TaskStep==(int)TEMaster.TaskType.Terminology_QA) {
+										if (def!=null && def.TaskStep==(int)TEMaster.TaskType.TerminologyTranslation) {
 											t.TextNTotal=tot;
 											t.TextNDone=done;
 											session_.TEMaster.UpdateTask(t);
@@ -235,7 +226,7 @@ namespace TranslationEditor3 {
 									task.TextNTotal=tot;
 								}
 								break;
-							case TEMaster.TaskType.Terminology_QA:
+							case TEMaster.TaskType.TerminologyTranslation:
 								foreach (ITerminology term in session_.Terminologies) {
 									if (!term.AllEntriesTranslated()) {
 										TEMessageBox.ShowWarning("task.TermNotFullyTranslated");
@@ -243,7 +234,7 @@ namespace TranslationEditor3 {
 									}
 								}
 								break;
-							case TEMaster.TaskType.LocalQA:
+							case TEMaster.TaskType.Correction:
 								codename = "editstate|" + session_.DataSource.EffTgtCul;
 								string trans = Enum.GetName(typeof(TEMaster.EditState), TEMaster.EditState.Translated);
 								string review = Enum.GetName(typeof(TEMaster.EditState), TEMaster.EditState.Approved);
@@ -255,11 +246,11 @@ namespace TranslationEditor3 {
 									}
 								}
 								break;
-							case TEMaster.TaskType.SyncedQA:
+							case TEMaster.TaskType.Revision:
 							case TEMaster.TaskType.CentralQA:
 								codename = "editstate|" + session_.DataSource.EffTgtCul;
 								string app = Enum.GetName(typeof(TEMaster.EditState), TEMaster.EditState.Approved);
-								string rej = Enum.GetName(typeof(TEMaster.EditState), TEMaster.EditState.Rejected);
+								string rej = Enum.GetName(typeof(TEMaster.EditState), TEMaster.EditState.NeedsCorrection);
 								int tnd = 0;
 								bool rejected=false;
 								bool approved=true;
@@ -280,7 +271,7 @@ namespace TranslationEditor3 {
 										if (prev != null) {
 											prev.FinishDate = null;
 											prev.TextNDone = tnd;
-											prev.TaskState = TEMaster.TaskState.Rejected;
+											prev.TaskState = TEMaster.TaskState.Problem;
 											session_.TEMaster.UpdateTask(prev);
 											Close();
 										}
@@ -318,7 +309,7 @@ namespace TranslationEditor3 {
 				return;
 			}
 
-			if (state == TEMaster.TaskState.Done) {
+			if (state == TEMaster.TaskState.Finished) {
 				// DB present?? If not, offer option to upload finished translations.
 				if (session_.TEMaster != null || TEMessageBox.ShowYesNo("task.UploadShort", "task.UploadLong") != DialogResult.Yes || UploadTranslations()) {
 					if (TEMessageBox.ShowYesNo("task.FinishShort", "task.FinishLong") == DialogResult.No)
@@ -587,6 +578,7 @@ namespace TranslationEditor3 {
 		}
 		
 		private void GenerateMenuEntries() {
+			m_menuentries = new Dictionary<ToolStripItem, MenuEntry>();
 			m_menuentries[ mnuFile ]=new MenuEntry(true,true,true,true,true);
 				m_menuentries[ mnuFileOpen ]=new MenuEntry(true,true,true,true,true);
 				m_menuentries[ mnuFileClose ]=new MenuEntry(true,true,true,true,true);
@@ -659,11 +651,11 @@ namespace TranslationEditor3 {
 			LicDte.PrgStyle style = ValidateLicense.ProgramStyle;
 			
 			foreach( ToolStripItem tsi in m_menuentries.Keys ) {
-				if (style == LicDte.PrgStyle.TE && !m_menuentries[tsi].te ||
-				    style == LicDte.PrgStyle.TE_EXT && !m_menuentries[tsi].teext ||
-				    style == LicDte.PrgStyle.TE_NET && !m_menuentries[tsi].tenet ||
-				    style == LicDte.PrgStyle.TE_NET_EXT && !m_menuentries[tsi].tenetext ||
-				    style == LicDte.PrgStyle.TEE && !m_menuentries[tsi].tee) {
+				if (style == LicDte.PrgStyle.Te && !m_menuentries[tsi].te ||
+				    style == LicDte.PrgStyle.TeExt && !m_menuentries[tsi].teext ||
+				    style == LicDte.PrgStyle.TeNet && !m_menuentries[tsi].tenet ||
+				    style == LicDte.PrgStyle.TeNetExt && !m_menuentries[tsi].tenetext ||
+				    style == LicDte.PrgStyle.TeEnterprise && !m_menuentries[tsi].tee) {
 					tsi.Visible = false;
 				}
 			}

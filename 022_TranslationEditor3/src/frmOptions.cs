@@ -1119,7 +1119,7 @@ namespace TranslationEditor3
 			// written back into the session settings, so the session changes even if the dialog is
 			// cancelled.
 			if (String.IsNullOrEmpty(session.UserSettings.SpellCheckUserDictionaryPath))
-				session.UserSettings.SpellCheckUserDictionaryPath = Telvinia.TE.ApplicationSettings.Constants.APP_DATA_DIR;
+				session.UserSettings.SpellCheckUserDictionaryPath = TranslationEditor3.Constants.APP_DATA_DIR;
             SpellCheckUserDictionaryPath = session.UserSettings.SpellCheckUserDictionaryPath;
             ActivateSpellCheck = session.UserSettings.ActivateSpellCheck;
 
@@ -1453,22 +1453,22 @@ namespace TranslationEditor3
 		{
 			get
 			{
-				// Index 0 is SchemeA and index 1 is SchemeB, matching the order of the two items
-				// added in InitializeComponent; no selection gives Undefined.
+				// Index 0 is BakCsv and index 1 is CsvBak, matching the order of the two items
+				// added in InitializeComponent; no selection gives Unknown.
 				switch(this.cboBackupFormat.SelectedIndex)
 				{
-					case 0 : return BackupFileFormat.SchemeA;
-					case 1 : return BackupFileFormat.SchemeB;
-					default : return BackupFileFormat.Undefined;
+					case 0 : return BackupFileFormat.BakCsv;
+					case 1 : return BackupFileFormat.CsvBak;
+					default : return BackupFileFormat.Unknown;
 				}
 			}
 			private set
 			{
 				switch(value)
 				{
-					case BackupFileFormat.SchemeA : this.cboBackupFormat.SelectedIndex = 0; break;
-					case BackupFileFormat.SchemeB : this.cboBackupFormat.SelectedIndex = 1; break;
-					// Undefined or any other value falls back to the first format, so the box
+					case BackupFileFormat.BakCsv : this.cboBackupFormat.SelectedIndex = 0; break;
+					case BackupFileFormat.CsvBak : this.cboBackupFormat.SelectedIndex = 1; break;
+					// Unknown or any other value falls back to the first format, so the box
 					// always has a selection after construction.
 					default : this.cboBackupFormat.SelectedIndex = 0; break;
 				}

@@ -69,7 +69,7 @@ namespace TranslationEditor3
             this.ucSearch.Name = "ucSearch";
             this.ucSearch.Opts = searchExtraSettings1;
             this.ucSearch.SearchChanged = false;
-            this.ucSearch.SearchType = Telvinia.TE.Components.Search.Searchsettings.SearchTypEnum.Normal;
+            this.ucSearch.SearchType = Telvinia.TE.Components.Search.Searchsettings.SearchTypEnum.Plain;
             this.ucSearch.Settings = searchsettings1;
             this.ucSearch.Size = new System.Drawing.Size(560, 277);
             this.ucSearch.TabIndex = 12;
@@ -98,7 +98,7 @@ namespace TranslationEditor3
             this.ucReplace.Name = "ucReplace";
             this.ucReplace.Opts = searchExtraSettings2;
             this.ucReplace.SearchChanged = false;
-            this.ucReplace.SearchType = Telvinia.TE.Components.Search.Searchsettings.SearchTypEnum.Normal;
+            this.ucReplace.SearchType = Telvinia.TE.Components.Search.Searchsettings.SearchTypEnum.Plain;
             this.ucReplace.Settings = searchsettings2;
             this.ucReplace.Size = new System.Drawing.Size(560, 248);
             this.ucReplace.TabIndex = 1;

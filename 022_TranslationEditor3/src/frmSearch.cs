@@ -105,7 +105,7 @@ namespace TranslationEditor3
             {
                 // The codepoint tab page is removed unless the program style is Cascade; AllWins
                 // still holds its control because it is built before Load.
-                if (ValidateLicense.ProgramStyle != LicDte.PrgStyle.Cascade)
+                if (ValidateLicense.ProgramStyle != LicDte.PrgStyle.TeEnterprise)
                 {
                     tbCContent.Controls.Remove(tbPCodepoints);
                 }
@@ -449,7 +449,7 @@ namespace TranslationEditor3
         {
             this.tbPReplace.Enabled = (AllWins[1] as ucReplace).cboColumns.Items.Count > 0;
             this.tbPFind.Enabled = (AllWins[0] as ucReplace).cboColumns.Items.Count > 0;
-            if (ValidateLicense.ProgramStyle == LicDte.PrgStyle.Cascade)
+            if (ValidateLicense.ProgramStyle == LicDte.PrgStyle.TeEnterprise)
             {
                 this.tbPCodepoints.Enabled = (AllWins[2] as ucSearchCodepage).cboColumns.Items.Count > 0;
             }

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using Telvinia.TE.DataSource;
-using TranslationEditor;
-using TranslationEditor.DataSource;
 using TranslationEditor3.Properties;
 
 namespace TranslationEditor3
@@ -20,7 +18,7 @@ namespace TranslationEditor3
             l.Add(cboSpalte = 
 				new gbCboBox(dflt.Disps.Cast<object>().ToArray()));
             l.Add(new FixLbl("Vergleich:"));
-            l.Add(cboOp = new gbCboBox("gleich", "kleiner als", "grösser als"));
+            l.Add(cboOp = new gbCboBox(new object[] { "gleich", "kleiner als", "grösser als" }));
             l.Add(new FixLbl("Umbrüche:"));
             l.Add(nudLineCount = new gbNumUpDn());
 

@@ -20,9 +20,9 @@ namespace TranslationEditor3
         private CustomFlagPaintDelegate paintDelegate;
 
         /// <summary>
-        /// Tests the bit at DataIndex. For example, DataIndex 3 gives flagCode 8, and invert 8
-        /// makes State true. If the bit is in both masks, invert wins, and a bit in neither leaves
-        /// State null.
+        /// Tests the bit at DataIndex. For example, DataIndex 3 gives flagCode 8, and active 8
+        /// makes State true (selected), invert 8 makes it false (inverted). If the bit is in both
+        /// masks, invert wins, and a bit in neither leaves State null.
         /// </summary>
         public void setValue(long invert, long active)
         {
@@ -31,9 +31,9 @@ namespace TranslationEditor3
             flagCode <<= this.DataIndex;
 
             if ((flagCode & invert) > 0)
-                this.State = true;
-            else if ((flagCode & active) > 0)
                 this.State = false;
+            else if ((flagCode & active) > 0)
+                this.State = true;
 
             // Events and the refresh run only when a mask set a value; a null result raises
             // nothing.

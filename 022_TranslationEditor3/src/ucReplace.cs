@@ -845,20 +845,20 @@ namespace TranslationEditor3
             get 
             {
                 if (rbSearchModeWildcard.Checked)
-                    return Searchsettings.SearchTypEnum.wildcard;
+                    return Searchsettings.SearchTypEnum.Wildcard;
                 else if (rbSearchModeRegex.Checked)
-                    return Searchsettings.SearchTypEnum.regex;
-                else return Searchsettings.SearchTypEnum.flat;
+                    return Searchsettings.SearchTypEnum.Regex;
+                else return Searchsettings.SearchTypEnum.Plain;
             }
             set
             {
-                // notset leaves the current mode untouched. Otherwise setting Checked on all three
+                // codepage (searched by ucSearchCodepage) leaves the current mode untouched. Otherwise setting Checked on all three
                 // in turn leaves only the matching radio button checked.
-                if (value == Searchsettings.SearchTypEnum.notset) 
+                if (value == Searchsettings.SearchTypEnum.codepage) 
                     return;
-                rbSearchModeFlat.Checked = value == Searchsettings.SearchTypEnum.flat;
-                rbSearchModeWildcard.Checked = value == Searchsettings.SearchTypEnum.wildcard;
-                rbSearchModeRegex.Checked = value == Searchsettings.SearchTypEnum.regex;
+                rbSearchModeFlat.Checked = value == Searchsettings.SearchTypEnum.Plain;
+                rbSearchModeWildcard.Checked = value == Searchsettings.SearchTypEnum.Wildcard;
+                rbSearchModeRegex.Checked = value == Searchsettings.SearchTypEnum.Regex;
             }
         }
 

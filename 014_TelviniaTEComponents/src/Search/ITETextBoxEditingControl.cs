@@ -9,7 +9,9 @@ namespace Telvinia.TE.Components.Search
         None = 1,
         End = 2,
         Start = 3,
-        Between = 4
+        Between = 4,
+        EDIT = 5,   // the cell is in edit mode, the position is the selection
+        ONLY = 6    // the cell is not in edit mode
     };
 
     /// <summary>

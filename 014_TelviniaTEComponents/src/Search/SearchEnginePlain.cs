@@ -60,7 +60,9 @@ namespace Telvinia.TE.Components.Search
 		private SearchResult findviaRegex(string txt,int index,SearchEventArgs e)
 		{
 			var eng = new SearchEngineRegex();
-			SearchResult result = eng.StringFind(txt,index,e);
+			var plain = e.Clone() as SearchEventArgs;
+			plain.SearchText = Regex.Escape(e.SearchText);
+			SearchResult result = eng.StringFind(txt,index,plain);
 			return result;
 		
 		}

@@ -39,9 +39,6 @@ namespace Telvinia.TE.Components.Search
 		{
 			String ret = txt;
 
-			if (!e.SearchDown)
-				ret = new String (ret.Reverse ().ToArray ());
-
 			return ret;
 		}
 
@@ -70,7 +67,8 @@ namespace Telvinia.TE.Components.Search
 				for (int i = 0; i < matchmat.Count; i++) {
 					if (matchmat [i].Length > 0) {
 						iSelect = i;
-						break;
+						if (e.SearchDown)
+							break;
 					}
 				}
 				if (iSelect < 0) {
@@ -86,14 +84,6 @@ namespace Telvinia.TE.Components.Search
 				ret = (SearchResult)SearchResult.Empty.Clone ();
 				ret.ReturnState = SearchResultEnum.IllegalExpression;
 			}
-
-			if (!e.SearchDown) {
-				int s = text.Length - ret.StartIndex;
-				int end = text.Length - ret.EndIndex;
-				ret.EndIndex = s;
-				ret.StartIndex = end;
-			}
-
 
 			return ret;
 		}

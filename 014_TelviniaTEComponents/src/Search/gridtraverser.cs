@@ -242,18 +242,25 @@ namespace Telvinia.TE.Components.Search
 				{
 					if (currRow == ColIndices[i]) {currCol = i;break;}
 				}
-				try {
+				bool wrap;
+				if (currCol < 0) {//current column is not searched: next searched column to its right
+					currCol = Array.FindIndex(ColIndices, c => c > currRow);
+					wrap = currCol < 0;
+					if (wrap) currCol = 0;
+				} else {
 					currCol = (currCol + 1) % (ColIndices.Length);
-				} catch (Exception e) {
-					throw;
+					wrap = currCol == 0;
 				}
 				nextCol = ColIndices[currCol];
-				if (currCol == 0) {nextRow = (Pos.Row + 1) % Grid.RowCount;}
+				if (wrap) {nextRow = (Pos.Row + 1) % Grid.RowCount;}
 			}else
 			{
 				for (int i = ColIndices.Length-1; i >-1; i--)
 				{
 					if (currRow == ColIndices[i]) {currCol = i;break;}
+				}
+				if (currCol < 0) {//current column is not searched: next searched column to its left
+					currCol = Array.FindLastIndex(ColIndices, c => c < currRow) + 1;
 				}
 				--currCol;//for previous indx
 				if (currCol < 0) { 

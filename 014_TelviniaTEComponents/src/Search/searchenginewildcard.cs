@@ -246,7 +246,6 @@ public static string anySingleChar = "(.){{{0}}}";//single char, not null
 public override SearchResult StringFind(string txt, int index, SearchEventArgs e)
 		{
 			string searchText = e.SearchText;
-			if (!e.SearchDown) searchText = invert1(searchText);
 			SearchEventArgs eclone = e.Clone() as SearchEventArgs;
 			eclone.Engine = regexEngine;
 			eclone.SearchText = prepareText(searchText);

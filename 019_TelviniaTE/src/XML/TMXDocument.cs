@@ -208,7 +208,7 @@ namespace Telvinia.TE.XML
                 tmxDateString.Substring(9, 2),
                 tmxDateString.Substring(11, 2),
                 tmxDateString.Substring(13, 2));
-            return DateTime.Parse(netDateString);
+            return DateTime.ParseExact(netDateString, "yyyy. MM. dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         private void SetStandardDocumentHeaderAttribs()

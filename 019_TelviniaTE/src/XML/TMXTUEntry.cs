@@ -107,7 +107,7 @@ namespace Telvinia.TE.XML
             XmlNode node = m_tunode.SelectSingleNode(string.Format("tuv[@lang='{0}']", c.Name));
             if (node == null) // create an empty tuv node
             {
-                string sNow = TMXDocument.DateToTMXDateString(DateTime.Now);
+                string sNow = TMXDocument.DateToTMXDateString(DateTime.UtcNow);
                 node = m_doc.CreateElement("tuv");
                 node.Attributes.Append(m_doc.CreateAttribute("lang")).Value = c.Name;
                 node.Attributes.Append(m_doc.CreateAttribute("creationdate")).Value = sNow;

@@ -644,7 +644,8 @@ namespace Telvinia.TE.XML
         {
             get
             {
-                return XmlConvert.ToGuid(m_node_workflow.SelectSingleNode("taskid").InnerText);
+                Guid id;
+                return Guid.TryParse(m_node_workflow.SelectSingleNode("taskid").InnerText, out id) ? id : Guid.Empty;
             }
             set
             {
@@ -734,9 +735,11 @@ namespace Telvinia.TE.XML
         /// <param name="filename"></param>
         public void Save(string filename)
         {
-            using (CompressedFileStream stream = new CompressedFileStream(filename, FileMode.Open))
+            using (CompressedFileStream stream = new CompressedFileStream(filename, FileMode.Create))
             {
-                m_doc.Save(stream);
+                System.IO.MemoryStream imstream = new System.IO.MemoryStream();
+                m_doc.Save(imstream);
+                stream.WriteCompressedData(imstream.ToArray());
             }
         }
         public void Save(System.IO.FileStream stream)
@@ -744,7 +747,7 @@ namespace Telvinia.TE.XML
             CompressedMemoryStream outStream = new CompressedMemoryStream();
             System.IO.MemoryStream imstream = new System.IO.MemoryStream();
             m_doc.Save(imstream);
-            outStream.WriteCompressedData(imstream.GetBuffer());
+            outStream.WriteCompressedData(imstream.ToArray());
             stream.Write(outStream.GetBuffer(), 0, (int)outStream.Length);
             stream.Flush();
         }
@@ -792,8 +795,8 @@ namespace Telvinia.TE.XML
             {
                 m_node_workflow=m_doc.CreateElement("workflow");
                 m_node_dcctranslationfile.AppendChild(m_node_workflow);
-                m_node_workflow.AppendChild(m_doc.CreateElement("taskstate")).InnerText = TaskState.New.ToString();
-                m_node_workflow.AppendChild(m_doc.CreateElement("tasktype")).InnerText = TaskType.None.ToString();
+                m_node_workflow.AppendChild(m_doc.CreateElement("taskstate")).InnerText = TaskState.NotFinished.ToString();
+                m_node_workflow.AppendChild(m_doc.CreateElement("tasktype")).InnerText = TaskType.Project.ToString();
                 m_node_workflow.AppendChild(m_doc.CreateElement("taskid")).InnerText = "-1";
             }
 
@@ -864,7 +867,7 @@ namespace Telvinia.TE.XML
             {
                 XmlElement textelement = m_doc.CreateElement("text");
                 textelement.Attributes.Append(m_doc.CreateAttribute("lang")).Value = c.Name;
-                textelement.Attributes.Append(m_doc.CreateAttribute("editstate")).Value = EditState.Untranslated.ToString();
+                textelement.Attributes.Append(m_doc.CreateAttribute("editstate")).Value = EditState.NotEdited.ToString();
                 textelement.Attributes.Append(m_doc.CreateAttribute("changeuser")).Value = "unknown";
                 textelement.Attributes.Append(m_doc.CreateAttribute("changedate")).Value = ExtDateTime.ToString(DateTime.MinValue, "s", Cul.InvariantCulture);
                 textelement.InnerText = "";
@@ -907,8 +910,8 @@ namespace Telvinia.TE.XML
 
             m_node_workflow = m_doc.CreateElement("workflow");
             m_node_dcctranslationfile.AppendChild(m_node_workflow);
-            m_node_workflow.AppendChild(m_doc.CreateElement("taskstate")).InnerText = TaskState.New.ToString();
-            m_node_workflow.AppendChild(m_doc.CreateElement("tasktype")).InnerText = TaskType.None.ToString();
+            m_node_workflow.AppendChild(m_doc.CreateElement("taskstate")).InnerText = TaskState.NotFinished.ToString();
+            m_node_workflow.AppendChild(m_doc.CreateElement("tasktype")).InnerText = TaskType.Project.ToString();
             m_node_workflow.AppendChild(m_doc.CreateElement("taskid")).InnerText = "-1";
 
             m_node_translation = m_doc.CreateElement("translation");

@@ -6,14 +6,10 @@ using System.Diagnostics;
 
 using Telvinia.TE.Components;
 
-using TranslationEditor3.Resources.Properties;
-using TranslationEditor3.Controls;
-using TranslationEditor3.Controls.Reporting;
 
 using Telvinia;
 using Telvinia.Event;
 using Telvinia.Globalization;
-using Telvinia.TE.XML.QuestionsDataSet;
 using Telvinia.TE.Forms;
 
 namespace TranslationEditor3.Windows

@@ -67,7 +67,7 @@ namespace TranslationEditor3.Windows
             this.btnRemoveTerm.TabIndex = 2;
             this.btnRemoveTerm.Text = LanguageTexts.DefaultTexts.GetText("WindowTerminology.btnRemoveTerminology");
             this.btnRemoveTerm.Click += new EventHandler(this.HandleClickRemoveTerminology);
-            this.btnRemoveTerm.Visible = ValidateLicense.ProgramStyle == LicDte.PrgStyle.PrgOnline|| ValidateLicense.ProgramStyle ==LicDte.PrgStyle.PrgGem;
+            this.btnRemoveTerm.Visible = ValidateLicense.ProgramStyle == LicDte.PrgStyle.TeEnterprise|| ValidateLicense.ProgramStyle ==LicDte.PrgStyle.TeNet || ValidateLicense.ProgramStyle == LicDte.PrgStyle.TeNetExt;
 
             this.btnUpdateTermCount = new Button();
             this.btnUpdateTermCount.Name = "btnUpdateTermCount";
@@ -146,9 +146,9 @@ namespace TranslationEditor3.Windows
             mnuTerminologySep2.Available = mnuTerminologyFill.Enabled = mnuTerminologyGenerate.Enabled = false;
 
 
-            bool isEval		= ValidateLicense.ProgramStyle == LicDte.PrgStyle.PrgOnline;
-            bool isPrem		= ValidateLicense.ProgramStyle == LicDte.PrgStyle.PrgPremium;
-            bool isGem		= ValidateLicense.ProgramStyle == LicDte.PrgStyle.PrgGem;
+            bool isEval		= ValidateLicense.ProgramStyle == LicDte.PrgStyle.TeEnterprise;
+            bool isPrem		= ValidateLicense.ProgramStyle == LicDte.PrgStyle.TeExt;
+            bool isGem		= ValidateLicense.ProgramStyle == LicDte.PrgStyle.TeNet || ValidateLicense.ProgramStyle == LicDte.PrgStyle.TeNetExt;
             mnuTerminologyAdd.Available         = isEval               || isGem;
             mnuTerminologyCreate.Available      = isEval               || isGem;
             mnuTerminologySep1.Available        = isEval               || isGem;
@@ -421,7 +421,7 @@ namespace TranslationEditor3.Windows
 
                             if (srcTerm.Type == TermType.Abbreviation)
                                 scondDie = srcTerm.Text;
-                            else if (srcTerm.Type == TermType.Comment)
+                            else if (srcTerm.Type == TermType.Description)
                                 scond = srcTerm.Text;
                             else
                                 sheet.SetValue(srcRow, (uint)XLSColumns.SRC, srcTerm.Text);
@@ -432,7 +432,7 @@ namespace TranslationEditor3.Windows
                                     }
                                     scondDie += sub.Text;
                                 }
-                                else if (sub.Type == TermType.Comment) {
+                                else if (sub.Type == TermType.Description) {
                                     if (scond != "") {
                                         scond += " | ";
                                     }
@@ -455,14 +455,14 @@ namespace TranslationEditor3.Windows
                             sheet.SetFont(tgtRow, (uint)XLSColumns.GROUP, fontIDs);
                             if (tgtTerm.Type == TermType.Abbreviation)
                                 tcondDie = tgtTerm.Text;
-                            else if (tgtTerm.Type == TermType.Comment)
+                            else if (tgtTerm.Type == TermType.Description)
                                 tcond = tgtTerm.Text;
                             else
                                 sheet.SetValue(tgtRow, (uint)XLSColumns.TGT, tgtTerm.Text);
 
                             sheet.SetValue(tgtRow, (uint)XLSColumns.TGTID, tgtTerm.ID.ToString());
                             sheet.SetFont(tgtRow, (uint)XLSColumns.TGTID, fontIDs);
-                            if (tgtTerm.Type == TermType.NoWord)
+                            if (tgtTerm.Type == TermType.NotTerm)
                                 sheet.SetValue(tgtRow, (uint)XLSColumns.TGTNOWORD, "x");
                             foreach (SubTerm sub in tgtTerm.SubTerms.Keys) {
                                 if (sub.Type == TermType.Abbreviation) {
@@ -471,7 +471,7 @@ namespace TranslationEditor3.Windows
                                     }
                                     tcondDie += sub.Text;
                                 }
-                                else if (sub.Type == TermType.Comment) {
+                                else if (sub.Type == TermType.Description) {
                                     if (tcond != "") {
                                         tcond += " | ";
                                     }
@@ -730,8 +730,8 @@ namespace TranslationEditor3.Windows
                             var ctype = TEContentType.ParseContentType(dt.Rows[i]["contenttype"]);
                             var src = StringOps.SubstituteXMLText(dt.Rows[i][srccolumn].ToString(), true, true, ctype);
                             var tgt = StringOps.SubstituteXMLText(dt.Rows[i][tgtcolumn].ToString(), true, true, ctype);
-                            var termrelation = m_cache.Terminology.AddTerm(TermType.Term, src, Session_.DataSource.EffSrcCul, "", PartOfSpeech.Undefined, null);
-                            var termrelation2 = m_cache.Terminology.AddTerm(TermType.Term, tgt, Session_.DataSource.EffTgtCul, "", PartOfSpeech.Undefined, m_cache.Terms[termrelation]);
+                            var termrelation = m_cache.Terminology.AddTerm(TermType.Term, src, Session_.DataSource.EffSrcCul, "", PartOfSpeech.Unspecified, null);
+                            var termrelation2 = m_cache.Terminology.AddTerm(TermType.Term, tgt, Session_.DataSource.EffTgtCul, "", PartOfSpeech.Unspecified, m_cache.Terms[termrelation]);
                             worker.ReportProgress((i * 100) / dt.Rows.Count);
                         }
                     }
@@ -832,9 +832,9 @@ namespace TranslationEditor3.Windows
                     {
                         if (worker.CancellationPending)
                             break;
-                        var termrelation5 = m_cache.Terminology.AddTerm(TermType.Term, wort.Key, Session_.DataSource.EffSrcCul, "", PartOfSpeech.Undefined, null);
+                        var termrelation5 = m_cache.Terminology.AddTerm(TermType.Term, wort.Key, Session_.DataSource.EffSrcCul, "", PartOfSpeech.Unspecified, null);
                         termrelation5.Frequency = 9999;
-                        var termrelation6 = m_cache.Terminology.AddTerm(TermType.Term, wort.Value,Session_.DataSource.EffTgtCul, "", PartOfSpeech.Undefined, m_cache.Terms[termrelation5]);
+                        var termrelation6 = m_cache.Terminology.AddTerm(TermType.Term, wort.Value,Session_.DataSource.EffTgtCul, "", PartOfSpeech.Unspecified, m_cache.Terms[termrelation5]);
                     }
                     for (int i = 0; i < auto.Quellwoerter.Count; i++)
                     {
@@ -857,7 +857,7 @@ namespace TranslationEditor3.Windows
                         }
                         if ((nowordgefunden == false) && (maxwert > 0))
                         {
-                            var termrelation3 = m_cache.Terminology.AddTerm(TermType.Term, auto.Quellwoerter[i].ToString(), Session_.DataSource.EffSrcCul, "", PartOfSpeech.Undefined, null);
+                            var termrelation3 = m_cache.Terminology.AddTerm(TermType.Term, auto.Quellwoerter[i].ToString(), Session_.DataSource.EffSrcCul, "", PartOfSpeech.Unspecified, null);
                             termrelation3.Frequency = Session_.DataSource.GetTermCount(auto.Quellwoerter[i].ToString());
                             for (int j = 0; j < auto.Zielwoerter.Count; j++)
                             {
@@ -865,7 +865,7 @@ namespace TranslationEditor3.Windows
                                     break;
                                 if (auto.Zuordnung[j, i] >= maxwert)
                                 {
-                                    var termrelation4 = m_cache.Terminology.AddTerm(TermType.Term, auto.Zielwoerter[j].ToString(), Session_.DataSource.EffTgtCul, "", PartOfSpeech.Undefined, m_cache.Terms[termrelation3]);
+                                    var termrelation4 = m_cache.Terminology.AddTerm(TermType.Term, auto.Zielwoerter[j].ToString(), Session_.DataSource.EffTgtCul, "", PartOfSpeech.Unspecified, m_cache.Terms[termrelation3]);
                                 }
                             }
                         }

@@ -12,7 +12,6 @@ using System.Diagnostics;
 using System.Threading;
 using System.Xml;
 using Telvinia.Data;
-using Telvinia.Data.Ini;
 using Telvinia.Data.RalroRix;
 using Telvinia.TE.Components;
 using Telvinia.Globalization;
@@ -24,14 +23,8 @@ using Telvinia.Data.SpellCheck;
 using Telvinia.TE.ApplicationSettings;
 using Telvinia.Event;
 using Telvinia.Drawing.Text;
-using Telvinia.Data.XML;
-using Telvinia.TE.DataSource.ApplicationSpecific;
-using Telvinia.TE.Dialogs;
-using Resources;
 using System.IO.Ports;
 using Telvinia.TE.LicenseCheck;
-using TranslationEditor3.Dialogs.Import.PHPEditor;
-using Telvinia.TE.DataSource.Exceptions;
 
 namespace TranslationEditor3.Windows
 {
@@ -476,7 +469,7 @@ namespace TranslationEditor3.Windows
 				case SearchAction.Find:
 					args.Engine.FindNextAndSelect(trav, args);
 					break;
-				case SearchAction.ReplaceNext:
+				case SearchAction.Replace:
 					args.Engine.ReplaceAndSelectNext(trav, args);
 					Notify(WindowInfo.TranslationEA, null, null);
 					break;
@@ -484,8 +477,6 @@ namespace TranslationEditor3.Windows
 					this.Lock.WaitForAll();
 					args.Engine.ReplaceAllAndSelectLast(trav, m_translationcache, args);
 					Notify(WindowInfo.TranslationEA, null, null);
-					break;
-				case SearchAction.Canceled:
 					break;
 				default:
 					// close

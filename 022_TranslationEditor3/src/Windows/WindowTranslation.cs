@@ -19,7 +19,6 @@ using Telvinia.TE.Forms;
 using Telvinia.TE.LicenseCheck;
 using Microsoft.Win32.SafeHandles;
 using System.Linq;
-using PJLControls;
 
 namespace TranslationEditor3.Windows
 {
@@ -396,8 +395,8 @@ namespace TranslationEditor3.Windows
             _complProvider = null;
             if (_complWrapper != null)
             {
-                _complWrapper.Control = null;
                 _complWrapper.Error -= CompletionErrorHandler;
+                _complWrapper.Control = null;
             }
             _complWrapper = null;
         }
@@ -459,7 +458,7 @@ namespace TranslationEditor3.Windows
         {
             if (terminologyChecking != TerminologyCheckMode.NONE && m_terminologycache != null && m_translationcache != null)
             {
-                m_translationcache.startBW(termRecheckRow, termUpdateRow, DataRowCache<int>.defaultbufferands);
+                m_translationcache.startBW(termRecheckRow, termUpdateRow, DataRowCache<int>.resultMode.deliver | DataRowCache<int>.resultMode.save);
                 if (terminologyChecking == TerminologyCheckMode.ALL)
                     m_translationcache.QAll();
                 else

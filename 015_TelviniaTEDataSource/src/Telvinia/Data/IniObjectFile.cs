@@ -31,7 +31,7 @@ namespace Telvinia.Data
 						m_sections.Add(sectionName, new Dictionary<string,string>());
 					section = m_sections[sectionName];
 				} else {
-					if(section!=null && line.IndexOf('=')!=0) {
+					if(section!=null && line.IndexOf('=')>0) {
 						String[] split = line.Split(new char[] {'='},2);
 						section[split[0]]=split[1];
 					}

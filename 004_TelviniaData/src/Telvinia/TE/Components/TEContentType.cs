@@ -1,8 +1,6 @@
 using System;
 
 using Telvinia.Data;
-using Telvinia.Data.Configurator;
-using Telvinia.TE.Data;
 
 namespace Telvinia.TE.Components
 {
@@ -12,6 +10,17 @@ namespace Telvinia.TE.Components
         Text = 0,    
         WinCCFlex, 
         TIAV11,   
+        DisplayText,
+        ToolTip,
+        RTF,
+        EXPFILE,
+        RALSALIOTerm,
+        staticlabel,
+        unchecked_normal,
+        // other names the parts use for the same types
+        None = Unknown, NONE = Unknown, NULL = Unknown, Undefined = Unknown,
+        PlainText = Text, Plaintext = Text, PLAIN = Text, REGULARTEXT = Text,
+        XMLText = WinCCFlex, WINCCTAGS = WinCCFlex, XML = WinCCFlex,
     }
 
     public class TEContentType

@@ -1,0 +1,9 @@
+namespace Telvinia.AutoTranslation
+{
+    public enum TranslationServices
+    {
+        DeepL,
+        Google,
+        Microsoft
+    }
+}

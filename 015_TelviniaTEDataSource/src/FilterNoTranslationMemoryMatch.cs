@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using Telvinia.Globalization;
+using Telvinia.TE.Components;
+
+namespace Telvinia.TE.DataSource
+{
+    /// <summary>
+    /// Keeps the rows whose source has (match) or has no (!match) translation memory entry at least
+    /// threshold percent similar; with caseSensitive a 100 % match must also agree in case, with filterSpecial
+    /// the texts are compared without punctuation and symbols.
+    /// </summary>
+    public class FilterNoTranslationMemoryMatch : IFilter
+    {
+        private Cul sourcecul;
+        private Cul targetcul;
+        private ITranslationMemory tm;
+        private bool casesensitive;
+        private bool filterspecial;
+        private bool match;
+        private int threshold;
+        private string filename;
+
+        public FilterNoTranslationMemoryMatch(Cul src, Cul tgt, ITranslationMemory tm, bool caseSensitive,
+            bool filterSpecial, bool match, int threshold, string filename)
+        {
+            sourcecul = src;
+            targetcul = tgt;
+            this.tm = tm;
+            casesensitive = caseSensitive;
+            filterspecial = filterSpecial;
+            this.match = match;
+            this.threshold = threshold;
+            this.filename = filename;
+        }
+
+        private bool HasMatch(DataRow row)
+        {
+            if (tm == null)
+                return false;
+            TEContentType contenttype = TEContentType.ParseContentType(row["contenttype"]);
+            string source = row[sourcecul.ColNameText].ToString();
+            if (filterspecial)
+                source = StringOps.FilterSpecial(source);
+            if (source.Trim().Length == 0)
+                return false;
+            List<SimilarTranslation> matches = tm.GetSimilarTranslations(null, source, contenttype, sourcecul, targetcul, filename);
+            foreach (SimilarTranslation st in matches)
+            {
+                if (st.SimilarityValue * 100 + 0.0001 < threshold)
+                    continue;
+                if (casesensitive && st.SimilarityValue >= 1
+                    && StringOps.SubstituteXMLText(st.SourceText, true, true, contenttype) != StringOps.SubstituteXMLText(source, true, true, contenttype))
+                    continue;
+                return true;
+            }
+            return false;
+        }
+
+        public override bool lineDelegate(DataRow row)
+        {
+            return HasMatch(row) == match;
+        }
+    }
+}

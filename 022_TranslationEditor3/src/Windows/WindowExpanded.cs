@@ -1,0 +1,98 @@
+/*
+ * Tool pane showing the current cell of the active window enlarged, in the expand control that
+ * window provides (Window.GetExpandControl), so long texts can be read and edited.
+ */
+using System;
+using System.Windows.Forms;
+
+using Telvinia.Event;
+using Telvinia.Globalization;
+using Telvinia.TE.Forms;
+using WeifenLuo.WinFormsUI.Docking;
+
+namespace TranslationEditor3.Windows
+{
+	public class WindowExpanded : Window
+	{
+		private ExpandControl m_control;
+
+		public WindowExpanded(SessionData session)
+			: base(session, "WindowExpanded")
+		{
+			DockAreas = DockAreas.DockRight | DockAreas.DockBottom | DockAreas.DockLeft | DockAreas.DockTop | DockAreas.Float;
+			Icon = Resources.Properties.Resources.IconWindowExpanded;
+			UpdateLanguage();
+		}
+
+		public override bool CanActivate
+		{
+			get { return false; }
+		}
+
+		public override ContextTypes ContextTypes
+		{
+			get { return ContextTypes.None; }
+		}
+
+		protected override void UpdateLanguage()
+		{
+			Text = TabText = LanguageTexts.DefaultTexts.GetText("WindowExpanded.Title");
+		}
+
+		/// <summary>
+		/// Takes over the text being edited in the expand control.
+		/// </summary>
+		public void ValidateInput()
+		{
+			if (m_control != null)
+				m_control.ValidateInput();
+		}
+
+		/// <summary>
+		/// Lets go of the expand control.
+		/// </summary>
+		public void Reset()
+		{
+			if (m_control != null)
+			{
+				Controls.Remove(m_control);
+				m_control = null;
+			}
+		}
+
+		private void SetControl(Window window)
+		{
+			ExpandControl control = window == null ? null : window.GetExpandControl();
+			if (control == null || control == m_control)
+				return;
+			Reset();
+			m_control = control;
+			m_control.Dock = DockStyle.Fill;
+			Controls.Add(m_control);
+		}
+
+		public override void Update(string name, WindowInfo info, params object[] data)
+		{
+			switch (info)
+			{
+				case WindowInfo.ActivateWindow:
+					if (data != null && data.Length > 0)
+						SetControl(data[0] as Window);
+					break;
+				case WindowInfo.SwitchIMEForColumn:
+					if (data != null && data.Length > 1 && data[1] is DataGridViewCell)
+					{
+						DataGridViewCell cell = (DataGridViewCell)data[1];
+						if (cell.DataGridView != null)
+							SetControl(cell.DataGridView.Parent as Window);
+						if (m_control != null && DockPanel != null && !IsHidden)
+							m_control.UpdateCell(cell);
+					}
+					break;
+				case WindowInfo.DataSourceClosed:
+					Reset();
+					break;
+			}
+		}
+	}
+}

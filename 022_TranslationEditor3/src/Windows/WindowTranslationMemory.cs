@@ -1,0 +1,183 @@
+/*
+ * Document pane with the entries of the session's translation memory for the project's source
+ * and target language: a read-only grid that can be searched, and the conversion of the
+ * project's temporary entries into authorized ones.
+ */
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Drawing;
+using System.Windows.Forms;
+
+using Telvinia.Event;
+using Telvinia.Globalization;
+using Telvinia.TE.Components.Search;
+using Telvinia.TE.DataSource;
+using Telvinia.TE.Forms;
+using WeifenLuo.WinFormsUI.Docking;
+
+namespace TranslationEditor3.Windows
+{
+	public class WindowTranslationMemory : Window
+	{
+		private DataGridView m_dgvTranslationMemory;
+		private ToolStripMenuItem mnuTranslationMemory;
+		private ToolStripMenuItem mnuTranslationMemoryConvertTemporary;
+		private bool m_activated;
+
+		public WindowTranslationMemory(SessionData session)
+			: base(session, "WindowTranslationMemory")
+		{
+			DockAreas = DockAreas.Document | DockAreas.Float;
+			Icon = Resources.Properties.Resources.IconWindowTerminology;
+
+			m_dgvTranslationMemory = new DataGridView();
+			m_dgvTranslationMemory.Name = "dgvTranslationMemory";
+			m_dgvTranslationMemory.Dock = DockStyle.Fill;
+			m_dgvTranslationMemory.ReadOnly = true;
+			m_dgvTranslationMemory.AllowUserToAddRows = false;
+			m_dgvTranslationMemory.AllowUserToDeleteRows = false;
+			m_dgvTranslationMemory.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
+			m_dgvTranslationMemory.DataError += Helpers.HandleDataError;
+			Controls.Add(m_dgvTranslationMemory);
+
+			mnuTranslationMemory = new ToolStripMenuItem() { Name = "mnuTranslationMemory" };
+			mnuTranslationMemoryConvertTemporary = new ToolStripMenuItem() { Name = "mnuTranslationMemoryConvertTemporary" };
+			mnuTranslationMemoryConvertTemporary.Click += HandleClickTranslationMemoryConvertTemporary;
+
+			UpdateLanguage();
+		}
+
+		public override bool CanActivate
+		{
+			get { return true; }
+		}
+
+		public override ContextTypes ContextTypes
+		{
+			get { return m_dgvTranslationMemory.DataSource == null ? ContextTypes.None : ContextTypes.Copy | ContextTypes.Search; }
+		}
+
+		/// <summary>
+		/// True while this pane is the active one of the main window.
+		/// </summary>
+		public bool IsActivated
+		{
+			get { return m_activated; }
+		}
+
+		protected override void UpdateLanguage()
+		{
+			Text = TabText = LanguageTexts.DefaultTexts.GetText("WindowTranslationMemory.Title");
+			mnuTranslationMemory.Text = LanguageTexts.DefaultTexts.GetText("WindowTranslationMemory.mnuTranslationMemory");
+			mnuTranslationMemoryConvertTemporary.Text = LanguageTexts.DefaultTexts.GetText("WindowTranslationMemory.mnuTranslationMemoryConvertTemporary");
+		}
+
+		public override Dictionary<ToolStripItem, List<MenuItemEntry>> GetMenu()
+		{
+			Dictionary<ToolStripItem, List<MenuItemEntry>> menus = new Dictionary<ToolStripItem, List<MenuItemEntry>>();
+			ToolStripMenuItem tools = new ToolStripMenuItem() { Name = "mnuTools" };
+			mnuTranslationMemory.DropDownItems.Add(mnuTranslationMemoryConvertTemporary);
+			menus.Add(tools, new List<MenuItemEntry>(new MenuItemEntry[] { new MenuItemEntry(-1, mnuTranslationMemory, new MenuEntry(false, true, true, true, true)) }));
+			return menus;
+		}
+
+		public override void UpdateMenuStates(bool enabled)
+		{
+			bool hasTM = Session_.DataSource != null && Session_.TranslationMemory != null;
+			mnuTranslationMemory.Enabled = hasTM && Session_.TaskRights.CanReadTranslationMemory;
+			mnuTranslationMemoryConvertTemporary.Enabled = hasTM && Session_.TaskRights.CanWriteTranslationMemory;
+		}
+
+		public override void Copy(params object[] args)
+		{
+			if (m_dgvTranslationMemory.GetCellCount(DataGridViewElementStates.Selected) > 0)
+				Clipboard.SetDataObject(m_dgvTranslationMemory.GetClipboardContent(), true);
+		}
+
+		public override void InitSearch(Form dialog)
+		{
+			updateSearchDialog(dialog as frmSearch);
+		}
+
+		public void updateSearchDialog(frmSearch dialog)
+		{
+			if (dialog != null)
+				dialog.Grid = m_dgvTranslationMemory;
+		}
+
+		/// <summary>
+		/// Finds the next entry containing the search text, below the current cell.
+		/// </summary>
+		public void HandleSearchRequest(object sender, SearchEventArgs args)
+		{
+			if (args.Action != SearchAction.Find || m_dgvTranslationMemory.RowCount == 0 || string.IsNullOrEmpty(args.SearchText))
+				return;
+			StringComparison cmp = args.MatchCase ? StringComparison.CurrentCulture : StringComparison.CurrentCultureIgnoreCase;
+			int cols = m_dgvTranslationMemory.ColumnCount;
+			int rows = m_dgvTranslationMemory.RowCount;
+			Point start = m_dgvTranslationMemory.CurrentCellAddress;
+			int pos = start.Y < 0 ? 0 : start.Y * cols + start.X + 1;
+			for (int i = 0; i < rows * cols; i++)
+			{
+				int p = (pos + i) % (rows * cols);
+				DataGridViewCell c = m_dgvTranslationMemory[p % cols, p / cols];
+				if (c.Visible && c.Value != null && c.Value.ToString().IndexOf(args.SearchText, cmp) >= 0)
+				{
+					m_dgvTranslationMemory.CurrentCell = c;
+					return;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Makes the project's temporary translation memory entries authorized ones.
+		/// </summary>
+		public void HandleClickTranslationMemoryConvertTemporary(object sender, EventArgs e)
+		{
+			if (Session_.TranslationMemory == null || Session_.DataSource == null)
+				return;
+			try
+			{
+				Session_.TranslationMemory.ConvertTemporaryEntries(Session_.DataSource.Filename);
+			}
+			catch (Exception ex)
+			{
+				Telvinia.Diagnostics.ErrorManager.Write("Converting temporary entries failed", ex);
+				TEMessageBox.ShowError("error.GenericError", ex.Message);
+			}
+			LoadEntries();
+		}
+
+		private void LoadEntries()
+		{
+			m_dgvTranslationMemory.DataSource = null;
+			if (Session_.TranslationMemory == null || Session_.DataSource == null || Session_.DataSource.EffTgtCul == null)
+				return;
+			try
+			{
+				m_dgvTranslationMemory.DataSource = Session_.TranslationMemory.GetTranslationMemory(Session_.DataSource.EffSrcCul, Session_.DataSource.EffTgtCul);
+			}
+			catch (Exception ex)
+			{
+				Telvinia.Diagnostics.ErrorManager.Write("Reading the translation memory failed", ex);
+			}
+		}
+
+		public override void Update(string name, WindowInfo info, params object[] data)
+		{
+			switch (info)
+			{
+				case WindowInfo.SessionDatasourceChanged:
+					LoadEntries();
+					break;
+				case WindowInfo.DataSourceClosed:
+					m_dgvTranslationMemory.DataSource = null;
+					break;
+				case WindowInfo.ActivateWindow:
+					m_activated = data != null && data.Length > 0 && data[0] == this;
+					break;
+			}
+		}
+	}
+}

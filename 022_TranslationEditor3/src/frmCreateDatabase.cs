@@ -1,0 +1,79 @@
+/*
+ * Creates a new project database on the server the session is logged in to.
+ */
+using System;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+
+using Telvinia.DbFactory;
+using Telvinia.Globalization;
+
+namespace TranslationEditor3
+{
+	public class frmCreateDatabase : Form
+	{
+		private SessionData m_session;
+		private Label lblName;
+		private TextBox txtName;
+		private Button btnOK;
+		private Button btnCancel;
+
+		public frmCreateDatabase(SessionData session)
+		{
+			m_session = session;
+			Name = "frmCreateDatabase";
+			Text = "Create Database";
+			FormBorderStyle = FormBorderStyle.FixedDialog;
+			MaximizeBox = MinimizeBox = false;
+			StartPosition = FormStartPosition.CenterParent;
+			ShowInTaskbar = false;
+			ClientSize = new System.Drawing.Size(320, 90);
+			lblName = new Label() { Name = "lblName", Text = "Name", AutoSize = true, Left = 12, Top = 15 };
+			txtName = new TextBox() { Name = "txtName", Left = 100, Top = 12, Width = 208 };
+			btnOK = new Button() { Name = "btnOK", Text = "OK", Left = 152, Top = 52, DialogResult = DialogResult.OK };
+			btnCancel = new Button() { Name = "btnCancel", Text = "Cancel", Left = 233, Top = 52, DialogResult = DialogResult.Cancel };
+			Controls.AddRange(new Control[] { lblName, txtName, btnOK, btnCancel });
+			AcceptButton = btnOK;
+			CancelButton = btnCancel;
+			btnOK.Click += HandleOKClick;
+			LanguageTexts.DefaultTexts.LocalizeControls(this, Name);
+		}
+
+		public string DatabaseName
+		{
+			get { return txtName.Text.Trim().ToLowerInvariant(); }
+		}
+
+		private void HandleOKClick(object sender, EventArgs e)
+		{
+			// database names: letters, digits and underscores, starting with a letter
+			if (!Regex.IsMatch(DatabaseName, "^[a-z][a-z0-9_]{0,62}$"))
+			{
+				TEMessageBox.ShowError("error.InvalidDatabaseName", txtName.Text);
+				DialogResult = DialogResult.None;
+				return;
+			}
+			try
+			{
+				if (m_session.TEMaster.DatabaseExists(DatabaseName))
+				{
+					TEMessageBox.ShowError("error.DatabaseExists", DatabaseName);
+					DialogResult = DialogResult.None;
+					return;
+				}
+				Cursor = Cursors.WaitCursor;
+				m_session.TEMaster.CreateDatabase(DatabaseName, TelviniaDBType.Translation, false);
+			}
+			catch (Exception ex)
+			{
+				Telvinia.Diagnostics.ErrorManager.Write("Creating database failed", ex);
+				TEMessageBox.ShowError("error.CreateDatabase", DatabaseName, ex.Message);
+				DialogResult = DialogResult.None;
+			}
+			finally
+			{
+				Cursor = Cursors.Default;
+			}
+		}
+	}
+}

@@ -1,0 +1,326 @@
+// Tests of the bulk operations and filters of the translation window (022) on a file data source:
+// each operation runs through the delegates BulkDelegateInitFact / TranslationWindowBulkDelegateGroup
+// register, each filter through its Start() as the menu click does (dialogs are answered by a timer).
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Telvinia.Globalization;
+using Telvinia.TE.ApplicationSettings;
+using Telvinia.TE.DataSource;
+using TranslationEditor3;
+using Xunit;
+
+public class DialogsTests : IDisposable
+{
+    private readonly string dir = Path.Combine(Path.GetTempPath(), "te3-dialogs-" + Guid.NewGuid().ToString("N"));
+    private DataSourceBase ds;
+
+    private class Host : IBulkDelegateCallbackSource
+    {
+        public BulkDelegateCallBacks Callback { get; set; }
+    }
+
+    public DialogsTests()
+    {
+        Directory.CreateDirectory(dir);
+        if (LanguageTexts.DefaultTexts == null)
+            LanguageTexts.DefaultTexts = new LanguageTexts(Path.Combine(Path.GetDirectoryName(typeof(BulkOpGeneric).Assembly.Location), "TranslationEditor3.xml"));
+    }
+
+    public void Dispose()
+    {
+        if (ds != null)
+            ds.Close();
+        try { Directory.Delete(dir, true); } catch (IOException) { }
+    }
+
+    /// <summary>Opens a WinCC text library (German → English) with the given source and target texts.</summary>
+    private Host Open(params string[] pairs)
+    {
+        string file = Path.Combine(dir, "texts.csv");
+        StringBuilder sb = new StringBuilder("TEXT LIBRARY;;\r\nVersion;1;\r\n;;\r\nText-ID;German (Germany);English (United States)\r\n");
+        for (int i = 0; i < pairs.Length; i += 2)
+            sb.Append((i / 2 + 1) + ";" + pairs[i] + ";x\r\n");
+        File.WriteAllText(file, sb.ToString(), Encoding.GetEncoding(1252));
+        ds = DataSourceBase.CreateFileDatasource(file, false);
+        ds.CulCol.SetSrc(CulFac.FromIETF("de-DE", false));
+        ds.CulCol.SetTgt(CulFac.FromIETF("en-US", false));
+        DataTable table = ds.GetTranslations();
+        Assert.NotNull(ds.History); // records the changes from here on
+        table.Columns.Add("customflags|" + ds.EffTgtCul, typeof(long)).DefaultValue = 0L;
+        table.Columns.Add("editstate|" + ds.EffTgtCul, typeof(string));
+        for (int i = 0; i < pairs.Length; i += 2)
+        {
+            table.Rows[i / 2]["customflags|" + ds.EffTgtCul] = 0L;
+            table.Rows[i / 2][ds.EffTgtCul.ColNameText] = pairs[i + 1];
+        }
+        SessionData session = new SessionData();
+        session.DataSource = ds;
+        session.UserSettings = new TEUserSettings("DialogsTests");
+        session.UserSettings.AutoRevision = "1";
+        return new Host()
+        {
+            Callback = new BulkDelegateCallBacks()
+            {
+                Session = session,
+                Cache = new DataRowCache<int>(table, "id"),
+                SourceCoumnlName = ds.EffSrcCul.ColNameText,
+                TargetColumnName = ds.EffTgtCul.ColNameText,
+                SourceCoumnlDisp = "Deutsch",
+                TargetColumnDisp = "English",
+                EditStateColname = "editstate|" + ds.EffTgtCul
+            }
+        };
+    }
+
+    private static string Target(Host h, int row)
+    {
+        return h.Callback.Cache.Rows[row][h.Callback.TargetColumnName].ToString();
+    }
+
+    private static AbsBulkOpDelegate Op(Host h, string key)
+    {
+        AbsBulkOpDelegate op = (AbsBulkOpDelegate)BulkDelegateInitFact.CreateBulkOpDelegate(key);
+        op.WinTrans = h;
+        return op;
+    }
+
+    /// <summary>Runs the filter of the quick filter menu registered under key; returns the source texts of the rows left.</summary>
+    private static string[] Filter(Host h, string key, Action<Form> answerDialog = null)
+    {
+        TranslationWindowBulkDelegateGroup group = new TranslationWindowBulkDelegateGroup(null, null);
+        Dictionary<string, IBulkDelegate> filters = new Dictionary<string, IBulkDelegate>();
+        group.RegisterFilterPlugins(filters);
+        IBulkFilterDelegate filter = (IBulkFilterDelegate)filters[key];
+        filter.WinTrans = h;
+        h.Callback.Cache.ClearFilters();
+        if (answerDialog == null)
+        {
+            filter.Start();
+        }
+        else
+        {
+            // answers the modal dialog once it is shown
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer() { Interval = 50 };
+            timer.Tick += delegate
+            {
+                Form dlg = filter.Dialog;
+                if (dlg == null || !dlg.Visible)
+                    return;
+                timer.Stop();
+                answerDialog(dlg);
+            };
+            timer.Start();
+            filter.Start();
+            timer.Dispose();
+        }
+        return h.Callback.Cache.Rows.Select(r => r[h.Callback.SourceCoumnlName].ToString()).ToArray();
+    }
+
+    private static T FindControl<T>(Control parent) where T : Control
+    {
+        foreach (Control c in parent.Controls)
+        {
+            T found = c as T ?? FindControl<T>(c);
+            if (found != null)
+                return found;
+        }
+        return null;
+    }
+
+    private static void Run(Action body)
+    {
+        Exception failure = null;
+        Thread t = new Thread(() => { try { body(); } catch (Exception ex) { failure = ex; } });
+        t.Name = "TEMain";
+        t.SetApartmentState(ApartmentState.STA);
+        t.Start();
+        t.Join();
+        if (failure != null)
+            throw new Exception("test body failed", failure);
+    }
+
+    [Fact]
+    public void CasingOperationsChangeOnlyTheGivenRowsAndUndo()
+    {
+        Host h = Open("Hallo Welt", "hello big world", "Motor", "Motor on");
+        Op(h, "mnuFormatTextUpperCasing").Execute(new[] { 0 });
+        Assert.Equal("HELLO BIG WORLD", Target(h, 0));
+        Assert.Equal("Motor on", Target(h, 1));
+        Op(h, "mnuFormatTextLowerCasing").Execute(new[] { 1 });
+        Assert.Equal("motor on", Target(h, 1));
+        Op(h, "mnuFormatTextCapitalize").Execute(new[] { 1 });
+        Assert.Equal("Motor On", Target(h, 1));
+        Op(h, "mnuFormatTextChangeCasing").Execute(new[] { 1 });
+        Assert.Equal("mOTOR oN", Target(h, 1));
+        ds.History.Undo();
+        Assert.Equal("Motor On", Target(h, 1));
+    }
+
+    [Fact]
+    public void AsianFullwidthAndKanaOperations()
+    {
+        Host h = Open("Motor", "ＭＯＴＯＲ　１２", "Ein", "ｶﾞｲﾄﾞ");
+        Op(h, "mnuFormatTextAsianFullToASCII").Execute(new[] { 0 });
+        Assert.Equal("MOTOR 12", Target(h, 0));
+        Op(h, "mnuFormatTextKanaFullwidth").Execute(new[] { 1 });
+        Assert.Equal("ガイド", Target(h, 1));
+        Op(h, "mnuFormatTextKanaHalfwidth").Execute(new[] { 1 });
+        Assert.Equal("ｶﾞｲﾄﾞ", Target(h, 1));
+    }
+
+    [Fact]
+    public void WhiteSpaceAndRleOperations()
+    {
+        Run(() =>
+        {
+            Host h = Open("Hallo", "  hello  ", "Welt", "world\r\nwide");
+            using (Telvinia.TE.Forms.SpellCheckDataGridView dgv = new Telvinia.TE.Forms.SpellCheckDataGridView())
+            {
+                h.Callback.dgv = dgv;
+                Op(h, "mnuEditTextRemoveLeadingSpaces").Execute(new[] { 0 });
+                Assert.Equal("hello  ", Target(h, 0));
+                Op(h, "mnuEditTextRemoveTrailingSpaces").Execute(new[] { 0 });
+                Assert.Equal("hello", Target(h, 0));
+            }
+            Op(h, "mnuFormatInsertRLE").Execute(new[] { 1 });
+            Assert.Equal("\u202Bworld\r\n\u202Bwide", Target(h, 1));
+            Op(h, "mnuFormatDeleteRLE").Execute(new[] { 1 });
+            Assert.Equal("world\r\nwide", Target(h, 1));
+        });
+    }
+
+    [Fact]
+    public void CopyClearEditStateAndFlagOperations()
+    {
+        Host h = Open("Hallo", "hello", "Welt", "world");
+        Op(h, "mnuEditTextCopySource1Target").Execute(new[] { 0 });
+        Assert.Equal("Hallo", Target(h, 0));
+        Op(h, "mnuEditTextClearTarget").Execute(new[] { 1 });
+        Assert.Equal("", Target(h, 1));
+        Op(h, "mnuEditStateApproved").Execute(new[] { 0, 1 });
+        Assert.Equal("Approved", h.Callback.Cache.Rows[1][h.Callback.EditStateColname]);
+        string flags = "customflags|" + ds.EffTgtCul;
+        Op(h, "mnuCustomFlagsSet3").Execute(new[] { 0, 1 });
+        Op(h, "mnuCustomFlagsImported").Execute(new[] { 1 });
+        Op(h, "mnuCustomFlagsClear3").Execute(new[] { 0 });
+        Assert.Equal(0L, h.Callback.Cache.Rows[0][flags]);
+        Assert.Equal((1L << 3) | (1L << ('i' % 5)), h.Callback.Cache.Rows[1][flags]);
+        Op(h, "mnuCustomFlagsClearAll").Execute(new[] { 1 });
+        Assert.Equal(1L << ('i' % 5), h.Callback.Cache.Rows[1][flags]);
+    }
+
+    [Fact]
+    public void DummyTranslationFillsEmptyTargetsOnly()
+    {
+        Run(() =>
+        {
+            Host h = Open("Hallo Welt und mehr", "", "Welt", "world");
+            BulkOpDummyTranslate op = new BulkOpDummyTranslate() { WinTrans = h };
+            op.PrepareDialog();
+            op.Execute(new[] { 0, 1 });
+            Assert.StartsWith("Lorem ipsum", Target(h, 0));
+            Assert.Equal("world", Target(h, 1));
+        });
+    }
+
+    [Fact]
+    public void QuickFiltersWithoutDialog()
+    {
+        Run(() =>
+        {
+            Host h = Open("Start", "Start", "Start", "Begin", "Wert 12 %d", "Value 13", "Zeile", "line\r\nline", "Hallo", "hello");
+            Assert.Equal(new[] { "Wert 12 %d" }, Filter(h, "mnuViewFilterDigits"));
+            Assert.Equal(new[] { "Start", "Start" }, Filter(h, "tsbQSSSimilar"));
+            Assert.Equal(new[] { "Start" }, Filter(h, "mnuViewFilterEqualTranslation"));
+            Assert.Equal(new[] { "Wert 12 %d" }, Filter(h, "mnuViewFilterFormats"));
+            Assert.Equal(new[] { "Zeile" }, Filter(h, "mnuViewFilterLineCount"));
+        });
+    }
+
+    [Fact]
+    public void FiltersWithDialog()
+    {
+        Run(() =>
+        {
+            Host h = Open("Hallo", "HELLO", "Welt", "World", "Motor", "motor ÄÖ", "Zeilen", "one\r\ntwo");
+            h.Callback.Cache.Rows[1]["customflags|" + ds.EffTgtCul] = 2L;
+            using (DataGridView dgv = new Telvinia.TE.Forms.SpellCheckDataGridView())
+            {
+                dgv.Columns.Add(h.Callback.TargetColumnName, "English");
+                h.Callback.dgv = (Telvinia.TE.Forms.SpellCheckDataGridView)dgv;
+                Assert.Equal(new[] { "Hallo" }, Filter(h, "mnuViewFilterUppercase", f => f.DialogResult = DialogResult.OK));
+            }
+            // flag 1 selected: rows with bit 1 set
+            Assert.Equal(new[] { "Welt" }, Filter(h, "mnuViewFilterCustomFlags", f =>
+            {
+                ((frmFilterFlags)f).Flags[1].setValue(0, 2);
+                f.DialogResult = DialogResult.OK;
+            }));
+            // lines of the target equal to 1; cancelled: no filter
+            Assert.Equal(new[] { "Hallo", "Welt", "Motor" }, Filter(h, "mnuViewFilterLineTarget", f => f.DialogResult = DialogResult.OK));
+            Assert.Equal(4, Filter(h, "mnuViewFilterCustomFlags", f => f.DialogResult = DialogResult.Cancel).Length);
+            Assert.Equal(0, h.Callback.Cache.FilterCount);
+            // a code page with Latin letters but no umlauts, inverted: rows with characters of the code page only
+            Assert.Equal(new[] { "Hallo", "Welt", "Zeilen" }, Filter(h, "mnuViewFilterCodePage", f =>
+            {
+                ucCodePage cp = ((frmFilterCodepage)f).CodePageControl;
+                ListBox left = (ListBox)cp.Controls.Find("lbLeft", true)[0];
+                int i = 0;
+                while (!(((CodePage)left.Items[i]).searchme.ContainsKey('W') && ((CodePage)left.Items[i]).searchme.ContainsKey(' ') && !((CodePage)left.Items[i]).searchme.ContainsKey('\u00C4')))
+                    i++;
+                left.SelectedIndex = i;
+                ((Button)cp.Controls.Find("btnLeftToRight", true)[0]).PerformClick();
+                ((frmFilterCodepage)f).invertSelected = true;
+                f.DialogResult = DialogResult.OK;
+            }));
+        });
+    }
+
+    [Fact]
+    public void TermAddedInTheTermEditorIsShownByTheTermViewer()
+    {
+        Run(() =>
+        {
+            Host h = Open("Motor ein", "motor on", "Pumpe", "pump");
+            frmSelectCreateTerminology create = new frmSelectCreateTerminology(true, h.Callback.Session) { FileName = Path.Combine(dir, "terms.tbx") };
+            ITerminology terminology = create.CreateOrOpen();
+            TerminologyData data = terminology.GetTerminology(ds.EffSrcCul, ds.EffTgtCul);
+
+            // the terminology window hosts the term editor (a dock window, made without referencing the docking library)
+            using (Form w = (Form)Activator.CreateInstance(typeof(TermEditor).Assembly.GetType("TranslationEditor3.Windows.WindowTerminology"), h.Callback.Session))
+            using (Form f = new Form())
+            using (TermViewer viewer = new TermViewer() { Size = new System.Drawing.Size(300, 200) })
+            using (DataGridView grid = new DataGridView())
+            {
+                TermEditor editor = FindControl<TermEditor>(w);
+                f.Controls.AddRange(new Control[] { viewer, grid });
+                f.Show();
+                w.Show();
+                editor.DataSource = data;
+                ((Button)editor.Controls.Find("btnAddTerm", true)[0]).PerformClick();
+                editor.Controls.Find("txtTerm", true)[0].Text = "Motor";
+                ((Button)editor.Controls.Find("btnEdit", true)[0]).PerformClick();
+
+                grid.Columns.Add("contenttype", "contenttype");
+                grid.Columns.Add(ds.EffSrcCul.ColNameText, "Deutsch");
+                grid.Columns.Add(ds.EffTgtCul.ColNameText, "English");
+                grid.Rows.Add("", "Motor ein", "motor on");
+                viewer.SourceFont = viewer.TargetFont = System.Drawing.SystemFonts.DefaultFont;
+                viewer.DataSource = data;
+                viewer.CurrentSourceCell = grid[1, 0];
+                viewer.CurrentTargetCell = grid[2, 0];
+                viewer.UpdateTerminologyContext();
+                int shown = viewer.AutoScrollMinSize.Height;
+                grid[1, 0].Value = "Pumpe";
+                viewer.UpdateTerminologyContext();
+                Assert.True(shown > viewer.AutoScrollMinSize.Height);
+            }
+        });
+    }
+}

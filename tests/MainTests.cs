@@ -1,0 +1,186 @@
+// Tests of the main window (022 frmMain): opening a project through the File menu's path, editing and
+// undoing in the translation grid's data, the recent-files list, control files and project settings of an
+// older version. The window is built on its own thread named "TEMain", as Program.Main does.
+using System;
+using System.Data;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Telvinia.Data;
+using Telvinia.Globalization;
+using Telvinia.TE.ApplicationSettings;
+using Telvinia.TE.DataSource;
+using Telvinia.TE.LicenseCheck;
+using TranslationEditor3;
+using Xunit;
+
+public class MainTests : IDisposable
+{
+    private readonly string dir = Path.Combine(Path.GetTempPath(), "te3-main-" + Guid.NewGuid().ToString("N"));
+
+    public MainTests()
+    {
+        Directory.CreateDirectory(dir);
+    }
+
+    public void Dispose()
+    {
+        try { Directory.Delete(dir, true); } catch (IOException) { }
+    }
+
+    /// <summary>A WinCC flexible 2005 text export (German, English) with its project settings beside it.</summary>
+    private string WriteProject(string name)
+    {
+        string file = Path.Combine(dir, name);
+        File.WriteAllText(file, "\"//$_Export WinCC flexible 2005\"\r\n\"//Maximum text length: 40 characters\"\r\n\"$_Typ Text\"\r\n\"$_Languages\"\r\n" +
+            "\"1031(1031) Deutsch\";\"1033(1033) English\"\r\n\"Hallo\";\"Hello\"\r\n\"Welt\";\"World\"\r\n\"Eins\";\"One\"\r\n", Encoding.GetEncoding(1252));
+        return file;
+    }
+
+    private static void WriteSettings(string file, string version)
+    {
+        IniObjectFile ini = new IniObjectFile(file + ".te3.ini", false);
+        ini.SetSectionValue("Version", "VersionNo", version);
+        ini.SetSectionValue("Languages", "SourceCulture", "de-DE");
+        ini.SetSectionValue("Languages", "TargetCulture", "en-US");
+        ini.SetSectionValue("Languages", "EnableSpellCheck", "False");
+        if (version == "1.3.0")
+            foreach (string key in new[] { "ShowBlanks", "ShowLineFeed", "ShowTab", "ShowDirectional" })
+                ini.SetSectionValue("Display", key, "False");
+        ini.Save(false);
+    }
+
+    /// <summary>Builds the main window on an STA thread named "TEMain" and runs the test body there.</summary>
+    private static void WithMainWindow(Action<frmMain, SessionData> body)
+    {
+        Exception failure = null;
+        Thread t = new Thread(() =>
+        {
+            try
+            {
+                // no licence file: the demo, as Program.Main starts it
+                ValidateLicense.Init(Path.Combine(Path.GetTempPath(), "no-licence.lic"), "LICENSE_KEY_PLACEHOLDER", 13912, "te3", "1.1");
+                if (LanguageTexts.DefaultTexts == null)
+                    LanguageTexts.DefaultTexts = new LanguageTexts(Path.Combine(Path.GetDirectoryName(typeof(frmMain).Assembly.Location), "TranslationEditor3.xml"));
+                SessionData session = new SessionData();
+                session.UserSettings = new TEUserSettings("MainTests");
+                session.UserSettings.CheckForUpdates = false;
+                session.UserSettings.DockingLayout = null;
+                session.DictionaryManager = new DictionaryManager(null);
+                session.TaskRights = new TEMaster.TaskRights(null, TEMaster.TaskType.Project);
+                using (frmMain f = new frmMain(session))
+                {
+                    f.CreateControl();
+                    body(f, session);
+                    Call(f, "CloseFile", true);
+                }
+            }
+            catch (Exception ex)
+            {
+                failure = ex;
+            }
+        });
+        t.Name = "TEMain";
+        t.SetApartmentState(ApartmentState.STA);
+        t.Start();
+        if (!t.Join(TimeSpan.FromSeconds(60)))
+        {
+            t.Abort();
+            throw new TimeoutException("the main window did not finish (a message box left open?)");
+        }
+        if (failure != null)
+            throw new Exception("main window test failed", failure);
+    }
+
+    private static object Call(frmMain f, string method, params object[] args)
+    {
+        MethodInfo m = typeof(frmMain).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null,
+            Array.ConvertAll(args, a => a.GetType()), null);
+        return m.Invoke(f, args);
+    }
+
+    private static T Field<T>(frmMain f, string name)
+    {
+        return (T)typeof(frmMain).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f);
+    }
+
+    private static DataRow Row(DataSourceBase ds, string source)
+    {
+        foreach (DataRow r in ds.GetTranslations().Rows)
+            if ((string)r[ds.EffSrcCul.ColNameText] == source)
+                return r;
+        throw new Exception("no row " + source);
+    }
+
+    [Fact]
+    public void OpenEditUndoRedoAndReopenFromRecentFiles()
+    {
+        string file = WriteProject("texts.csv");
+        WriteSettings(file, "1.3.0");
+        WithMainWindow((f, session) =>
+        {
+            Assert.True((bool)Call(f, "OpenFile", file));
+            DataSourceBase ds = session.DataSource;
+            Assert.IsType<WinCCFlex2005CSVDataSource>(ds);
+            Assert.Equal("en-US", ds.EffTgtCul.Name);
+
+            // the grid shows the project's rows, the target column is editable
+            DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
+            Assert.Equal(3, grid.RowCount);
+            DataRow row = Row(ds, "Welt");
+            row[ds.EffTgtCul.ColNameText] = "Earth";
+            Assert.True(ds.HasChanged);
+            Assert.True(ds.History.CanUndo);
+            ds.History.Undo();
+            Assert.Equal("World", row[ds.EffTgtCul.ColNameText]);
+            ds.History.Redo();
+            Assert.Equal("Earth", row[ds.EffTgtCul.ColNameText]);
+
+            // the demo hides the database menu
+            Assert.False(Field<ToolStripMenuItem>(f, "mnuDatabase").Available);
+
+            // closed without saving, the file is first in the recent files and opens again from there
+            Assert.True((bool)Call(f, "CloseFile", true));
+            Assert.Null(session.DataSource);
+            ToolStripMenuItem recent = Field<ToolStripMenuItem>(f, "mnuFileRecent");
+            Assert.Equal(file, recent.DropDownItems[0].Text);
+            recent.DropDownItems[0].PerformClick();
+            Assert.NotNull(session.DataSource);
+            Assert.Equal(file, session.DataSource.Filename);
+            Assert.Equal("World", Row(session.DataSource, "Welt")[session.DataSource.EffTgtCul.ColNameText]);
+        });
+    }
+
+    [Fact]
+    public void ControlFileOpensTheFileWithItsLanguages()
+    {
+        string file = WriteProject("ctrl.csv");
+        WriteSettings(file, "1.3.0");
+        string ctrl = Path.Combine(dir, "job.ctrl");
+        File.WriteAllText(ctrl, "[Control]\r\nFile=ctrl.csv\r\nSourceCulture=en-US\r\nTargetCulture=de-DE\r\n");
+        WithMainWindow((f, session) =>
+        {
+            Assert.True((bool)Call(f, "ReadControlFile", ctrl));
+            Assert.Equal(file, session.DataSource.Filename);
+            Assert.Equal("en-US", session.DataSource.EffSrcCul.Name);
+            Assert.Equal("de-DE", session.DataSource.EffTgtCul.Name);
+        });
+    }
+
+    [Fact]
+    public void SettingsOfAnOlderVersionAreBroughtUpToDate()
+    {
+        string file = WriteProject("old.csv");
+        WriteSettings(file, "1.1.0");
+        WithMainWindow((f, session) =>
+        {
+            Assert.True((bool)Call(f, "OpenFile", file));
+            IniObject ini = session.DataSource.IniObject;
+            Assert.Equal("1.3.0", ini.GetSectionValue("Version", "VersionNo"));
+            Assert.Equal("Comparative", ini.GetSectionValue("Display", "HighlightMode"));
+            Assert.Equal("False", ini.GetSectionValue("Display", "ShowBlanks"));
+        });
+    }
+}
