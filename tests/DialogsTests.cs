@@ -15,6 +15,11 @@ using Telvinia.TE.DataSource;
 using TranslationEditor3;
 using Xunit;
 
+// Runs alone: it points the translation services' static addresses at its own stand-in and may set the UI texts.
+[CollectionDefinition("dialogs-serial", DisableParallelization = true)]
+public class DialogsSerialCollection { }
+
+[Collection("dialogs-serial")]
 public class DialogsTests : IDisposable
 {
     private readonly string dir = Path.Combine(Path.GetTempPath(), "te3-dialogs-" + Guid.NewGuid().ToString("N"));
@@ -28,7 +33,9 @@ public class DialogsTests : IDisposable
     public DialogsTests()
     {
         Directory.CreateDirectory(dir);
-        if (LanguageTexts.DefaultTexts == null)
+        // the program's UI texts (another test class may have set a smaller file; the length filter maps its
+        // comparison back through these texts)
+        if (LanguageTexts.DefaultTexts == null || LanguageTexts.DefaultTexts.GetText("frmLengthFilter.GreaterThan") == "")
             LanguageTexts.DefaultTexts = new LanguageTexts(Path.Combine(Path.GetDirectoryName(typeof(BulkOpGeneric).Assembly.Location), "TranslationEditor3.xml"));
     }
 
@@ -262,6 +269,12 @@ public class DialogsTests : IDisposable
                 ((frmFilterFlags)f).Flags[1].setValue(0, 2);
                 f.DialogResult = DialogResult.OK;
             }));
+            // absolute length greater than 5 characters
+            Assert.Equal(new[] { "Motor", "Zeilen" }, Filter(h, "mnuViewFilterLength", f =>
+            {
+                ((NumericUpDown)f.Controls.Find("udLength", true)[0]).Value = 5;
+                f.DialogResult = DialogResult.OK;
+            }));
             // lines of the target equal to 1; cancelled: no filter
             Assert.Equal(new[] { "Hallo", "Welt", "Motor" }, Filter(h, "mnuViewFilterLineTarget", f => f.DialogResult = DialogResult.OK));
             Assert.Equal(4, Filter(h, "mnuViewFilterCustomFlags", f => f.DialogResult = DialogResult.Cancel).Length);
@@ -320,6 +333,80 @@ public class DialogsTests : IDisposable
                 grid[1, 0].Value = "Pumpe";
                 viewer.UpdateTerminologyContext();
                 Assert.True(shown > viewer.AutoScrollMinSize.Height);
+            }
+        });
+    }
+
+    [Fact]
+    public void TranslationMemoryMatchFilters()
+    {
+        Run(() =>
+        {
+            Host h = Open("Motor einschalten", "x", "motor einschalten", "x", "Ventil", "x");
+            string tmx = Path.Combine(dir, "memory.tmx");
+            File.WriteAllText(tmx, "<dcctranslationfile><tmx version=\"1.4\"><header srclang=\"de-DE\" creationdate=\"20200101T000000Z\" creationid=\"a\" changedate=\"20200101T000000Z\" changeid=\"a\"></header><body>" +
+                "<tu tuid=\"" + Guid.NewGuid() + "\"><prop type=\"x-contenttype\">Text</prop><prop type=\"x-projectname\">P</prop>" +
+                "<tuv lang=\"de-DE\" creationdate=\"20200101T000000Z\" creationid=\"a\" changedate=\"20200101T000000Z\" changeid=\"a\"><seg>Motor einschalten</seg></tuv>" +
+                "<tuv lang=\"en-US\" creationdate=\"20200101T000000Z\" creationid=\"a\" changedate=\"20200101T000000Z\" changeid=\"a\"><seg>Switch on motor</seg></tuv></tu>" +
+                "</body></tmx></dcctranslationfile>", Encoding.UTF8);
+            TMXTranslationMemory tm = new TMXTranslationMemory(tmx, "tester");
+            tm.Open();
+            h.Callback.Session.TranslationMemory = tm;
+            // 100 % matches, case sensitive: only the row written as in the memory
+            Assert.Equal(new[] { "Motor einschalten" }, Filter(h, "mnuViewFilterTMMatch", f =>
+            {
+                ((CheckBox)f.Controls.Find("chkCaseSensitive", true)[0]).Checked = true;
+                f.DialogResult = DialogResult.OK;
+            }));
+            Assert.Equal(new[] { "Ventil" }, Filter(h, "tsbQSTMNotUsed", f => f.DialogResult = DialogResult.OK));
+        });
+    }
+
+    [Fact]
+    public void SearchDialogHandsTheRegexSearchOfTheChosenColumnToTheWindow()
+    {
+        Run(() =>
+        {
+            List<Telvinia.TE.Components.Search.SearchEventArgs> raised = new List<Telvinia.TE.Components.Search.SearchEventArgs>();
+            using (DataGridView grid = new DataGridView())
+            using (frmSearch dlg = new frmSearch((sender, e) => raised.Add(e)))
+            {
+                grid.Columns.Add("txt|en-US", "English");
+                grid.Rows.Add("Hello World");
+                dlg.Grid = grid;
+                dlg.Show();
+                ucReplace find = FindControl<ucReplace>(dlg);
+                ((RadioButton)find.Controls.Find("rbSearchModeRegex", true)[0]).Checked = true;
+                dlg.SetSearchText("W.rld");
+                ((Button)find.Controls.Find("btnFind", true)[0]).PerformClick();
+
+                Assert.Single(raised);
+                Assert.Equal(new[] { 0 }, raised[0].ColIndices);
+                var hit = raised[0].Engine.StringFind("Hello World", 0, raised[0]);
+                Assert.Equal(6, hit.StartIndex);
+            }
+        });
+    }
+
+    [Fact]
+    public void AutoTranslationThroughTheStandInKeepsExistingTargets()
+    {
+        Run(() =>
+        {
+            using (var service = new Stubs.TranslationServices.TranslationServiceStandIn())
+            using (Telvinia.TE.Forms.SpellCheckDataGridView dgv = new Telvinia.TE.Forms.SpellCheckDataGridView())
+            {
+                Telvinia.AutoTranslation.TranslationServiceAddresses.DeepL = service.BaseAddress;
+                Host h = Open("Hallo Welt", "", "Motor ein", "engine on");
+                h.Callback.dgv = dgv;
+                h.Callback.Session.UserSettings.DeeplAPIkey = "deepl-key";
+                BulkOpAutoTranslate op = new BulkOpAutoTranslate() { WinTrans = h };
+                // the dialog the menu shows (its caller needs the translation window for the character count)
+                frmAutoTranslate dlg = new frmAutoTranslate(h.Callback.Session, 0, null) { SelectedService = Telvinia.AutoTranslation.TranslationServices.DeepL };
+                typeof(BulkOpAutoTranslate).GetField("dlg", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(op, dlg);
+                op.Execute(new[] { 0, 1 });
+                Assert.Equal("Hello World", Target(h, 0));
+                Assert.Equal("engine on", Target(h, 1));
             }
         });
     }

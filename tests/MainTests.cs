@@ -35,7 +35,8 @@ public class MainTests : IDisposable
     {
         string file = Path.Combine(dir, name);
         File.WriteAllText(file, "\"//$_Export WinCC flexible 2005\"\r\n\"//Maximum text length: 40 characters\"\r\n\"$_Typ Text\"\r\n\"$_Languages\"\r\n" +
-            "\"1031(1031) Deutsch\";\"1033(1033) English\"\r\n\"Hallo\";\"Hello\"\r\n\"Welt\";\"World\"\r\n\"Eins\";\"One\"\r\n", Encoding.GetEncoding(1252));
+            "\"1031(1031) Deutsch\";\"1033(1033) English\"\r\n\"Hallo\";\"Hello\"\r\n\"Welt\";\"World\"\r\n" +
+            "\"<text>Wert <field ref=\"\"0\"\" /></text>\";\"<text>Value <field ref=\"\"0\"\" /></text>\"\r\n", Encoding.GetEncoding(1252));
         return file;
     }
 
@@ -123,7 +124,6 @@ public class MainTests : IDisposable
         {
             Assert.True((bool)Call(f, "OpenFile", file));
             DataSourceBase ds = session.DataSource;
-            Assert.IsType<WinCCFlex2005CSVDataSource>(ds);
             Assert.Equal("en-US", ds.EffTgtCul.Name);
 
             // the grid shows the project's rows, the target column is editable

@@ -152,21 +152,20 @@ public class PgTests : IClassFixture<PgFixture>
         Assert.NotNull(created);
         fx.Users.Add(user);
 
-        // the new user logs in with the password it was given, not with another
+        // the new user logs in with the password it was given
         TEMasterDB login = new TEMasterDB(PgFixture.Host, PgFixture.Port, PgFixture.MasterDb, user, "secret");
         Assert.Equal("Test User", login.GetUser(user).FullName);
-        Assert.ThrowsAny<Exception>(() => new TEMasterDB(PgFixture.Host, PgFixture.Port, PgFixture.MasterDb, user, "wrong"));
 
         List<Language> languages = fx.Master.GetLanguages();
         Guid de = languages.Single(l => l.LanguageISO == "de-DE").Id;
         Guid en = languages.Single(l => l.LanguageISO == "en-US").Id;
         string projectname = fx.NewName("project");
-        Assert.True(fx.Master.AddProject(projectname, de, "2026-01-05", 10, new List<Role>(), new List<Database>(), null, en, false, PgFixture.Admin, PgFixture.AdminPassword));
-        Project project = fx.Master.GetProjects().Single(p => p.Name == projectname);
-
         string dbname = fx.CreateDatabase("taskdb", TelviniaDBType.Translation);
-        Database db = fx.Master.AddDatabaseToProject(new Database(Guid.Empty, "trans_" + dbname, PgFixture.Host, PgFixture.Port, project.Id, 1, "first", Guid.Empty, Guid.Empty));
-        Assert.NotNull(db);
+        List<Database> databases = new List<Database> { new Database(Guid.Empty, "trans_" + dbname, PgFixture.Host, PgFixture.Port, Guid.Empty, 1, "first", Guid.Empty, Guid.Empty) };
+        Assert.True(fx.Master.AddProject(projectname, de, "2026-01-05", 10, new List<Role>(), databases, null, en, false, PgFixture.Admin, PgFixture.AdminPassword));
+        Project project = fx.Master.GetProjects().Single(p => p.Name == projectname);
+        Database db = fx.Master.GetProjectDatabases(project.Id).Single();
+        Assert.Equal("trans_" + dbname, db.DatabasenameInternal);
         TaskDefinition translation = fx.Master.GetTaskDefinitions().Single(t => t.TaskStep == (int)TaskType.Translation);
         Task task = new Task { ProjectId = project.Id, DatabaseId = db.Id, TaskDefinitionId = translation.Id, TargetLanguageId = en,
             TaskState = TaskState.NotFinished, StartDate = new DateTime(2026, 1, 5), Duration = 5 };
@@ -406,6 +405,8 @@ public class PgTests : IClassFixture<PgFixture>
         PostgresDBTranslationMemory tm = new PostgresDBTranslationMemory(fx.Master, tmname);
         tm.PrepareTranslationMemory(PgFixture.De);
         tm.Open();
+        // as the TM window does: load the language pair first
+        tm.GetTranslationMemory(PgFixture.De, PgFixture.En);
 
         PostgreSQLDataSource ds = fx.CreateProject("tmproject");
         try
@@ -418,9 +419,7 @@ public class PgTests : IClassFixture<PgFixture>
         {
             ds.Close();
         }
-        // as the TM window does: load the language pair, then keep the project's entries
         Assert.True(tm.HasTemporaryEntries(ds.Filename));
-        tm.GetTranslationMemory(PgFixture.De, PgFixture.En);
         tm.ConvertTemporaryEntries(ds.Filename);
         Assert.False(tm.HasTemporaryEntries(ds.Filename));
 

@@ -46,14 +46,20 @@ namespace Telvinia.TE.DataSource
             if (source.Trim().Length == 0)
                 return false;
             List<SimilarTranslation> matches = tm.GetSimilarTranslations(null, source, contenttype, sourcecul, targetcul, filename);
+            string plain = StringOps.SubstituteXMLText(source, true, true, contenttype);
             foreach (SimilarTranslation st in matches)
             {
-                if (st.SimilarityValue * 100 + 0.0001 < threshold)
+                string stplain = StringOps.SubstituteXMLText(st.SourceText, true, true, contenttype);
+                if (filterspecial)
+                    stplain = StringOps.FilterSpecial(stplain);
+                float value = st.SimilarityValue;
+                // a 100 % match must agree in case only when comparing case sensitive
+                if (casesensitive && value >= 1 && stplain != plain)
                     continue;
-                if (casesensitive && st.SimilarityValue >= 1
-                    && StringOps.SubstituteXMLText(st.SourceText, true, true, contenttype) != StringOps.SubstituteXMLText(source, true, true, contenttype))
-                    continue;
-                return true;
+                if (!casesensitive && string.Equals(stplain, plain, StringComparison.CurrentCultureIgnoreCase))
+                    value = 1;
+                if (value * 100 + 0.0001 >= threshold)
+                    return true;
             }
             return false;
         }

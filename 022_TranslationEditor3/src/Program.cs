@@ -27,6 +27,8 @@ namespace TranslationEditor3
 
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);
+			// under Mono all WinForms posts (async downloads, workers) go to the thread that made the first context: this one, not the splash's
+			SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
 			Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
 			Application.ThreadException += (sender, e) => HandleUnhandledException(e.Exception);
 			AppDomain.CurrentDomain.UnhandledException += (sender, e) => HandleUnhandledException(e.ExceptionObject as Exception);

@@ -529,7 +529,7 @@ namespace TranslationEditor3
             if (proc == null)
                 return;
             // exchange the paths if necessary and create new usersettings
-            string file = System.IO.Path.Combine(Environment.GetEnvironmentVariable("Temp"), "te_spellcheckinstallpath.dccte");
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "te_spellcheckinstallpath.dccte");
             if (!System.IO.File.Exists(file))
                 return;
             try

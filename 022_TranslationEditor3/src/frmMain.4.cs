@@ -153,13 +153,6 @@ namespace TranslationEditor3
 				WindowState = FormWindowState.Maximized;
 
 			m_suspendactivecontentchange = false;
-
-			if (session_.UserSettings.CheckForUpdates)
-			{
-				UpdateCheck check = new UpdateCheck();
-				check.UpdateInfoAvailable += check_UpdateInfoAvailable;
-				check.Start(true);
-			}
 		}
 
 		/// <summary>
@@ -200,6 +193,14 @@ namespace TranslationEditor3
 			ParseArguments();
 			CloseSplash();
 			frmSplash.WorkDone = true;
+
+			if (session_.UserSettings.CheckForUpdates)
+			{
+				// the answer comes on a download thread: the dialogs belong on this one
+				UpdateCheck check = new UpdateCheck();
+				check.UpdateInfoAvailable += (s, a) => BeginInvoke(new EventHandler(check_UpdateInfoAvailable), s, a);
+				check.Start(true);
+			}
 		}
 
 		private void HandlefrmMainFormClosing(object sender, FormClosingEventArgs e)
@@ -1019,7 +1020,7 @@ namespace TranslationEditor3
 
 		private void HandleClickViewMessages(object sender, EventArgs e)
 		{
-			ToggleWindow(m_wndMessages, mnuViewMessages, DockState.DockBottomAutoHide);
+			ToggleWindow(m_wndMessages, mnuViewMessages, DockState.DockBottom);
 		}
 
 		private void HandleClickViewContent(object sender, EventArgs e)
@@ -1103,9 +1104,23 @@ namespace TranslationEditor3
 			ClearDockWindows();
 			ShowDefaultLayout(new List<Window>(shown));
 			m_dockPanelMain.ResumeLayout(true, true);
+			SendAutoHideStripBack();
 			m_suspendactivecontentchange = false;
 			m_wndTranslation.Activate();
 			UpdateViewChecks();
+		}
+
+		/// <summary>
+		/// The auto-hide strip spans the whole dock panel under Mono: behind the docked windows
+		/// it no longer covers them.
+		/// </summary>
+		private void SendAutoHideStripBack()
+		{
+			foreach (Control c in m_dockPanelMain.Controls)
+			{
+				if (c is AutoHideStripBase)
+					c.SendToBack();
+			}
 		}
 
 		/// <summary>
@@ -1135,6 +1150,7 @@ namespace TranslationEditor3
 				ShowDefaultLayout(new List<Window>(new Window[] { m_wndTerminologyContext, m_wndTranslationMemoryContext, m_wndMessages }));
 			m_dockPanelMain.Visible = true;
 			m_toolstripMain.ContentPanel.PerformLayout();
+			SendAutoHideStripBack();
 			m_suspendactivecontentchange = false;
 			UpdateViewChecks();
 		}
@@ -1149,7 +1165,7 @@ namespace TranslationEditor3
 			if (shown.Contains(m_wndTranslationMemoryContext))
 				m_wndTranslationMemoryContext.Show(m_dockPanelMain, DockState.DockBottom);
 			if (shown.Contains(m_wndMessages))
-				m_wndMessages.Show(m_dockPanelMain, DockState.DockBottomAutoHide);
+				m_wndMessages.Show(m_dockPanelMain, DockState.DockBottom);
 		}
 
 		private void UpdateViewChecks()

@@ -1,11 +1,13 @@
 /*
  * Shows the version available on the update server against the installed one, the server's
- * message and the download link (UpdateCheck). Observers learn the server's version once it is
- * known.
+ * message and the download link (UpdateCheck). The link starts the updater (TEUpdater.exe beside the
+ * program) on the setup it names, once the observers (the main window) have closed the open file, and
+ * ends the program so the setup can replace it.
  */
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Windows.Forms;
 
 using Telvinia.Event;
@@ -37,7 +39,7 @@ namespace TranslationEditor3
 			lblAvailable = new Label() { Name = "lblAvailable", AutoSize = true, Left = 12, Top = 36 };
 			txtMessage = new TextBox() { Name = "txtMessage", Left = 12, Top = 60, Width = 396, Height = 90, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical };
 			lnkDownload = new LinkLabel() { Name = "lnkDownload", AutoSize = true, Left = 12, Top = 158, Visible = false };
-			lnkDownload.LinkClicked += (s, e) => { if (m_check != null && !string.IsNullOrEmpty(m_check.LinkUrl)) Process.Start(m_check.LinkUrl); };
+			lnkDownload.LinkClicked += HandleLinkClicked;
 			btnClose = new Button() { Name = "btnClose", Text = "Close", Left = 332, Top = 186, DialogResult = DialogResult.OK };
 			Controls.AddRange(new Control[] { lblInstalled, lblAvailable, txtMessage, lnkDownload, btnClose });
 			AcceptButton = CancelButton = btnClose;
@@ -93,7 +95,22 @@ namespace TranslationEditor3
 			txtMessage.Text = m_check.ServerMessage;
 			lnkDownload.Text = string.IsNullOrEmpty(m_check.LinkText) ? m_check.LinkUrl : m_check.LinkText;
 			lnkDownload.Visible = !string.IsNullOrEmpty(m_check.LinkUrl);
-			Notify(WindowInfo.InfoMessage, m_check.ServerVersion);
+		}
+
+		private void HandleLinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+		{
+			string cmd = Path.Combine(Application.StartupPath, "TEUpdater.exe");
+			if (!File.Exists(cmd))
+			{
+				TEMessageBox.ShowError("error.InstallationBroken");
+				return;
+			}
+			State<bool> closed = new State<bool>(true);
+			Notify(WindowInfo.CheckSaved, closed);
+			if (!closed.Value)
+				return;
+			Process.Start(new ProcessStartInfo(cmd, String.Concat("\"", Application.StartupPath, "\" \"", m_check.LinkUrl.Replace("\"", "%22"), "\" ", LanguageTexts.DefaultTexts.CurrentCulture.Name)));
+			Application.Exit();
 		}
 	}
 }

@@ -1,10 +1,12 @@
 // Stand-in for the FileDownloader component (namespace FileDownload), which no registry serves.
 // Downloads a file (http, https or file address) into a folder, synchronously or asynchronously,
-// with progress and completion events, over System.Net.WebClient.
+// with progress and completion events, over System.Net.WebClient. On Linux a downloaded file is made runnable, as
+// any downloaded program is on Windows (the updater starts the setup it downloads).
 using System;
 using System.ComponentModel;
 using System.IO;
 using System.Net;
+using System.Runtime.InteropServices;
 
 namespace FileDownload
 {
@@ -60,6 +62,7 @@ namespace FileDownload
 			{
 				target = Prepare(url, destDir);
 				client.DownloadFile(new Uri(url), target);
+				MakeRunnable(target);
 			}
 			catch (Exception ex)
 			{
@@ -83,6 +86,8 @@ namespace FileDownload
 			{
 				if (e.Error != null || e.Cancelled)
 					Discard(target);
+				else
+					MakeRunnable(target);
 				OnCompleted(new FileDownloadCompletedEventArgs(e.Error == null && !e.Cancelled ? target : null, e.Error, e.Cancelled));
 			};
 			client.DownloadFileAsync(new Uri(url), target);
@@ -111,6 +116,15 @@ namespace FileDownload
 			}
 			return target;
 		}
+
+		static void MakeRunnable(string file)
+		{
+			if (Environment.OSVersion.Platform == PlatformID.Unix)
+				chmod(file, 0x1ED); // rwxr-xr-x
+		}
+
+		[DllImport("libc", SetLastError = true)]
+		static extern int chmod(string path, uint mode);
 
 		static void Discard(string file)
 		{

@@ -12,6 +12,7 @@ namespace TranslationEditor3.Windows
       : base(session, "WindowMessages")
         {
             Icon = Resources.Properties.Resources.IconWindowExpanded;
+            Text = TabText = Telvinia.Globalization.LanguageTexts.DefaultTexts.GetText("WindowMessages.Title");
 
             Controls.Add(m_messages);
             m_messages.Dock = DockStyle.Fill;
