@@ -313,11 +313,20 @@ public class BaseTests : IDisposable
     [Fact]
     public void ErrorLogWritesTheLoggedTypesOnly()
     {
-        ErrorManager.OutputFolder = Path.Combine(dir, "log");
-        ErrorManager.Write("first message", ErrorType.Warning);
-        ErrorManager.Write("not logged", ErrorType.None);
-        ErrorManager.Write("context", new InvalidOperationException("boom", new Exception("inner cause")));
-        string[] lines = File.ReadAllLines(Path.Combine(ErrorManager.OutputFolder, ErrorManager.Logfile));
+        string before = ErrorManager.OutputFolder;
+        string[] lines;
+        try
+        {
+            ErrorManager.OutputFolder = Path.Combine(dir, "log");
+            ErrorManager.Write("first message", ErrorType.Warning);
+            ErrorManager.Write("not logged", ErrorType.None);
+            ErrorManager.Write("context", new InvalidOperationException("boom", new Exception("inner cause")));
+            lines = File.ReadAllLines(Path.Combine(ErrorManager.OutputFolder, ErrorManager.Logfile));
+        }
+        finally
+        {
+            ErrorManager.OutputFolder = before;
+        }
         string[] first = lines[0].Split('\t');
         Assert.Equal(6, first.Length);
         Assert.Equal("warning", first[4].ToLowerInvariant());

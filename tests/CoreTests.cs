@@ -187,6 +187,19 @@ public class CoreTests : IDisposable
         Assert.Equal(2, m.LastIndex);
         Assert.Equal(100, m.Percent);
 
+        // the per-word map the editor highlights from: first word leads, last trails, the space between is covered
+        var map = new TerminologyDocumentMatches();
+        map.updateMultiple(source, exact);
+        Assert.Equal(new[] { 1, 2 }, map.Keys);
+        Assert.Equal(100, map[1].leadingPercent);
+        Assert.Equal(100, map[1].WSTrailPercent);
+        Assert.Equal(100, map[2].trailingPercent);
+        Assert.Equal(4, map[1].offsetEx);
+        map.updateMultiple(source, exact, TerminologyDocumentMatches.KeepMinPercent, 60);
+        Assert.Equal(60, map[2].linePercent);
+        map.updateMultiple(source, exact, TerminologyDocumentMatches.KeepMaxPercent, 90);
+        Assert.Equal(90, map[2].linePercent);
+
         var fuzzy = MultiwordStringOps.SearchMultiWordMatches(En, MultiwordStringOps.SplitWordsEx("main motors"), source, 80);
         Assert.Contains(fuzzy, f => f.StartIndex == 1 && f.Percent >= 80 && f.Percent < 100);
         Assert.Equal(1, StringOps.DamerauLevenshteinDistance("motor", "motro"));

@@ -9,6 +9,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using Telvinia.Data;
 using Telvinia.Globalization;
 using Telvinia.TE.ApplicationSettings;
 using Telvinia.TE.DataSource;
@@ -407,6 +408,61 @@ public class DialogsTests : IDisposable
                 op.Execute(new[] { 0, 1 });
                 Assert.Equal("Hello World", Target(h, 0));
                 Assert.Equal("engine on", Target(h, 1));
+            }
+        });
+    }
+
+    private static ToolStripItem MenuItem(ToolStripItemCollection items, string name)
+    {
+        foreach (ToolStripItem item in items)
+        {
+            if (item.Name == name)
+                return item;
+            ToolStripDropDownItem dd = item as ToolStripDropDownItem;
+            ToolStripItem found = dd == null ? null : MenuItem(dd.DropDownItems, name);
+            if (found != null)
+                return found;
+        }
+        return null;
+    }
+
+    [Fact]
+    public void MenusOfTheMainWindowRunOperationsAndFilters()
+    {
+        string file = Path.Combine(dir, "texts.csv");
+        File.WriteAllText(file, "\"//$_Export WinCC flexible 2005\"\r\n\"//Maximum text length: 40 characters\"\r\n\"$_Typ Text\"\r\n\"$_Languages\"\r\n" +
+            "\"1031(1031) Deutsch\";\"1033(1033) English\"\r\n\"Hallo\";\"Hello\"\r\n\"Welt\";\"World\"\r\n\"Start\";\"Start\"\r\n", Encoding.GetEncoding(1252));
+        IniObjectFile ini = new IniObjectFile(file + ".te3.ini", false);
+        ini.SetSectionValue("Languages", "SourceCulture", "de-DE");
+        ini.SetSectionValue("Languages", "TargetCulture", "en-US");
+        ini.SetSectionValue("Languages", "EnableSpellCheck", "False");
+        ini.Save(false);
+        Run(() =>
+        {
+            Telvinia.TE.LicenseCheck.ValidateLicense.Init(Path.Combine(Path.GetTempPath(), "no-licence.lic"), "LICENSE_KEY_PLACEHOLDER", 13912, "te3", "1.1");
+            SessionData session = new SessionData();
+            session.UserSettings = new TEUserSettings("DialogsTests");
+            session.UserSettings.CheckForUpdates = false;
+            session.UserSettings.DockingLayout = null;
+            session.UserSettings.AutoRevision = "1";
+            session.DictionaryManager = new DictionaryManager(null);
+            session.TaskRights = new TEMaster.TaskRights(null, TEMaster.TaskType.Project);
+            using (frmMain f = new frmMain(session))
+            {
+                f.CreateControl();
+                Assert.True((bool)typeof(frmMain).GetMethod("OpenFile", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new[] { typeof(string) }, null).Invoke(f, new object[] { file }));
+                DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
+                string src = session.DataSource.EffSrcCul.ColNameText, tgt = session.DataSource.EffTgtCul.ColNameText;
+                Func<string, DataRow> row = text => session.DataSource.GetTranslations().Rows.Cast<DataRow>().Single(r => (string)r[src] == text);
+                int welt = Enumerable.Range(0, grid.RowCount).Single(i => (string)grid[grid.Columns[src].Index, i].Value == "Welt");
+                grid.CurrentCell = grid[grid.Columns[tgt].Index, welt];
+
+                MenuItem(f.MainMenuStrip.Items, "mnuFormatTextUpperCasing").PerformClick();
+                Assert.Equal("WORLD", row("Welt")[tgt]);
+                Assert.Equal("Start", row("Start")[tgt]);
+
+                MenuItem(f.MainMenuStrip.Items, "mnuViewFilterEqualTranslation").PerformClick();
+                Assert.Equal(1, grid.RowCount);
             }
         });
     }

@@ -23,6 +23,10 @@ using Telvinia.TE.DataSource;
 using Telvinia.TE.Forms;
 using Xunit;
 
+// Mono's WinForms has one X11 connection and clipboard for the process: test classes that open
+// windows must not run at the same time (a paste then waits on another test's UI thread).
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 [Collection("WinForms")]
 public class EditorTests
 {

@@ -15,6 +15,9 @@ namespace Telvinia.Globalization
 		/// Cul.LngID and Cul.RegID).
 		/// </summary>
 		public static int MakeLangID (int lng, int reg) {
+			// The HMI files' headers ("1031(1031) Deutsch") give whole LCIDs: those carry their region already.
+			if (lng > 0x3FF)
+				return lng;
 			return (reg << 10) | lng;
 		}
 

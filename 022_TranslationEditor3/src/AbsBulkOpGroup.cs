@@ -138,7 +138,7 @@ namespace TranslationEditor3
                     ImageTransparentColor = System.Drawing.Color.Magenta,
                     Name = pi.MenuItemName,
                     Size = new System.Drawing.Size(28, 28),
-                    Text = pi.MenuItemName
+                    Text = DefaultTexts.GetText(pi.MenuTextKey)
                 };
 
             tsb.Click += BulkOpClickHandler;

@@ -111,6 +111,9 @@ namespace TranslationEditor3
 						w.Add(other);
 				}
 				w.FormClosing += HandlePanelWindowClosing;
+				string title = LanguageTexts.DefaultTexts.GetText(w.Name + ".Title");
+				if (!string.IsNullOrEmpty(title))
+					w.Text = w.TabText = title;
 			}
 
 			m_dlgSearch = new frmSearch();
@@ -316,12 +319,13 @@ namespace TranslationEditor3
 			if (session_.DataSource != null && !CloseFile(false))
 				return false;
 
-			DataSourceBase ds = null;
+			PostgreSQLDataSource ds = null;
 			Cursor = Cursors.WaitCursor;
 			try
 			{
 				ds = new PostgreSQLDataSource(session_.TEMaster, dbname);
-				if (!ds.Open())
+				ds.PrepareDatabase();
+				if (!UpgradeDB(ds) || !ds.Open())
 				{
 					ds = null;
 				}
@@ -342,6 +346,40 @@ namespace TranslationEditor3
 
 			m_mrulist.Add(string.Format("{0} on {1} (PostgreSQL)", dbname, session_.TEMaster.ServerPort), true);
 			return true;
+		}
+
+		/// <summary>
+		/// A project database of an older version is upgraded if the user agrees; one of a newer
+		/// version is not opened.
+		/// </summary>
+		private bool UpgradeDB(PostgreSQLDataSource db)
+		{
+			int version = db.GetDatabaseVersion();
+			if (version > db.LatestVersion)
+			{
+				CloseSplash();
+				TEMessageBox.ShowInfo("info.DatabaseVersionNewer");
+				return false;
+			}
+			if (version == db.LatestVersion)
+				return true;
+			CloseSplash();
+			if (TEMessageBox.ShowYesNo("info.UpgradeDatabaseShort", "info.UpgradeDatabase") != DialogResult.Yes)
+				return false;
+			bool upgraded = true;
+			ProgressWorker worker = new ProgressWorker(LanguageTexts.DefaultTexts.GetText("progress.UpgradeDatabase"), db);
+			worker.DoWork = (_sender, _e) => { db.UpgradeDatabase(); };
+			worker.WorkCompleted = (_sender, _e) =>
+			{
+				if (_e.Error != null)
+				{
+					ErrorManager.Write("Could not upgrade database", _e.Error);
+					TEMessageBox.ShowError("error.UpgradeDatabase", _e.Error.Message);
+					upgraded = false;
+				}
+			};
+			worker.DoWorkerAndWait(false);
+			return upgraded;
 		}
 
 		/// <summary>

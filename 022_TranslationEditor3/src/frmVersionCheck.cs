@@ -110,7 +110,18 @@ namespace TranslationEditor3
 			if (!closed.Value)
 				return;
 			Process.Start(new ProcessStartInfo(cmd, String.Concat("\"", Application.StartupPath, "\" \"", m_check.LinkUrl.Replace("\"", "%22"), "\" ", LanguageTexts.DefaultTexts.CurrentCulture.Name)));
-			Application.Exit();
+			// exit once no dialog is left open above the main window (under Mono, an exit from within a
+			// dialog leaves the main window's message loop running)
+			Close();
+			Timer exit = new Timer() { Interval = 100 };
+			exit.Tick += (s, a) =>
+			{
+				foreach (Form f in Application.OpenForms)
+					if (f.Modal) { f.Close(); return; }
+				exit.Stop();
+				Application.Exit();
+			};
+			exit.Start();
 		}
 	}
 }

@@ -49,7 +49,7 @@ namespace FileDownload
 		public event EventHandler<FileDownloadProgressChangedEventArgs> DownloadProgressChanged;
 		public event EventHandler<FileDownloadCompletedEventArgs> DownloadCompleted;
 
-		/// <summary>Replace a file of the same name in the destination folder.</summary>
+		/// <summary>Replace a file of the same name in the destination folder; else the download gets a name of its own.</summary>
 		public bool Overwrite { get; set; }
 		public TimeSpan Timeout { get; set; }
 
@@ -107,13 +107,10 @@ namespace FileDownload
 				name = "download";
 			Directory.CreateDirectory(destDir);
 			string target = Path.Combine(destDir, name);
-			if (File.Exists(target))
-			{
-				if (Overwrite)
-					File.Delete(target);
-				else
-					throw new IOException("File exists: " + target);
-			}
+			if (Overwrite && File.Exists(target))
+				File.Delete(target);
+			for (int i = 1; File.Exists(target); i++)
+				target = Path.Combine(destDir, Path.GetFileNameWithoutExtension(name) + "(" + i + ")" + Path.GetExtension(name));
 			return target;
 		}
 

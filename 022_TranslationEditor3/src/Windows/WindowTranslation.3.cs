@@ -72,6 +72,7 @@ namespace TranslationEditor3.Windows
 
 			cell = new ExpandedCell(this);
 			cell.NextRecordWanted += HandleExpandedCellNextRecordWanted;
+			cell.TargetValidated += HandleExpandedCellTargetValidated;
 
 			blockDict = new Dictionary<string, IBulkDelegate>();
 			filterDict = new Dictionary<string, IBulkDelegate>();
@@ -275,6 +276,19 @@ namespace TranslationEditor3.Windows
 			if (m_dgvTranslation.RowCount > 0 && m_translationtargetcolumn != null)
 				m_dgvTranslation.CurrentCell = m_dgvTranslation[m_translationtargetcolumn.Index, 0];
 			Notify(WindowInfo.SetRowCount);
+		}
+
+		/// <summary>
+		/// Text edited in the expanded cell goes into the target of the current row.
+		/// </summary>
+		private void HandleExpandedCellTargetValidated(object sender, EventArgs e)
+		{
+			DataGridViewCell current = m_dgvTranslation.CurrentCell;
+			if (m_translationcache == null || current == null || m_translationtargetcolumn == null || cell.ReadOnly || m_translationtargetcolumn.ReadOnly)
+				return;
+			string value = cell.TargetBox.GetData();
+			if (value != null && SetValue(m_translationcache.Rows[current.RowIndex], m_translationtargetcolumn.Name, value))
+				m_dgvTranslation.InvalidateRow(current.RowIndex);
 		}
 
 		/// <summary>
