@@ -466,4 +466,24 @@ public class DialogsTests : IDisposable
             }
         });
     }
+
+    [Fact]
+    public void TerminologyFilters()
+    {
+        Run(() =>
+        {
+            Host h = Open("Motor ein", "motor on", "Motor aus", "engine off", "Pumpe", "pump");
+            string tbx = Path.Combine(dir, "terms.tbx");
+            File.WriteAllText(tbx, "<martif type=\"TBX\" xml:lang=\"de-DE\"><text><body><termEntry id=\"" + Guid.NewGuid() + "\">" +
+                "<langSet xml:lang=\"de-DE\"><tig><term id=\"" + Guid.NewGuid() + "\">Motor</term><termNote type=\"termType\">Term</termNote></tig></langSet>" +
+                "<langSet xml:lang=\"en-US\"><tig><term id=\"" + Guid.NewGuid() + "\">motor</term><termNote type=\"termType\">Term</termNote></tig></langSet>" +
+                "</termEntry></body></text></martif>", Encoding.UTF8);
+            TBXTerminology tb = new TBXTerminology(tbx);
+            tb.Open();
+            h.Callback.Session.Terminologies = new TerminologyCollection() { tb };
+            Console.WriteLine("DBG used " + string.Join(",", Filter(h, "mnuViewFilterUsedTerminology")));
+            Console.WriteLine("DBG none " + string.Join(",", Filter(h, "mnuViewFilterNoTerminologyEntry")));
+            Console.WriteLine("DBG unused " + string.Join(",", Filter(h, "mnuViewFilterUnusedTerminology", f => f.DialogResult = DialogResult.OK)));
+        });
+    }
 }

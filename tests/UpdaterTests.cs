@@ -137,10 +137,11 @@ public class UpdaterTests : IDisposable
     [Fact]
     public void Updater_DownloadsAndRunsTheSetup_FilesLand()
     {
+        int setups = Directory.GetFiles(Path.GetTempPath(), "TE3Setup*.sh").Length;
         using (new DownloadServer())
             RunUpdater(dir, "https://download.example/setup/TE3Setup.sh");
         Assert.StartsWith("Translation Editor 3 9.0.0.0 installed", File.ReadAllText(Path.Combine(dir, "TE3Update.txt")));
-        Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "TE3Setup.sh")), "the downloaded setup is left behind");
+        Assert.Equal(setups, Directory.GetFiles(Path.GetTempPath(), "TE3Setup*.sh").Length);
     }
 
     [Fact]

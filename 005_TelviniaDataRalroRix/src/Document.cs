@@ -1891,17 +1891,13 @@ namespace Telvinia.Data.RalroRix
 			else // we have to change the line, so do a readout of data chunks
 			{
 				// The tail of the first line, each middle line and the head of the last line go
-				// into consecutive lines of the new document; an empty piece is added with
-				// InsertNewLine rather than an empty Insert.
+				// into consecutive lines of the new document; a later empty piece is added with
+				// InsertNewLine rather than an empty Insert (the new document's line 0 exists already).
 				string tmp = null;
 				int offsetline = 1;
 
 				tmp = this.GetLine(start_pos.Line).Substring(start_pos.Column);
-				if(tmp=="")
-				{
-					newDoc.InsertNewLine(0, 0);
-				}
-				else
+				if(tmp!="")
 				{
 					newDoc.Insert(0, 0, tmp);
 				}

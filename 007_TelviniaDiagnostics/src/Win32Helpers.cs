@@ -28,8 +28,18 @@ namespace Telvinia.Diagnostics
     /// <returns>
     /// The return value specifies the result of the message processing; it depends on the message sent.
     /// </returns>
-    [DllImport("user32.dll")]
-    public static extern int SendMessage(IntPtr hwnd, WindowsMessages msg, int wParam, IntPtr lParam);
+    /// <remarks>
+    /// The message goes to the control's WndProc through WinForms, since user32's SendMessage does not
+    /// reach WinForms controls under Mono; a handle that is no control of this program gets 0.
+    /// </remarks>
+    public static int SendMessage(IntPtr hwnd, WindowsMessages msg, int wParam, IntPtr lParam)
+    {
+      System.Windows.Forms.Control target = System.Windows.Forms.Control.FromHandle(hwnd);
+      if (target == null) return 0;
+      object[] args = { System.Windows.Forms.Message.Create(hwnd, (int)msg, (IntPtr)wParam, lParam) };
+      typeof(System.Windows.Forms.Control).GetMethod("WndProc", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(target, args);
+      return (int)((System.Windows.Forms.Message)args[0]).Result;
+    }
 
 
     /// <summary>

@@ -11,11 +11,7 @@ namespace Telvinia.TE.Forms
         // SendMessage does not reach WinForms controls under Mono).
         private static int SendMessage(IntPtr hwnd, int msg, int wParam, int lParam)
         {
-            Control target = Control.FromHandle(hwnd);
-            if (target == null) return 0;
-            object[] args = { Message.Create(hwnd, msg, (IntPtr)wParam, (IntPtr)lParam) };
-            typeof(Control).GetMethod("WndProc", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(target, args);
-            return (int)((Message)args[0]).Result;
+            return Telvinia.Diagnostics.Win32Helpers.SendMessage(hwnd, (Telvinia.Diagnostics.WindowsMessages)msg, wParam, (IntPtr)lParam);
         }
         
         private const int WM_CUT = 0x0300;
