@@ -238,16 +238,21 @@ public class DialogsTests : IDisposable
     }
 
     [Fact]
-    public void QuickFiltersWithoutDialog()
+    public void QuickFilters()
     {
         Run(() =>
         {
-            Host h = Open("Start", "Start", "Start", "Begin", "Wert 12 %d", "Value 13", "Zeile", "line\r\nline", "Hallo", "hello");
+            Host h = Open("Start", "Start", "Start", "Begin", "Wert 12 %d", "Value 13", "Zeile", "line\r\nline", "Hallo", "hello", "Achtung!", "Attention");
             Assert.Equal(new[] { "Wert 12 %d" }, Filter(h, "mnuViewFilterDigits"));
             Assert.Equal(new[] { "Start", "Start" }, Filter(h, "tsbQSSSimilar"));
             Assert.Equal(new[] { "Start" }, Filter(h, "mnuViewFilterEqualTranslation"));
             Assert.Equal(new[] { "Wert 12 %d" }, Filter(h, "mnuViewFilterFormats"));
             Assert.Equal(new[] { "Zeile" }, Filter(h, "mnuViewFilterLineCount"));
+            Assert.Equal(new[] { "Achtung!" }, Filter(h, "mnuViewFilterPunctuation", f =>
+            {
+                ((CheckBox)f.Controls.Find("chkExclamationMark", true)[0]).Checked = true;
+                f.DialogResult = DialogResult.OK;
+            }));
         });
     }
 
@@ -480,10 +485,49 @@ public class DialogsTests : IDisposable
                 "</termEntry></body></text></martif>", Encoding.UTF8);
             TBXTerminology tb = new TBXTerminology(tbx);
             tb.Open();
+            tb.GetTerminology(ds.EffSrcCul, ds.EffTgtCul); // loaded as the terminology window does
             h.Callback.Session.Terminologies = new TerminologyCollection() { tb };
-            Console.WriteLine("DBG used " + string.Join(",", Filter(h, "mnuViewFilterUsedTerminology")));
-            Console.WriteLine("DBG none " + string.Join(",", Filter(h, "mnuViewFilterNoTerminologyEntry")));
-            Console.WriteLine("DBG unused " + string.Join(",", Filter(h, "mnuViewFilterUnusedTerminology", f => f.DialogResult = DialogResult.OK)));
+            // term and its translation used / no term in the source / term without its translation in the target
+            Assert.Equal(new[] { "Motor ein" }, Filter(h, "mnuViewFilterUsedTerminology"));
+            Assert.Equal(new[] { "Pumpe" }, Filter(h, "mnuViewFilterNoTerminologyEntry"));
+            Assert.Equal(new[] { "Motor aus" }, Filter(h, "mnuViewFilterUnusedTerminology", f => f.DialogResult = DialogResult.OK));
         });
+    }
+
+    [Fact]
+    public void GenerateTerminologyAlignsTheWordsThatOccurTogether()
+    {
+        GenerateTerminology auto = new GenerateTerminology();
+        string[][] pairs = { new[] { "Motor ein", "motor on" }, new[] { "Motor aus", "motor off" }, new[] { "Pumpe ein", "pump on" }, new[] { "Ventil", "valve" } };
+        foreach (string[] p in pairs)
+            auto.fuelleWoerterlisten(p[0], p[1]);
+        auto.fillAllocation();
+        foreach (string[] p in pairs)
+            auto.fuelleZuordnung(p[0], p[1]);
+        Assert.Equal("valve", auto.SichereZuordnungen["Ventil"]);
+        int motor = auto.Quellwoerter.IndexOf("Motor");
+        int best = Enumerable.Range(0, auto.Zielwoerter.Count).OrderByDescending(j => auto.Zuordnung[j, motor]).First();
+        Assert.Equal("motor", auto.Zielwoerter[best]);
+        Assert.Equal(-1, auto.Zuordnung[0, auto.Quellwoerter.IndexOf("Ventil")]);
+    }
+
+    [Fact]
+    public void TerminologyExportAsMultiTermXml()
+    {
+        Host h = Open("Motor", "motor", "Pumpe", "pump");
+        string tbx = Path.Combine(dir, "terms.tbx");
+        File.WriteAllText(tbx, "<martif type=\"TBX\" xml:lang=\"de-DE\"><text><body><termEntry id=\"" + Guid.NewGuid() + "\">" +
+            "<langSet xml:lang=\"de-DE\"><tig><term id=\"" + Guid.NewGuid() + "\">Motor</term><termNote type=\"termType\">Term</termNote></tig></langSet>" +
+            "<langSet xml:lang=\"en-US\"><tig><term id=\"" + Guid.NewGuid() + "\">motor</term><termNote type=\"termType\">Term</termNote></tig></langSet>" +
+            "</termEntry></body></text></martif>", Encoding.UTF8);
+        TBXTerminology tb = new TBXTerminology(tbx);
+        tb.Open();
+        tb.GetTerminology(ds.EffSrcCul, ds.EffTgtCul);
+        string xml = Path.Combine(dir, "terms.xml");
+        Assert.True(new Trados2005Converter(new TerminologyCollection() { tb }, xml, null).Export());
+        System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+        doc.Load(xml);
+        Assert.Equal(1, doc.SelectNodes("/mtf/conceptGrp").Count);
+        Assert.Equal("motor", doc.SelectSingleNode("/mtf/conceptGrp/languageGrp[language/@type='en-US']/termGrp/term").InnerText);
     }
 }

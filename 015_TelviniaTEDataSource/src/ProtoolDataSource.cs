@@ -483,6 +483,9 @@ namespace Telvinia.TE.DataSource
                             found++;
                     }
 
+                    //the reader skips STARTOFFSET header lines: there a text (a WinCC flexible file's first row) is no ProTool layout
+                    if (lines == STARTOFFSET && !str.StartsWith(COMMENT))
+                        return false;
                     //Kommentax nur in den ersten beiden Zeilen
                     if (lines < 3)
                     {
