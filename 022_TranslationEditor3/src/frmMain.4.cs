@@ -1085,6 +1085,34 @@ namespace TranslationEditor3
 			LanguageTexts.DefaultTexts.LocalizeControls(dlg, dlg.Name);
 			if (dlg.ShowDialog(this) != DialogResult.OK)
 				return;
+			// the dialog shows the settings; what the user chose goes back into them
+			TEUserSettings settings = session_.UserSettings;
+			if (dlg.MenuLanguage != null)
+				settings.UILanguage = dlg.MenuLanguage.cul;
+			settings.EnableRTLInput = dlg.EnableRTL;
+			settings.ActivateIME = dlg.ActivateIME;
+			settings.ValidateLanguages = dlg.ValidateLanguages;
+			settings.AutoRowHeight = dlg.AutoRowHeight;
+			settings.RowHeightLines = dlg.RowHeightLines;
+			settings.ShowCompressedNumbers = dlg.ShowCompressedNumbers;
+			settings.ActivateTargetHighlight = dlg.ActivateTargetHighlight;
+			settings.HighlightColor = dlg.HighlightColor;
+			settings.SpellCheckDictionaryPath = dlg.SpellCheckDictionaryPath;
+			settings.SpellCheckUserDictionaryPath = dlg.SpellCheckUserDictionaryPath;
+			settings.ActivateSpellCheck = dlg.ActivateSpellCheck;
+			settings.AutosaveInterval = dlg.AutosaveInterval;
+			settings.CheckForUpdates = dlg.CheckForUpdates;
+			settings.PGDumpPath = dlg.PGDumpPath;
+			settings.BackupFiles = dlg.BackupFiles;
+			settings.BackupFilesFormat = dlg.BackupFileFormat;
+			settings.CloseOnExitButton = dlg.CloseOnExitButton;
+			settings.GoogleAPIkey = dlg.GoogleAPIkey;
+			settings.DeeplAPIkey = dlg.DeeplAPIkey;
+			settings.TermMatchOption = dlg.matchTermChoice;
+			settings.AutoRevision = dlg.AutorevisionState.ToString();
+			settings.AutoCompletionEnabled = dlg.AutoCompletionEnabled.ToString();
+			if (Helpers.IsNetworkingLicensed())
+				settings.Servers = dlg.Servers;
 			session_.UserSettings.Save();
 			if (session_.UserSettings.UILanguage != null)
 			{

@@ -218,7 +218,7 @@ namespace TranslationEditor3.Windows
                 SourceCoumnlDisp = sourceColm.HeaderText,
                 SourceCoumnlDisp2 = sourceColm2 == null ? null : sourceColm2.HeaderText,
                 TargetColumnDisp = m_translationtargetcolumn.HeaderText,
-                EditStateColname = "editstate|" + Session_.DataSource,
+                EditStateColname = "editstate|" + Session_.DataSource.EffTgtCul,
                 Session = Session_
             };
 
