@@ -234,6 +234,7 @@ namespace Telvinia.TE.Forms
 			var control = this.DataGridView.EditingControl as TETextBoxEditingControl;
 			control.Document.DocumentChanged -= this._DocumentChanged;
 			control.Document.FormatChanged -= this._FormatChanged;
+			control.Visible = false; // Mono's grid leaves the editor placed on the cell drawn after editing
 			base.DetachEditingControl();
 		}
 
@@ -260,6 +261,7 @@ namespace Telvinia.TE.Forms
 				// Mono's grid has no editing panel: the editing control is placed on the cell itself.
 				base.PositionEditingControl(setLocation, setSize, cellBounds, cellClip, cellStyle,
 					singleVerticalBorderAdded, singleHorizontalBorderAdded, isFirstDisplayedColumn, isFirstDisplayedRow);
+				this.DataGridView.EditingControl.Visible = true;
 				return;
 			}
 
