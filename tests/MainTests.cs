@@ -183,4 +183,32 @@ public class MainTests : IDisposable
             Assert.Equal("False", ini.GetSectionValue("Display", "ShowBlanks"));
         });
     }
+    [Fact]
+    public void ExportToXlsxAndImportBack()
+    {
+        string file = WriteProject("xls.csv");
+        WriteSettings(file, "1.3.0");
+        string xlsx = Path.Combine(dir, "texts.xlsx");
+        WithMainWindow((f, session) =>
+        {
+            Assert.True((bool)Call(f, "OpenFile", file));
+            DataSourceBase ds = session.DataSource;
+            var bw = new System.ComponentModel.BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
+            Assert.True((bool)Call(f, "ExportXLS", xlsx, bw, false));
+
+            // a translator changes a target text in the exported sheet
+            Telvinia.Spreadsheet.BaseSpreadsheet sheetfile = Telvinia.Spreadsheet.BaseSpreadsheet.OpenOrCreate(xlsx, false, false);
+            Telvinia.Spreadsheet.BaseSheet sheet = (Telvinia.Spreadsheet.BaseSheet)sheetfile.Sheets[0];
+            Assert.Equal(new[] { "de-DE", "en-US", "ContentType" }, new[] { sheet.GetValue(3, 1), sheet.GetValue(3, 2), sheet.GetValue(3, 3) });
+            for (uint r = 4; r <= sheet.RowCount; r++)
+                if (sheet.GetValue(r, 1) == "Welt")
+                    sheet.SetValue(r, 2, "Earth");
+            sheetfile.Save();
+            sheetfile.Close();
+
+            Assert.Equal(0, (int)Call(f, "ImportTranslations", xlsx, false, bw)); // no warnings
+            Assert.Equal("Earth", Row(ds, "Welt")[ds.EffTgtCul.ColNameText]);
+            Assert.Equal("Hello", Row(ds, "Hallo")[ds.EffTgtCul.ColNameText]);
+        });
+    }
 }
