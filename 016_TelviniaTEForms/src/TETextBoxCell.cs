@@ -190,6 +190,7 @@ namespace Telvinia.TE.Forms
 			base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
 			var control = this.DataGridView.EditingControl as TETextBoxEditingControl;
 			control.EditingControlDataGridView = this.DataGridView; // Mono's grid does not hand itself to the editor
+			control.Visible = true; // hidden again when editing ends (DetachEditingControl)
 			var column = OwningColumn as TETextBoxColumn;
 			TEContentType contenttype = TEContentType.ParseContentType(TEContentTypes.None);
 
@@ -261,7 +262,6 @@ namespace Telvinia.TE.Forms
 				// Mono's grid has no editing panel: the editing control is placed on the cell itself.
 				base.PositionEditingControl(setLocation, setSize, cellBounds, cellClip, cellStyle,
 					singleVerticalBorderAdded, singleHorizontalBorderAdded, isFirstDisplayedColumn, isFirstDisplayedRow);
-				this.DataGridView.EditingControl.Visible = true;
 				return;
 			}
 

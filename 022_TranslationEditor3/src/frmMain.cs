@@ -546,6 +546,15 @@ namespace TranslationEditor3 {
 						m_wndMessages.AddMessage(data[0] as string);
 					}
 					break;
+				case WindowInfo.StatusbarEditContextChange: //Called by the translation grid's editor
+					Telvinia.Data.RalroRix.EditContext ec = data.Length > 0 ? data[0] as Telvinia.Data.RalroRix.EditContext : null;
+					if (ec != null) {
+						tssLabelCursor.Text = ec.getCompleteCursorString();
+						tssLabelMaxLen.Text = ec.getLimitString();
+						tssLabelCurLen.Text = ec.getCurrentString();
+						tssLabelSelLen.Text = ec.getSelectString();
+					}
+					break;
 			}
 		}
 

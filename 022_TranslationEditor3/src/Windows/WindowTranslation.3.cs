@@ -61,6 +61,13 @@ namespace TranslationEditor3.Windows
 			m_dgvTranslation.MouseClick += ShowContextMenuOnHandleMouseClick;
 			m_dgvTranslation.EditingControlShowing += AttachMouseHandlerToEditingControlOnShow;
 			m_dgvTranslation.DataError += Helpers.HandleDataError;
+			// the grid's editor takes its display settings, terminology marks and status line from this window
+			m_dgvTranslation.SessionDocFormats = this;
+			m_dgvTranslation.getTermList = resolveTermList;
+			m_dgvTranslation.updateTerm = reCheckAndUpdateRow;
+			_editContext = new EditContext();
+			m_dgvTranslation.editContext = _editContext;
+			m_dgvTranslation.EditContextChanged += (o, e) => onEditContextChanged();
 			Controls.Add(m_dgvTranslation);
 
 			Lock = new JobList(m_dgvTranslation, mainForm);
