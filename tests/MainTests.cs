@@ -129,6 +129,12 @@ public class MainTests : IDisposable
             // the grid shows the project's rows, the target column is editable
             DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
             Assert.Equal(3, grid.RowCount);
+
+            // the grid's editor reports its edit context to the status strip
+            Telvinia.TE.Forms.SpellCheckDataGridView sgrid = (Telvinia.TE.Forms.SpellCheckDataGridView)grid;
+            sgrid.editContext.CurChars = 5;
+            sgrid.RaiseEditContextChanged(null, null);
+            Assert.Equal("Akt5", Field<ToolStripStatusLabel>(f, "tssLabelCurLen").Text);
             DataRow row = Row(ds, "Welt");
             row[ds.EffTgtCul.ColNameText] = "Earth";
             Assert.True(ds.HasChanged);
