@@ -217,4 +217,27 @@ public class MainTests : IDisposable
             Assert.Equal("Hello", Row(ds, "Hallo")[ds.EffTgtCul.ColNameText]);
         });
     }
+    [Fact]
+    public void OptionsDialogChangesASettingTheProgramUses()
+    {
+        WithMainWindow((f, session) =>
+        {
+            Assert.False(session.UserSettings.CheckForUpdates);
+            // the user ticks the update check and presses OK
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer() { Interval = 50 };
+            timer.Tick += delegate
+            {
+                Form dlg = Application.OpenForms["frmOptions"];
+                if (dlg == null || !dlg.Visible)
+                    return;
+                timer.Stop();
+                ((CheckBox)dlg.Controls.Find("chkUpdates", true)[0]).Checked = true;
+                ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick();
+            };
+            timer.Start();
+            Call(f, "HandleClickToolsOptions", new object(), EventArgs.Empty);
+            timer.Dispose();
+            Assert.True(session.UserSettings.CheckForUpdates);
+        });
+    }
 }
