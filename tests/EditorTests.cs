@@ -109,6 +109,18 @@ public class EditorTests
             .Invoke(c, new object[] { new MouseEventArgs(MouseButtons.Left, clicks, p.X, p.Y, 0) });
     }
 
+
+    /// <summary>A one-line text box of WinCC flexible texts on the shown form, holding the given text.</summary>
+    private static TETextBox ShowWinCCFlexBox(Form f, string xml)
+    {
+        TETextBox tb = new TETextBox();
+        tb.Bounds = new Rectangle(10, 10, 380, 60);
+        f.Controls.Add(tb);
+        f.Show();
+        tb.Parser = new TextParserWinCCFlex();
+        tb.Parse(xml);
+        return tb;
+    }
     private static TETextBox NewTextBox(Form f, string text)
     {
         TETextBox tb = new TETextBox();
@@ -240,12 +252,7 @@ public class EditorTests
         {
             using (Form f = NewForm())
             {
-                TETextBox tb = new TETextBox();
-                tb.Bounds = new Rectangle(10, 10, 380, 60);
-                f.Controls.Add(tb);
-                f.Show();
-                tb.Parser = new TextParserWinCCFlex();
-                tb.Parse("<text>Wert <field type=\"tag\"><handle>Motor1</handle><datatype>Int</datatype><length>4</length></field> ok</text>");
+                TETextBox tb = ShowWinCCFlexBox(f, "<text>Wert <field type=\"tag\"><handle>Motor1</handle><datatype>Int</datatype><length>4</length></field> ok</text>");
                 tb.TextArea.Focus();
                 Pump();
                 TextArea area = tb.TextArea;
@@ -282,12 +289,7 @@ public class EditorTests
         {
             using (Form f = NewForm())
             {
-                TETextBox tb = new TETextBox();
-                tb.Bounds = new Rectangle(10, 10, 380, 60);
-                f.Controls.Add(tb);
-                f.Show();
-                tb.Parser = new TextParserWinCCFlex();
-                tb.Parse("<text>ab<field type=\"tag\"><handle>M1</handle><datatype>Int</datatype><length>2</length></field>cd</text>");
+                TETextBox tb = ShowWinCCFlexBox(f, "<text>ab<field type=\"tag\"><handle>M1</handle><datatype>Int</datatype><length>2</length></field>cd</text>");
                 TextArea area = tb.TextArea;
                 area.Focus();
                 Pump();
