@@ -109,7 +109,6 @@ public class EditorTests
             .Invoke(c, new object[] { new MouseEventArgs(MouseButtons.Left, clicks, p.X, p.Y, 0) });
     }
 
-
     /// <summary>A one-line text box of WinCC flexible texts on the shown form, holding the given text.</summary>
     private static TETextBox ShowWinCCFlexBox(Form f, string xml)
     {
@@ -121,6 +120,7 @@ public class EditorTests
         tb.Parse(xml);
         return tb;
     }
+
     private static TETextBox NewTextBox(Form f, string text)
     {
         TETextBox tb = new TETextBox();
