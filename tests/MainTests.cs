@@ -54,7 +54,7 @@ public class MainTests : IDisposable
     }
 
     /// <summary>Builds the main window on an STA thread named "TEMain" and runs the test body there.</summary>
-    private static void WithMainWindow(Action<frmMain, SessionData> body)
+    internal static void WithMainWindow(Action<frmMain, SessionData> body)
     {
         Exception failure = null;
         Thread t = new Thread(() =>
@@ -95,19 +95,19 @@ public class MainTests : IDisposable
             throw new Exception("main window test failed", failure);
     }
 
-    private static object Call(frmMain f, string method, params object[] args)
+    internal static object Call(frmMain f, string method, params object[] args)
     {
         MethodInfo m = typeof(frmMain).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null,
             Array.ConvertAll(args, a => a.GetType()), null);
         return m.Invoke(f, args);
     }
 
-    private static T Field<T>(frmMain f, string name)
+    internal static T Field<T>(frmMain f, string name)
     {
         return (T)typeof(frmMain).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f);
     }
 
-    private static DataRow Row(DataSourceBase ds, string source)
+    internal static DataRow Row(DataSourceBase ds, string source)
     {
         foreach (DataRow r in ds.GetTranslations().Rows)
             if ((string)r[ds.EffSrcCul.ColNameText] == source)
