@@ -1,4 +1,5 @@
 using Telvinia.AutoTranslation;
+using Telvinia.Globalization;
 using Telvinia.Data.RalroRix;
 using Telvinia.TE.DataSource;
 using Telvinia.TE.XML;
@@ -33,6 +34,18 @@ namespace TranslationEditor3
             at = new AutoTranslation(this.Callback.SourceCulture, dlg.at.tgtCul);
             at.tg.init(this.Callback.Session.UserSettings.DeeplAPIkey, this.Callback.Session.UserSettings.GoogleAPIkey);
             at.TranslationService = dlg.SelectedService;
+        }
+
+        public override void Start()
+        {
+            try
+            {
+                base.Start();
+            }
+            catch (AutoTranslateException e)
+            {
+                TEMessageBox.ShowError("error.GenericError", e.Message);
+            }
         }
     }
 }

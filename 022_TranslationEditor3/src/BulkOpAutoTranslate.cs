@@ -4,6 +4,7 @@ using System.Data;
 using Telvinia.TE.Components;
 using Telvinia.TE.Forms;
 using System.Xml;
+using Telvinia.AutoTranslation;
 
 namespace TranslationEditor3 {
     public class AutoTranslateException : Exception {
@@ -11,6 +12,9 @@ namespace TranslationEditor3 {
 
         public AutoTranslateException(int code) {
             ErrorCode = code;
+        }
+
+        public AutoTranslateException(string message) : base(message) {
         }
     }
 
@@ -32,16 +36,11 @@ namespace TranslationEditor3 {
                         return;
                 }
 
-                var postText = bulkOp.at.Translate(sansInput);
+                var request = new TranslationRequest() { text = sansInput, srcCul = bulkOp.at.srcCul, tgtCul = bulkOp.at.tgtCul };
+                var postText = bulkOp.at.Translate(request);
 
-                if (postText.Equals("__400NoAPIkey__"))
-                    throw new AutoTranslateException(1);
-
-                if (postText.Equals("__403limitexceeded__"))
-                    throw new AutoTranslateException(2);
-
-                if (postText.Equals("__400APIkeyinvalid__"))
-                    throw new AutoTranslateException(3);
+                if (postText == null)
+                    throw new AutoTranslateException(request.Result.ErrorTxt);
 
                 if (cType.IsXMLContent) { // Re-add the tags we removed before.
                     List<XmlNode> tagList = StringOps.GetTagList(input, "field");
@@ -50,6 +49,8 @@ namespace TranslationEditor3 {
                 paraCB.Callback.Cache.Rows[i][paraCB.Callback.TargetColumnName] = postText;
 
                 paraCB.Callback.dgv.RecheckRow(i);
+            } catch (AutoTranslateException) {
+                throw;
             } catch (Exception) {
             }
         }

@@ -14,12 +14,15 @@ namespace TranslationEditor3
             : base(eh, name, false, true, paras)
         { }
 
+        /// <summary>only on database projects (the custom flags)</summary>
+        public bool DBOnly { get; set; }
+
         public override void update(DSSignature dss, TranslationEditor3.Windows.Window w)
         {
             bool isTranslation = w is TranslationEditor3.Windows.WindowTranslation;
             foreach (MenuItemEntry me in MenuEntrys)
-                me.menuitem.Enabled = isTranslation && dss.Exists && dss.CanTransWrite;
-            MenuItem.Enabled = isTranslation && dss.Exists && dss.CanTransWrite;
+                me.menuitem.Enabled = isTranslation && dss.Exists && dss.CanTransWrite && (dss.IsDB || !DBOnly);
+            MenuItem.Enabled = isTranslation && dss.Exists && dss.CanTransWrite && (dss.IsDB || !DBOnly);
         }
     }
 
@@ -73,7 +76,7 @@ namespace TranslationEditor3
             edit.AddRange(CreateOps(EditTextKeys));
             EditTextGroup = new BulkOpMenuGroup(opHandler, "mnuEditTexts", edit.ToArray());
             EditStateGroup = new BulkOpMenuGroup(opHandler, "mnuEditState", CreateOps(EditStateKeys));
-            CustomFlagsGroup = new BulkOpMenuGroup(opHandler, "mnuCustomFlags", CreateOps(CustomFlagKeys));
+            CustomFlagsGroup = new BulkOpMenuGroup(opHandler, "mnuCustomFlags", CreateOps(CustomFlagKeys)) { DBOnly = true };
         }
 
         private static IBulkDelegate[] CreateOps(string[] keys)

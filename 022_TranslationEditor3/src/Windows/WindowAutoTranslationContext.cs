@@ -71,13 +71,18 @@ namespace TranslationEditor3.Windows
 			try
 			{
 				AutoTranslation at = new AutoTranslation(Session_.DataSource.EffSrcCul, Session_.DataSource.EffTgtCul);
+				at.tg.init(Session_.UserSettings.DeeplAPIkey, Session_.UserSettings.GoogleAPIkey);
 				at.TranslationService = (TranslationServices)cboService.SelectedItem;
-				txtResult.Text = at.Translate(text);
+				TranslationRequest request = new TranslationRequest() { text = text, srcCul = at.srcCul, tgtCul = at.tgtCul };
+				txtResult.Text = at.Translate(request);
+				if (request.Result.translatedText == null)
+					TEMessageBox.ShowError("error.GenericError", request.Result.ErrorTxt);
 			}
 			catch (Exception ex)
 			{
 				Telvinia.Diagnostics.ErrorManager.Write("Auto translation failed", ex);
-				txtResult.Text = ex.Message;
+				txtResult.Text = "";
+				TEMessageBox.ShowError("error.GenericError", ex.Message);
 			}
 			finally
 			{

@@ -182,6 +182,7 @@ namespace TranslationEditor3.Windows
 
 		public override void UpdateMenuStates(DSSignature dss, Window w)
 		{
+			dss.HasSpellcheck = m_dgvTranslation.SpellCheck != null;
 			masterMenuPlugin.update(dss, w);
 			mnuEditChangeFonts.Enabled = w == this && Session_.DataSource != null && Session_.DataSource.CanChangeFonts && Session_.TaskRights.CanWriteTranslation;
 			SetWinCCFlexToolstripButtonsEnabled(w == this && Session_.DataSource != null && Session_.DataSource.SupportsWinCCTags);
@@ -646,28 +647,26 @@ namespace TranslationEditor3.Windows
 		}
 
 		/// <summary>
-		/// Number of source characters an auto translation would send: of the selected rows, or of
-		/// all rows shown.
+		/// Number of source characters an auto translation would send: of the selected rows (of all rows
+		/// shown when none is selected), less the rows with a target unless existing texts are replaced.
 		/// </summary>
-		public long updateAutoTranslationTotalCharacters(bool selectedOnly)
+		public long updateAutoTranslationTotalCharacters(bool replaceExisting)
 		{
 			if (m_translationcache == null || m_translationsourcecolumns == null || m_translationsourcecolumns.Length == 0)
 				return 0;
 			string column = m_translationsourcecolumns[0].Name;
 			HashSet<int> rows = new HashSet<int>();
-			if (selectedOnly)
-			{
-				foreach (DataGridViewCell c in m_dgvTranslation.SelectedCells)
-					rows.Add(c.RowIndex);
-			}
-			else
+			foreach (DataGridViewCell c in m_dgvTranslation.SelectedCells)
+				rows.Add(c.RowIndex);
+			if (rows.Count == 0)
 			{
 				for (int i = 0; i < m_translationcache.Length; i++)
 					rows.Add(i);
 			}
 			long total = 0;
 			foreach (int i in rows)
-				total += Convert.ToString(m_translationcache.Rows[i][column]).Length;
+				if (replaceExisting || Convert.ToString(m_translationcache.Rows[i][m_translationtargetcolumn.Name]).Trim() == "")
+					total += Convert.ToString(m_translationcache.Rows[i][column]).Length;
 			return total;
 		}
 
