@@ -44,8 +44,8 @@ public class AppInfoTests
             if (Directory.Exists(Path.Combine(d.FullName, "022_TranslationEditor3")))
                 src = d.FullName;
         LanguageTexts texts = new LanguageTexts(Path.Combine(bin, "TranslationEditor3.xml"));
-        // GetText("key"), TEMessageBox.ShowError("key", ...) / ShowYesNo("title", "key", ...), OnDataSourceWarning("key", ...)
-        Regex call = new Regex(@"\bTEMessageBox\.Show(?:YesNo|Abort)\w*\(\s*""([^""]+)""\s*,\s*""([^""]+)""|\b(?:GetText|TEMessageBox\.Show\w*|OnDataSourceWarning)\s*\(\s*@?""([^""]+)""");
+        // GetText("key") (not "prefix." + name), TEMessageBox.ShowError("key", ...) / ShowYesNo("title", "key", ...), OnDataSourceWarning("key", ...)
+        Regex call = new Regex(@"\bTEMessageBox\.Show(?:YesNo|Abort)\w*\(\s*""([^""]+)""\s*,\s*""([^""]+)""|\b(?:GetText|TEMessageBox\.Show\w*|OnDataSourceWarning)\s*\(\s*@?""([^""]+)""(?!\s*\+)");
         var missing = Directory.GetDirectories(src, "0*").SelectMany(d => Directory.GetFiles(Path.Combine(d, "src"), "*.cs", SearchOption.AllDirectories))
             .SelectMany(file => call.Matches(File.ReadAllText(file)).Cast<Match>())
             .SelectMany(m => new[] { m.Groups[1], m.Groups[2], m.Groups[3] }.Where(g => g.Success).Select(g => g.Value))
