@@ -128,7 +128,7 @@ namespace TranslationEditor3
                     result = result.Append(", ");
                     result = result.Append(ass.GetName().Version.ToString());
                     result = result.Append(", ");
-                    if (ass.CodeBase.StartsWith("file:///"))
+                    if (!ass.IsDynamic && ass.CodeBase.StartsWith("file:///"))
                         result = result.Append(System.IO.File.GetLastWriteTime(ass.Location).ToString());
                     else
                         result = result.Append("Unknown");
