@@ -412,10 +412,11 @@ namespace TranslationEditor3
 
 		private void UpdateUndoRedoStates()
 		{
-			mnuEditUndo.Enabled = m_activewindow.SupportsContext(ContextTypes.Undo) && m_activewindow.CanUndo;
-			tsbtnUndo.Enabled = m_activewindow.SupportsContext(ContextTypes.Undo) && m_activewindow.CanUndo;
-			mnuEditRedo.Enabled = m_activewindow.SupportsContext(ContextTypes.Redo) && m_activewindow.CanRedo;
-			tsbtnRedo.Enabled = m_activewindow.SupportsContext(ContextTypes.Redo) && m_activewindow.CanRedo;
+			Window w = m_activewindow ?? m_wndTranslation;
+			mnuEditUndo.Enabled = w.SupportsContext(ContextTypes.Undo) && w.CanUndo;
+			tsbtnUndo.Enabled = w.SupportsContext(ContextTypes.Undo) && w.CanUndo;
+			mnuEditRedo.Enabled = w.SupportsContext(ContextTypes.Redo) && w.CanRedo;
+			tsbtnRedo.Enabled = w.SupportsContext(ContextTypes.Redo) && w.CanRedo;
 			
 			if (session_.DataSource != null)
 			{

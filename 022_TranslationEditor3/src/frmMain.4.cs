@@ -423,6 +423,8 @@ namespace TranslationEditor3
 
 			ds.DataSourceWarning += HandleDataSourceWarning;
 			session_.Terminologies = ds.GetConnectedTerminologies();
+			foreach (ITerminology terminology in session_.Terminologies)
+				terminology.Open();
 			session_.TranslationMemory = ds.GetConnectedTranslationMemory();
 
 			ShowDockWindows();
@@ -1224,6 +1226,8 @@ namespace TranslationEditor3
 		private void ShowDefaultLayout(List<Window> shown)
 		{
 			m_wndTranslation.Show(m_dockPanelMain, DockState.Document);
+			if (session_.Terminologies.Count > 0)
+				m_wndTerminology.Show(m_dockPanelMain, DockState.Document);
 			if (shown.Contains(m_wndExpanded))
 				m_wndExpanded.Show(m_dockPanelMain, DockState.DockBottom);
 			if (shown.Contains(m_wndTerminologyContext))

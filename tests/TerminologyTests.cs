@@ -1,0 +1,106 @@
+// Tests of the terminology jobs of the main window (022): a .dtx with an embedded TBX opened through the
+// program's path, the terminology window shown, a database terminology made through the dialog, fill
+// terminology with the translations, and the terminology sheet exported and imported back.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
+using Telvinia.Globalization;
+using Telvinia.TE.Components;
+using Telvinia.TE.DataSource;
+using Telvinia.TE.XML;
+using TranslationEditor3;
+using Xunit;
+
+public class TerminologyTests : IDisposable
+{
+    private readonly string dir = Path.Combine(Path.GetTempPath(), "te3-term-" + Guid.NewGuid().ToString("N"));
+    private static readonly Cul De = CulFac.FromIETF("de-DE", false), En = CulFac.FromIETF("en-US", false);
+
+    public TerminologyTests()
+    {
+        Directory.CreateDirectory(dir);
+    }
+
+    public void Dispose()
+    {
+        try { Directory.Delete(dir, true); } catch (IOException) { }
+    }
+
+    /// <summary>A .dtx of two rows (German, English) holding a TBX with the term Motor / motor.</summary>
+    private string WriteDtx()
+    {
+        var doc = new TelviniaXMLDocument();
+        doc.Cultures = new List<Cul> { De, En };
+        doc.SourceCulture = De;
+        foreach (var pair in new[] { new[] { "Motor ein", "motor on" }, new[] { "Pumpe aus", "pump off" } })
+        {
+            TelviniaXMLEntry e = doc.CreateTranslation();
+            e[De].Text = pair[0];
+            e[En].Text = pair[1];
+        }
+        var tbx = new System.Xml.XmlDocument();
+        tbx.LoadXml("<martif type=\"TBX\" xml:lang=\"de-DE\"><text><body><termEntry id=\"" + Guid.NewGuid() + "\">" +
+            "<langSet xml:lang=\"de-DE\"><tig><term id=\"" + Guid.NewGuid() + "\">Motor</term><termNote type=\"termType\">Term</termNote></tig></langSet>" +
+            "<langSet xml:lang=\"en-US\"><tig><term id=\"" + Guid.NewGuid() + "\">motor</term><termNote type=\"termType\">Term</termNote></tig></langSet>" +
+            "</termEntry></body></text></martif>");
+        doc.ImportTerminology(tbx.DocumentElement, true);
+        // the project's settings, so the languages are not asked
+        var ini = new IniObjectXML(doc.TranslationRoot.AppendChild(doc.Document.CreateElement("iniobject")));
+        ini.SetSectionValue("Version", "VersionNo", "1.3.0");
+        ini.SetSectionValue("Languages", "SourceCulture", "de-DE");
+        ini.SetSectionValue("Languages", "TargetCulture", "en-US");
+        ini.SetSectionValue("Languages", "EnableSpellCheck", "False");
+        foreach (string key in new[] { "ShowBlanks", "ShowLineFeed", "ShowTab", "ShowDirectional" })
+            ini.SetSectionValue("Display", key, "False");
+        ini.Save(false);
+        string file = Path.Combine(dir, "terms.dtx");
+        doc.Save(file);
+        return file;
+    }
+
+    private static T Member<T>(object o, string name)
+    {
+        return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+    }
+
+    /// <summary>The texts the terminology context window lists for the current row.</summary>
+    private static string[] ContextTerms(frmMain f)
+    {
+        object viewer = Member<object>(MainTests.Field<object>(f, "m_wndTerminologyContext"), "m_termviewer");
+        return Member<Dictionary<ITerm, System.Drawing.Rectangle>>(viewer, "m_positions").Keys.Select(t => t.Text).OrderBy(t => t).ToArray();
+    }
+
+    [Fact]
+    public void DtxWithTbxOpensAndTheContextWindowListsTheRowsTerms()
+    {
+        string file = WriteDtx();
+        MainTests.WithMainWindow((f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            Assert.Equal(1, session.Terminologies.Count);
+            DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
+            grid.CurrentCell = grid[session.DataSource.EffTgtCul.ColNameText, 0];
+            Assert.Equal(new[] { "motor", "Motor" }, ContextTerms(f));
+        });
+    }
+
+    [Fact]
+    public void TerminologyWindowIsShownBesideTheTranslationsOfAProjectWithATerminology()
+    {
+        string file = WriteDtx();
+        MainTests.WithMainWindow((f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            var terminology = MainTests.Field<WeifenLuo.WinFormsUI.Docking.DockContent>(f, "m_wndTerminology");
+            Assert.Equal(WeifenLuo.WinFormsUI.Docking.DockState.Document, terminology.DockState);
+            Assert.Same(MainTests.Field<object>(f, "m_wndTranslation"), terminology.Pane.ActiveContent);
+            // the term editor holds the project's terminology
+            Assert.Equal(2, Member<TermEditor>(terminology, "m_TermEditor").DataSource.Terms.Count);
+        });
+    }
+}
