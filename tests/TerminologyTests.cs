@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using Telvinia.Globalization;
 using Telvinia.TE.Components;
@@ -37,7 +38,7 @@ public class TerminologyTests : IDisposable
         var doc = new TelviniaXMLDocument();
         doc.Cultures = new List<Cul> { De, En };
         doc.SourceCulture = De;
-        foreach (var pair in new[] { new[] { "Motor ein", "motor on" }, new[] { "Pumpe aus", "pump off" } })
+        foreach (var pair in new[] { new[] { "Motor ein", "motor on" }, new[] { "Pumpe", "pump" } })
         {
             TelviniaXMLEntry e = doc.CreateTranslation();
             e[De].Text = pair[0];
@@ -66,6 +67,48 @@ public class TerminologyTests : IDisposable
     private static T Member<T>(object o, string name)
     {
         return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+    }
+
+    /// <summary>Answers the dialog of the given name once it shows, as a user would.</summary>
+    private static System.Windows.Forms.Timer Answer(string name, Action<Form> answer)
+    {
+        System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer() { Interval = 50 };
+        timer.Tick += delegate
+        {
+            Form dlg = Application.OpenForms[name];
+            if (dlg == null || !dlg.Visible)
+                return;
+            timer.Stop();
+            answer(dlg);
+        };
+        timer.Start();
+        return timer;
+    }
+
+    /// <summary>Mono's WinForms context hands worker completions to the process's first UI thread, long gone
+    /// in a test run: this one hands them to the test's own thread.</summary>
+    private sealed class ThisThreadContext : SynchronizationContext
+    {
+        private readonly Control control = new Control();
+        public ThisThreadContext() { control.CreateControl(); }
+        public override void Post(SendOrPostCallback d, object state) { control.BeginInvoke(d, state); }
+    }
+
+    /// <summary>Calls a menu handler of a dock window, as its menu item does.</summary>
+    private static void Click(object window, string handler)
+    {
+        SynchronizationContext ui = SynchronizationContext.Current;
+        WindowsFormsSynchronizationContext.AutoInstall = false;
+        SynchronizationContext.SetSynchronizationContext(new ThisThreadContext());
+        try
+        {
+            window.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(window, new object[] { new object(), EventArgs.Empty });
+        }
+        finally
+        {
+            SynchronizationContext.SetSynchronizationContext(ui);
+            WindowsFormsSynchronizationContext.AutoInstall = true;
+        }
     }
 
     /// <summary>The texts the terminology context window lists for the current row.</summary>
@@ -101,6 +144,22 @@ public class TerminologyTests : IDisposable
             Assert.Same(MainTests.Field<object>(f, "m_wndTranslation"), terminology.Pane.ActiveContent);
             // the term editor holds the project's terminology
             Assert.Equal(2, Member<TermEditor>(terminology, "m_TermEditor").DataSource.Terms.Count);
+        });
+    }
+
+    [Fact]
+    public void FillTerminologyTakesOverTheTranslations()
+    {
+        string file = WriteDtx();
+        MainTests.WithMainWindow((f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            using (Answer("frmGenerateTerminology", dlg => ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick()))
+                Click(MainTests.Field<object>(f, "m_wndTerminology"), "HandleClickTerminologyFill");
+            TerminologyData data = session.Terminologies.CurrentTerminology.GetTerminology(session.DataSource.EffSrcCul, session.DataSource.EffTgtCul);
+            MainTerm pumpe = data.Terms.Keys.Single(t => t.Text == "pumpe");
+            Assert.Equal(new[] { "pump", "pumpe" }, data.Terms[pumpe].TermsRelated.Select(t => t.Text).OrderBy(t => t).ToArray());
+            Assert.Single(data.Terms[data.Terms.Keys.Single(t => t.Text == "ein")].TermsRelated);
         });
     }
 }

@@ -268,7 +268,8 @@ namespace Telvinia.TE.DataSource
         }
 
         /// <summary>
-        /// Adds every word of the source texts that is not yet a term (or abbreviation) as a new term.
+        /// Adds every word of the source texts that is not yet a term (or abbreviation) as a new term;
+        /// taking over the translations, the target text of a row of one word is its target term.
         /// </summary>
         public override void CreateEntries(System.Data.DataTable dataTable, bool casesensitive, bool translate)
         {
@@ -294,12 +295,16 @@ namespace Telvinia.TE.DataSource
                 ReportProgress((count++) * 100 / dataTable.Rows.Count);
                 TEContentType ct = TEContentType.ParseContentType(r["contenttype"]);
                 string txt = StringOps.SubstituteXMLText(r[sourceCulture.ColNameText].ToString(), true, true, ct);
-                foreach (string word in StringOps.SplitWords(txt, true))
+                List<string> words = StringOps.SplitWords(txt, true);
+                foreach (string word in words)
                 {
                     string text = casesensitive ? word : ExtString.ToLower(word, sourceCulture);
                     if (!sourcetermdict.ContainsKey(text))
                     {
-                        AddTerm(TermType.Term, text, sourceCulture, "", PartOfSpeech.Unspecified, null);
+                        MainTerm term = AddTerm(TermType.Term, text, sourceCulture, "", PartOfSpeech.Unspecified, null);
+                        string tgt = translate && words.Count == 1 ? StringOps.SubstituteXMLText(r[m_cache.TargetCulture.ColNameText].ToString(), true, true, ct) : "";
+                        if (tgt.Trim() != "")
+                            AddTerm(TermType.Term, tgt, m_cache.TargetCulture, "", PartOfSpeech.Unspecified, m_cache.Terms[term]);
                         sourcetermdict.Add(text, 1);
                         continue;
                     }
