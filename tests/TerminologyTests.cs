@@ -46,8 +46,8 @@ public class TerminologyTests : IDisposable
         }
         var tbx = new System.Xml.XmlDocument();
         tbx.LoadXml("<martif type=\"TBX\" xml:lang=\"de-DE\"><text><body><termEntry id=\"" + Guid.NewGuid() + "\">" +
-            "<langSet xml:lang=\"de-DE\"><tig><term id=\"" + Guid.NewGuid() + "\">Motor</term><termNote type=\"termType\">Term</termNote></tig></langSet>" +
-            "<langSet xml:lang=\"en-US\"><tig><term id=\"" + Guid.NewGuid() + "\">motor</term><termNote type=\"termType\">Term</termNote></tig></langSet>" +
+            "<langSet xml:lang=\"de-DE\"><tig><term id=\"" + Guid.NewGuid() + "\">Motor</term><termNote type=\"termType\">Term</termNote><termNote type=\"partOfSpeech\">Unspecified</termNote></tig></langSet>" +
+            "<langSet xml:lang=\"en-US\"><tig><term id=\"" + Guid.NewGuid() + "\">motor</term><termNote type=\"termType\">Term</termNote><termNote type=\"partOfSpeech\">Unspecified</termNote></tig></langSet>" +
             "</termEntry></body></text></martif>");
         doc.ImportTerminology(tbx.DocumentElement, true);
         // the project's settings, so the languages are not asked
@@ -102,13 +102,18 @@ public class TerminologyTests : IDisposable
         SynchronizationContext.SetSynchronizationContext(new ThisThreadContext());
         try
         {
-            window.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(window, new object[] { new object(), EventArgs.Empty });
+            Invoke(window, handler, new object(), EventArgs.Empty);
         }
         finally
         {
             SynchronizationContext.SetSynchronizationContext(ui);
             WindowsFormsSynchronizationContext.AutoInstall = true;
         }
+    }
+
+    private static object Invoke(object window, string method, params object[] args)
+    {
+        return window.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(window, args);
     }
 
     /// <summary>The texts the terminology context window lists for the current row.</summary>
@@ -160,6 +165,37 @@ public class TerminologyTests : IDisposable
             MainTerm pumpe = data.Terms.Keys.Single(t => t.Text == "pumpe");
             Assert.Equal(new[] { "pump", "pumpe" }, data.Terms[pumpe].TermsRelated.Select(t => t.Text).OrderBy(t => t).ToArray());
             Assert.Single(data.Terms[data.Terms.Keys.Single(t => t.Text == "ein")].TermsRelated);
+        });
+    }
+
+    [Fact]
+    public void TerminologySheetEditedImportsBack()
+    {
+        string file = WriteDtx();
+        string xlsx = Path.Combine(dir, "terms.xlsx");
+        MainTests.WithMainWindow((f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            object window = MainTests.Field<object>(f, "m_wndTerminology");
+            ITerminology terminology = session.Terminologies.CurrentTerminology;
+            var bw = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
+            Invoke(window, "ExportXLS", xlsx, true, true, terminology, bw);
+
+            // a terminologist changes a target term and adds an entry below
+            Telvinia.Spreadsheet.BaseSpreadsheet sheetfile = Telvinia.Spreadsheet.BaseSpreadsheet.OpenOrCreate(xlsx, false, false);
+            Telvinia.Spreadsheet.BaseSheet sheet = sheetfile.Sheets[0];
+            Assert.Equal("motor", sheet.GetValue(5, 5));
+            sheet.SetValue(5, 5, "engine");
+            sheet.SetValues(6, "", "Pumpe", "", "", "pump");
+            sheetfile.Save();
+            sheetfile.Close();
+
+            Invoke(window, "ImportXLS", xlsx, terminology, bw);
+            TerminologyData data = terminology.GetTerminology(session.DataSource.EffSrcCul, session.DataSource.EffTgtCul);
+            MainTerm motor = data.Terms.Keys.Single(t => t.Text == "Motor");
+            Assert.Equal(new[] { "engine", "Motor" }, data.Terms[motor].TermsRelated.Select(t => t.Text).OrderBy(t => t).ToArray());
+            MainTerm pumpe = data.Terms.Keys.Single(t => t.Text == "Pumpe");
+            Assert.Equal(new[] { "pump", "Pumpe" }, data.Terms[pumpe].TermsRelated.Select(t => t.Text).OrderBy(t => t).ToArray());
         });
     }
 }

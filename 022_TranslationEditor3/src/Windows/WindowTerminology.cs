@@ -290,6 +290,96 @@ namespace TranslationEditor3.Windows
         }
 
         private void HandleClickTerminologyImportXLS(object sender, EventArgs e) {
+            OpenFileDialog ofd = new OpenFileDialog();
+            ofd.Filter = LanguageTexts.DefaultTexts.GetText("select.XLSXFiles") + "|*.xlsx|" + LanguageTexts.DefaultTexts.GetText("select.XLSFiles") + "|*.xls";
+            ofd.RestoreDirectory = true;
+            ofd.InitialDirectory = Session_.UserSettings.LastDirectory;
+            if (ofd.ShowDialog() == DialogResult.Cancel)
+                return;
+            Session_.UserSettings.LastDirectory = Path.GetDirectoryName(ofd.FileName);
+            ITerminology term = Session_.Terminologies.CurrentTerminology;
+            new ProgressWorker(string.Format(LanguageTexts.DefaultTexts.GetText("progress.ImportXLS"), Path.GetFileName(ofd.FileName)), Session_.DataSource) {
+                DoWork = delegate(object _sender, DoWorkEventArgs _e) {
+                    ImportXLS(ofd.FileName, term, (BackgroundWorker)_sender);
+                },
+                WorkCompleted = delegate(object _sender, RunWorkerCompletedEventArgs _e) {
+                    if (_e.Error != null) {
+                        ErrorManager.Write("Terminology import XLS failed.", _e.Error);
+                        TEMessageBox.ShowError("error.GenericError", _e.Error.Message);
+                    }
+                    m_TermEditor.UpdateDataCache(null, false);
+                }
+            }.DoWorkerAndWait(true);
+            Notify(WindowInfo.TerminologyChanged);
+        }
+
+        /// <summary>
+        /// Reads a sheet of ExportXLS back: a term known by its id (QID, ZID) takes the sheet's text, another
+        /// text is added as a term to the entry of its group; abbreviations and comments are added as sub-terms.
+        /// </summary>
+        private void ImportXLS(string filename, ITerminology term, BackgroundWorker bw) {
+            Cul scul = Session_.DataSource.EffSrcCul;
+            Cul tcul = Session_.DataSource.EffTgtCul;
+            TerminologyData termData = term.GetTerminology(scul, tcul);
+            Dictionary<Guid, MainTerm> known = new Dictionary<Guid, MainTerm>();
+            foreach (MainTerm t in termData.Terms.Keys)
+                known[t.ID] = t;
+            BaseSpreadsheet spreadsheet = BaseSpreadsheet.OpenOrCreate(filename, false, true);
+            try {
+                BaseSheet sheet = spreadsheet.Sheets[0];
+                if (sheet.GetValue(4, (uint)XLSColumns.SRC) != scul.Name || sheet.GetValue(4, (uint)XLSColumns.TGT) != tcul.Name)
+                    throw new DataSourceException(LanguageTexts.DefaultTexts.GetText("WindowTerminology.XLSWrongCultureInfos"));
+                Dictionary<string, TermRelation> groups = new Dictionary<string, TermRelation>();
+                for (uint row = 5; row <= sheet.RowCount; row++) {
+                    bw.ReportProgress((int)(row * 100 / sheet.RowCount));
+                    if (bw.CancellationPending)
+                        return;
+                    // a row without a group is an entry of its own
+                    string group = sheet.GetValue(row, (uint)XLSColumns.GROUP);
+                    TermRelation relation;
+                    if (group == "" || !groups.TryGetValue(group, out relation))
+                        relation = null;
+                    relation = ImportXLSTerm(termData, known, relation, scul, sheet.GetValue(row, (uint)XLSColumns.SRC), sheet.GetValue(row, (uint)XLSColumns.SRCID),
+                        sheet.GetValue(row, (uint)XLSColumns.SRCABB), sheet.GetValue(row, (uint)XLSColumns.SRCCOMMENT), false);
+                    relation = ImportXLSTerm(termData, known, relation, tcul, sheet.GetValue(row, (uint)XLSColumns.TGT), sheet.GetValue(row, (uint)XLSColumns.TGTID),
+                        sheet.GetValue(row, (uint)XLSColumns.TGTABB), sheet.GetValue(row, (uint)XLSColumns.TGTCOMMENT), sheet.GetValue(row, (uint)XLSColumns.TGTNOWORD) == "x");
+                    if (group != "" && relation != null)
+                        groups[group] = relation;
+                }
+            } finally {
+                spreadsheet.Close();
+            }
+        }
+
+        private static TermRelation ImportXLSTerm(TerminologyData termData, Dictionary<Guid, MainTerm> known, TermRelation relation, Cul cul,
+                                                  string text, string id, string abbreviations, string comments, bool noword) {
+            MainTerm t;
+            Guid guid;
+            text = text.Trim();
+            if (Guid.TryParse(id, out guid) && known.TryGetValue(guid, out t)) {
+                if (text != "" && text != t.Text) {
+                    t.Text = text;
+                    termData.Terminology.UpdateTerm(t);
+                }
+            }
+            else if (text != "")
+                t = termData.Terminology.AddTerm(noword ? TermType.NotTerm : TermType.Term, text, cul, "", PartOfSpeech.Unspecified, relation);
+            else
+                return relation;
+            ImportXLSSubTerms(termData.Terminology, t, TermType.Abbreviation, abbreviations);
+            ImportXLSSubTerms(termData.Terminology, t, TermType.Description, comments);
+            return termData.Terms[t];
+        }
+
+        private static void ImportXLSSubTerms(ITerminology terminology, MainTerm term, TermType type, string texts) {
+            foreach (string text in texts.Split(new string[] { " | " }, StringSplitOptions.RemoveEmptyEntries)) {
+                // an abbreviation or comment exported in place of its term is the term itself
+                bool known = text.Trim() == term.Text;
+                foreach (ITerm sub in term.SubTerms.Keys)
+                    known |= sub.Type == type && sub.Text == text.Trim();
+                if (!known)
+                    terminology.AddSubTerm(term, type, text);
+            }
         }
 
         private int getSubtermCOunt(List<ITerm> subterms, Cul tcul)
