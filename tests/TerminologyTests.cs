@@ -70,7 +70,7 @@ public class TerminologyTests : IDisposable
     }
 
     /// <summary>Answers the dialog of the given name once it shows, as a user would.</summary>
-    private static System.Windows.Forms.Timer Answer(string name, Action<Form> answer)
+    internal static System.Windows.Forms.Timer Answer(string name, Action<Form> answer)
     {
         System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer() { Interval = 50 };
         timer.Tick += delegate
@@ -111,7 +111,7 @@ public class TerminologyTests : IDisposable
         }
     }
 
-    private static object Invoke(object window, string method, params object[] args)
+    internal static object Invoke(object window, string method, params object[] args)
     {
         return window.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(window, args);
     }
@@ -196,6 +196,52 @@ public class TerminologyTests : IDisposable
             Assert.Equal(new[] { "engine", "Motor" }, data.Terms[motor].TermsRelated.Select(t => t.Text).OrderBy(t => t).ToArray());
             MainTerm pumpe = data.Terms.Keys.Single(t => t.Text == "Pumpe");
             Assert.Equal(new[] { "pump", "Pumpe" }, data.Terms[pumpe].TermsRelated.Select(t => t.Text).OrderBy(t => t).ToArray());
+        });
+    }
+}
+
+/// <summary>A terminology database on the local PostgreSQL server (tests/pg-setup.sh), made through the dialog.</summary>
+public class TerminologyDbTests : IClassFixture<PgFixture>
+{
+    private readonly PgFixture fx;
+
+    public TerminologyDbTests(PgFixture fx)
+    {
+        this.fx = fx;
+    }
+
+    [Fact]
+    public void DatabaseTerminologyCreatedThroughTheDialogFindsItsTermForARow()
+    {
+        PostgreSQLDataSource ds = fx.CreateProject("termdlg");
+        foreach (string[] v in new[] { new[] { "Version", "VersionNo", "1.3.0" }, new[] { "Languages", "SourceCulture", "de-DE" }, new[] { "Languages", "TargetCulture", "en-US" } })
+            ds.IniObject.SetSectionValue(v[0], v[1], v[2]);
+        foreach (string key in new[] { "ShowBlanks", "ShowLineFeed", "ShowTab", "ShowDirectional" })
+            ds.IniObject.SetSectionValue("Display", key, "False");
+        string name = fx.NewName("termdlg");
+        fx.Databases.Add("term_" + name);
+        MainTests.WithMainWindow((f, session) =>
+        {
+            session.TEMaster = fx.Master;
+            Assert.True((bool)MainTests.Call(f, "OpenDataSource", ds));
+            // Tools > Terminology > Create: a new database on the server
+            using (TerminologyTests.Answer("frmSelectCreateTerminology", dlg =>
+            {
+                ((RadioButton)dlg.Controls.Find("rbDatabase", true)[0]).Checked = true;
+                dlg.Controls.Find("txtDatabase", true)[0].Text = name;
+                ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick();
+            }))
+                TerminologyTests.Invoke(MainTests.Field<object>(f, "m_wndTerminology"), "HandleClickTerminologyCreate", new object(), EventArgs.Empty);
+            ITerminology created = session.Terminologies.CurrentTerminology;
+            TerminologyData data = created.GetTerminology(PgFixture.De, PgFixture.En);
+            MainTerm welt = created.AddTerm(TermType.Term, "Welt", PgFixture.De, "", PartOfSpeech.Noun, null);
+            created.AddTerm(TermType.Term, "world", PgFixture.En, "", PartOfSpeech.Noun, data.Terms[welt]);
+
+            // the project keeps the connection; the terminology finds the term for the row
+            ITerminology connected = ds.GetConnectedTerminologies().Cast<ITerminology>().Single();
+            connected.Open();
+            connected.GetTerminology(PgFixture.De, PgFixture.En);
+            Assert.Equal(new[] { "Welt" }, connected.GetTranslation("Hallo Welt", PgFixture.De, "Hello world", PgFixture.En).Keys.Select(t => t.Text).ToArray());
         });
     }
 }
