@@ -1,0 +1,245 @@
+// Tests of the terminology jobs of the main window (022): a .dtx with an embedded TBX opened through the
+// program's path, the terminology window shown, a database terminology made through the dialog, fill
+// terminology with the translations, and the terminology sheet exported and imported back.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Telvinia.Globalization;
+using Telvinia.TE.DataSource;
+using Telvinia.TE.XML;
+using TranslationEditor3;
+using Xunit;
+
+public class TerminologyTests : IDisposable
+{
+    private readonly string dir = Path.Combine(Path.GetTempPath(), "te3-term-" + Guid.NewGuid().ToString("N"));
+    private static readonly Cul De = CulFac.FromIETF("de-DE", false), En = CulFac.FromIETF("en-US", false);
+
+    public TerminologyTests()
+    {
+        Directory.CreateDirectory(dir);
+    }
+
+    public void Dispose()
+    {
+        try { Directory.Delete(dir, true); } catch (IOException) { }
+    }
+
+    /// <summary>A .dtx of two rows (German, English) holding a TBX with the term Motor / motor.</summary>
+    private string WriteDtx()
+    {
+        var doc = new TelviniaXMLDocument();
+        doc.Cultures = new List<Cul> { De, En };
+        doc.SourceCulture = De;
+        foreach (var pair in new[] { new[] { "Motor ein", "motor on" }, new[] { "Pumpe", "pump" } })
+        {
+            TelviniaXMLEntry e = doc.CreateTranslation();
+            e[De].Text = pair[0];
+            e[En].Text = pair[1];
+        }
+        var tbx = new System.Xml.XmlDocument();
+        tbx.LoadXml("<martif type=\"TBX\" xml:lang=\"de-DE\"><text><body><termEntry id=\"" + Guid.NewGuid() + "\">" +
+            "<langSet xml:lang=\"de-DE\"><tig><term id=\"" + Guid.NewGuid() + "\">Motor</term><termNote type=\"termType\">Term</termNote><termNote type=\"partOfSpeech\">Unspecified</termNote></tig></langSet>" +
+            "<langSet xml:lang=\"en-US\"><tig><term id=\"" + Guid.NewGuid() + "\">motor</term><termNote type=\"termType\">Term</termNote><termNote type=\"partOfSpeech\">Unspecified</termNote></tig></langSet>" +
+            "</termEntry></body></text></martif>");
+        doc.ImportTerminology(tbx.DocumentElement, true);
+        // the project's settings, so the languages are not asked
+        var ini = new IniObjectXML(doc.TranslationRoot.AppendChild(doc.Document.CreateElement("iniobject")));
+        ini.SetSectionValue("Version", "VersionNo", "1.3.0");
+        ini.SetSectionValue("Languages", "SourceCulture", "de-DE");
+        ini.SetSectionValue("Languages", "TargetCulture", "en-US");
+        ini.SetSectionValue("Languages", "EnableSpellCheck", "False");
+        foreach (string key in new[] { "ShowBlanks", "ShowLineFeed", "ShowTab", "ShowDirectional" })
+            ini.SetSectionValue("Display", key, "False");
+        ini.Save(false);
+        string file = Path.Combine(dir, "terms.dtx");
+        doc.Save(file);
+        return file;
+    }
+
+    private static T Member<T>(object o, string name)
+    {
+        return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+    }
+
+    /// <summary>Answers the dialog of the given name once it shows, as a user would.</summary>
+    internal static System.Windows.Forms.Timer Answer(string name, Action<Form> answer)
+    {
+        System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer() { Interval = 50 };
+        timer.Tick += delegate
+        {
+            Form dlg = Application.OpenForms[name];
+            if (dlg == null || !dlg.Visible)
+                return;
+            timer.Stop();
+            answer(dlg);
+        };
+        timer.Start();
+        return timer;
+    }
+
+    /// <summary>Mono's WinForms context hands worker completions to the process's first UI thread, long gone
+    /// in a test run: this one hands them to the test's own thread.</summary>
+    private sealed class ThisThreadContext : SynchronizationContext
+    {
+        private readonly Control control = new Control();
+        public ThisThreadContext() { control.CreateControl(); }
+        public override void Post(SendOrPostCallback d, object state) { control.BeginInvoke(d, state); }
+    }
+
+    /// <summary>Calls a menu handler of a dock window, as its menu item does.</summary>
+    private static void Click(object window, string handler)
+    {
+        SynchronizationContext ui = SynchronizationContext.Current;
+        WindowsFormsSynchronizationContext.AutoInstall = false;
+        SynchronizationContext.SetSynchronizationContext(new ThisThreadContext());
+        try
+        {
+            Invoke(window, handler, new object(), EventArgs.Empty);
+        }
+        finally
+        {
+            SynchronizationContext.SetSynchronizationContext(ui);
+            WindowsFormsSynchronizationContext.AutoInstall = true;
+        }
+    }
+
+    internal static object Invoke(object window, string method, params object[] args)
+    {
+        return window.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(window, args);
+    }
+
+    /// <summary>The texts the terminology context window lists for the current row.</summary>
+    private static string[] ContextTerms(frmMain f)
+    {
+        object viewer = Member<object>(MainTests.Field<object>(f, "m_wndTerminologyContext"), "m_termviewer");
+        return Member<Dictionary<ITerm, System.Drawing.Rectangle>>(viewer, "m_positions").Keys.Select(t => t.Text).OrderBy(t => t).ToArray();
+    }
+
+    [Fact]
+    public void DtxWithTbxOpensAndTheContextWindowListsTheRowsTerms()
+    {
+        string file = WriteDtx();
+        MainTests.WithMainWindow((f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            Assert.Equal(1, session.Terminologies.Count);
+            DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
+            grid.CurrentCell = grid[session.DataSource.EffTgtCul.ColNameText, 0];
+            Assert.Equal(new[] { "motor", "Motor" }, ContextTerms(f));
+        });
+    }
+
+    [Fact]
+    public void TerminologyWindowIsShownBesideTheTranslationsOfAProjectWithATerminology()
+    {
+        string file = WriteDtx();
+        MainTests.WithMainWindow((f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            var terminology = MainTests.Field<WeifenLuo.WinFormsUI.Docking.DockContent>(f, "m_wndTerminology");
+            Assert.Equal(WeifenLuo.WinFormsUI.Docking.DockState.Document, terminology.DockState);
+            Assert.Same(MainTests.Field<object>(f, "m_wndTranslation"), terminology.Pane.ActiveContent);
+            // the term editor holds the project's terminology
+            Assert.Equal(2, Member<TermEditor>(terminology, "m_TermEditor").DataSource.Terms.Count);
+        });
+    }
+
+    [Fact]
+    public void FillTerminologyTakesOverTheTranslations()
+    {
+        string file = WriteDtx();
+        MainTests.WithMainWindow((f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            using (Answer("frmGenerateTerminology", dlg => ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick()))
+                Click(MainTests.Field<object>(f, "m_wndTerminology"), "HandleClickTerminologyFill");
+            TerminologyData data = session.Terminologies.CurrentTerminology.GetTerminology(session.DataSource.EffSrcCul, session.DataSource.EffTgtCul);
+            MainTerm pumpe = data.Terms.Keys.Single(t => t.Text == "pumpe");
+            Assert.Equal(new[] { "pump", "pumpe" }, data.Terms[pumpe].TermsRelated.Select(t => t.Text).OrderBy(t => t).ToArray());
+            Assert.Single(data.Terms[data.Terms.Keys.Single(t => t.Text == "ein")].TermsRelated);
+        });
+    }
+
+    [Fact]
+    public void TerminologySheetEditedImportsBack()
+    {
+        string file = WriteDtx();
+        string xlsx = Path.Combine(dir, "terms.xlsx");
+        MainTests.WithMainWindow((f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            object window = MainTests.Field<object>(f, "m_wndTerminology");
+            ITerminology terminology = session.Terminologies.CurrentTerminology;
+            var bw = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
+            Invoke(window, "ExportXLS", xlsx, true, true, terminology, bw);
+
+            // a terminologist changes a target term and adds an entry below
+            Telvinia.Spreadsheet.BaseSpreadsheet sheetfile = Telvinia.Spreadsheet.BaseSpreadsheet.OpenOrCreate(xlsx, false, false);
+            Telvinia.Spreadsheet.BaseSheet sheet = sheetfile.Sheets[0];
+            Assert.Equal("motor", sheet.GetValue(5, 5));
+            sheet.SetValue(5, 5, "engine");
+            sheet.SetValues(6, "", "Pumpe", "", "", "pump");
+            sheetfile.Save();
+            sheetfile.Close();
+
+            Invoke(window, "ImportXLS", xlsx, terminology, bw);
+            TerminologyData data = terminology.GetTerminology(session.DataSource.EffSrcCul, session.DataSource.EffTgtCul);
+            MainTerm motor = data.Terms.Keys.Single(t => t.Text == "Motor");
+            Assert.Equal(new[] { "engine", "Motor" }, data.Terms[motor].TermsRelated.Select(t => t.Text).OrderBy(t => t).ToArray());
+            MainTerm pumpe = data.Terms.Keys.Single(t => t.Text == "Pumpe");
+            Assert.Equal(new[] { "pump", "Pumpe" }, data.Terms[pumpe].TermsRelated.Select(t => t.Text).OrderBy(t => t).ToArray());
+        });
+    }
+}
+
+/// <summary>A terminology database on the local PostgreSQL server (tests/pg-setup.sh), made through the dialog.</summary>
+public class TerminologyDbTests : IClassFixture<PgFixture>
+{
+    private readonly PgFixture fx;
+
+    public TerminologyDbTests(PgFixture fx)
+    {
+        this.fx = fx;
+    }
+
+    [Fact]
+    public void DatabaseTerminologyCreatedThroughTheDialogFindsItsTermForARow()
+    {
+        PostgreSQLDataSource ds = fx.CreateProject("termdlg");
+        foreach (string[] v in new[] { new[] { "Version", "VersionNo", "1.3.0" }, new[] { "Languages", "SourceCulture", "de-DE" }, new[] { "Languages", "TargetCulture", "en-US" } })
+            ds.IniObject.SetSectionValue(v[0], v[1], v[2]);
+        foreach (string key in new[] { "ShowBlanks", "ShowLineFeed", "ShowTab", "ShowDirectional" })
+            ds.IniObject.SetSectionValue("Display", key, "False");
+        string name = fx.NewName("termdlg");
+        fx.Databases.Add("term_" + name);
+        MainTests.WithMainWindow((f, session) =>
+        {
+            session.TEMaster = fx.Master;
+            Assert.True((bool)MainTests.Call(f, "OpenDataSource", ds));
+            // Tools > Terminology > Create: a new database on the server
+            using (TerminologyTests.Answer("frmSelectCreateTerminology", dlg =>
+            {
+                ((RadioButton)dlg.Controls.Find("rbDatabase", true)[0]).Checked = true;
+                dlg.Controls.Find("txtDatabase", true)[0].Text = name;
+                ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick();
+            }))
+                TerminologyTests.Invoke(MainTests.Field<object>(f, "m_wndTerminology"), "HandleClickTerminologyCreate", new object(), EventArgs.Empty);
+            ITerminology created = session.Terminologies.CurrentTerminology;
+            TerminologyData data = created.GetTerminology(PgFixture.De, PgFixture.En);
+            MainTerm welt = created.AddTerm(TermType.Term, "Welt", PgFixture.De, "", PartOfSpeech.Noun, null);
+            created.AddTerm(TermType.Term, "world", PgFixture.En, "", PartOfSpeech.Noun, data.Terms[welt]);
+
+            // the project keeps the connection; the terminology finds the term for the row
+            ITerminology connected = ds.GetConnectedTerminologies().Cast<ITerminology>().Single();
+            connected.Open();
+            connected.GetTerminology(PgFixture.De, PgFixture.En);
+            Assert.Equal(new[] { "Welt" }, connected.GetTranslation("Hallo Welt", PgFixture.De, "Hello world", PgFixture.En).Keys.Select(t => t.Text).ToArray());
+        });
+    }
+}
