@@ -255,10 +255,9 @@ namespace Telvinia.TE.DataSource
                 if (File.Exists(m_workfilename))
                     File.Delete(m_workfilename);
                 m_workfilename = null;
-
-                if (m_filestream != null)
-                    m_filestream.Close();
             }
+            if (m_filestream != null)
+                m_filestream.Close();
             Filename = null;
 
             if (m_tblCache != null)

@@ -30,7 +30,7 @@ namespace TranslationEditor3
 			ClientSize = new System.Drawing.Size(320, 90);
 			lblName = new Label() { Name = "lblName", Text = "Name", AutoSize = true, Left = 12, Top = 15 };
 			txtName = new TextBox() { Name = "txtName", Left = 100, Top = 12, Width = 208 };
-			btnOK = new Button() { Name = "btnOK", Text = "OK", Left = 152, Top = 52, DialogResult = DialogResult.OK };
+			btnOK = new Button() { Name = "btnOK", Text = "OK", Left = 152, Top = 52 };
 			btnCancel = new Button() { Name = "btnCancel", Text = "Cancel", Left = 233, Top = 52, DialogResult = DialogResult.Cancel };
 			Controls.AddRange(new Control[] { lblName, txtName, btnOK, btnCancel });
 			AcceptButton = btnOK;
@@ -63,6 +63,7 @@ namespace TranslationEditor3
 				}
 				Cursor = Cursors.WaitCursor;
 				m_session.TEMaster.CreateDatabase(DatabaseName, TelviniaDBType.Translation, false);
+				DialogResult = DialogResult.OK;
 			}
 			catch (Exception ex)
 			{

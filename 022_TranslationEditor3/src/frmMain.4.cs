@@ -932,6 +932,30 @@ namespace TranslationEditor3
 			LanguageTexts.DefaultTexts.LocalizeControls(dlg, dlg.Name);
 			if (dlg.ShowDialog(this) != DialogResult.OK)
 				return;
+			// the open file's texts and languages go into the new project
+			FileDataSource file = session_.DataSource as FileDataSource;
+			if (file != null)
+			{
+				PostgreSQLDataSource db = new PostgreSQLDataSource(session_.TEMaster, dlg.DatabaseName);
+				try
+				{
+					db.PrepareDatabase();
+					db.Open(false);
+					db.ImportData(file, file.EffSrcCul, file.EffTgtCul, true, true, false, false);
+					SetCultures(db, file.EffSrcCul, null, file.EffTgtCul);
+					db.IniObject.Save(false);
+				}
+				catch (Exception ex)
+				{
+					ErrorManager.Write("Creating database " + dlg.DatabaseName + " failed", ex);
+					TEMessageBox.ShowError("error.CreateDatabase", dlg.DatabaseName, ex.Message);
+					return;
+				}
+				finally
+				{
+					db.Close();
+				}
+			}
 			if (!CloseFile(false))
 				return;
 			if (OpenDB(dlg.DatabaseName, false))
@@ -950,11 +974,11 @@ namespace TranslationEditor3
 			if (TEMessageBox.ShowYesNoNoAsDefault("frmMain.DeleteDatabaseTitle", "frmMain.DeleteDatabase", dbname) != DialogResult.Yes)
 				return;
 			PostgreSQLDataSource open = session_.DataSource as PostgreSQLDataSource;
-			if (open != null && open.Filename == dbname && !CloseFile(false))
+			if (open != null && open.DatabaseName == dbname && !CloseFile(false))
 				return;
 			try
 			{
-				if (!session_.TEMaster.DeleteDatabase(dbname))
+				if (!session_.TEMaster.DeleteDatabase("trans_" + dbname))
 					TEMessageBox.ShowError("error.DeleteDatabase", dbname, "");
 			}
 			catch (Exception ex)
@@ -980,7 +1004,25 @@ namespace TranslationEditor3
 				return;
 			frmDumpDatabase dlg = new frmDumpDatabase(session_);
 			LanguageTexts.DefaultTexts.LocalizeControls(dlg, dlg.Name);
-			dlg.ShowDialog(this);
+			dlg.TerminologyEnabled = session_.Terminologies != null && session_.Terminologies.Count > 0;
+			dlg.TranslationMemoryEnabled = session_.TranslationMemory != null;
+			if (dlg.ShowDialog(this) != DialogResult.OK)
+				return;
+			Cursor = Cursors.WaitCursor;
+			try
+			{
+				BackupDatabase(dlg.BackupFile, dlg.Translations, dlg.Terminology, dlg.TranslationMemory);
+				TEMessageBox.ShowInfo("info.XMLExportSuccess", dlg.BackupFile);
+			}
+			catch (Exception ex)
+			{
+				ErrorManager.Write("Backup failed", ex);
+				TEMessageBox.ShowError("error.XMLExportError", dlg.BackupFile, ex.Message);
+			}
+			finally
+			{
+				Cursor = Cursors.Default;
+			}
 		}
 
 		private void HandleClickDatabaseRestore(object sender, EventArgs e)
@@ -989,7 +1031,137 @@ namespace TranslationEditor3
 				return;
 			frmRestoreDatabase dlg = new frmRestoreDatabase(session_);
 			LanguageTexts.DefaultTexts.LocalizeControls(dlg, dlg.Name);
-			dlg.ShowDialog(this);
+			if (dlg.ShowDialog(this) != DialogResult.OK)
+				return;
+			Notify(WindowInfo.CancelEdit);
+			Cursor = Cursors.WaitCursor;
+			try
+			{
+				RestoreDatabase(dlg.BackupFile, dlg.Translations, dlg.Terminology, dlg.TranslationMemory);
+			}
+			catch (Exception ex)
+			{
+				ErrorManager.Write("Restore failed", ex);
+				TEMessageBox.ShowError("error.GenericError", ex.Message);
+			}
+			finally
+			{
+				Cursor = Cursors.Default;
+			}
+			Notify(WindowInfo.DataChanged);
+		}
+
+		/// <summary>
+		/// Writes a backup file (.dtb): the header frmRestoreDatabase reads (identifier; number of texts and length
+		/// of the translation XML; number of terminologies and length of their part; the project's name, length
+		/// first; offset of the translation memory XML, 0 when left out), then the chosen parts: the project's
+		/// translation XML, each terminology's XML (length first) and the translation memory's XML.
+		/// </summary>
+		private void BackupDatabase(string filename, bool translations, bool terminology, bool memory)
+		{
+			DataSourceBase ds = session_.DataSource;
+			byte[] trans = translations ? XmlBytes(ds.GetXML().Document) : new byte[0];
+			MemoryStream terms = new MemoryStream();
+			BinaryWriter termwriter = new BinaryWriter(terms);
+			int nterm = 0;
+			if (terminology)
+			{
+				foreach (ITerminology term in session_.Terminologies)
+				{
+					term.Open();
+					term.GetTerminology(ds.EffSrcCul, ds.EffTgtCul);
+					System.Xml.XmlElement martif = (System.Xml.XmlElement)term.GetXML();
+					// the terminology's import keeps terms changed after this date
+					martif.SetAttribute("exportdate", DateTime.Now.ToString("s"));
+					byte[] data = XmlBytes(martif.OwnerDocument);
+					termwriter.Write(data.Length);
+					termwriter.Write(data);
+					nterm++;
+				}
+			}
+			byte[] tm = new byte[0];
+			if (memory)
+			{
+				session_.TranslationMemory.Open();
+				session_.TranslationMemory.GetTranslationMemory(ds.EffSrcCul, ds.EffTgtCul);
+				tm = XmlBytes(session_.TranslationMemory.GetXML().TMXRoot.OwnerDocument);
+			}
+			byte[] name = Encoding.UTF8.GetBytes(ds.Filename);
+			using (BinaryWriter writer = new BinaryWriter(File.Create(filename)))
+			{
+				writer.Write(Encoding.ASCII.GetBytes("DCCTEBACKUP"));
+				writer.Write(translations ? ds.GetTextCount() : 0);
+				writer.Write(trans.Length);
+				writer.Write(nterm);
+				writer.Write((int)terms.Length);
+				writer.Write(name.Length);
+				writer.Write(name);
+				int offset = (int)writer.BaseStream.Position + 4 + trans.Length + (int)terms.Length;
+				writer.Write(memory ? offset : 0);
+				writer.Write(trans);
+				writer.Write(terms.ToArray());
+				writer.Write(tm);
+			}
+		}
+
+		/// <summary>
+		/// Reads the chosen parts of a backup file (BackupDatabase) back into the open project, its terminologies
+		/// (in their order) and its translation memory.
+		/// </summary>
+		private void RestoreDatabase(string filename, bool translations, bool terminology, bool memory)
+		{
+			DataSourceBase ds = session_.DataSource;
+			using (BinaryReader reader = new BinaryReader(File.OpenRead(filename)))
+			{
+				reader.ReadBytes("DCCTEBACKUP".Length);
+				reader.ReadInt32();
+				int translength = reader.ReadInt32();
+				int nterm = reader.ReadInt32();
+				reader.ReadInt32();
+				reader.ReadBytes(reader.ReadInt32());
+				int offset = reader.ReadInt32();
+				byte[] trans = reader.ReadBytes(translength);
+				if (translations)
+				{
+					TelviniaXMLDocument doc = new TelviniaXMLDocument();
+					doc.Load(LoadXml(trans));
+					ds.GetTranslations();
+					ds.ImportXML(doc, ImportModes.External);
+				}
+				for (int i = 0; i < nterm; i++)
+				{
+					byte[] data = reader.ReadBytes(reader.ReadInt32());
+					if (!terminology || i >= session_.Terminologies.Count)
+						continue;
+					ITerminology term = session_.Terminologies.ElementAt(i);
+					term.Open();
+					term.GetTerminology(ds.EffSrcCul, ds.EffTgtCul);
+					term.ImportXML(LoadXml(data).DocumentElement, ImportModes.External);
+				}
+				if (memory && offset > 0 && session_.TranslationMemory != null)
+				{
+					reader.BaseStream.Seek(offset, SeekOrigin.Begin);
+					TMXDocument doc = new TMXDocument();
+					doc.Load(LoadXml(reader.ReadBytes((int)(reader.BaseStream.Length - offset))));
+					session_.TranslationMemory.Open();
+					session_.TranslationMemory.GetTranslationMemory(ds.EffSrcCul, ds.EffTgtCul);
+					session_.TranslationMemory.ImportXML(doc);
+				}
+			}
+		}
+
+		private static byte[] XmlBytes(System.Xml.XmlDocument doc)
+		{
+			MemoryStream stream = new MemoryStream();
+			doc.Save(stream);
+			return stream.ToArray();
+		}
+
+		private static System.Xml.XmlDocument LoadXml(byte[] data)
+		{
+			System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+			doc.Load(new MemoryStream(data));
+			return doc;
 		}
 
 		private void HandleClickDatabaseAdmin(object sender, EventArgs e)
