@@ -25,7 +25,8 @@ public class DatabaseTests : IClassFixture<PgFixture>
 
     /// <summary>
     /// Runs a handler while a timer answers its dialogs in turn: each step is given the top dialog until it
-    /// takes it (returns true). Returns how many steps were taken.
+    /// takes it (returns true); a message box after the last step is answered with its first button. Returns how
+    /// many steps were taken.
     /// </summary>
     private static int WithDialogs(Action handler, params Func<Form, bool>[] steps)
     {
@@ -36,6 +37,8 @@ public class DatabaseTests : IClassFixture<PgFixture>
             Form top = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Visible && x.Name != "frmMain");
             if (top != null && next < steps.Length && steps[next](top))
                 next++;
+            else if (top != null && next == steps.Length && IsMessageBox(top))
+                Click(top, b => true); // an unlooked-for message: answered, the assertions judge
         };
         timer.Start();
         handler();
@@ -187,7 +190,9 @@ public class DatabaseTests : IClassFixture<PgFixture>
             // the project is emptied: a text changed, the term and the memory entry removed
             MainTests.Row(ds, "Straße")[PgFixture.En.ColNameText] = "";
             term.DeleteTerms(term.GetTerminology(PgFixture.De, PgFixture.En).Terms.Keys.Cast<ITerm>().ToList(), true);
-            foreach (DataRow r in tm.GetTranslationMemory(PgFixture.De, PgFixture.En).Rows)
+            PostgresDBTranslationMemory entries = new PostgresDBTranslationMemory(fx.Master, tmname);
+            entries.Open();
+            foreach (DataRow r in entries.GetTranslationMemory(PgFixture.De, PgFixture.En).Rows)
                 tm.RemoveEntry((Guid)r["id"]);
 
             Assert.Equal(3, WithDialogs(() => MainTests.Call(f, "HandleClickDatabaseRestore", new object(), EventArgs.Empty),
@@ -217,5 +222,35 @@ public class DatabaseTests : IClassFixture<PgFixture>
             return false;
         AllControls(dlg).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.Text == "").Text = file;
         return Click(dlg, b => b.Text == "Open");
+    }
+
+    [Fact]
+    public void ExportWritesTheProjectsCurrentTranslations()
+    {
+        string folder = Path.Combine(fx.Dir, "export");
+        Directory.CreateDirectory(folder);
+        MainTests.WithMainWindow((f, session) =>
+        {
+            PostgreSQLDataSource ds = OpenProject(f, session, "export");
+            MainTests.Row(ds, "Straße")[PgFixture.En.ColNameText] = "Road";
+            session.UserSettings.LastDirectory = folder;
+            Assert.Equal(4, WithDialogs(() => MainTests.Call(f, "HandleClickFileImportExportFiles", new object(), EventArgs.Empty),
+                // the first imported file selected, then Export (its button is behind the licence: its handler)
+                dlg => dlg.Name == "frmImportExportFiles" && Export(dlg),
+                dlg => dlg.GetType().Name == "DialogForm" && Click(dlg, b => b.Text == "OK"),
+                dlg => IsMessageBox(dlg) && Click(dlg, b => true),
+                dlg => dlg.Name == "frmImportExportFiles" && Click(dlg, b => b.Name == "btnClose")));
+        });
+        string text = File.ReadAllText(Directory.GetFiles(folder).Single(), System.Text.Encoding.GetEncoding(1252));
+        Assert.Contains("Straße;Road", text);
+        Assert.Contains("Hallo Welt;Hello world", text);
+    }
+
+    private static bool Export(Form dlg)
+    {
+        ((ListView)dlg.Controls.Find("lvFiles", true)[0]).Items[0].Selected = true;
+        dlg.BeginInvoke((Action)(() => typeof(frmImportExportFiles).GetMethod("HandleExportClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .Invoke(dlg, new object[] { dlg, EventArgs.Empty })));
+        return true;
     }
 }
