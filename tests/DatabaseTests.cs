@@ -76,14 +76,12 @@ public class DatabaseTests : IClassFixture<PgFixture>
     }
 
     /// <summary>A project database with the fixture's texts and the user's languages, opened as Database > Open does.</summary>
-    private PostgreSQLDataSource OpenProject(frmMain f, SessionData session, string what, Action<PostgreSQLDataSource> prepare = null)
+    private PostgreSQLDataSource OpenProject(frmMain f, SessionData session, string what)
     {
         PostgreSQLDataSource ds = fx.CreateProject(what);
         ds.IniObject.SetSectionValue("Languages", "SourceCulture", "de-DE");
         ds.IniObject.SetSectionValue("Languages", "TargetCulture", "en-US");
         ds.IniObject.Save(false);
-        if (prepare != null)
-            prepare(ds);
         ds.Close();
         session.TEMaster = fx.Master;
         Assert.True((bool)MainTests.Call(f, "OpenDB", ds.DatabaseName, false));
