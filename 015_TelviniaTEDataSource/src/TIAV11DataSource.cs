@@ -293,7 +293,7 @@ namespace Telvinia.TE.DataSource {
                     curRow["RowChanged_Internal"] = true;
                 }
 
-                curRow["contenttype"] = TEContentTypes.PlainText.ToString();
+                curRow["contenttype"] = TEContentTypes.TIAV11.ToString();
 
                 uint colpos = 5u;
                 // for each culture, read the text

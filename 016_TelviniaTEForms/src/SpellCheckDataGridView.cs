@@ -85,6 +85,9 @@ namespace Telvinia.TE.Forms
                     if (tcol != null && tcol.SpellCheck == m_spellcheck)
                         tcol.SpellCheck = null;
                 }
+                TETextBoxEditingControl editor = EditingControl as TETextBoxEditingControl;
+                if (editor != null && editor.SpellCheck == m_spellcheck)
+                    editor.SpellCheck = null;
                 m_spellcheck.Dispose();
                 m_spellcheck = null;
                 Invalidate();

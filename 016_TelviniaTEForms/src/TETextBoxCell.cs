@@ -208,13 +208,13 @@ namespace Telvinia.TE.Forms
 			control.ReadOnly = this._readonly;
 			control.RightToLeft = (this.isrtl) ? RightToLeft.Yes : RightToLeft.No;
 			control.Size = GetSize(rowIndex);
+			control.SpellCheck = column.SpellCheck;
 			control.Parse(initialFormattedValue.ToString());
 
 			if (this.maxinputlength != -1)
 				control.MaximumLength = this.maxinputlength;
 
 			control.Multiline = this.multiline;
-			control.SpellCheck = column.SpellCheck;
 
 			// Hook up document edit events
 			control.Document.DocumentChanged += this._DocumentChanged;

@@ -14,8 +14,11 @@ namespace TranslationEditor3
 	{
 		private List<SpellingDict> m_dictionaries = new List<SpellingDict>();
 
+		public readonly string Folder;
+
 		public DictionaryManager(string dictpath)
 		{
+			Folder = dictpath;
 			if (string.IsNullOrEmpty(dictpath) || !Directory.Exists(dictpath))
 				return;
 

@@ -65,10 +65,6 @@ namespace TranslationEditor3
 
 			SessionData session = new SessionData();
 			session.UserSettings = settings;
-			string dictpath = settings.SpellCheckDictionaryPath;
-			if (string.IsNullOrEmpty(dictpath))
-				dictpath = Path.Combine(Constants.APP_DATA_DIR, "spellcheck");
-			session.DictionaryManager = new DictionaryManager(dictpath);
 			session.TaskRights = new TEMaster.TaskRights(null, TEMaster.TaskType.Project);
 
 			s_mainform = new frmMain(session);

@@ -25,7 +25,33 @@ namespace TranslationEditor3
 		public TEMasterDB TEMaster;
 		public Task CurrentTask;
 
-		public DictionaryManager DictionaryManager;
+		private DictionaryManager m_dictionarymanager;
+
+		/// <summary>
+		/// The spell check dictionaries of the dictionary folder; read again when the folder changes.
+		/// </summary>
+		public DictionaryManager DictionaryManager
+		{
+			get
+			{
+				if (m_dictionarymanager == null || m_dictionarymanager.Folder != DictionaryPath)
+					m_dictionarymanager = new DictionaryManager(DictionaryPath);
+				return m_dictionarymanager;
+			}
+			set { m_dictionarymanager = value; }
+		}
+
+		/// <summary>
+		/// The spell check dictionary folder: the setting, else "spellcheck" in the application data.
+		/// </summary>
+		public string DictionaryPath
+		{
+			get
+			{
+				string dictpath = UserSettings.SpellCheckDictionaryPath;
+				return string.IsNullOrEmpty(dictpath) ? System.IO.Path.Combine(Constants.APP_DATA_DIR, "spellcheck") : dictpath;
+			}
+		}
 
 		public TEUserSettings UserSettings;
 

@@ -468,9 +468,7 @@ namespace TranslationEditor3
             filedlr.Timeout = new TimeSpan(0, 0, 10);
             filedlr.Overwrite = true;
 
-            string dictpath = this.session_.UserSettings.SpellCheckDictionaryPath;
-            if (string.IsNullOrEmpty(dictpath))
-                dictpath = System.IO.Path.Combine(Constants.APP_DATA_DIR, "spellcheck");
+            string dictpath = this.session_.DictionaryPath;
 
 			string tmpPath = System.IO.Path.GetTempPath();
 			path = System.IO.Path.Combine(tmpPath, "actualversion.xml");

@@ -156,7 +156,7 @@ namespace TranslationEditor3.Windows
 			m_dgvTranslation.ResetSpellCheck();
 			if (recheckspell) {
 				// set up spell check dictionaries
-				string dictpath = Session_.UserSettings.SpellCheckDictionaryPath;
+				string dictpath = Session_.DictionaryPath;
 				string dictname = Session_.DataSource.IniObject.GetSectionValue("Languages", Helpers.BuildIniName(culture.Name, "Dictionary"));
 				if (dictname != null) {
 					foreach (SpellingDict dictionary in Session_.DictionaryManager.Dictionaries) {

@@ -184,7 +184,7 @@ namespace TranslationEditor3.Windows
 		{
 			masterMenuPlugin.update(dss, w);
 			mnuEditChangeFonts.Enabled = w == this && Session_.DataSource != null && Session_.DataSource.CanChangeFonts && Session_.TaskRights.CanWriteTranslation;
-			SetWinCCFlexToolstripButtonsEnabled(w == this && Session_.DataSource != null && Session_.DataSource.SupportsWinCCTags);
+			SetWinCCFlexToolstripButtonsEnabled(w == this && tsWinCCFlex.TextBox != null);
 		}
 
 		public override void Update(string name, WindowInfo info, params object[] data)
@@ -320,6 +320,7 @@ namespace TranslationEditor3.Windows
 			layout.TargetName = m_translationtargetcolumn.Name;
 			layout.TargetRTL = Session_.DataSource.EffTgtCul.UsesRTLScript;
 			layout.SelectionBackgroundColor = SystemColors.Highlight;
+			layout.TargetSpellCheck = m_dgvTranslation.SpellCheck;
 			cell.CreateFromLayout(layout);
 		}
 
@@ -474,6 +475,10 @@ namespace TranslationEditor3.Windows
 			DataObject data = m_dgvTranslation.GetClipboardContent() ?? new DataObject();
 			data.SetData("XML Spreadsheet", GetXMLSpreadsheet(m_dgvTranslation.SelectedCells));
 			Clipboard.SetDataObject(data, true);
+			// the rows as an RTF table follow when they are built
+			System.ComponentModel.BackgroundWorker bw = new Telvinia.Rtf.TranslationsRtfDoc(m_dgvTranslation).createBWToDataobject(data);
+			bw.RunWorkerCompleted += (o, e) => Clipboard.SetDataObject(data, true);
+			bw.RunWorkerAsync();
 		}
 
 		public override void Cut(params object[] args)

@@ -308,6 +308,10 @@ namespace TranslationEditor3.Windows
 
                 ((csea.Control as TETextBoxEditingControl) as TETextBox).TextArea.MouseClick += new MouseEventHandler(HandleEditingControlMouseEvent);
             }
+            // the WinCC flexible tool strip formats the editor of an XML text
+            TETextBoxEditingControl editor = csea.Control as TETextBoxEditingControl;
+            tsWinCCFlex.TextBox = editor != null && editor.ContentType != null && editor.ContentType.IsXMLContent ? editor : null;
+            SetWinCCFlexToolstripButtonsEnabled(tsWinCCFlex.TextBox != null);
         }
 
         private void HandleEditingControlMouseEvent(object o, MouseEventArgs e)
@@ -360,6 +364,8 @@ namespace TranslationEditor3.Windows
         private void HandleCellEndEdit(object o, EventArgs e)
         {
             m_dgvTranslation.ShowCellToolTips = true;
+            tsWinCCFlex.TextBox = null;
+            SetWinCCFlexToolstripButtonsEnabled(false);
         }
 
         protected void bindCompletion()

@@ -15,12 +15,11 @@ namespace Telvinia.TE.Components
         RTF,
         EXPFILE,
         RALSALIOTerm,
-        staticlabel,
         unchecked_normal,
         // other names the parts use for the same types
         None = Unknown, NONE = Unknown, NULL = Unknown, Undefined = Unknown,
         PlainText = Text, Plaintext = Text, PLAIN = Text, REGULARTEXT = Text,
-        XMLText = WinCCFlex, WINCCTAGS = WinCCFlex, XML = WinCCFlex,
+        XMLText = WinCCFlex, WINCCTAGS = WinCCFlex, XML = WinCCFlex, staticlabel = WinCCFlex,
     }
 
     public class TEContentType
