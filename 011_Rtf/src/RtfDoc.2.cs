@@ -63,7 +63,7 @@ namespace Telvinia.Rtf
         {
             var mystream = new MemoryStream();
             emitToStream(mystream);
-            dataobj.SetData(DataFormats.Rtf, mystream);
+            dataobj.SetData(DataFormats.Rtf, System.Text.Encoding.UTF8.GetString(mystream.ToArray()));
         }
 
         protected internal virtual void emitToStream(Stream stream)

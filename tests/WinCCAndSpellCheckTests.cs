@@ -1,0 +1,201 @@
+// Tests of the WinCC flexible texts in the main window (their parser, a casing operation, the copy as RTF) and
+// of the spell check's dictionaries (the default folder, the properties dialog, a dictionary install).
+using System;
+using System.Data;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Telvinia.Data;
+using Telvinia.Data.RalroRix;
+using Telvinia.TE.DataSource;
+using Telvinia.TE.Forms;
+using TranslationEditor3;
+using Xunit;
+
+[Collection("WinForms")]
+public class WinCCAndSpellCheckTests : IDisposable
+{
+    private const string Field = "<text>Wert <field ref=\"0\" /></text>";
+    private readonly string dir = Path.Combine(Path.GetTempPath(), "te3-wincc-" + Guid.NewGuid().ToString("N"));
+
+    public WinCCAndSpellCheckTests()
+    {
+        Directory.CreateDirectory(dir);
+    }
+
+    public void Dispose()
+    {
+        try { Directory.Delete(dir, true); } catch (IOException) { }
+    }
+
+    /// <summary>A WinCC flexible 2005 text export (German, English), spell check on or off.</summary>
+    private string WriteProject(bool spellcheck)
+    {
+        string file = Path.Combine(dir, "texts.csv");
+        File.WriteAllText(file, "\"//$_Export WinCC flexible 2005\"\r\n\"$_Typ Text\"\r\n\"$_Languages\"\r\n" +
+            "\"1031(1031) Deutsch\";\"1033(1033) English\"\r\n\"Hallo\";\"Hello\"\r\n\"Welt\";\"Wrold\"\r\n" +
+            "\"<text>Wert <field ref=\"\"0\"\" /></text>\";\"<text>Value <field ref=\"\"0\"\" /></text>\"\r\n", Encoding.GetEncoding(1252));
+        IniObjectFile ini = new IniObjectFile(file + ".te3.ini", false);
+        ini.SetSectionValue("Languages", "SourceCulture", "de-DE");
+        ini.SetSectionValue("Languages", "TargetCulture", "en-US");
+        ini.SetSectionValue("Languages", "EnableSpellCheck", spellcheck.ToString());
+        ini.Save(false);
+        return file;
+    }
+
+    private static ToolStripItem MenuItem(ToolStripItemCollection items, string name)
+    {
+        foreach (ToolStripItem item in items)
+        {
+            ToolStripItem found = item.Name == name ? item : item is ToolStripDropDownItem ? MenuItem(((ToolStripDropDownItem)item).DropDownItems, name) : null;
+            if (found != null)
+                return found;
+        }
+        return null;
+    }
+
+    private static SpellCheckDataGridView Grid(frmMain f)
+    {
+        return (SpellCheckDataGridView)f.Controls.Find("dgvTranslation", true)[0];
+    }
+
+    private static int GridRow(DataGridView grid, string column, string source)
+    {
+        for (int i = 0; i < grid.RowCount; i++)
+            if ((string)grid[column, i].Value == source)
+                return i;
+        throw new Exception("no grid row " + source);
+    }
+
+    [Fact]
+    public void WinCCFlexTextShowsItsFieldAndKeepsItsMarkupThroughCasing()
+    {
+        string file = WriteProject(false);
+        MainTests.WithMainWindow((f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            DataSourceBase ds = session.DataSource;
+            DataRow row = MainTests.Row(ds, Field);
+            // the grid's cells parse the text with the parser of the row's content type
+            IDocument doc = TextParserFactory.GetParser(row["contenttype"].ToString()).ParseData(Field);
+            Assert.Equal("Wert ", doc.GetText());
+            Assert.Single(doc.GetImagePositions());
+
+            SpellCheckDataGridView grid = Grid(f);
+            grid.CurrentCell = grid[ds.EffTgtCul.ColNameText, GridRow(grid, ds.EffSrcCul.ColNameText, Field)];
+            MenuItem(f.MainMenuStrip.Items, "mnuFormatTextUpperCasing").PerformClick();
+            Assert.Equal("<text>VALUE <field ref=\"0\" /></text>", row[ds.EffTgtCul.ColNameText]);
+        });
+    }
+
+    [Fact]
+    public void CopiedRowsCarryRtf()
+    {
+        string file = WriteProject(false);
+        MainTests.WithMainWindow((f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            DataSourceBase ds = session.DataSource;
+            SpellCheckDataGridView grid = Grid(f);
+            grid.ClearSelection();
+            foreach (string source in new[] { "Hallo", "Welt" })
+                foreach (string col in new[] { ds.EffSrcCul.ColNameText, ds.EffTgtCul.ColNameText })
+                    grid[col, GridRow(grid, ds.EffSrcCul.ColNameText, source)].Selected = true;
+            Clipboard.Clear();
+            // the RTF worker completes on the thread pool: Mono's WinForms context would post its completion
+            // to the first UI thread of the process, which this test thread need not be
+            SynchronizationContext ui = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            Control window = grid;
+            while (!(window is TranslationEditor3.Windows.Window))
+                window = window.Parent;
+            // Edit > Copy with the grid focused
+            ((TranslationEditor3.Windows.Window)window).Copy();
+            SynchronizationContext.SetSynchronizationContext(ui);
+            string rtf = null;
+            for (int i = 0; i < 200 && rtf == null; i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(50);
+                rtf = Clipboard.GetData(DataFormats.Rtf) as string;
+            }
+            Assert.NotNull(rtf);
+            Assert.StartsWith("{\\rtf1", rtf);
+            Assert.Contains("Hallo", rtf);
+            Assert.Contains("Wrold", rtf);
+        });
+    }
+
+    [Fact]
+    public void SpellCheckWithTheSettingEmptyAndAfterTheProperties()
+    {
+        string file = WriteProject(true);
+        MainTests.WithMainWindow((f, session) =>
+        {
+            // a fresh settings file: the program's default dictionary folder holds en_US
+            session.UserSettings.SpellCheckDictionaryPath = "";
+            Directory.CreateDirectory(session.DictionaryPath);
+            string[] added = Array.FindAll(new[] { "en_US.dic", "en_US.aff" }, n => !File.Exists(Path.Combine(session.DictionaryPath, n)));
+            foreach (string name in added)
+                File.Copy(Path.Combine("/usr/share/hunspell", name), Path.Combine(session.DictionaryPath, name));
+            try
+            {
+                Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+                DataSourceBase ds = session.DataSource;
+                SpellCheckDataGridView grid = Grid(f);
+                int col = grid.Columns[ds.EffTgtCul.ColNameText].Index, welt = GridRow(grid, ds.EffSrcCul.ColNameText, "Welt");
+                Assert.NotEmpty(grid.SpellCheck.GetEntry(welt, col)[0]);
+
+                // edit a cell, File > Properties > OK, edit a cell again
+                grid.CurrentCell = grid[col, welt];
+                Assert.True(grid.BeginEdit(true));
+                System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer() { Interval = 50 };
+                timer.Tick += delegate
+                {
+                    Form dlg = Application.OpenForms["frmProperties"];
+                    if (dlg == null || !dlg.Visible)
+                        return;
+                    timer.Stop();
+                    ((CheckBox)dlg.Controls.Find("chkEnableSpellCheck", true)[0]).Checked = true;
+                    ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick();
+                };
+                timer.Start();
+                MenuItem(f.MainMenuStrip.Items, "mnuFileProperties").PerformClick();
+                timer.Dispose();
+                grid = Grid(f);
+                grid.CurrentCell = grid[col, welt];
+                Assert.True(grid.BeginEdit(true));
+                Assert.Same(grid.SpellCheck, ((TETextBoxEditingControl)grid.EditingControl).SpellCheck);
+                Assert.NotEmpty(grid.SpellCheck.GetEntry(welt, col)[0]);
+                grid.CancelEdit();
+                grid.EndEdit();
+            }
+            finally
+            {
+                foreach (string name in added)
+                    File.Delete(Path.Combine(session.DictionaryPath, name));
+            }
+        });
+    }
+
+    [Fact]
+    public void InstalledDictionariesAreListedWithoutARestart()
+    {
+        string installed = Path.Combine(dir, "dictionaries");
+        Directory.CreateDirectory(installed);
+        foreach (string name in new[] { "de_DE.dic", "de_DE.aff" })
+            File.Copy(Path.Combine("/usr/share/hunspell", name), Path.Combine(installed, name));
+        MainTests.WithMainWindow((f, session) =>
+        {
+            session.UserSettings.SpellCheckDictionaryPath = dir;
+            Assert.Empty(session.DictionaryManager.Dictionaries);
+            // the installer leaves the folder it installed into for the program
+            File.WriteAllText(Path.Combine(Path.GetTempPath(), "te_spellcheckinstallpath.dccte"), installed + "\n");
+            MainTests.Call(f, "HandleDictInstallerExited", new Process(), EventArgs.Empty);
+            Assert.Equal("de_DE", session.DictionaryManager.Dictionaries[0].ShortName);
+            session.UserSettings.SpellCheckDictionaryPath = "";
+        });
+    }
+}
