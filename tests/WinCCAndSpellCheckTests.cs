@@ -90,6 +90,21 @@ public class WinCCAndSpellCheckTests : IDisposable
         });
     }
 
+    private class QueueContext : SynchronizationContext
+    {
+        private readonly System.Collections.Generic.Queue<Action> posted = new System.Collections.Generic.Queue<Action>();
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            lock (posted) posted.Enqueue(() => d(state));
+        }
+
+        public void Run()
+        {
+            lock (posted) while (posted.Count > 0) posted.Dequeue()();
+        }
+    }
+
     [Fact]
     public void CopiedRowsCarryRtf()
     {
@@ -104,10 +119,11 @@ public class WinCCAndSpellCheckTests : IDisposable
                 foreach (string col in new[] { ds.EffSrcCul.ColNameText, ds.EffTgtCul.ColNameText })
                     grid[col, GridRow(grid, ds.EffSrcCul.ColNameText, source)].Selected = true;
             Clipboard.Clear();
-            // the RTF worker completes on the thread pool: Mono's WinForms context would post its completion
-            // to the first UI thread of the process, which this test thread need not be
+            // the RTF worker reports to this thread: Mono's WinForms context would post to the first UI thread of
+            // the process, which this test thread need not be
             SynchronizationContext ui = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            QueueContext queue = new QueueContext();
+            SynchronizationContext.SetSynchronizationContext(queue);
             Control window = grid;
             while (!(window is TranslationEditor3.Windows.Window))
                 window = window.Parent;
@@ -117,9 +133,10 @@ public class WinCCAndSpellCheckTests : IDisposable
             string rtf = null;
             for (int i = 0; i < 200 && rtf == null; i++)
             {
-                Application.DoEvents();
                 Thread.Sleep(50);
-                rtf = Clipboard.GetData(DataFormats.Rtf) as string;
+                queue.Run();
+                if (Clipboard.ContainsData(DataFormats.Rtf))
+                    rtf = Clipboard.GetData(DataFormats.Rtf) as string;
             }
             Assert.NotNull(rtf);
             Assert.StartsWith("{\\rtf1", rtf);
