@@ -90,6 +90,33 @@ public class WinCCAndSpellCheckTests : IDisposable
         });
     }
 
+    [Fact]
+    public void WinCCFlexToolStripMakesTheEditedXmlTextBold()
+    {
+        string file = WriteProject(false);
+        MainTests.WithMainWindow((f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            DataSourceBase ds = session.DataSource;
+            SpellCheckDataGridView grid = Grid(f);
+            ToolStrip strip = (ToolStrip)f.Controls.Find("tsWinCCFlex", true)[0];
+            // a plain text: the strip stays off
+            grid.CurrentCell = grid[ds.EffTgtCul.ColNameText, GridRow(grid, ds.EffSrcCul.ColNameText, "Hallo")];
+            Assert.True(grid.BeginEdit(true));
+            Assert.False(strip.Items[0].Enabled);
+            grid.EndEdit();
+            // the XML text: select "Value" in the editor and press Bold
+            grid.CurrentCell = grid[ds.EffTgtCul.ColNameText, GridRow(grid, ds.EffSrcCul.ColNameText, Field)];
+            Assert.True(grid.BeginEdit(true));
+            Assert.True(strip.Items[0].Enabled);
+            ((TETextBox)grid.EditingControl).Select(PositionFactory.Create(0, 0), PositionFactory.Create(0, 5));
+            strip.Items[0].PerformClick();
+            grid.EndEdit();
+            Assert.False(strip.Items[0].Enabled);
+            Assert.Equal("<text><b>Value</b> <field ref=\"0\" /></text>", MainTests.Row(ds, Field)[ds.EffTgtCul.ColNameText]);
+        });
+    }
+
     private class QueueContext : SynchronizationContext
     {
         private readonly System.Collections.Generic.Queue<Action> posted = new System.Collections.Generic.Queue<Action>();
