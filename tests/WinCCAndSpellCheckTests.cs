@@ -34,7 +34,7 @@ public class WinCCAndSpellCheckTests : IDisposable
     private string WriteProject(bool spellcheck)
     {
         string file = Path.Combine(dir, "texts.csv");
-        File.WriteAllText(file, "\"//$_Export WinCC flexible 2005\"\r\n\"$_Typ Text\"\r\n\"$_Languages\"\r\n" +
+        File.WriteAllText(file, "\"//$_Export WinCC flexible 2005\"\r\n\"//Maximum text length: 40 characters\"\r\n\"$_Typ Text\"\r\n\"$_Languages\"\r\n" +
             "\"1031(1031) Deutsch\";\"1033(1033) English\"\r\n\"Hallo\";\"Hello\"\r\n\"Welt\";\"Wrold\"\r\n" +
             "\"<text>Wert <field ref=\"\"0\"\" /></text>\";\"<text>Value <field ref=\"\"0\"\" /></text>\"\r\n", Encoding.GetEncoding(1252));
         IniObjectFile ini = new IniObjectFile(file + ".te3.ini", false);
