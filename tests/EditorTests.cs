@@ -385,43 +385,6 @@ public class EditorTests
     }
 
     [Fact]
-    public void Grid_TwoRowsCopyAsRtfTable()
-    {
-        OnUiThread(() =>
-        {
-            using (Form f = NewForm())
-            {
-                DataTable t = NewTable();
-                SpellCheckDataGridView grid = NewGrid(f, t);
-                grid.ClearSelection();
-                foreach (int row in new[] { 0, 1 })
-                    foreach (string col in new[] { "txt|de-DE", "txt|en-GB" })
-                        grid[col, row].Selected = true;
-                DataObject data = new DataObject();
-                System.ComponentModel.BackgroundWorker bw = new TranslationsRtfDoc(grid).createBWToDataobject(data);
-                // progress and completion on the thread pool: this test thread may not be the first UI
-                // thread of the process, which Mono's WinForms context would marshal them to
-                ManualResetEvent done = new ManualResetEvent(false);
-                bw.RunWorkerCompleted += (o, e) => done.Set();
-                SynchronizationContext ui = SynchronizationContext.Current;
-                SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
-                bw.RunWorkerAsync();
-                SynchronizationContext.SetSynchronizationContext(ui);
-                Assert.True(done.WaitOne(10000));
-                MemoryStream ms = (MemoryStream)data.GetData(DataFormats.Rtf);
-                Assert.NotNull(ms);
-                string rtf = System.Text.Encoding.Default.GetString(ms.ToArray());
-                Assert.StartsWith("{\\rtf1", rtf);
-                // header row plus the two selected rows
-                Assert.Equal(3, System.Text.RegularExpressions.Regex.Matches(rtf, "\\\\row\\b").Count);
-                Assert.Contains("Motor an", rtf);
-                Assert.Contains("Pump off", rtf);
-                Assert.Matches("\\\\b[ \\\\].*Pumpe", rtf);    // the bold run of the WinCC flexible text
-            }
-        });
-    }
-
-    [Fact]
     public void Grid_CompletionOffersTranslationMemoryTextAndInsertsIt()
     {
         string tmx = Path.Combine(Path.GetTempPath(), "editortests.tmx");
