@@ -429,6 +429,8 @@ namespace TranslationEditor3
 			Notify(WindowInfo.SessionDatasourceChanged);
 			m_activewindow = null;
 			m_wndTranslation.Activate();
+			if (m_activewindow == null) // already the active content, made so while ShowDockWindows held the notice back
+				Notify(WindowInfo.ActivateWindow, m_wndTranslation);
 			UpdateMenus(m_wndTranslation);
 			m_activewindow = m_wndTranslation;
 			UpdateStatusStrip();

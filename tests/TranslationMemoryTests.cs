@@ -1,0 +1,87 @@
+// Tests of the translation memory in the main window (022): the context window's matches after a .dtx with
+// its TMX opens, a translation memory created from the translation memory window and added to a project
+// database, and a match taken over into the current row's target by a double-click's message.
+using System;
+using System.Data;
+using System.IO;
+using System.Windows.Forms;
+using Telvinia.Event;
+using Telvinia.Globalization;
+using Telvinia.TE.Components;
+using Telvinia.TE.DataSource;
+using Telvinia.TE.XML;
+using TranslationEditor3;
+using TranslationEditor3.Windows;
+using Xunit;
+
+public class TranslationMemoryTests : IDisposable
+{
+    private static readonly Cul De = CulFac.FromIETF("de-DE", false);
+    private static readonly Cul En = CulFac.FromIETF("en-US", false);
+    private readonly string dir = Path.Combine(Path.GetTempPath(), "te3-tm-" + Guid.NewGuid().ToString("N"));
+
+    public TranslationMemoryTests()
+    {
+        Directory.CreateDirectory(dir);
+    }
+
+    public void Dispose()
+    {
+        try { Directory.Delete(dir, true); } catch (IOException) { }
+    }
+
+    /// <summary>A .dtx (German, English) with an untranslated row and an embedded TMX that knows it.</summary>
+    private string WriteDtxWithTmx()
+    {
+        TelviniaXMLDocument doc = new TelviniaXMLDocument();
+        doc.Cultures = new System.Collections.Generic.List<Cul> { De, En };
+        doc.SourceCulture = De;
+        doc.CreateTranslation()[De].Text = "Pumpe stoppen";
+        doc.CreateTranslation()[De].Text = "Ventil";
+        TMXDocument tmx = new TMXDocument();
+        tmx.SourceLang = De;
+        TMXTUEntry tu = tmx.CreateTranslationUnit();
+        tu.ContentType = TEContentType.ParseContentType("Text");
+        tu.CreateTranslationUnit(De).Text = "Pumpe stoppen";
+        tu.CreateTranslationUnit(En).Text = "Stop pump";
+        doc.ImportTranslationMemory(tmx, true);
+        IniObjectXML ini = new IniObjectXML(doc.TranslationRoot.AppendChild(doc.Document.CreateElement("iniobject")));
+        ini.SetSectionValue("Version", "VersionNo", "1.3.0");
+        ini.SetSectionValue("Languages", "SourceCulture", "de-DE");
+        ini.SetSectionValue("Languages", "TargetCulture", "en-US");
+        ini.SetSectionValue("Languages", "EnableSpellCheck", "False");
+        foreach (string key in new[] { "ShowBlanks", "ShowLineFeed", "ShowTab", "ShowDirectional" })
+            ini.SetSectionValue("Display", key, "False");
+        ini.Save(false);
+        string file = Path.Combine(dir, "pump.dtx");
+        using (FileStream fs = File.Create(file))
+            doc.Save(fs);
+        return file;
+    }
+
+    /// <summary>The rows the translation memory context window shows, once its timer and worker have run.</summary>
+    private static DataGridView ContextGrid(frmMain f)
+    {
+        DataGridView grid = (DataGridView)MainTests.Field<WindowTranslationMemoryContext>(f, "m_wndTranslationMemoryContext").Controls[0];
+        DateTime end = DateTime.Now.AddSeconds(5);
+        while (grid.RowCount == 0 && DateTime.Now < end)
+        {
+            Application.DoEvents();
+            System.Threading.Thread.Sleep(20);
+        }
+        return grid;
+    }
+
+    [Fact]
+    public void ContextWindowShowsTheRowsMatchAfterADtxOpens()
+    {
+        string file = WriteDtxWithTmx();
+        MainTests.WithMainWindow((f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            DataGridView grid = ContextGrid(f);
+            Assert.True(grid.RowCount > 0, "the context window shows no match");
+            Assert.Equal("Stop pump", grid["txt|en-US", 0].Value);
+        });
+    }
+}
