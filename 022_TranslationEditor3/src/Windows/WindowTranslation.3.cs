@@ -210,6 +210,16 @@ namespace TranslationEditor3.Windows
 					if (name == "frmMain" && data != null && data.Length >= 2)
 						SelectCell(data[0], data[1] as string);
 					break;
+				case WindowInfo.SearchContent: // a match double-clicked in the translation memory context window
+				case WindowInfo.ShowWindow: // a text double-clicked in the revision context window
+					DataGridViewCell current = m_dgvTranslation.CurrentCell;
+					if (m_translationcache == null || current == null || m_translationtargetcolumn == null || m_translationtargetcolumn.ReadOnly)
+						break;
+					if (m_dgvTranslation.IsCurrentCellInEditMode)
+						m_dgvTranslation.EndEdit();
+					if (SetValue(m_translationcache.Rows[current.RowIndex], m_translationtargetcolumn.Name, data[0]))
+						m_dgvTranslation.InvalidateRow(current.RowIndex);
+					break;
 			}
 		}
 
