@@ -4,8 +4,9 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
-using Telvinia.Event;
+using Timer = System.Windows.Forms.Timer;
 using Telvinia.Globalization;
 using Telvinia.TE.Components;
 using Telvinia.TE.DataSource;
@@ -45,7 +46,16 @@ public class TranslationMemoryTests : IDisposable
         tu.CreateTranslationUnit(De).Text = "Pumpe stoppen";
         tu.CreateTranslationUnit(En).Text = "Stop pump";
         doc.ImportTranslationMemory(tmx, true);
-        IniObjectXML ini = new IniObjectXML(doc.TranslationRoot.AppendChild(doc.Document.CreateElement("iniobject")));
+        SetLanguages(new IniObjectXML(doc.TranslationRoot.AppendChild(doc.Document.CreateElement("iniobject"))));
+        string file = Path.Combine(dir, "pump.dtx");
+        using (FileStream fs = File.Create(file))
+            doc.Save(fs);
+        return file;
+    }
+
+    /// <summary>Project settings of the current version with German to English, so no dialog asks for them.</summary>
+    private static void SetLanguages(Telvinia.Data.IniObject ini)
+    {
         ini.SetSectionValue("Version", "VersionNo", "1.3.0");
         ini.SetSectionValue("Languages", "SourceCulture", "de-DE");
         ini.SetSectionValue("Languages", "TargetCulture", "en-US");
@@ -53,10 +63,6 @@ public class TranslationMemoryTests : IDisposable
         foreach (string key in new[] { "ShowBlanks", "ShowLineFeed", "ShowTab", "ShowDirectional" })
             ini.SetSectionValue("Display", key, "False");
         ini.Save(false);
-        string file = Path.Combine(dir, "pump.dtx");
-        using (FileStream fs = File.Create(file))
-            doc.Save(fs);
-        return file;
     }
 
     /// <summary>The rows the translation memory context window shows, once its timer and worker have run.</summary>
@@ -102,5 +108,49 @@ public class TranslationMemoryTests : IDisposable
             Assert.Equal("Stop pump", row[En.ColNameText]);
             Assert.True(session.DataSource.History.CanUndo);
         });
+    }
+
+    [Fact]
+    public void TranslationMemoryCreatedAndAddedToAProjectDatabaseGivesAMatch()
+    {
+        using (PgFixture fx = new PgFixture())
+        {
+            PostgreSQLDataSource project = fx.CreateProject("tmwin");
+            SetLanguages(project.IniObject);
+            project.Close();
+            string tmname = fx.NewName("tmwin");
+            fx.Databases.Add("tm_" + tmname);
+            MainTests.WithMainWindow((f, session) =>
+            {
+                session.TEMaster = fx.Master;
+                Assert.True((bool)MainTests.Call(f, "OpenDB", project.DatabaseName, false));
+                // the user creates a translation memory from the translation memory window, naming its database
+                Timer timer = new Timer() { Interval = 50 };
+                timer.Tick += delegate
+                {
+                    Form dlg = Application.OpenForms["frmCreateDatabase"];
+                    if (dlg == null || !dlg.Visible)
+                        return;
+                    timer.Stop();
+                    dlg.Controls.Find("txtName", true)[0].Text = tmname;
+                    ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick();
+                };
+                timer.Start();
+                WindowTranslationMemory window = MainTests.Field<WindowTranslationMemory>(f, "m_wndTranslationMemory");
+                window.HandleClickTranslationMemoryCreate(window, EventArgs.Empty);
+                timer.Dispose();
+                Assert.Equal(tmname + "@" + fx.Master.ServerPort, session.TranslationMemory.Name);
+
+                // a translated row is learnt; a similar text gets it as its match
+                PgFixture.Row(session.DataSource, "Hallo Welt")[En.ColNameText] = "Hello World!";
+                SimilarTranslation match = session.TranslationMemory.GetSimilarTranslations(null, "Hallo Welten", TEContentType.ParseContentType("Text"), De, En, session.DataSource.Filename).First();
+                Assert.Equal("Hello World!", match.TargetText);
+                Assert.Equal(session.TranslationMemory.Name, session.DataSource.GetConnectedTranslationMemory().Name);
+
+                window.HandleClickTranslationMemoryRemove(window, EventArgs.Empty);
+                Assert.Null(session.TranslationMemory);
+                Assert.Null(session.DataSource.GetConnectedTranslationMemory());
+            });
+        }
     }
 }

@@ -1,5 +1,6 @@
 /*
- * Creates a new project database on the server the session is logged in to.
+ * Creates a new project database (or, by its type, a translation memory database) on the server the
+ * session is logged in to.
  */
 using System;
 using System.Text.RegularExpressions;
@@ -13,14 +14,16 @@ namespace TranslationEditor3
 	public class frmCreateDatabase : Form
 	{
 		private SessionData m_session;
+		private TelviniaDBType m_type;
 		private Label lblName;
 		private TextBox txtName;
 		private Button btnOK;
 		private Button btnCancel;
 
-		public frmCreateDatabase(SessionData session)
+		public frmCreateDatabase(SessionData session, TelviniaDBType type = TelviniaDBType.Translation)
 		{
 			m_session = session;
+			m_type = type;
 			Name = "frmCreateDatabase";
 			Text = "Create Database";
 			FormBorderStyle = FormBorderStyle.FixedDialog;
@@ -62,7 +65,7 @@ namespace TranslationEditor3
 					return;
 				}
 				Cursor = Cursors.WaitCursor;
-				m_session.TEMaster.CreateDatabase(DatabaseName, TelviniaDBType.Translation, false);
+				m_session.TEMaster.CreateDatabase(DatabaseName, m_type, false);
 			}
 			catch (Exception ex)
 			{

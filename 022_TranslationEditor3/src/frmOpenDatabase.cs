@@ -1,6 +1,6 @@
 /*
- * Lists the project databases of the server the session is logged in to and lets the user pick
- * one, to open it or to delete it.
+ * Lists the project databases (or, by their type, the translation memory databases) of the server the
+ * session is logged in to and lets the user pick one, to open it or to delete it.
  */
 using System;
 using System.Windows.Forms;
@@ -22,7 +22,7 @@ namespace TranslationEditor3
 		private Button btnOK;
 		private Button btnCancel;
 
-		public frmOpenDatabase(SessionData session, Mode mode)
+		public frmOpenDatabase(SessionData session, Mode mode, TelviniaDBType type = TelviniaDBType.Translation)
 		{
 			Name = "frmOpenDatabase";
 			Text = mode == Mode.Open ? "Open Database" : "Delete Database";
@@ -42,7 +42,7 @@ namespace TranslationEditor3
 
 			try
 			{
-				foreach (string db in session.TEMaster.GetDatabaseList(TelviniaDBType.Translation))
+				foreach (string db in session.TEMaster.GetDatabaseList(type))
 					lstDatabases.Items.Add(db);
 			}
 			catch (Exception ex)

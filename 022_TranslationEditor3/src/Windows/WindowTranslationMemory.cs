@@ -1,7 +1,8 @@
 /*
  * Document pane with the entries of the session's translation memory for the project's source
- * and target language: a read-only grid that can be searched, and the conversion of the
- * project's temporary entries into authorized ones.
+ * and target language: a read-only grid that can be searched, the conversion of the
+ * project's temporary entries into authorized ones, and the translation memory of the project
+ * created, added or removed.
  */
 using System;
 using System.Collections.Generic;
@@ -9,11 +10,13 @@ using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 
+using Telvinia.DbFactory;
 using Telvinia.Event;
 using Telvinia.Globalization;
 using Telvinia.TE.Components.Search;
 using Telvinia.TE.DataSource;
 using Telvinia.TE.Forms;
+using Telvinia.TE.XML;
 using WeifenLuo.WinFormsUI.Docking;
 
 namespace TranslationEditor3.Windows
@@ -23,6 +26,7 @@ namespace TranslationEditor3.Windows
 		private DataGridView m_dgvTranslationMemory;
 		private ToolStripMenuItem mnuTranslationMemory;
 		private ToolStripMenuItem mnuTranslationMemoryConvertTemporary;
+		private ToolStripMenuItem mnuTranslationMemoryCreate, mnuTranslationMemoryAdd, mnuTranslationMemoryRemove;
 		private bool m_activated;
 
 		public WindowTranslationMemory(SessionData session)
@@ -44,6 +48,12 @@ namespace TranslationEditor3.Windows
 			mnuTranslationMemory = new ToolStripMenuItem() { Name = "mnuTranslationMemory" };
 			mnuTranslationMemoryConvertTemporary = new ToolStripMenuItem() { Name = "mnuTranslationMemoryConvertTemporary" };
 			mnuTranslationMemoryConvertTemporary.Click += HandleClickTranslationMemoryConvertTemporary;
+			mnuTranslationMemoryCreate = new ToolStripMenuItem() { Name = "mnuTranslationMemoryCreate" };
+			mnuTranslationMemoryCreate.Click += HandleClickTranslationMemoryCreate;
+			mnuTranslationMemoryAdd = new ToolStripMenuItem() { Name = "mnuTranslationMemoryAdd" };
+			mnuTranslationMemoryAdd.Click += HandleClickTranslationMemoryAdd;
+			mnuTranslationMemoryRemove = new ToolStripMenuItem() { Name = "mnuTranslationMemoryRemove" };
+			mnuTranslationMemoryRemove.Click += HandleClickTranslationMemoryRemove;
 
 			UpdateLanguage();
 		}
@@ -71,13 +81,16 @@ namespace TranslationEditor3.Windows
 			Text = TabText = LanguageTexts.DefaultTexts.GetText("WindowTranslationMemory.Title");
 			mnuTranslationMemory.Text = LanguageTexts.DefaultTexts.GetText("WindowTranslationMemory.mnuTranslationMemory");
 			mnuTranslationMemoryConvertTemporary.Text = LanguageTexts.DefaultTexts.GetText("WindowTranslationMemory.mnuTranslationMemoryConvertTemporary");
+			mnuTranslationMemoryCreate.Text = LanguageTexts.DefaultTexts.GetText("WindowTranslationMemory.mnuTranslationMemoryCreate");
+			mnuTranslationMemoryAdd.Text = LanguageTexts.DefaultTexts.GetText("WindowTranslationMemory.mnuTranslationMemoryAdd");
+			mnuTranslationMemoryRemove.Text = LanguageTexts.DefaultTexts.GetText("WindowTranslationMemory.mnuTranslationMemoryRemove");
 		}
 
 		public override Dictionary<ToolStripItem, List<MenuItemEntry>> GetMenu()
 		{
 			Dictionary<ToolStripItem, List<MenuItemEntry>> menus = new Dictionary<ToolStripItem, List<MenuItemEntry>>();
 			ToolStripMenuItem tools = new ToolStripMenuItem() { Name = "mnuTools" };
-			mnuTranslationMemory.DropDownItems.Add(mnuTranslationMemoryConvertTemporary);
+			mnuTranslationMemory.DropDownItems.AddRange(new ToolStripItem[] { mnuTranslationMemoryCreate, mnuTranslationMemoryAdd, mnuTranslationMemoryRemove, mnuTranslationMemoryConvertTemporary });
 			menus.Add(tools, new List<MenuItemEntry>(new MenuItemEntry[] { new MenuItemEntry(-1, mnuTranslationMemory, new MenuEntry(false, true, true, true, true)) }));
 			return menus;
 		}
@@ -85,7 +98,10 @@ namespace TranslationEditor3.Windows
 		public override void UpdateMenuStates(bool enabled)
 		{
 			bool hasTM = Session_.DataSource != null && Session_.TranslationMemory != null;
-			mnuTranslationMemory.Enabled = hasTM && Session_.TaskRights.CanReadTranslationMemory;
+			bool canAdd = Session_.DataSource != null && Session_.TaskRights.CanCreateOrAddTranslationMemory;
+			mnuTranslationMemory.Enabled = (hasTM && Session_.TaskRights.CanReadTranslationMemory) || canAdd;
+			mnuTranslationMemoryCreate.Enabled = mnuTranslationMemoryAdd.Enabled = canAdd && !hasTM;
+			mnuTranslationMemoryRemove.Enabled = canAdd && hasTM;
 			mnuTranslationMemoryConvertTemporary.Enabled = hasTM && Session_.TaskRights.CanWriteTranslationMemory;
 		}
 
@@ -147,6 +163,86 @@ namespace TranslationEditor3.Windows
 				TEMessageBox.ShowError("error.GenericError", ex.Message);
 			}
 			LoadEntries();
+		}
+
+		public void HandleClickTranslationMemoryCreate(object sender, EventArgs e)
+		{
+			AddTranslationMemory(true);
+		}
+
+		public void HandleClickTranslationMemoryAdd(object sender, EventArgs e)
+		{
+			AddTranslationMemory(false);
+		}
+
+		/// <summary>
+		/// Adds a translation memory to the project: on a database project a database of the master server,
+		/// else a TMX file; with create a new one in the project's source language.
+		/// </summary>
+		private void AddTranslationMemory(bool create)
+		{
+			ITranslationMemory tm;
+			try
+			{
+				if (Session_.DataSource is IDbDataSource)
+				{
+					Form dlg = create ? (Form)new frmCreateDatabase(Session_, TelviniaDBType.TranslationMemory) : new frmOpenDatabase(Session_, frmOpenDatabase.Mode.Open, TelviniaDBType.TranslationMemory);
+					if (dlg.ShowDialog(this) != DialogResult.OK)
+						return;
+					tm = new PostgresDBTranslationMemory(Session_.TEMaster, create ? ((frmCreateDatabase)dlg).DatabaseName : ((frmOpenDatabase)dlg).DatabaseName);
+				}
+				else
+				{
+					FileDialog fd = create ? (FileDialog)new SaveFileDialog() : new OpenFileDialog();
+					fd.Filter = "TMX (*.tmx)|*.tmx";
+					if (fd.ShowDialog(this) != DialogResult.OK)
+						return;
+					if (create)
+					{
+						TMXDocument doc = new TMXDocument();
+						doc.SourceLang = Session_.DataSource.EffSrcCul;
+						doc.Save(fd.FileName);
+					}
+					tm = new TMXTranslationMemory(fd.FileName, Session_.Username);
+				}
+				if (create)
+					tm.PrepareTranslationMemory(Session_.DataSource.EffSrcCul);
+				tm.Open();
+				Session_.DataSource.AddTranslationMemoryConnection(tm);
+			}
+			catch (Exception ex)
+			{
+				Telvinia.Diagnostics.ErrorManager.Write("Adding the translation memory failed", ex);
+				TEMessageBox.ShowError("error.GenericError", ex.Message);
+				return;
+			}
+			Session_.TranslationMemory = tm;
+			LoadEntries();
+			UpdateMenuStates(true);
+			Notify(WindowInfo.AfterOpenTranslationMemory);
+		}
+
+		/// <summary>
+		/// Removes the translation memory from the project; the memory itself stays.
+		/// </summary>
+		public void HandleClickTranslationMemoryRemove(object sender, EventArgs e)
+		{
+			if (Session_.TranslationMemory == null || Session_.DataSource == null)
+				return;
+			try
+			{
+				Session_.DataSource.RemoveTranslationMemoryConnection(Session_.TranslationMemory);
+			}
+			catch (Exception ex)
+			{
+				Telvinia.Diagnostics.ErrorManager.Write("Removing the translation memory failed", ex);
+				TEMessageBox.ShowError("error.GenericError", ex.Message);
+				return;
+			}
+			Session_.TranslationMemory = null;
+			LoadEntries();
+			UpdateMenuStates(true);
+			Notify(WindowInfo.AfterCloseTranslationMemory);
 		}
 
 		private void LoadEntries()
