@@ -100,10 +100,13 @@ public class TranslationMemoryTests : IDisposable
             Assert.True((bool)MainTests.Call(f, "OpenFile", file));
             DataGridView grid = ContextGrid(f);
             Assert.True(grid.RowCount > 0, "the context window shows no match");
-            // the user double-clicks the match's target text
+            // the user double-clicks the match's target text, which the grid takes as the start of an edit
+            grid.CurrentCell = grid["txt|en-US", 0];
+            Assert.True(grid.BeginEdit(false));
             Cursor.Position = grid.PointToScreen(grid.GetCellDisplayRectangle(grid.Columns["txt|en-US"].Index, 0, false).Location + new System.Drawing.Size(3, 3));
             typeof(WindowTranslationMemoryContext).GetMethod("HandleDoubleClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                 .Invoke(MainTests.Field<WindowTranslationMemoryContext>(f, "m_wndTranslationMemoryContext"), new object[] { grid, EventArgs.Empty });
+            Assert.True(grid.EndEdit());
             DataRow row = MainTests.Row(session.DataSource, "Pumpe stoppen");
             Assert.Equal("Stop pump", row[En.ColNameText]);
             Assert.True(session.DataSource.History.CanUndo);

@@ -68,6 +68,12 @@ namespace Telvinia.TE.Forms
 		public override Type FormattedValueType { get { return _valuetype; } }
 
 		/// <summary>
+		/// Gets or sets the type of the cell's value: a string where its column gives none, so an edit of a
+		/// context window's cell can be committed.
+		/// </summary>
+		public override Type ValueType { get { return base.ValueType ?? _valuetype; } set { base.ValueType = value; } }
+
+		/// <summary>
 		/// Gets the type of the cell's hosted editing control.
 		/// </summary>
 		public override Type EditType { get { return _controltype; } }

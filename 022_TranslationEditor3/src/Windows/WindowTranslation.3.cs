@@ -216,7 +216,7 @@ namespace TranslationEditor3.Windows
 					if (m_translationcache == null || current == null || m_translationtargetcolumn == null || m_translationtargetcolumn.ReadOnly)
 						break;
 					if (m_dgvTranslation.IsCurrentCellInEditMode)
-						m_dgvTranslation.EndEdit();
+						m_dgvTranslation.CancelEdit();
 					if (SetValue(m_translationcache.Rows[current.RowIndex], m_translationtargetcolumn.Name, data[0]))
 						m_dgvTranslation.InvalidateRow(current.RowIndex);
 					break;

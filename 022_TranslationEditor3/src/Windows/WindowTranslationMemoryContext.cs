@@ -585,6 +585,7 @@ namespace TranslationEditor3.Windows
                     break;
 
                 case WindowInfo.AfterCloseTranslationMemory:
+                    SetTitle();
                     if (m_currentwindow is WindowTranslation && Session_.DataSource != null)
                     {
                         StartTMUpdateTimer();
