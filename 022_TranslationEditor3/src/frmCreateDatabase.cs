@@ -1,5 +1,6 @@
 /*
- * Creates a new project database on the server the session is logged in to.
+ * Creates a new project database (or, by its type, a translation memory database) on the server the
+ * session is logged in to.
  */
 using System;
 using System.Text.RegularExpressions;
@@ -13,14 +14,16 @@ namespace TranslationEditor3
 	public class frmCreateDatabase : Form
 	{
 		private SessionData m_session;
+		private TelviniaDBType m_type;
 		private Label lblName;
 		private TextBox txtName;
 		private Button btnOK;
 		private Button btnCancel;
 
-		public frmCreateDatabase(SessionData session)
+		public frmCreateDatabase(SessionData session, TelviniaDBType type = TelviniaDBType.Translation)
 		{
 			m_session = session;
+			m_type = type;
 			Name = "frmCreateDatabase";
 			Text = "Create Database";
 			FormBorderStyle = FormBorderStyle.FixedDialog;
@@ -55,14 +58,14 @@ namespace TranslationEditor3
 			}
 			try
 			{
-				if (m_session.TEMaster.DatabaseExists(DatabaseName))
+				if (m_type == TelviniaDBType.Translation ? m_session.TEMaster.TranslationDatabaseExists(DatabaseName) : m_type == TelviniaDBType.Terminology ? m_session.TEMaster.TerminologyExists(DatabaseName) : m_session.TEMaster.TranslationMemoryExists(DatabaseName))
 				{
 					TEMessageBox.ShowError("error.DatabaseExists", DatabaseName);
 					DialogResult = DialogResult.None;
 					return;
 				}
 				Cursor = Cursors.WaitCursor;
-				m_session.TEMaster.CreateDatabase(DatabaseName, TelviniaDBType.Translation, false);
+				m_session.TEMaster.CreateDatabase(DatabaseName, m_type, false);
 				DialogResult = DialogResult.OK;
 			}
 			catch (Exception ex)

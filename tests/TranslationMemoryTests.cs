@@ -1,0 +1,159 @@
+// Tests of the translation memory in the main window (022): the context window's matches after a .dtx with
+// its TMX opens, a translation memory created from the translation memory window and added to a project
+// database, and a match taken over into the current row's target by a double-click's message.
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Timer = System.Windows.Forms.Timer;
+using Telvinia.Globalization;
+using Telvinia.TE.Components;
+using Telvinia.TE.DataSource;
+using Telvinia.TE.XML;
+using TranslationEditor3;
+using TranslationEditor3.Windows;
+using Xunit;
+
+public class TranslationMemoryTests : IDisposable
+{
+    private static readonly Cul De = CulFac.FromIETF("de-DE", false);
+    private static readonly Cul En = CulFac.FromIETF("en-US", false);
+    private readonly string dir = Path.Combine(Path.GetTempPath(), "te3-tm-" + Guid.NewGuid().ToString("N"));
+
+    public TranslationMemoryTests()
+    {
+        Directory.CreateDirectory(dir);
+    }
+
+    public void Dispose()
+    {
+        try { Directory.Delete(dir, true); } catch (IOException) { }
+    }
+
+    /// <summary>A .dtx (German, English) with an untranslated row and an embedded TMX that knows it.</summary>
+    private string WriteDtxWithTmx()
+    {
+        TelviniaXMLDocument doc = new TelviniaXMLDocument();
+        doc.Cultures = new System.Collections.Generic.List<Cul> { De, En };
+        doc.SourceCulture = De;
+        doc.CreateTranslation()[De].Text = "Pumpe stoppen";
+        doc.CreateTranslation()[De].Text = "Ventil";
+        TMXDocument tmx = new TMXDocument();
+        tmx.SourceLang = De;
+        TMXTUEntry tu = tmx.CreateTranslationUnit();
+        tu.ContentType = TEContentType.ParseContentType("Text");
+        tu.CreateTranslationUnit(De).Text = "Pumpe stoppen";
+        tu.CreateTranslationUnit(En).Text = "Stop pump";
+        doc.ImportTranslationMemory(tmx, true);
+        SetLanguages(new IniObjectXML(doc.TranslationRoot.AppendChild(doc.Document.CreateElement("iniobject"))));
+        string file = Path.Combine(dir, "pump.dtx");
+        using (FileStream fs = File.Create(file))
+            doc.Save(fs);
+        return file;
+    }
+
+    /// <summary>Project settings of the current version with German to English, so no dialog asks for them.</summary>
+    private static void SetLanguages(Telvinia.Data.IniObject ini)
+    {
+        ini.SetSectionValue("Version", "VersionNo", "1.3.0");
+        ini.SetSectionValue("Languages", "SourceCulture", "de-DE");
+        ini.SetSectionValue("Languages", "TargetCulture", "en-US");
+        ini.SetSectionValue("Languages", "EnableSpellCheck", "False");
+        foreach (string key in new[] { "ShowBlanks", "ShowLineFeed", "ShowTab", "ShowDirectional" })
+            ini.SetSectionValue("Display", key, "False");
+        ini.Save(false);
+    }
+
+    /// <summary>The rows the translation memory context window shows, once its timer and worker have run.</summary>
+    private static DataGridView ContextGrid(frmMain f)
+    {
+        DataGridView grid = (DataGridView)MainTests.Field<WindowTranslationMemoryContext>(f, "m_wndTranslationMemoryContext").Controls[0];
+        DateTime end = DateTime.Now.AddSeconds(5);
+        while (grid.RowCount == 0 && DateTime.Now < end)
+        {
+            Application.DoEvents();
+            System.Threading.Thread.Sleep(20);
+        }
+        return grid;
+    }
+
+    [Fact]
+    public void ContextWindowShowsTheRowsMatchAfterADtxOpens()
+    {
+        string file = WriteDtxWithTmx();
+        MainTests.WithMainWindow((f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            DataGridView grid = ContextGrid(f);
+            Assert.True(grid.RowCount > 0, "the context window shows no match");
+            Assert.Equal("Stop pump", grid["txt|en-US", 0].Value);
+        });
+    }
+
+    [Fact]
+    public void DoubleClickedMatchGoesIntoTheRowsTarget()
+    {
+        string file = WriteDtxWithTmx();
+        MainTests.WithMainWindow((f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            DataGridView grid = ContextGrid(f);
+            Assert.True(grid.RowCount > 0, "the context window shows no match");
+            // the user double-clicks the match's target text, which the grid takes as the start of an edit
+            grid.CurrentCell = grid["txt|en-US", 0];
+            Assert.True(grid.BeginEdit(false));
+            Cursor.Position = grid.PointToScreen(grid.GetCellDisplayRectangle(grid.Columns["txt|en-US"].Index, 0, false).Location + new System.Drawing.Size(3, 3));
+            typeof(WindowTranslationMemoryContext).GetMethod("HandleDoubleClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(MainTests.Field<WindowTranslationMemoryContext>(f, "m_wndTranslationMemoryContext"), new object[] { grid, EventArgs.Empty });
+            Assert.True(grid.EndEdit());
+            DataRow row = MainTests.Row(session.DataSource, "Pumpe stoppen");
+            Assert.Equal("Stop pump", row[En.ColNameText]);
+            Assert.True(session.DataSource.History.CanUndo);
+        });
+    }
+
+    [Fact]
+    public void TranslationMemoryCreatedAndAddedToAProjectDatabaseGivesAMatch()
+    {
+        using (PgFixture fx = new PgFixture())
+        {
+            PostgreSQLDataSource project = fx.CreateProject("tmwin");
+            SetLanguages(project.IniObject);
+            project.Close();
+            string tmname = fx.NewName("tmwin");
+            fx.Databases.Add("tm_" + tmname);
+            MainTests.WithMainWindow((f, session) =>
+            {
+                session.TEMaster = fx.Master;
+                Assert.True((bool)MainTests.Call(f, "OpenDB", project.DatabaseName, false));
+                // the user creates a translation memory from the translation memory window, naming its database
+                Timer timer = new Timer() { Interval = 50 };
+                timer.Tick += delegate
+                {
+                    Form dlg = Application.OpenForms["frmCreateDatabase"];
+                    if (dlg == null || !dlg.Visible)
+                        return;
+                    timer.Stop();
+                    dlg.Controls.Find("txtName", true)[0].Text = tmname;
+                    ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick();
+                };
+                timer.Start();
+                WindowTranslationMemory window = MainTests.Field<WindowTranslationMemory>(f, "m_wndTranslationMemory");
+                window.HandleClickTranslationMemoryCreate(window, EventArgs.Empty);
+                timer.Dispose();
+                Assert.Equal(tmname + "@" + fx.Master.ServerPort, session.TranslationMemory.Name);
+
+                // a translated row is learnt; a similar text gets it as its match
+                PgFixture.Row(session.DataSource, "Hallo Welt")[En.ColNameText] = "Hello World!";
+                SimilarTranslation match = session.TranslationMemory.GetSimilarTranslations(null, "Hallo Welten", TEContentType.ParseContentType("Text"), De, En, session.DataSource.Filename).First();
+                Assert.Equal("Hello World!", match.TargetText);
+                Assert.Equal(session.TranslationMemory.Name, session.DataSource.GetConnectedTranslationMemory().Name);
+
+                window.HandleClickTranslationMemoryRemove(window, EventArgs.Empty);
+                Assert.Null(session.TranslationMemory);
+                Assert.Null(session.DataSource.GetConnectedTranslationMemory());
+            });
+        }
+    }
+}
