@@ -383,7 +383,14 @@ namespace Telvinia.TE.DataSource
                 tigterm.InnerText = mterm.Text;
                 tigterm.ParentNode.ParentNode.Attributes["xml:lang"].Value = mterm.Culture.Name;
                 tigterm.ParentNode.SelectSingleNode("termNote[@type='termType']").InnerText = mterm.Type.ToString();
-                tigterm.ParentNode.SelectSingleNode("termNote[@type='partOfSpeech']").InnerText = mterm.PartOfSpeech.ToString();
+                System.Xml.XmlNode posnote = tigterm.ParentNode.SelectSingleNode("termNote[@type='partOfSpeech']");
+                if (posnote == null)
+                {
+                    // the note is optional in TBX: a term read without one gets it
+                    posnote = tigterm.ParentNode.InsertAfter(m_doc.CreateElement("termNote"), tigterm);
+                    posnote.Attributes.Append(m_doc.CreateAttribute("type")).Value = "partOfSpeech";
+                }
+                posnote.InnerText = mterm.PartOfSpeech.ToString();
 
                 foreach (System.Xml.XmlNode xn in tigterm.ParentNode.SelectNodes("transacGrp"))
                 {

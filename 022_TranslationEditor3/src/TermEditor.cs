@@ -214,6 +214,9 @@ namespace TranslationEditor3
             // The detail group stays hidden until an entry is picked in a list or an add button is
             // pressed.
             this.grpTermDetail.Visible = false;
+            // Mono moves no hidden anchored control when its parent is resized, so the detail group
+            // takes its place below the lists each time it is shown.
+            this.grpTermDetail.VisibleChanged += HandleVisibleChanged_grpTermDetail;
             this.m_currentmode = EditMode.EditTerm;
 
             // Initialize term grid
@@ -998,6 +1001,12 @@ namespace TranslationEditor3
         }
 
 
+
+        private void HandleVisibleChanged_grpTermDetail(object sender, EventArgs e)
+        {
+            if (grpTermDetail.Visible)
+                grpTermDetail.Location = new Point(panel3.Right - grpTermDetail.Width, panel2.Bottom + panel2.Top);
+        }
 
         /// <summary>
         /// Prepares the detail group for a new main term: NewTerm mode, the insert caption, empty
