@@ -30,7 +30,8 @@ public class TerminologyTests : IDisposable
         try { Directory.Delete(dir, true); } catch (IOException) { }
     }
 
-    /// <summary>A .dtx of two rows (German, English) holding a TBX with the term Motor / motor.</summary>
+    /// <summary>A .dtx of two rows (German, English) holding a TBX with the term Motor / motor (motor without the
+    /// optional part-of-speech note).</summary>
     private string WriteDtx()
     {
         var doc = new TelviniaXMLDocument();
@@ -45,7 +46,7 @@ public class TerminologyTests : IDisposable
         var tbx = new System.Xml.XmlDocument();
         tbx.LoadXml("<martif type=\"TBX\" xml:lang=\"de-DE\"><text><body><termEntry id=\"" + Guid.NewGuid() + "\">" +
             "<langSet xml:lang=\"de-DE\"><tig><term id=\"" + Guid.NewGuid() + "\">Motor</term><termNote type=\"termType\">Term</termNote><termNote type=\"partOfSpeech\">Unspecified</termNote></tig></langSet>" +
-            "<langSet xml:lang=\"en-US\"><tig><term id=\"" + Guid.NewGuid() + "\">motor</term><termNote type=\"termType\">Term</termNote><termNote type=\"partOfSpeech\">Unspecified</termNote></tig></langSet>" +
+            "<langSet xml:lang=\"en-US\"><tig><term id=\"" + Guid.NewGuid() + "\">motor</term><termNote type=\"termType\">Term</termNote></tig></langSet>" +
             "</termEntry></body></text></martif>");
         doc.ImportTerminology(tbx.DocumentElement, true);
         // the project's settings, so the languages are not asked
@@ -147,6 +148,26 @@ public class TerminologyTests : IDisposable
             Assert.Same(MainTests.Field<object>(f, "m_wndTranslation"), terminology.Pane.ActiveContent);
             // the term editor holds the project's terminology
             Assert.Equal(2, Member<TermEditor>(terminology, "m_TermEditor").DataSource.Terms.Count);
+        });
+    }
+
+    [Fact]
+    public void TermAddedInTheEditorIsListedForItsRow()
+    {
+        string file = WriteDtx();
+        MainTests.WithMainWindow((f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            TermEditor editor = Member<TermEditor>(MainTests.Field<object>(f, "m_wndTerminology"), "m_TermEditor");
+            Invoke(editor, "HandleClick_btnNewTerm", new object(), EventArgs.Empty);
+            // the term details show inside the editor, where a user can type
+            Control details = editor.Controls.Find("grpTermDetail", true)[0];
+            Assert.True(editor.ClientRectangle.Contains(details.Bounds), details.Bounds + " outside " + editor.ClientRectangle);
+            details.Controls.Find("txtTerm", true)[0].Text = "Pumpe";
+            Invoke(editor, "HandleClick_btnEdit", new object(), EventArgs.Empty);
+            DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
+            grid.CurrentCell = grid[session.DataSource.EffTgtCul.ColNameText, 1];
+            Assert.Equal(new[] { "Pumpe" }, ContextTerms(f));
         });
     }
 

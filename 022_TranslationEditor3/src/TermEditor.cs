@@ -215,7 +215,7 @@ namespace TranslationEditor3
             // pressed.
             this.grpTermDetail.Visible = false;
             // Mono moves no hidden anchored control when its parent is resized, so the detail group
-            // takes its place below the lists each time it is shown.
+            // takes its place below the lists each time it is shown or hidden.
             this.grpTermDetail.VisibleChanged += HandleVisibleChanged_grpTermDetail;
             this.m_currentmode = EditMode.EditTerm;
 
@@ -1004,8 +1004,7 @@ namespace TranslationEditor3
 
         private void HandleVisibleChanged_grpTermDetail(object sender, EventArgs e)
         {
-            if (grpTermDetail.Visible)
-                grpTermDetail.Location = new Point(panel3.Right - grpTermDetail.Width, panel2.Bottom + panel2.Top);
+            grpTermDetail.Location = new Point(panel3.Right - grpTermDetail.Width, panel2.Bottom + panel2.Top);
         }
 
         /// <summary>
