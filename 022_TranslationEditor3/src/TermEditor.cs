@@ -878,7 +878,9 @@ namespace TranslationEditor3
                     // A main term's culture follows cboLanguage, so a save can move it between the
                     // source and target lists.
                     main.Culture = (Cul)this.cboLanguage.SelectedValue;
-                    main.PartOfSpeech = (PartOfSpeech)this.cboPartOfSpeech.SelectedValue;
+                    // a term read with a part of speech the list doesn't offer (Unspecified) keeps it
+                    if (this.cboPartOfSpeech.SelectedValue != null)
+                        main.PartOfSpeech = (PartOfSpeech)this.cboPartOfSpeech.SelectedValue;
                     m_datasource.Terminology.UpdateTerm(main);
                 }
                 else if (m_currentterm is SubTerm)
