@@ -214,6 +214,9 @@ namespace TranslationEditor3
             // The detail group stays hidden until an entry is picked in a list or an add button is
             // pressed.
             this.grpTermDetail.Visible = false;
+            // Mono moves no hidden anchored control when its parent is resized, so the detail group
+            // takes its place below the lists each time it is shown or hidden.
+            this.grpTermDetail.VisibleChanged += HandleVisibleChanged_grpTermDetail;
             this.m_currentmode = EditMode.EditTerm;
 
             // Initialize term grid
@@ -875,7 +878,9 @@ namespace TranslationEditor3
                     // A main term's culture follows cboLanguage, so a save can move it between the
                     // source and target lists.
                     main.Culture = (Cul)this.cboLanguage.SelectedValue;
-                    main.PartOfSpeech = (PartOfSpeech)this.cboPartOfSpeech.SelectedValue;
+                    // a term read with a part of speech the list doesn't offer (Unspecified) keeps it
+                    if (this.cboPartOfSpeech.SelectedValue != null)
+                        main.PartOfSpeech = (PartOfSpeech)this.cboPartOfSpeech.SelectedValue;
                     m_datasource.Terminology.UpdateTerm(main);
                 }
                 else if (m_currentterm is SubTerm)
@@ -998,6 +1003,11 @@ namespace TranslationEditor3
         }
 
 
+
+        private void HandleVisibleChanged_grpTermDetail(object sender, EventArgs e)
+        {
+            grpTermDetail.Location = new Point(panel3.Right - grpTermDetail.Width, panel2.Bottom + panel2.Top);
+        }
 
         /// <summary>
         /// Prepares the detail group for a new main term: NewTerm mode, the insert caption, empty
