@@ -65,6 +65,24 @@ namespace Telvinia.TE.Forms
             set { this.m_delete = value; }
         }
 
+        // Under Mono the grid keeps the focus while its editor is open: the editor's text area takes
+        // the keys first (its key map, the autocompletion), and typed characters are input, not mnemonics.
+        public override bool PreProcessMessage(ref Message msg)
+        {
+            if (IsCurrentCellInEditMode && EditingControl is TETextBoxEditingControl && (msg.Msg == 0x0100 || msg.Msg == 0x0104))
+            {
+                Message m = Message.Create(((TETextBoxEditingControl)EditingControl).TextArea.Handle, msg.Msg, msg.WParam, msg.LParam);
+                if (((TETextBoxEditingControl)EditingControl).TextArea.PreProcessMessage(ref m))
+                    return true;
+            }
+            return base.PreProcessMessage(ref msg);
+        }
+
+        protected override bool IsInputChar(char charCode)
+        {
+            return true;
+        }
+
         protected override void WndProc(ref Message m)
         {
             if (this.CurrentCell == null || this.IsCurrentCellInEditMode)

@@ -315,7 +315,7 @@ namespace Telvinia.TE.Forms
 			Rectangle errorBoundsInternal, positionRect;
 
 			// Handle if a text box was previously rendered in the same place
-			if (this.DataGridView.EditingControl != null && this.DataGridView.CurrentCellAddress.X == ColumnIndex
+			if (this.DataGridView.EditingControl != null && this.DataGridView.EditingControl.Visible && this.DataGridView.CurrentCellAddress.X == ColumnIndex
 				&& this.DataGridView.CurrentCellAddress.Y == RowIndex)
 			{
 				this.DataGridView.EditingControl.Refresh();

@@ -958,6 +958,7 @@ namespace Telvinia.TE.Forms {
             string text = null;
             IDataObject dat = Clipboard.GetDataObject();
 
+            if(dat == null) return; // Mono: an empty clipboard has no data object
             if(dat.GetDataPresent(DataFormats.UnicodeText)) {
                 text = (string)(dat.GetData(DataFormats.UnicodeText));
             }
@@ -1384,6 +1385,10 @@ namespace Telvinia.TE.Forms {
                 _KeyPressed(e.KeyChar);
 
             e.Handled = true;
+        }
+
+        protected override bool IsInputChar(char charCode) {
+            return true;
         }
 
         protected override bool ProcessDialogKey(Keys keyData) {

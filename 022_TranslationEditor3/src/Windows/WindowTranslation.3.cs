@@ -108,12 +108,12 @@ namespace TranslationEditor3.Windows
 
 		public override bool CanUndo
 		{
-			get { return SupportsContext(ContextTypes.Undo) && Session_.DataSource.History.CanUndo; }
+			get { return SupportsContext(ContextTypes.Undo) && (m_dgvTranslation.IsCurrentCellInEditMode || Session_.DataSource.History.CanUndo); }
 		}
 
 		public override bool CanRedo
 		{
-			get { return SupportsContext(ContextTypes.Redo) && Session_.DataSource.History.CanRedo; }
+			get { return SupportsContext(ContextTypes.Redo) && (m_dgvTranslation.IsCurrentCellInEditMode || Session_.DataSource.History.CanRedo); }
 		}
 
 		public override bool HasInputFocus
@@ -435,20 +435,26 @@ namespace TranslationEditor3.Windows
 
 		public override void Undo(params object[] args)
 		{
+			if (m_dgvTranslation.IsCurrentCellInEditMode && m_dgvTranslation.EditingControl is TETextBox)
+			{
+				((TETextBox)m_dgvTranslation.EditingControl).Undo(); // while editing: the editor's text
+				return;
+			}
 			if (!CanUndo)
 				return;
-			if (m_dgvTranslation.IsCurrentCellInEditMode)
-				m_dgvTranslation.CancelEdit();
 			HistoryNode node = Session_.DataSource.History.Undo();
 			ShowHistoryNode(node);
 		}
 
 		public override void Redo(params object[] args)
 		{
+			if (m_dgvTranslation.IsCurrentCellInEditMode && m_dgvTranslation.EditingControl is TETextBox)
+			{
+				((TETextBox)m_dgvTranslation.EditingControl).Redo(); // while editing: the editor's text
+				return;
+			}
 			if (!CanRedo)
 				return;
-			if (m_dgvTranslation.IsCurrentCellInEditMode)
-				m_dgvTranslation.CancelEdit();
 			HistoryNode node = Session_.DataSource.History.Redo();
 			ShowHistoryNode(node);
 		}
