@@ -332,6 +332,7 @@ namespace TranslationEditor3.Windows
 			SaveSpellCheck();
 			releaseCompletion();
 			releaseTerminology();
+			m_dgvTranslation.CurrentCell = null; // Mono's grid would paint from the columns' old first index
 			m_dgvTranslation.RowCount = 0;
 			m_dgvTranslation.Columns.Clear();
 			m_translationcache.Dispose();
@@ -686,11 +687,13 @@ namespace TranslationEditor3.Windows
 		private void updateMaxtoStatusbar(object o)
 		{
 			Notify(WindowInfo.StatusbarEditContextChange, _editContext);
+			Notify(WindowInfo.UpdateMenu); // undo and redo act on the editor's text while it is open
 		}
 
 		private void onEditContextChanged()
 		{
 			Notify(WindowInfo.StatusbarEditContextChange, _editContext);
+			Notify(WindowInfo.UpdateMenu); // undo and redo act on the editor's text while it is open
 		}
 
 		#endregion

@@ -360,6 +360,7 @@ namespace TranslationEditor3.Windows
         private void HandleCellEndEdit(object o, EventArgs e)
         {
             m_dgvTranslation.ShowCellToolTips = true;
+            Notify(Telvinia.Event.WindowInfo.UpdateMenu);
         }
 
         protected void bindCompletion()
