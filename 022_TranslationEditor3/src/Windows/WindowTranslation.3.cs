@@ -272,6 +272,7 @@ namespace TranslationEditor3.Windows
 			SetExpandedLayout();
 			m_dgvTranslation.RowCount = m_translationcache.Length;
 			m_dgvTranslation.ResumeLayout();
+			m_dgvTranslation.Visible = true;
 			LanguageTexts.DefaultTexts.LocalizeControls(m_dgvTranslation, "WindowTranslation");
 
 			UpdateRowHeights();
@@ -332,7 +333,7 @@ namespace TranslationEditor3.Windows
 			SaveSpellCheck();
 			releaseCompletion();
 			releaseTerminology();
-			m_dgvTranslation.CurrentCell = null; // Mono's grid would paint from the columns' old first index
+			m_dgvTranslation.Visible = false; // Mono's grid keeps its first column index: a paint would index cleared columns
 			m_dgvTranslation.RowCount = 0;
 			m_dgvTranslation.Columns.Clear();
 			m_translationcache.Dispose();
