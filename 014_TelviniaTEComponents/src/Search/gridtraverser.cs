@@ -19,6 +19,11 @@ namespace Telvinia.TE.Components.Search
 			Grid.CurrentCellChanged += HandleCellChanged;
 			Grid.CellValueChanged +=HandleCellValueChanged;
 		}
+		public void DetachEvents()
+		{
+			Grid.CurrentCellChanged -= HandleCellChanged;
+			Grid.CellValueChanged -= HandleCellValueChanged;
+		}
 		//---------------------event handlers
 		private void HandleCellValueChanged(object o, DataGridViewCellEventArgs e)
 		{

@@ -44,7 +44,7 @@ namespace TranslationEditor3.Windows
 		/// </summary>
 		public void ValidateInput()
 		{
-			if (m_control != null)
+			if (m_control != null && DockPanel != null && !IsHidden) // a hidden control was never filled from the current cell
 				m_control.ValidateInput();
 		}
 

@@ -484,6 +484,7 @@ namespace TranslationEditor3.Windows
 					Session_.UserSettings.ReplaceHistory = searchdlg.ReplaceHistory;
 					break;
 			}
+			trav.DetachEvents(); // a traverser left on the grid would follow later cell changes (filters)
 			TopLevelControl.Cursor = Cursors.Default;
 		}
 		private bool FindNext(DataGridView grid, DataRowCache<int> cache, string search, bool insensitive, bool matchword) {
