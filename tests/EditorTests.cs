@@ -351,7 +351,7 @@ public class EditorTests
     }
 
     [Fact]
-    public void Grid_EditCellTypePasteThroughGridMessages()
+    public void Grid_CopyPasteThroughGridMessages()
     {
         OnUiThread(() =>
         {
@@ -360,14 +360,6 @@ public class EditorTests
                 f.Size = new Size(420, 240);
                 DataTable t = NewTable();
                 SpellCheckDataGridView grid = NewGrid(f, t);
-                grid.CurrentCell = grid["txt|en-GB", 0];
-                Assert.True(grid.BeginEdit(true));
-                TETextBoxEditingControl editor = (TETextBoxEditingControl)grid.EditingControl;
-                editor.TextArea.Focus();
-                Type(editor.TextArea, "Motor on");
-                KeyDown(editor.TextArea, Keys.Tab);            // Tab belongs to the grid: commits the cell
-                Assert.False(grid.IsCurrentCellInEditMode);
-                Assert.Equal("Motor on", t.Rows[0]["txt|en-GB"]);
 
                 // WM_COPY on the grid copies the cell as plain text; WM_PASTE starts editing the
                 // current cell and hands the message on to its editor

@@ -56,6 +56,12 @@ public class MainTests : IDisposable
     /// <summary>Builds the main window on an STA thread named "TEMain" and runs the test body there.</summary>
     internal static void WithMainWindow(Action<frmMain, SessionData> body)
     {
+        WithMainWindow(false, body);
+    }
+
+    /// <summary>As above; shown, the window is on the screen as a user sees it (its grid paints).</summary>
+    internal static void WithMainWindow(bool shown, Action<frmMain, SessionData> body)
+    {
         Exception failure = null;
         Thread t = new Thread(() =>
         {
@@ -74,6 +80,12 @@ public class MainTests : IDisposable
                 using (frmMain f = new frmMain(session))
                 {
                     f.CreateControl();
+                    if (shown)
+                    {
+                        // the test opens its file itself: no command line to read when the window shows
+                        f.Shown -= (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), f, "HandlefrmMainShown");
+                        f.Show();
+                    }
                     body(f, session);
                     Call(f, "CloseFile", true);
                 }
@@ -238,6 +250,100 @@ public class MainTests : IDisposable
             Call(f, "HandleClickToolsOptions", new object(), EventArgs.Empty);
             timer.Dispose();
             Assert.True(session.UserSettings.CheckForUpdates);
+        });
+    }
+
+    /// <summary>Lets the shown window handle its messages (paints); a failure there fails the test.</summary>
+    internal static void Pump()
+    {
+        Exception error = null;
+        System.Threading.ThreadExceptionEventHandler h = (o, e) => error = e.Exception;
+        Application.ThreadException += h;
+        for (int i = 0; i < 10; i++)
+            Application.DoEvents();
+        Application.ThreadException -= h;
+        if (error != null)
+            throw new Exception("the window failed handling its messages", error);
+    }
+
+    [Fact]
+    public void FileCloseWithTheWindowShown()
+    {
+        string file = WriteProject("close.csv");
+        WriteSettings(file, "1.3.0");
+        WithMainWindow(true, (f, session) =>
+        {
+            Assert.True((bool)Call(f, "OpenFile", file));
+            DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
+            Pump();
+            Field<ToolStripMenuItem>(f, "mnuFileClose").PerformClick();
+            Pump();
+            Assert.Null(session.DataSource);
+        });
+    }
+
+    /// <summary>A key or character message as the message loop hands a user's key to the focused control.</summary>
+    private static void Send(Control c, int msg, int wparam)
+    {
+        Message m = Message.Create(c.Handle, msg, (IntPtr)wparam, IntPtr.Zero);
+        if (!c.PreProcessMessage(ref m))
+            typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { m });
+        Pump();
+    }
+
+    private static void Keys_(Control c, params Keys[] keys)
+    {
+        foreach (Keys k in keys)
+            Send(c, 0x0100, (int)k);
+    }
+
+    private static void Type(Control c, string text)
+    {
+        foreach (char ch in text)
+            Send(c, 0x0102, ch);
+    }
+
+    [Fact]
+    public void GridEditorTakesTheKeysAUserTypes()
+    {
+        string file = WriteProject("edit.csv");
+        WriteSettings(file, "1.3.0");
+        WithMainWindow(true, (f, session) =>
+        {
+            Assert.True((bool)Call(f, "OpenFile", file));
+            DataSourceBase ds = session.DataSource;
+            DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
+            grid.Focus();
+            grid.CurrentCell = grid[ds.EffTgtCul.ColNameText, ds.GetTranslations().Rows.IndexOf(Row(ds, "Hallo"))];
+            Pump();
+
+            // the grid keeps the focus while its editor is open: the keys go to the grid
+            Keys_(grid, Keys.F2);
+            Assert.True(grid.IsCurrentCellInEditMode);
+            Telvinia.TE.Forms.TETextBox editor = (Telvinia.TE.Forms.TETextBox)grid.EditingControl;
+            Keys_(grid, Keys.Home);
+            Type(grid, "hoP ");                        // mnemonics of the Help and Format menus and of Paste
+            Assert.Equal("hoP Hello", editor.GetData());
+            Keys_(grid, Keys.End, Keys.Left, Keys.Left);
+            Type(grid, "x");
+            Assert.Equal("hoP Helxlo", editor.GetData());
+
+            // Edit > Undo and Redo act on the editor's text while it is open
+            Field<ToolStripMenuItem>(f, "mnuEditUndo").PerformClick();
+            Assert.True(grid.IsCurrentCellInEditMode);
+            Assert.Equal("hoP Hello", editor.GetData());
+            Field<ToolStripMenuItem>(f, "mnuEditRedo").PerformClick();
+            Assert.Equal("hoP Helxlo", editor.GetData());
+
+            // a paste with an empty clipboard leaves the text as it is
+            Clipboard.Clear();
+            Field<ToolStripMenuItem>(f, "mnuEditPaste").PerformClick();
+            Pump();
+            Assert.Equal("hoP Helxlo", editor.GetData());
+
+            Keys_(grid, Keys.Return);
+            Assert.False(grid.IsCurrentCellInEditMode);
+            Assert.Equal("hoP Helxlo", Row(ds, "Hallo")[ds.EffTgtCul.ColNameText]);
         });
     }
 }
