@@ -346,4 +346,30 @@ public class MainTests : IDisposable
             Assert.Equal("hoP Helxlo", Row(ds, "Hallo")[ds.EffTgtCul.ColNameText]);
         });
     }
+
+    [Fact]
+    public void FilterAfterASearchNarrowsTheRows()
+    {
+        string file = WriteProject("filter.csv");
+        WriteSettings(file, "1.3.0");
+        WithMainWindow(true, (f, session) =>
+        {
+            Assert.True((bool)Call(f, "OpenFile", file));
+            DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
+            Pump();
+
+            // the user searches for "Value" (found in the last row), then filters on that cell
+            Field<ToolStripMenuItem>(f, "mnuEditSearchReplace").PerformClick();
+            Form dlg = Application.OpenForms["frmSearch"];
+            Telvinia.TE.Components.Search.ISearchWin search = (Telvinia.TE.Components.Search.ISearchWin)dlg.Controls.Find("ucSearch", true)[0];
+            search.cbFind.Text = "Value";
+            search.FindBtn.PerformClick();
+            Pump();
+            Assert.Equal(2, grid.CurrentCellAddress.Y);
+            Field<ToolStripMenuItem>(f, "mnuViewApplyTextFilter").PerformClick();
+            Pump();
+            Assert.Equal(1, grid.RowCount);
+            dlg.Hide();
+        });
+    }
 }
