@@ -256,7 +256,7 @@ namespace Telvinia.TE.Forms
 
 			targetbox.Dock = DockStyle.Fill;
 			targetbox.Enter += new EventHandler(HandleTextBoxFocus);
-			targetbox.Validated += new EventHandler(targetbox_Validated);
+			targetbox.TextArea.LostFocus += new EventHandler(targetbox_Validated); // Mono raises no Validated here before the grid moves on
 			targetbox.SetKeyAction(Keys.LButton | Keys.Space | Keys.Control, prevrecord);
 			targetbox.SetKeyAction(Keys.RButton | Keys.Space | Keys.Control, nextrecord);
 
