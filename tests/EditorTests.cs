@@ -446,22 +446,22 @@ public class EditorTests
                     grid.CurrentCell = grid["txt|en-GB", 0];
                     Assert.True(grid.BeginEdit(true));
                     TextArea area = ((TETextBoxEditingControl)grid.EditingControl).TextArea;
-                    area.Focus();
-                    Type(area, "Mo");
+                    // under Mono the grid keeps the focus while its editor is open: the keys go to the grid
+                    Type(grid, "Mo");
                     Assert.Null(error);
                     Assert.False(wrapper.State.isHidden);
                     Assert.Equal(new object[] { "Motor on" }, new List<object>(wrapper.State.LBTexts.Cast<object>()));
 
                     // Return while the list is shown takes the candidate instead of breaking the line
-                    Assert.True(KeyDown(area, Keys.Return));
+                    Assert.True(KeyDown(grid, Keys.Return));
                     Assert.Equal("Motor on", area.Document.GetText());
                     Assert.True(wrapper.State.isHidden);
 
                     // on a second line of the cell the candidate replaces the input on that line
                     Press(area, Keys.Shift | Keys.Return);
-                    Type(area, "Pu");
+                    Type(grid, "Pu");
                     Assert.False(wrapper.State.isHidden);
-                    Assert.True(KeyDown(area, Keys.Return));
+                    Assert.True(KeyDown(grid, Keys.Return));
                     Assert.Equal("Motor on" + Environment.NewLine + "Pump off", area.Document.GetText());
                     Assert.True(grid.EndEdit());
                     Assert.Equal("Motor on" + Environment.NewLine + "Pump off", t.Rows[0]["txt|en-GB"]);
