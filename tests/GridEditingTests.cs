@@ -1,0 +1,86 @@
+// Editing a project database's texts in the main window's grid, as a user edits them: the cell editor shows the
+// stored text, an edit reaches tbl_translation, an edit left with Escape writes nothing.
+using System;
+using System.Data;
+using System.Reflection;
+using System.Windows.Forms;
+using Telvinia.TE.DataSource;
+using Telvinia.TE.Forms;
+using Xunit;
+
+public class GridEditingTests : IClassFixture<PgFixture>
+{
+    private readonly PgFixture fx;
+
+    public GridEditingTests(PgFixture fixture)
+    {
+        fx = fixture;
+    }
+
+    private static void Key(Control c, Keys key)
+    {
+        Message m = Message.Create(c.Handle, 0x0100, (IntPtr)key, IntPtr.Zero);
+        if (!c.PreProcessMessage(ref m))
+            typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { m });
+        MainTests.Pump();
+    }
+
+    [Fact]
+    public void DatabaseTextEditedInTheGridReachesTheTable()
+    {
+        // a project database filled from a WinCC flexible 2005 text export
+        string name = fx.CreateDatabase("grid", Telvinia.DbFactory.TelviniaDBType.Translation);
+        PostgreSQLDataSource created = new PostgreSQLDataSource(fx.Master, name);
+        created.PrepareDatabase();
+        created.Open();
+        string file = System.IO.Path.Combine(fx.Dir, "grid.csv");
+        System.IO.File.WriteAllText(file, "\"//$_Export WinCC flexible 2005\"\r\n\"//Maximum text length: 40 characters\"\r\n\"$_Typ Text\"\r\n\"$_Languages\"\r\n" +
+            "\"1031(1031) Deutsch\";\"1033(1033) English\"\r\n\"Hallo Welt\";\"Hello world\"\r\n\"Straße\";\"\"\r\n", System.Text.Encoding.GetEncoding(1252));
+        PgFixture.Import(created, file);
+        created.Close();
+        string db = "trans_" + name;
+        object untranslated = fx.Sql(db, "select count(*) from tbl_translation where txt = ''");
+
+        MainTests.WithMainWindow(true, (f, session) =>
+        {
+            session.TEMaster = fx.Master;
+            // the project's languages: the dialog that asks for them is confirmed as offered
+            Timer timer = new Timer() { Interval = 50 };
+            timer.Tick += delegate
+            {
+                Form dlg = Application.OpenForms["frmProperties"];
+                if (dlg == null || !dlg.Visible)
+                    return;
+                timer.Stop();
+                ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick();
+            };
+            timer.Start();
+            Assert.True((bool)MainTests.Call(f, "OpenDB", name, false));
+            timer.Dispose();
+            DataSourceBase ds = session.DataSource;
+            DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
+            string target = ds.EffTgtCul.ColNameText;
+
+            // an edited text reaches tbl_translation
+            grid.CurrentCell = grid[target, ds.GetTranslations().Rows.IndexOf(PgFixture.Row(ds, "Hallo Welt"))];
+            MainTests.Pump();
+            Key(grid, Keys.F2);
+            Assert.Equal("Hello world", ((TETextBox)grid.EditingControl).GetData());
+            Key(grid, Keys.End);
+            Message ch = Message.Create(grid.Handle, 0x0102, (IntPtr)'!', IntPtr.Zero);
+            if (!grid.PreProcessMessage(ref ch))
+                typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, new object[] { ch });
+            Key(grid, Keys.Return);
+            Assert.False(grid.IsCurrentCellInEditMode);
+            Assert.Equal("Hello world!", fx.Sql(db, "select txt from tbl_translation where culture = 'en-US' and txt like 'Hello%'"));
+            // a text not yet translated opens empty, and Escape leaves it so
+            grid.CurrentCell = grid[target, ds.GetTranslations().Rows.IndexOf(PgFixture.Row(ds, "Straße"))];
+            MainTests.Pump();
+            Key(grid, Keys.F2);
+            Assert.Equal("", ((TETextBox)grid.EditingControl).GetData());
+            Key(grid, Keys.Escape);
+            Assert.Equal(untranslated, fx.Sql(db, "select count(*) from tbl_translation where txt = ''"));
+            Assert.Equal(2L, fx.Sql(db, "select count(*) from tbl_translation where txt in ('Hallo Welt', 'Straße')"));
+        });
+    }
+}
