@@ -273,6 +273,7 @@ namespace TranslationEditor3.Windows
 			m_dgvTranslation.RowCount = m_translationcache.Length;
 			m_dgvTranslation.ResumeLayout();
 			m_dgvTranslation.Visible = true;
+			m_dgvTranslation.Focus();
 			LanguageTexts.DefaultTexts.LocalizeControls(m_dgvTranslation, "WindowTranslation");
 
 			UpdateRowHeights();
@@ -688,7 +689,6 @@ namespace TranslationEditor3.Windows
 		private void updateMaxtoStatusbar(object o)
 		{
 			Notify(WindowInfo.StatusbarEditContextChange, _editContext);
-			Notify(WindowInfo.UpdateMenu); // undo and redo act on the editor's text while it is open
 		}
 
 		private void onEditContextChanged()
