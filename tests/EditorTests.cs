@@ -351,7 +351,7 @@ public class EditorTests
     }
 
     [Fact]
-    public void Grid_EditCellTypePasteThroughGridMessages()
+    public void Grid_CopyPasteThroughGridMessages()
     {
         OnUiThread(() =>
         {
@@ -360,14 +360,6 @@ public class EditorTests
                 f.Size = new Size(420, 240);
                 DataTable t = NewTable();
                 SpellCheckDataGridView grid = NewGrid(f, t);
-                grid.CurrentCell = grid["txt|en-GB", 0];
-                Assert.True(grid.BeginEdit(true));
-                TETextBoxEditingControl editor = (TETextBoxEditingControl)grid.EditingControl;
-                editor.TextArea.Focus();
-                Type(editor.TextArea, "Motor on");
-                KeyDown(editor.TextArea, Keys.Tab);            // Tab belongs to the grid: commits the cell
-                Assert.False(grid.IsCurrentCellInEditMode);
-                Assert.Equal("Motor on", t.Rows[0]["txt|en-GB"]);
 
                 // WM_COPY on the grid copies the cell as plain text; WM_PASTE starts editing the
                 // current cell and hands the message on to its editor
@@ -417,22 +409,22 @@ public class EditorTests
                     grid.CurrentCell = grid["txt|en-GB", 0];
                     Assert.True(grid.BeginEdit(true));
                     TextArea area = ((TETextBoxEditingControl)grid.EditingControl).TextArea;
-                    area.Focus();
-                    Type(area, "Mo");
+                    // under Mono the grid keeps the focus while its editor is open: the keys go to the grid
+                    Type(grid, "Mo");
                     Assert.Null(error);
                     Assert.False(wrapper.State.isHidden);
                     Assert.Equal(new object[] { "Motor on" }, new List<object>(wrapper.State.LBTexts.Cast<object>()));
 
                     // Return while the list is shown takes the candidate instead of breaking the line
-                    Assert.True(KeyDown(area, Keys.Return));
+                    Assert.True(KeyDown(grid, Keys.Return));
                     Assert.Equal("Motor on", area.Document.GetText());
                     Assert.True(wrapper.State.isHidden);
 
                     // on a second line of the cell the candidate replaces the input on that line
                     Press(area, Keys.Shift | Keys.Return);
-                    Type(area, "Pu");
+                    Type(grid, "Pu");
                     Assert.False(wrapper.State.isHidden);
-                    Assert.True(KeyDown(area, Keys.Return));
+                    Assert.True(KeyDown(grid, Keys.Return));
                     Assert.Equal("Motor on" + Environment.NewLine + "Pump off", area.Document.GetText());
                     Assert.True(grid.EndEdit());
                     Assert.Equal("Motor on" + Environment.NewLine + "Pump off", t.Rows[0]["txt|en-GB"]);

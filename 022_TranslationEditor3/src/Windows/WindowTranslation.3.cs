@@ -108,12 +108,12 @@ namespace TranslationEditor3.Windows
 
 		public override bool CanUndo
 		{
-			get { return SupportsContext(ContextTypes.Undo) && Session_.DataSource.History.CanUndo; }
+			get { return SupportsContext(ContextTypes.Undo) && (m_dgvTranslation.IsCurrentCellInEditMode || Session_.DataSource.History.CanUndo); }
 		}
 
 		public override bool CanRedo
 		{
-			get { return SupportsContext(ContextTypes.Redo) && Session_.DataSource.History.CanRedo; }
+			get { return SupportsContext(ContextTypes.Redo) && (m_dgvTranslation.IsCurrentCellInEditMode || Session_.DataSource.History.CanRedo); }
 		}
 
 		public override bool HasInputFocus
@@ -283,6 +283,8 @@ namespace TranslationEditor3.Windows
 			SetExpandedLayout();
 			m_dgvTranslation.RowCount = m_translationcache.Length;
 			m_dgvTranslation.ResumeLayout();
+			m_dgvTranslation.Visible = true;
+			m_dgvTranslation.Focus();
 			LanguageTexts.DefaultTexts.LocalizeControls(m_dgvTranslation, "WindowTranslation");
 
 			UpdateRowHeights();
@@ -344,6 +346,7 @@ namespace TranslationEditor3.Windows
 			SaveSpellCheck();
 			releaseCompletion();
 			releaseTerminology();
+			m_dgvTranslation.Visible = false; // Mono's grid keeps its first column index: a paint would index cleared columns
 			m_dgvTranslation.RowCount = 0;
 			m_dgvTranslation.Columns.Clear();
 			m_translationcache.Dispose();
@@ -447,20 +450,26 @@ namespace TranslationEditor3.Windows
 
 		public override void Undo(params object[] args)
 		{
+			if (m_dgvTranslation.IsCurrentCellInEditMode && m_dgvTranslation.EditingControl is TETextBox)
+			{
+				((TETextBox)m_dgvTranslation.EditingControl).Undo(); // while editing: the editor's text
+				return;
+			}
 			if (!CanUndo)
 				return;
-			if (m_dgvTranslation.IsCurrentCellInEditMode)
-				m_dgvTranslation.CancelEdit();
 			HistoryNode node = Session_.DataSource.History.Undo();
 			ShowHistoryNode(node);
 		}
 
 		public override void Redo(params object[] args)
 		{
+			if (m_dgvTranslation.IsCurrentCellInEditMode && m_dgvTranslation.EditingControl is TETextBox)
+			{
+				((TETextBox)m_dgvTranslation.EditingControl).Redo(); // while editing: the editor's text
+				return;
+			}
 			if (!CanRedo)
 				return;
-			if (m_dgvTranslation.IsCurrentCellInEditMode)
-				m_dgvTranslation.CancelEdit();
 			HistoryNode node = Session_.DataSource.History.Redo();
 			ShowHistoryNode(node);
 		}
@@ -699,6 +708,7 @@ namespace TranslationEditor3.Windows
 		private void onEditContextChanged()
 		{
 			Notify(WindowInfo.StatusbarEditContextChange, _editContext);
+			Notify(WindowInfo.UpdateMenu); // undo and redo act on the editor's text while it is open
 		}
 
 		#endregion

@@ -366,6 +366,7 @@ namespace TranslationEditor3.Windows
             m_dgvTranslation.ShowCellToolTips = true;
             tsWinCCFlex.TextBox = null;
             SetWinCCFlexToolstripButtonsEnabled(false);
+            Notify(Telvinia.Event.WindowInfo.UpdateMenu);
         }
 
         protected void bindCompletion()
