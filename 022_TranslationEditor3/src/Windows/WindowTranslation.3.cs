@@ -570,6 +570,8 @@ namespace TranslationEditor3.Windows
 				m_dgvTranslation.EndEdit();
 			string column = current.OwningColumn.Name;
 			string text = Convert.ToString(m_translationcache.Rows[current.RowIndex][column]);
+			if (current.OwningColumn is TETextBoxColumn) // the filter compares the texts without their markup
+				text = StringOps.SubstituteXMLText(text, true, true, TEContentType.ParseContentType(m_translationcache.Rows[current.RowIndex]["contenttype"]));
 			m_translationcache.AddFilter(new FilterColumn(column, new FilterExpression(column, text, "LIKE", typeof(string)), current.OwningColumn is TETextBoxColumn));
 			AfterFilter();
 		}
