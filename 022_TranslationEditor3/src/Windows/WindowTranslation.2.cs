@@ -364,6 +364,7 @@ namespace TranslationEditor3.Windows
 			// tsWinCCFlex
 			//
 			tsWinCCFlex.Dock = DockStyle.None;
+			tsWinCCFlex.Location = new System.Drawing.Point(833, 0);
 			tsWinCCFlex.Name = "tsWinCCFlex";
 			tsWinCCFlex.Size = new System.Drawing.Size(122, 31);
 			tsWinCCFlex.TabIndex = 2;
