@@ -225,6 +225,37 @@ public class WinCCAndSpellCheckTests : IDisposable
     }
 
     [Fact]
+    public void PropertiesOkKeepsSpellCheckAndDictionaries()
+    {
+        string file = WriteProject(true);
+        MainTests.WithMainWindow((f, session) =>
+        {
+            session.UserSettings.SpellCheckDictionaryPath = "/usr/share/hunspell";
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            Assert.NotNull(Grid(f).SpellCheck);
+            Telvinia.Data.IniObject ini = session.DataSource.IniObject;
+            Assert.Equal("en_US.dic", ini.GetSectionValue("Languages", "en-US#Dictionary"));
+            // File > Properties > OK, changing nothing
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer() { Interval = 50 };
+            timer.Tick += delegate
+            {
+                Form dlg = Application.OpenForms["frmProperties"];
+                if (dlg == null || !dlg.Visible)
+                    return;
+                timer.Stop();
+                ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick();
+            };
+            timer.Start();
+            MenuItem(f.MainMenuStrip.Items, "mnuFileProperties").PerformClick();
+            timer.Dispose();
+            Assert.Equal(bool.TrueString, ini.GetSectionValue("Languages", "EnableSpellCheck"));
+            Assert.Equal("en_US.dic", ini.GetSectionValue("Languages", "en-US#Dictionary"));
+            Assert.NotNull(Grid(f).SpellCheck);
+            session.UserSettings.SpellCheckDictionaryPath = "";
+        });
+    }
+
+    [Fact]
     public void InstalledDictionariesAreListedWithoutARestart()
     {
         string installed = Path.Combine(dir, "dictionaries");

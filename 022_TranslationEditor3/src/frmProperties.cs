@@ -13,6 +13,7 @@ using System;
 using System.Drawing;
 using System.Data;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using Telvinia.TE.Forms;
 using Telvinia.Event;
@@ -246,6 +247,18 @@ namespace TranslationEditor3
 				row[DICTIONARY] = null;
 				table.Rows.Add(row);
 			}
+
+			// the project's current settings, which OK writes back
+			Telvinia.Data.IniObject ini = session.DataSource.IniObject;
+			SingleFont = Convert.ToBoolean(ini.GetSectionValue(IniConstants.SECTION_DISPLAY, IniConstants.KEY_SINGLEFONT, bool.FalseString));
+			EditHiddenRecords = Convert.ToBoolean(ini.GetSectionValue(IniConstants.SECTION_DISPLAY, IniConstants.KEY_DISP_EDITHIDDEN, bool.FalseString));
+			EnableSpellCheck = Convert.ToBoolean(ini.GetSectionValue(IniConstants.SECTION_LANG, IniConstants.KEY_LANG_SPELLCHECK, bool.FalseString));
+			EnableTargetHighlighting = Convert.ToBoolean(ini.GetSectionValue(IniConstants.SECTION_DISPLAY, IniConstants.KEY_DISP_HIGHLIGHT, bool.FalseString));
+			ShowBlanks = Convert.ToBoolean(ini.GetSectionValue(IniConstants.SECTION_DISPLAY, IniConstants.KEY_CTRLCHAR_SHOWBLANKS, bool.FalseString));
+			ShowLineFeed = Convert.ToBoolean(ini.GetSectionValue(IniConstants.SECTION_DISPLAY, IniConstants.KEY_CTRLCHAR_SHOWLINEFEEDS, bool.FalseString));
+			ShowTabulator = Convert.ToBoolean(ini.GetSectionValue(IniConstants.SECTION_DISPLAY, IniConstants.KEY_CTRLCHAR_SHOWTABS, bool.FalseString));
+			ShowDirectionalChars = Convert.ToBoolean(ini.GetSectionValue(IniConstants.SECTION_DISPLAY, IniConstants.KEY_CTRLCHAR_SHOWDIRECTIONALS, bool.FalseString));
+			Dictionaries = m_cultures.ToDictionary(c => c, c => ini.GetSectionValue(IniConstants.SECTION_LANG, Helpers.BuildIniName(c.Name, IniConstants.KEY_LANG_DICT)));
 
 			if (!Helpers.IsNetworkingLicensed())
 			{
