@@ -100,6 +100,8 @@ public class WinCCAndSpellCheckTests : IDisposable
             DataSourceBase ds = session.DataSource;
             SpellCheckDataGridView grid = Grid(f);
             ToolStrip strip = (ToolStrip)f.Controls.Find("tsWinCCFlex", true)[0];
+            // beside the file strip, not under it
+            Assert.False(strip.Bounds.IntersectsWith(f.Controls.Find("tsFileEdit", true)[0].Bounds));
             // a plain text: the strip stays off
             grid.CurrentCell = grid[ds.EffTgtCul.ColNameText, GridRow(grid, ds.EffSrcCul.ColNameText, "Hallo")];
             Assert.True(grid.BeginEdit(true));
