@@ -100,6 +100,8 @@ public class WinCCAndSpellCheckTests : IDisposable
             DataSourceBase ds = session.DataSource;
             SpellCheckDataGridView grid = Grid(f);
             ToolStrip strip = (ToolStrip)f.Controls.Find("tsWinCCFlex", true)[0];
+            // beside the file strip, not under it
+            Assert.False(strip.Bounds.IntersectsWith(f.Controls.Find("tsFileEdit", true)[0].Bounds));
             // a plain text: the strip stays off
             grid.CurrentCell = grid[ds.EffTgtCul.ColNameText, GridRow(grid, ds.EffSrcCul.ColNameText, "Hallo")];
             Assert.True(grid.BeginEdit(true));
@@ -221,6 +223,37 @@ public class WinCCAndSpellCheckTests : IDisposable
                 foreach (string name in added)
                     File.Delete(Path.Combine(session.DictionaryPath, name));
             }
+        });
+    }
+
+    [Fact]
+    public void PropertiesOkKeepsSpellCheckAndDictionaries()
+    {
+        string file = WriteProject(true);
+        MainTests.WithMainWindow((f, session) =>
+        {
+            session.UserSettings.SpellCheckDictionaryPath = "/usr/share/hunspell";
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            Assert.NotNull(Grid(f).SpellCheck);
+            Telvinia.Data.IniObject ini = session.DataSource.IniObject;
+            Assert.Equal("en_US.dic", ini.GetSectionValue("Languages", "en-US#Dictionary"));
+            // File > Properties > OK, changing nothing
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer() { Interval = 50 };
+            timer.Tick += delegate
+            {
+                Form dlg = Application.OpenForms["frmProperties"];
+                if (dlg == null || !dlg.Visible)
+                    return;
+                timer.Stop();
+                ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick();
+            };
+            timer.Start();
+            MenuItem(f.MainMenuStrip.Items, "mnuFileProperties").PerformClick();
+            timer.Dispose();
+            Assert.Equal(bool.TrueString, ini.GetSectionValue("Languages", "EnableSpellCheck"));
+            Assert.Equal("en_US.dic", ini.GetSectionValue("Languages", "en-US#Dictionary"));
+            Assert.NotNull(Grid(f).SpellCheck);
+            session.UserSettings.SpellCheckDictionaryPath = "";
         });
     }
 
