@@ -61,8 +61,15 @@ public class GridEditingTests : IClassFixture<PgFixture>
             DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
             string target = ds.EffTgtCul.ColNameText;
 
-            // an edited text reaches tbl_translation
+            // an edited text reaches tbl_translation; the Expand Cell, shown after the row was chosen, is clicked
+            // into and left for the grid's cell (its box must hold the row's text, not write another over it)
             grid.CurrentCell = grid[target, ds.GetTranslations().Rows.IndexOf(PgFixture.Row(ds, "Hallo Welt"))];
+            MainTests.Pump();
+            MainTests.Call(f, "HandleClickViewExpandCell", new object(), EventArgs.Empty);
+            MainTests.Pump();
+            ((ExpandedCell)MainTests.Field<TranslationEditor3.Windows.WindowTranslation>(f, "m_wndTranslation").GetExpandControl()).TargetBox.TextArea.Focus();
+            MainTests.Pump();
+            grid.Focus();
             MainTests.Pump();
             Key(grid, Keys.F2);
             Assert.Equal("Hello world", ((TETextBox)grid.EditingControl).GetData());

@@ -15,6 +15,7 @@ namespace TranslationEditor3.Windows
 	public class WindowExpanded : Window
 	{
 		private ExpandControl m_control;
+		private DataGridViewCell m_cell;
 
 		public WindowExpanded(SessionData session)
 			: base(session, "WindowExpanded")
@@ -44,7 +45,7 @@ namespace TranslationEditor3.Windows
 		/// </summary>
 		public void ValidateInput()
 		{
-			if (m_control != null && DockPanel != null && !IsHidden) // a hidden control was never filled from the current cell
+			if (m_control != null && DockPanel != null && !IsHidden) // a hidden control holds no edit of the user
 				m_control.ValidateInput();
 		}
 
@@ -58,6 +59,17 @@ namespace TranslationEditor3.Windows
 				Controls.Remove(m_control);
 				m_control = null;
 			}
+		}
+
+		/// <summary>
+		/// Shown, the expand control takes the current cell: its box would otherwise hold an older text (or
+		/// none), written over the row when the box is left.
+		/// </summary>
+		protected override void OnDockStateChanged(EventArgs e)
+		{
+			base.OnDockStateChanged(e);
+			if (m_control != null && m_cell != null && m_cell.DataGridView != null && DockPanel != null && !IsHidden)
+				m_control.UpdateCell(m_cell);
 		}
 
 		private void SetControl(Window window)
@@ -82,7 +94,7 @@ namespace TranslationEditor3.Windows
 				case WindowInfo.SwitchIMEForColumn:
 					if (data != null && data.Length > 1 && data[1] is DataGridViewCell)
 					{
-						DataGridViewCell cell = (DataGridViewCell)data[1];
+						DataGridViewCell cell = m_cell = (DataGridViewCell)data[1];
 						if (cell.DataGridView != null)
 							SetControl(cell.DataGridView.Parent as Window);
 						if (m_control != null && DockPanel != null && !IsHidden)
