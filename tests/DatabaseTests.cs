@@ -193,6 +193,8 @@ public class DatabaseTests : IClassFixture<PgFixture>
             foreach (DataRow r in entries.GetTranslationMemory(PgFixture.De, PgFixture.En).Rows)
                 tm.RemoveEntry((Guid)r["id"]);
 
+            // the file dialog starts where backups were last chosen (the backup's file button, skipped here, stores it)
+            session.UserSettings.LastBackupDirectory = fx.Dir;
             Assert.Equal(3, WithDialogs(() => MainTests.Call(f, "HandleClickDatabaseRestore", new object(), EventArgs.Empty),
                 dlg => dlg.Name == "frmRestoreDatabase" && Click(dlg, b => b.Name == "btnFile"),
                 dlg => ChooseFile(dlg, backup),
