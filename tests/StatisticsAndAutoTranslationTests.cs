@@ -201,7 +201,7 @@ public class StatisticsAndAutoTranslationTests : IClassFixture<PgFixture>, IDisp
     }
 
     [Fact]
-    public void CustomFlagsAreNotOfferedOnAFileProject()
+    public void CustomFlagsAndEditStatesAreNotOfferedOnAFileProject()
     {
         string file = WriteProject(false);
         MainTests.WithMainWindow((f, session) =>
@@ -209,6 +209,7 @@ public class StatisticsAndAutoTranslationTests : IClassFixture<PgFixture>, IDisp
             Assert.True((bool)MainTests.Call(f, "OpenFile", file));
             Assert.True(MenuItem(f, "mnuEditTexts").Enabled);
             Assert.False(MenuItem(f, "mnuCustomFlags").Enabled);
+            Assert.False(MenuItem(f, "mnuEditState").Enabled);
         });
     }
 }

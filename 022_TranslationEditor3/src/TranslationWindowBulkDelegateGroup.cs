@@ -14,15 +14,15 @@ namespace TranslationEditor3
             : base(eh, name, false, true, paras)
         { }
 
-        /// <summary>only on database projects (the custom flags)</summary>
-        public bool DBOnly { get; set; }
+        /// <summary>only where the data source allows it (custom flags and edit states: database projects)</summary>
+        public Func<DSSignature, bool> Allowed { get; set; }
 
         public override void update(DSSignature dss, TranslationEditor3.Windows.Window w)
         {
             bool isTranslation = w is TranslationEditor3.Windows.WindowTranslation;
             foreach (MenuItemEntry me in MenuEntrys)
-                me.menuitem.Enabled = isTranslation && dss.Exists && dss.CanTransWrite && (dss.IsDB || !DBOnly);
-            MenuItem.Enabled = isTranslation && dss.Exists && dss.CanTransWrite && (dss.IsDB || !DBOnly);
+                me.menuitem.Enabled = isTranslation && dss.Exists && dss.CanTransWrite && (Allowed == null || Allowed(dss));
+            MenuItem.Enabled = isTranslation && dss.Exists && dss.CanTransWrite && (Allowed == null || Allowed(dss));
         }
     }
 
@@ -75,8 +75,8 @@ namespace TranslationEditor3
             List<IBulkDelegate> edit = new List<IBulkDelegate> { new BulkOpAutoTranslate(), new BulkOpDummyTranslate() };
             edit.AddRange(CreateOps(EditTextKeys));
             EditTextGroup = new BulkOpMenuGroup(opHandler, "mnuEditTexts", edit.ToArray());
-            EditStateGroup = new BulkOpMenuGroup(opHandler, "mnuEditState", CreateOps(EditStateKeys));
-            CustomFlagsGroup = new BulkOpMenuGroup(opHandler, "mnuCustomFlags", CreateOps(CustomFlagKeys)) { DBOnly = true };
+            EditStateGroup = new BulkOpMenuGroup(opHandler, "mnuEditState", CreateOps(EditStateKeys)) { Allowed = dss => dss.CanEditStateWrite };
+            CustomFlagsGroup = new BulkOpMenuGroup(opHandler, "mnuCustomFlags", CreateOps(CustomFlagKeys)) { Allowed = dss => dss.IsDB };
         }
 
         private static IBulkDelegate[] CreateOps(string[] keys)
