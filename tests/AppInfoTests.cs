@@ -17,19 +17,12 @@ public class AppInfoTests
         MainTests.WithMainWindow((f, session) =>
         {
             string versions = null;
-            Timer timer = new Timer() { Interval = 50 };
-            timer.Tick += delegate
+            using (MainTests.Answer("frmAbout", dlg =>
             {
-                Form dlg = Application.OpenForms["frmAbout"];
-                if (dlg == null || !dlg.Visible)
-                    return;
-                timer.Stop();
                 versions = dlg.Controls.Find("txtVersions", true)[0].Text;
                 dlg.Close();
-            };
-            timer.Start();
-            MainTests.Call(f, "HandleClickHelpAbout", new object(), EventArgs.Empty);
-            timer.Dispose();
+            }))
+                MainTests.Call(f, "HandleClickHelpAbout", new object(), EventArgs.Empty);
             string exe = typeof(frmMain).Assembly.Location;
             Assert.Contains("TranslationEditor3, 3.0.0.0, " + File.GetLastWriteTime(exe), versions.Split(new[] { Environment.NewLine }, StringSplitOptions.None));
         });

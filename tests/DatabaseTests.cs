@@ -114,7 +114,7 @@ public class DatabaseTests : IClassFixture<PgFixture>
                 // closing the file may ask to lose its changes (the expanded cell writes its empty box back)
                 dlg => IsMessageBox(dlg) && Click(dlg, b => b.Text == "Yes"));
             Assert.True(steps >= 3);
-            Assert.Contains("1 bad name!", message);
+            Assert.True(message.Contains("1 bad name!"), message);
 
             PostgreSQLDataSource ds = Assert.IsType<PostgreSQLDataSource>(session.DataSource);
             Assert.Equal(name, ds.DatabaseName);
@@ -220,7 +220,8 @@ public class DatabaseTests : IClassFixture<PgFixture>
     {
         if (dlg.GetType().Name != "DialogForm")
             return false;
-        AllControls(dlg).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.Text == "").Text = file;
+        // the file name box (the file type box beside it, a drop-down list, may still be empty while the dialog shows)
+        AllControls(dlg).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
         return Click(dlg, b => b.Text == "Open");
     }
 

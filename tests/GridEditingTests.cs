@@ -45,18 +45,8 @@ public class GridEditingTests : IClassFixture<PgFixture>
         {
             session.TEMaster = fx.Master;
             // the project's languages: the dialog that asks for them is confirmed as offered
-            Timer timer = new Timer() { Interval = 50 };
-            timer.Tick += delegate
-            {
-                Form dlg = Application.OpenForms["frmProperties"];
-                if (dlg == null || !dlg.Visible)
-                    return;
-                timer.Stop();
-                ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick();
-            };
-            timer.Start();
-            Assert.True((bool)MainTests.Call(f, "OpenDB", name, false));
-            timer.Dispose();
+            using (MainTests.Answer("frmProperties", dlg => ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick()))
+                Assert.True((bool)MainTests.Call(f, "OpenDB", name, false));
             DataSourceBase ds = session.DataSource;
             DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
             string target = ds.EffTgtCul.ColNameText;

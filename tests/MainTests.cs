@@ -107,6 +107,22 @@ public class MainTests : IDisposable
             throw new Exception("main window test failed", failure);
     }
 
+    /// <summary>Answers the dialog of the given name once it shows, as a user would.</summary>
+    internal static System.Windows.Forms.Timer Answer(string name, Action<Form> answer)
+    {
+        System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer() { Interval = 50 };
+        timer.Tick += delegate
+        {
+            Form dlg = Application.OpenForms[name];
+            if (dlg == null || !dlg.Visible)
+                return;
+            timer.Stop();
+            answer(dlg);
+        };
+        timer.Start();
+        return timer;
+    }
+
     internal static object Call(frmMain f, string method, params object[] args)
     {
         MethodInfo m = typeof(frmMain).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null,
@@ -236,19 +252,12 @@ public class MainTests : IDisposable
         {
             Assert.False(session.UserSettings.CheckForUpdates);
             // the user ticks the update check and presses OK
-            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer() { Interval = 50 };
-            timer.Tick += delegate
+            using (Answer("frmOptions", dlg =>
             {
-                Form dlg = Application.OpenForms["frmOptions"];
-                if (dlg == null || !dlg.Visible)
-                    return;
-                timer.Stop();
                 ((CheckBox)dlg.Controls.Find("chkUpdates", true)[0]).Checked = true;
                 ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick();
-            };
-            timer.Start();
-            Call(f, "HandleClickToolsOptions", new object(), EventArgs.Empty);
-            timer.Dispose();
+            }))
+                Call(f, "HandleClickToolsOptions", new object(), EventArgs.Empty);
             Assert.True(session.UserSettings.CheckForUpdates);
         });
     }

@@ -68,22 +68,6 @@ public class TerminologyTests : IDisposable
         return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
     }
 
-    /// <summary>Answers the dialog of the given name once it shows, as a user would.</summary>
-    internal static System.Windows.Forms.Timer Answer(string name, Action<Form> answer)
-    {
-        System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer() { Interval = 50 };
-        timer.Tick += delegate
-        {
-            Form dlg = Application.OpenForms[name];
-            if (dlg == null || !dlg.Visible)
-                return;
-            timer.Stop();
-            answer(dlg);
-        };
-        timer.Start();
-        return timer;
-    }
-
     /// <summary>Mono's WinForms context hands worker completions to the process's first UI thread, long gone
     /// in a test run: this one hands them to the test's own thread.</summary>
     private sealed class ThisThreadContext : SynchronizationContext
@@ -178,7 +162,7 @@ public class TerminologyTests : IDisposable
         MainTests.WithMainWindow((f, session) =>
         {
             Assert.True((bool)MainTests.Call(f, "OpenFile", file));
-            using (Answer("frmGenerateTerminology", dlg => ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick()))
+            using (MainTests.Answer("frmGenerateTerminology", dlg => ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick()))
                 Click(MainTests.Field<object>(f, "m_wndTerminology"), "HandleClickTerminologyFill");
             TerminologyData data = session.Terminologies.CurrentTerminology.GetTerminology(session.DataSource.EffSrcCul, session.DataSource.EffTgtCul);
             MainTerm pumpe = data.Terms.Keys.Single(t => t.Text == "pumpe");
@@ -244,7 +228,7 @@ public class TerminologyDbTests : IClassFixture<PgFixture>
             session.TEMaster = fx.Master;
             Assert.True((bool)MainTests.Call(f, "OpenDataSource", ds));
             // Tools > Terminology > Create: a new database on the server
-            using (TerminologyTests.Answer("frmSelectCreateTerminology", dlg =>
+            using (MainTests.Answer("frmSelectCreateTerminology", dlg =>
             {
                 ((RadioButton)dlg.Controls.Find("rbDatabase", true)[0]).Checked = true;
                 dlg.Controls.Find("txtDatabase", true)[0].Text = name;

@@ -128,20 +128,13 @@ public class TranslationMemoryTests : IDisposable
                 session.TEMaster = fx.Master;
                 Assert.True((bool)MainTests.Call(f, "OpenDB", project.DatabaseName, false));
                 // the user creates a translation memory from the translation memory window, naming its database
-                Timer timer = new Timer() { Interval = 50 };
-                timer.Tick += delegate
+                WindowTranslationMemory window = MainTests.Field<WindowTranslationMemory>(f, "m_wndTranslationMemory");
+                using (MainTests.Answer("frmCreateDatabase", dlg =>
                 {
-                    Form dlg = Application.OpenForms["frmCreateDatabase"];
-                    if (dlg == null || !dlg.Visible)
-                        return;
-                    timer.Stop();
                     dlg.Controls.Find("txtName", true)[0].Text = tmname;
                     ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick();
-                };
-                timer.Start();
-                WindowTranslationMemory window = MainTests.Field<WindowTranslationMemory>(f, "m_wndTranslationMemory");
-                window.HandleClickTranslationMemoryCreate(window, EventArgs.Empty);
-                timer.Dispose();
+                }))
+                    window.HandleClickTranslationMemoryCreate(window, EventArgs.Empty);
                 Assert.Equal(tmname + "@" + fx.Master.ServerPort, session.TranslationMemory.Name);
 
                 // a translated row is learnt; a similar text gets it as its match

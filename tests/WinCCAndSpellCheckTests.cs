@@ -197,19 +197,12 @@ public class WinCCAndSpellCheckTests : IDisposable
                 // edit a cell, File > Properties > OK, edit a cell again
                 grid.CurrentCell = grid[col, welt];
                 Assert.True(grid.BeginEdit(true));
-                System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer() { Interval = 50 };
-                timer.Tick += delegate
+                using (MainTests.Answer("frmProperties", dlg =>
                 {
-                    Form dlg = Application.OpenForms["frmProperties"];
-                    if (dlg == null || !dlg.Visible)
-                        return;
-                    timer.Stop();
                     ((CheckBox)dlg.Controls.Find("chkEnableSpellCheck", true)[0]).Checked = true;
                     ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick();
-                };
-                timer.Start();
-                MenuItem(f.MainMenuStrip.Items, "mnuFileProperties").PerformClick();
-                timer.Dispose();
+                }))
+                    MenuItem(f.MainMenuStrip.Items, "mnuFileProperties").PerformClick();
                 grid = Grid(f);
                 grid.CurrentCell = grid[col, welt];
                 Assert.True(grid.BeginEdit(true));
@@ -238,18 +231,8 @@ public class WinCCAndSpellCheckTests : IDisposable
             Telvinia.Data.IniObject ini = session.DataSource.IniObject;
             Assert.Equal("en_US.dic", ini.GetSectionValue("Languages", "en-US#Dictionary"));
             // File > Properties > OK, changing nothing
-            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer() { Interval = 50 };
-            timer.Tick += delegate
-            {
-                Form dlg = Application.OpenForms["frmProperties"];
-                if (dlg == null || !dlg.Visible)
-                    return;
-                timer.Stop();
-                ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick();
-            };
-            timer.Start();
-            MenuItem(f.MainMenuStrip.Items, "mnuFileProperties").PerformClick();
-            timer.Dispose();
+            using (MainTests.Answer("frmProperties", dlg => ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick()))
+                MenuItem(f.MainMenuStrip.Items, "mnuFileProperties").PerformClick();
             Assert.Equal(bool.TrueString, ini.GetSectionValue("Languages", "EnableSpellCheck"));
             Assert.Equal("en_US.dic", ini.GetSectionValue("Languages", "en-US#Dictionary"));
             Assert.NotNull(Grid(f).SpellCheck);

@@ -9,7 +9,7 @@ out=tests/bin/Release/net48
 cd $out
 for try in 1 2; do
   # a run that hangs (a dialog nobody answers keeps the window thread) is ended, well within the CI's time
-  MONO_IOMAP=all xvfb-run -a -s "-screen 0 1280x1024x24" timeout -k 10 1800 mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe Tests.dll -noshadow -nologo 2>&1 | tee /tmp/xunit.out
+  MONO_IOMAP=all xvfb-run -a -s "-screen 0 1280x1024x24" timeout -k 10 900 mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe Tests.dll -noshadow -nologo 2>&1 | tee /tmp/xunit.out
   rc=${PIPESTATUS[0]}
   # libgdiplus now and then aborts in fontconfig (a double free in GdipDeleteFont on the finalizer thread):
   # a run that died so, without its summary, is run once more
