@@ -4,6 +4,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -100,7 +101,12 @@ public class MainTests : IDisposable
         t.Start();
         if (!t.Join(TimeSpan.FromSeconds(60)))
         {
-            t.Abort();
+            // the dialogs left open are closed, so the window is disposed and the next test can build its own
+            foreach (Form open in Application.OpenForms.Cast<Form>().ToArray())
+                if (open.Name != "frmMain" && open.IsHandleCreated)
+                    open.BeginInvoke((Action)open.Close);
+            if (!t.Join(TimeSpan.FromSeconds(10)))
+                t.Abort();
             throw new TimeoutException("the main window did not finish (a message box left open?)");
         }
         if (failure != null)
