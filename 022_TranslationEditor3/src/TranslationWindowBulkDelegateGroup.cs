@@ -19,10 +19,10 @@ namespace TranslationEditor3
 
         public override void update(DSSignature dss, TranslationEditor3.Windows.Window w)
         {
-            bool isTranslation = w is TranslationEditor3.Windows.WindowTranslation;
+            bool enabled = w is TranslationEditor3.Windows.WindowTranslation && dss.Exists && dss.CanTransWrite && (Allowed == null || Allowed(dss));
             foreach (MenuItemEntry me in MenuEntrys)
-                me.menuitem.Enabled = isTranslation && dss.Exists && dss.CanTransWrite && (Allowed == null || Allowed(dss));
-            MenuItem.Enabled = isTranslation && dss.Exists && dss.CanTransWrite && (Allowed == null || Allowed(dss));
+                me.menuitem.Enabled = enabled;
+            MenuItem.Enabled = enabled;
         }
     }
 
