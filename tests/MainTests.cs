@@ -306,13 +306,13 @@ public class MainTests : IDisposable
         Pump();
     }
 
-    private static void Keys_(Control c, params Keys[] keys)
+    internal static void Keys_(Control c, params Keys[] keys)
     {
         foreach (Keys k in keys)
             Send(c, 0x0100, (int)k);
     }
 
-    private static void Type(Control c, string text)
+    internal static void Type(Control c, string text)
     {
         foreach (char ch in text)
             Send(c, 0x0102, ch);

@@ -1,6 +1,7 @@
 // Tests of the translation memory in the main window (022): the context window's matches after a .dtx with
 // its TMX opens, a translation memory created from the translation memory window and added to a project
-// database, and a match taken over into the current row's target by a double-click's message.
+// database, a match taken over into the current row's target by a double-click's message, and the completion
+// list the memory's texts fill in the grid's editor.
 using System;
 using System.Data;
 using System.IO;
@@ -113,6 +114,35 @@ public class TranslationMemoryTests : IDisposable
         });
     }
 
+    /// <summary>Opens the target of the row in the grid with F2 and types the text, the keys going to the grid as
+    /// under Mono; whether the completion list shows. Return takes the candidate and ends the edit.</summary>
+    private static bool CompletionShows(frmMain f, DataSourceBase ds, string row, string typed)
+    {
+        DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
+        grid.Focus();
+        grid.CurrentCell = grid[En.ColNameText, ds.GetTranslations().Rows.IndexOf(MainTests.Row(ds, row))];
+        MainTests.Pump();
+        MainTests.Keys_(grid, Keys.F2);
+        MainTests.Type(grid, typed);
+        WindowTranslation window = MainTests.Field<WindowTranslation>(f, "m_wndTranslation");
+        bool shown = !((Telvinia.AutoCompletion.IControlWrapper)typeof(WindowTranslation).GetField("_complWrapper",
+            System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window)).State.isHidden;
+        MainTests.Keys_(grid, Keys.Return, Keys.Return);
+        return shown;
+    }
+
+    [Fact]
+    public void CompletionListShowsOnEveryEdit()
+    {
+        string file = WriteDtxWithTmx();
+        MainTests.WithMainWindow(true, (f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            Assert.True(CompletionShows(f, session.DataSource, "Ventil", "St"), "no list on the first edit");
+            Assert.True(CompletionShows(f, session.DataSource, "Pumpe stoppen", "St"), "no list on the second edit");
+        });
+    }
+
     [Fact]
     public void TranslationMemoryCreatedAndAddedToAProjectDatabaseGivesAMatch()
     {
@@ -146,6 +176,34 @@ public class TranslationMemoryTests : IDisposable
                 window.HandleClickTranslationMemoryRemove(window, EventArgs.Empty);
                 Assert.Null(session.TranslationMemory);
                 Assert.Null(session.DataSource.GetConnectedTranslationMemory());
+            });
+        }
+    }
+
+    [Fact]
+    public void CompletionFollowsATranslationMemoryAddedAfterOpening()
+    {
+        using (PgFixture fx = new PgFixture())
+        {
+            PostgreSQLDataSource project = fx.CreateProject("tmcompl");
+            SetLanguages(project.IniObject);
+            project.Close();
+            string tmname = fx.NewName("tmcompl");
+            fx.Databases.Add("tm_" + tmname);
+            MainTests.WithMainWindow(true, (f, session) =>
+            {
+                session.TEMaster = fx.Master;
+                Assert.True((bool)MainTests.Call(f, "OpenDB", project.DatabaseName, false));
+                WindowTranslationMemory window = MainTests.Field<WindowTranslationMemory>(f, "m_wndTranslationMemory");
+                using (MainTests.Answer("frmCreateDatabase", dlg =>
+                {
+                    dlg.Controls.Find("txtName", true)[0].Text = tmname;
+                    ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick();
+                }))
+                    window.HandleClickTranslationMemoryCreate(window, EventArgs.Empty);
+                // the new memory learns an edited text, which the list offers in the next edit
+                Assert.False(CompletionShows(f, session.DataSource, "Hallo Welt", "Hi, "));
+                Assert.True(CompletionShows(f, session.DataSource, "Straße", "Hi"), "no list from the added memory");
             });
         }
     }

@@ -58,7 +58,7 @@ namespace Telvinia.AutoCompletionImp {
             }; //we need to handle mouse wheel ourselves here, because if it remains handled at dgv it will mess our listbox up
             CaretChangeHandler += (o1, e1) => onCaretChanged(null, null);
             CellEditBeginHandler += (o2, e2) => {
-                State.clearSuppressionFlag(SF.dataSource);
+                State.clearSuppressionFlag(SF.dataSource | SF.Focus);
             };
             CellEditEndHandler += (o2, e2) => {
                 State.setSuppressionFlag(SF.dataSource);

@@ -198,6 +198,11 @@ namespace TranslationEditor3.Windows
 				case WindowInfo.DataSourceClosed:
 					Unbind();
 					break;
+				case WindowInfo.AfterOpenTranslationMemory:
+				case WindowInfo.AfterCloseTranslationMemory:
+					if (_complProvider != null)
+						_complProvider.setTextSource(m_terminologycache, Session_.TranslationMemory, Session_.DataSource.Filename);
+					break;
 				case WindowInfo.CancelEdit:
 					if (m_dgvTranslation.IsCurrentCellInEditMode)
 						m_dgvTranslation.EndEdit();
