@@ -1,6 +1,6 @@
 // Tests of the main window (022 frmMain): opening a project through the File menu's path, editing and
 // undoing in the translation grid's data, the recent-files list, control files and project settings of an
-// older version. The window is built on its own thread named "TEMain", as Program.Main does.
+// older version, the Expand Cell beside the grid. The window is built on its own thread named "TEMain", as Program.Main does.
 using System;
 using System.Data;
 using System.IO;
@@ -294,6 +294,82 @@ public class MainTests : IDisposable
             Field<ToolStripMenuItem>(f, "mnuFileClose").PerformClick();
             Pump();
             Assert.Null(session.DataSource);
+        });
+    }
+
+    private static Telvinia.TE.Forms.ExpandedCell ExpandCell(frmMain f)
+    {
+        return (Telvinia.TE.Forms.ExpandedCell)Field<TranslationEditor3.Windows.WindowTranslation>(f, "m_wndTranslation").GetExpandControl();
+    }
+
+    [Fact]
+    public void FileCloseWithExpandCellShown()
+    {
+        string file = WriteProject("expand.csv");
+        WriteSettings(file, "1.3.0");
+        WithMainWindow(true, (f, session) =>
+        {
+            Assert.True((bool)Call(f, "OpenFile", file));
+            Field<ToolStripMenuItem>(f, "mnuViewExpandCell").PerformClick();
+            Pump();
+            ExpandCell(f).TargetBox.TextArea.Focus(); // the user clicks into its box
+            Pump();
+            Field<ToolStripMenuItem>(f, "mnuFileClose").PerformClick();
+            Pump();
+            Assert.Null(session.DataSource);
+        });
+    }
+
+    [Fact]
+    public void UndoInExpandCellKeepsTheOtherRows()
+    {
+        string file = WriteProject("undo.csv");
+        WriteSettings(file, "1.3.0");
+        WithMainWindow(true, (f, session) =>
+        {
+            Assert.True((bool)Call(f, "OpenFile", file));
+            DataSourceBase ds = session.DataSource;
+            DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
+            grid.Focus();
+            grid.CurrentCell = grid[ds.EffTgtCul.ColNameText, ds.GetTranslations().Rows.IndexOf(Row(ds, "Welt"))];
+            Keys_(grid, Keys.F2);
+            Type(grid, "x");
+            Keys_(grid, Keys.Return); // another row's edit, in the grid's history
+            object edited = Row(ds, "Welt")[ds.EffTgtCul.ColNameText];
+            grid.CurrentCell = grid[ds.EffTgtCul.ColNameText, ds.GetTranslations().Rows.IndexOf(Row(ds, "Hallo"))];
+            Field<ToolStripMenuItem>(f, "mnuViewExpandCell").PerformClick();
+            Pump();
+            Control box = ExpandCell(f).TargetBox.TextArea;
+            box.Focus();
+            Pump();
+            Keys_(box, Keys.End);
+            Type(box, "!");
+            Field<ToolStripMenuItem>(f, "mnuEditUndo").PerformClick(); // Ctrl+Z
+            Pump();
+            Assert.Equal(edited, Row(ds, "Welt")[ds.EffTgtCul.ColNameText]);
+            Assert.Equal("Hello", ExpandCell(f).TargetBox.GetData());
+            Assert.Equal("Hallo", grid[ds.EffSrcCul.ColNameText, grid.CurrentCellAddress.Y].Value);
+        });
+    }
+
+    [Fact]
+    public void ExpandCellShowsTheCurrentRowAfterAFilter()
+    {
+        string file = WriteProject("expfilter.csv");
+        WriteSettings(file, "1.3.0");
+        WithMainWindow(true, (f, session) =>
+        {
+            Assert.True((bool)Call(f, "OpenFile", file));
+            DataSourceBase ds = session.DataSource;
+            DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
+            Field<ToolStripMenuItem>(f, "mnuViewExpandCell").PerformClick();
+            grid.CurrentCell = grid[ds.EffTgtCul.ColNameText, ds.GetTranslations().Rows.IndexOf(Row(ds, "Welt"))];
+            Pump();
+            Field<ToolStripMenuItem>(f, "mnuViewApplyTextFilter").PerformClick(); // Ctrl+D
+            Pump();
+            Field<ToolStripMenuItem>(f, "mnuViewRemoveFilter").PerformClick();
+            Pump();
+            Assert.Equal(grid.CurrentCell.Value, ExpandCell(f).TargetBox.GetData());
         });
     }
 

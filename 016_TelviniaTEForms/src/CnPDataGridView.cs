@@ -87,7 +87,7 @@ namespace Telvinia.TE.Forms
         {
             if (this.CurrentCell == null || this.IsCurrentCellInEditMode)
             {
-                if (IsCurrentCellInEditMode && EditingControl != null && m.Msg == 0x0102)
+                if (IsCurrentCellInEditMode && EditingControl is TETextBoxEditingControl && m.Msg == 0x0102)
                 {
                     SendMessage(((TETextBoxEditingControl)this.EditingControl).TextArea.Handle, 
                         m.Msg, (int)m.WParam, (int)m.LParam);

@@ -131,7 +131,7 @@ namespace Telvinia.TE.Forms {
             _caret = new TextCaret(this);
             _caret.PositionChanged += new EventHandler(_updateCaretToStatusbar);
             _caret.PositionChanged += (o, a) => Invalidate(); // the caret is painted in OnPaint
-            LostFocus += (o, a) => Invalidate();
+            LostFocus += (o, a) => { if (TopLevelControl != null) Invalidate(); }; // a text area let go of by its window (the Expand Cell after a close) paints no more
             _InitDocumentBindings();
 
             _cache.Add(IntPtr.Zero);

@@ -450,6 +450,11 @@ namespace TranslationEditor3.Windows
 
 		public override void Undo(params object[] args)
 		{
+			if (cell.TargetBox.ContainsFocus)
+			{
+				cell.TargetBox.Undo(); // in the Expand Cell: its text
+				return;
+			}
 			if (m_dgvTranslation.IsCurrentCellInEditMode && m_dgvTranslation.EditingControl is TETextBox)
 			{
 				((TETextBox)m_dgvTranslation.EditingControl).Undo(); // while editing: the editor's text
@@ -463,6 +468,11 @@ namespace TranslationEditor3.Windows
 
 		public override void Redo(params object[] args)
 		{
+			if (cell.TargetBox.ContainsFocus)
+			{
+				cell.TargetBox.Redo(); // in the Expand Cell: its text
+				return;
+			}
 			if (m_dgvTranslation.IsCurrentCellInEditMode && m_dgvTranslation.EditingControl is TETextBox)
 			{
 				((TETextBox)m_dgvTranslation.EditingControl).Redo(); // while editing: the editor's text
@@ -591,6 +601,7 @@ namespace TranslationEditor3.Windows
 		{
 			m_dgvTranslation.RowCount = m_translationcache.Length;
 			m_dgvTranslation.Invalidate();
+			HandleCurrentCellChanged(m_dgvTranslation, EventArgs.Empty); // the current cell may stand on another row now
 			Notify(WindowInfo.SetTextFilterState, m_translationcache.FilterCount > 0);
 		}
 
