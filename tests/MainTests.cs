@@ -41,7 +41,7 @@ public class MainTests : IDisposable
         return file;
     }
 
-    private static void WriteSettings(string file, string version)
+    internal static void WriteSettings(string file, string version)
     {
         IniObjectFile ini = new IniObjectFile(file + ".te3.ini", false);
         ini.SetSectionValue("Version", "VersionNo", version);

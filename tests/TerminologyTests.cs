@@ -1,6 +1,7 @@
 // Tests of the terminology jobs of the main window (022): a .dtx with an embedded TBX opened through the
-// program's path, the terminology window shown, a database terminology made through the dialog, fill
-// terminology with the translations, and the terminology sheet exported and imported back.
+// program's path, the terminology window shown, a TBX added to an open project, a database terminology made
+// through the dialog, fill terminology (file and database) with the translations, and the terminology sheet
+// exported and imported back.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -44,10 +45,7 @@ public class TerminologyTests : IDisposable
             e[En].Text = pair[1];
         }
         var tbx = new System.Xml.XmlDocument();
-        tbx.LoadXml("<martif type=\"TBX\" xml:lang=\"de-DE\"><text><body><termEntry id=\"" + Guid.NewGuid() + "\">" +
-            "<langSet xml:lang=\"de-DE\"><tig><term id=\"" + Guid.NewGuid() + "\">Motor</term><termNote type=\"termType\">Term</termNote><termNote type=\"partOfSpeech\">Unspecified</termNote></tig></langSet>" +
-            "<langSet xml:lang=\"en-US\"><tig><term id=\"" + Guid.NewGuid() + "\">motor</term><termNote type=\"termType\">Term</termNote></tig></langSet>" +
-            "</termEntry></body></text></martif>");
+        tbx.LoadXml(Tbx());
         doc.ImportTerminology(tbx.DocumentElement, true);
         // the project's settings, so the languages are not asked
         var ini = new IniObjectXML(doc.TranslationRoot.AppendChild(doc.Document.CreateElement("iniobject")));
@@ -61,6 +59,14 @@ public class TerminologyTests : IDisposable
         string file = Path.Combine(dir, "terms.dtx");
         doc.Save(file);
         return file;
+    }
+
+    private static string Tbx()
+    {
+        return "<martif type=\"TBX\" xml:lang=\"de-DE\"><text><body><termEntry id=\"" + Guid.NewGuid() + "\">" +
+            "<langSet xml:lang=\"de-DE\"><tig><term id=\"" + Guid.NewGuid() + "\">Motor</term><termNote type=\"termType\">Term</termNote><termNote type=\"partOfSpeech\">Unspecified</termNote></tig></langSet>" +
+            "<langSet xml:lang=\"en-US\"><tig><term id=\"" + Guid.NewGuid() + "\">motor</term><termNote type=\"termType\">Term</termNote></tig></langSet>" +
+            "</termEntry></body></text></martif>";
     }
 
     private static T Member<T>(object o, string name)
@@ -78,7 +84,7 @@ public class TerminologyTests : IDisposable
     }
 
     /// <summary>Calls a menu handler of a dock window, as its menu item does.</summary>
-    private static void Click(object window, string handler)
+    internal static void Click(object window, string handler)
     {
         SynchronizationContext ui = SynchronizationContext.Current;
         WindowsFormsSynchronizationContext.AutoInstall = false;
@@ -156,6 +162,31 @@ public class TerminologyTests : IDisposable
     }
 
     [Fact]
+    public void TbxAddedToAnOpenProjectMarksItsTermForTheRowAndShowsItsWindow()
+    {
+        string tbx = Path.Combine(dir, "terms.tbx"), file = Path.Combine(dir, "texts.csv");
+        File.WriteAllText(tbx, Tbx());
+        File.WriteAllText(file, "\"//$_Export WinCC flexible 2005\"\r\n\"//Maximum text length: 40 characters\"\r\n\"$_Typ Text\"\r\n\"$_Languages\"\r\n\"1031(1031) Deutsch\";\"1033(1033) English\"\r\n\"Motor ein\";\"motor on\"\r\n\"Pumpe\";\"pump\"\r\n");
+        MainTests.WriteSettings(file, "1.3.0");
+        MainTests.WithMainWindow((f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
+            grid.CurrentCell = grid[session.DataSource.EffTgtCul.ColNameText, 0];
+            // Tools > Terminology > Add: the user names the TBX file
+            var terminology = MainTests.Field<WeifenLuo.WinFormsUI.Docking.DockContent>(f, "m_wndTerminology");
+            using (MainTests.Answer("frmSelectCreateTerminology", dlg =>
+            {
+                dlg.Controls.Find("txtFile", true)[0].Text = tbx;
+                ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick();
+            }))
+                Invoke(terminology, "HandleClickTerminologyAdd", new object(), EventArgs.Empty);
+            Assert.Equal(new[] { "motor", "Motor" }, ContextTerms(f));
+            Assert.Equal(WeifenLuo.WinFormsUI.Docking.DockState.Document, terminology.DockState);
+        });
+    }
+
+    [Fact]
     public void FillTerminologyTakesOverTheTranslations()
     {
         string file = WriteDtx();
@@ -213,14 +244,21 @@ public class TerminologyDbTests : IClassFixture<PgFixture>
         this.fx = fx;
     }
 
-    [Fact]
-    public void DatabaseTerminologyCreatedThroughTheDialogFindsItsTermForARow()
+    /// <summary>A project database with the fixture's texts and settings that ask nothing when it opens.</summary>
+    private PostgreSQLDataSource CreateProject(string what)
     {
-        PostgreSQLDataSource ds = fx.CreateProject("termdlg");
+        PostgreSQLDataSource ds = fx.CreateProject(what);
         foreach (string[] v in new[] { new[] { "Version", "VersionNo", "1.3.0" }, new[] { "Languages", "SourceCulture", "de-DE" }, new[] { "Languages", "TargetCulture", "en-US" } })
             ds.IniObject.SetSectionValue(v[0], v[1], v[2]);
         foreach (string key in new[] { "ShowBlanks", "ShowLineFeed", "ShowTab", "ShowDirectional" })
             ds.IniObject.SetSectionValue("Display", key, "False");
+        return ds;
+    }
+
+    [Fact]
+    public void DatabaseTerminologyCreatedThroughTheDialogFindsItsTermForARow()
+    {
+        PostgreSQLDataSource ds = CreateProject("termdlg");
         string name = fx.NewName("termdlg");
         fx.Databases.Add("term_" + name);
         MainTests.WithMainWindow((f, session) =>
@@ -246,5 +284,25 @@ public class TerminologyDbTests : IClassFixture<PgFixture>
             connected.GetTerminology(PgFixture.De, PgFixture.En);
             Assert.Equal(new[] { "Welt" }, connected.GetTranslation("Hallo Welt", PgFixture.De, "Hello world", PgFixture.En).Keys.Select(t => t.Text).ToArray());
         });
+    }
+
+    [Fact]
+    public void FillOfADatabaseTerminologyTakesOverTheTranslations()
+    {
+        PostgreSQLDataSource ds = CreateProject("termfill");
+        string name = fx.CreateDatabase("termfill", Telvinia.DbFactory.TelviniaDBType.Terminology);
+        new PostgresDBTerminology(fx.Master, name).PrepareTerminology(PgFixture.De);
+        ds.AddTerminologyConnection(new PostgresDBTerminology(fx.Master, name));
+        MainTests.WithMainWindow((f, session) =>
+        {
+            session.TEMaster = fx.Master;
+            Assert.True((bool)MainTests.Call(f, "OpenDataSource", ds));
+            // Tools > Terminology > Fill, "take over the translations" ticked as the dialog offers it
+            using (MainTests.Answer("frmGenerateTerminology", dlg => ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick()))
+                TerminologyTests.Click(MainTests.Field<object>(f, "m_wndTerminology"), "HandleClickTerminologyFill");
+        });
+        // the one-word row's target text is stored as the target term of its source term's entry
+        Assert.Equal("Street", fx.Sql("term_" + name, "select t.txt from tbl_term s join tbl_termrelation rs on rs.termid = s.id " +
+            "join tbl_termrelation rt on rt.id = rs.id join tbl_term t on t.id = rt.termid where s.txt = 'straße' and t.culture = 'en-US'"));
     }
 }

@@ -1,5 +1,6 @@
 // Tests of the translation memory in the main window (022): the context window's matches after a .dtx with
-// its TMX opens, a translation memory created from the translation memory window and added to a project
+// its TMX opens, the translation memory window shown and searched, no memory created or added on a file
+// project, a translation memory created from the translation memory window and added to a project
 // database, and a match taken over into the current row's target by a double-click's message.
 using System;
 using System.Data;
@@ -88,6 +89,49 @@ public class TranslationMemoryTests : IDisposable
             DataGridView grid = ContextGrid(f);
             Assert.True(grid.RowCount > 0, "the context window shows no match");
             Assert.Equal("Stop pump", grid["txt|en-US", 0].Value);
+        });
+    }
+
+    [Fact]
+    public void TranslationMemoryWindowOfAProjectWithAMemoryIsShownAndSearched()
+    {
+        string file = WriteDtxWithTmx();
+        MainTests.WithMainWindow(true, (f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            WindowTranslationMemory window = MainTests.Field<WindowTranslationMemory>(f, "m_wndTranslationMemory");
+            Assert.Equal(WeifenLuo.WinFormsUI.Docking.DockState.Document, window.DockState);
+            // the user chooses its tab beside the translations, then Edit > Search
+            window.Pane.ActiveContent = window;
+            MainTests.Pump();
+            ToolStripMenuItem searchItem = MainTests.Field<ToolStripMenuItem>(f, "mnuEditSearchReplace");
+            Assert.Equal(LanguageTexts.DefaultTexts.GetText("frmMain.mnuEditSearchTM"), searchItem.Text);
+            searchItem.PerformClick();
+            Form dlg = MainTests.Field<Form>(f, "m_dlgSearch");
+            Telvinia.TE.Components.Search.ISearchWin search = (Telvinia.TE.Components.Search.ISearchWin)dlg.Controls.Find("ucSearch", true)[0];
+            search.cbFind.Text = "Stop pump";
+            search.cboColumns.SelectedIndex = 0;
+            search.FindBtn.PerformClick();
+            Assert.Equal("Stop pump", ((DataGridView)window.Controls[0]).CurrentCell.Value);
+            // the dialog goes with its window, as File > Exit closes it, so no later test finds it
+            MainTests.Call(f, "CloseFile", true);
+            dlg.Dispose();
+        });
+    }
+
+    [Fact]
+    public void TranslationMemoryCreateAndAddAreNotOfferedOnAFileProject()
+    {
+        string file = Path.Combine(dir, "texts.csv");
+        File.WriteAllText(file, "\"//$_Export WinCC flexible 2005\"\r\n\"//Maximum text length: 40 characters\"\r\n\"$_Typ Text\"\r\n\"$_Languages\"\r\n\"1031(1031) Deutsch\";\"1033(1033) English\"\r\n\"Hallo\";\"Hello\"\r\n\"Welt\";\"World\"\r\n");
+        SetLanguages(new Telvinia.Data.IniObjectFile(file + ".te3.ini", false));
+        MainTests.WithMainWindow((f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            // Tools > Translation Memory: a memory the project can't keep is neither created nor added there
+            WindowTranslationMemory window = MainTests.Field<WindowTranslationMemory>(f, "m_wndTranslationMemory");
+            foreach (string item in new[] { "mnuTranslationMemoryCreate", "mnuTranslationMemoryAdd" })
+                Assert.False(((ToolStripMenuItem)typeof(WindowTranslationMemory).GetField(item, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window)).Enabled, item);
         });
     }
 

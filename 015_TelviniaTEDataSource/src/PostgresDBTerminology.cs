@@ -1664,6 +1664,11 @@ namespace Telvinia.TE.DataSource
                             relation.TermsRelated.Add(term);
                             m_cache.Terms.Add(term, relation);
 
+                            // the target text of a row of one word is the target term
+                            string tgt = translate && words.Count == 1 ? StringOps.SubstituteXMLText(r["txt" + "|" + TargetCulture].ToString(), true, true, ct) : "";
+                            if (tgt.Trim() != "")
+                                AddTerm(TermType.Term, tgt, TargetCulture, "", PartOfSpeech.Unspecified, relation);
+
                             sourcetermdict.Add(text, 1);
                             continue;
                         }

@@ -111,6 +111,7 @@ namespace TranslationEditor3
 						w.Add(other);
 				}
 				w.FormClosing += HandlePanelWindowClosing;
+				w.VisibleChanged += HandleDockPanelActiveContentChanged;
 				string title = LanguageTexts.DefaultTexts.GetText(w.Name + ".Title");
 				if (!string.IsNullOrEmpty(title))
 					w.Text = w.TabText = title;
@@ -1402,6 +1403,8 @@ namespace TranslationEditor3
 			m_wndTranslation.Show(m_dockPanelMain, DockState.Document);
 			if (session_.Terminologies.Count > 0)
 				m_wndTerminology.Show(m_dockPanelMain, DockState.Document);
+			if (session_.TranslationMemory != null)
+				m_wndTranslationMemory.Show(m_dockPanelMain, DockState.Document);
 			if (shown.Contains(m_wndExpanded))
 				m_wndExpanded.Show(m_dockPanelMain, DockState.DockBottom);
 			if (shown.Contains(m_wndTerminologyContext))

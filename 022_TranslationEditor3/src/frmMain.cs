@@ -372,8 +372,10 @@ namespace TranslationEditor3 {
 				return;
 			}
 
-			if (m_dockPanelMain.ActiveContent is Windows.Window) {
-				Windows.Window wnd = (Windows.Window)m_dockPanelMain.ActiveContent;
+			// under Mono DockPanelSuite tracks no focus (its ActiveContent stays null): a window shown in its pane, its tab chosen, is the active one
+			IDockContent active = m_dockPanelMain.ActiveContent ?? (sender is Windows.Window && ((Windows.Window)sender).Visible ? (IDockContent)sender : null);
+			if (active is Windows.Window) {
+				Windows.Window wnd = (Windows.Window)active;
 
 				if (lastActiveWindow == null) {
 					lastActiveWindow = m_activewindow;
@@ -545,6 +547,14 @@ namespace TranslationEditor3 {
 					if (data[0] is string) {
 						m_wndMessages.AddMessage(data[0] as string);
 					}
+					break;
+				case WindowInfo.AfterOpenTerminology: //Called by the terminology window after a terminology was created or added
+					m_wndTerminology.Show(m_dockPanelMain, DockState.Document);
+					m_wndTranslation.Activate();
+					break;
+				case WindowInfo.AfterOpenTranslationMemory: //Called by the translation memory window after a memory was created or added
+					m_wndTranslationMemory.Show(m_dockPanelMain, DockState.Document);
+					m_wndTranslation.Activate();
 					break;
 				case WindowInfo.StatusbarEditContextChange: //Called by the translation grid's editor
 					Telvinia.Data.RalroRix.EditContext ec = data.Length > 0 ? data[0] as Telvinia.Data.RalroRix.EditContext : null;

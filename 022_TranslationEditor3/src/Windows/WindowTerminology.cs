@@ -666,6 +666,7 @@ namespace TranslationEditor3.Windows
                 this.m_TermEditor.Visible = Session_.TaskRights.CanReadTerminology;
                 this.UpdateMenuStates(true);
                 Notify(WindowInfo.UpdateMenu);
+                Notify(WindowInfo.AfterOpenTerminology);
             }
         }
 
@@ -690,6 +691,7 @@ namespace TranslationEditor3.Windows
                 this.m_TermEditor.Visible = Session_.TaskRights.CanReadTerminology;
                 this.UpdateMenuStates(true);
                 Notify(WindowInfo.UpdateMenu);
+                Notify(WindowInfo.AfterOpenTerminology);
             }
         }
 
@@ -977,6 +979,7 @@ namespace TranslationEditor3.Windows
 
             this.m_cache = Session_.Terminologies.CurrentTerminology.GetTerminology(Session_.DataSource.EffSrcCul, Session_.DataSource.EffTgtCul);
             SetBinding();
+            Notify(WindowInfo.TerminologyChanged);
             Notify(WindowInfo.UpdateMenu);
         }
 

@@ -16,7 +16,6 @@ using Telvinia.Globalization;
 using Telvinia.TE.Components.Search;
 using Telvinia.TE.DataSource;
 using Telvinia.TE.Forms;
-using Telvinia.TE.XML;
 using WeifenLuo.WinFormsUI.Docking;
 
 namespace TranslationEditor3.Windows
@@ -98,7 +97,7 @@ namespace TranslationEditor3.Windows
 		public override void UpdateMenuStates(bool enabled)
 		{
 			bool hasTM = Session_.DataSource != null && Session_.TranslationMemory != null;
-			bool canAdd = Session_.DataSource != null && Session_.TaskRights.CanCreateOrAddTranslationMemory;
+			bool canAdd = Session_.DataSource is IDbDataSource && Session_.TaskRights.CanCreateOrAddTranslationMemory;
 			mnuTranslationMemory.Enabled = (hasTM && Session_.TaskRights.CanReadTranslationMemory) || canAdd;
 			mnuTranslationMemoryCreate.Enabled = mnuTranslationMemoryAdd.Enabled = canAdd && !hasTM;
 			mnuTranslationMemoryRemove.Enabled = canAdd && hasTM;
@@ -176,8 +175,8 @@ namespace TranslationEditor3.Windows
 		}
 
 		/// <summary>
-		/// Adds a translation memory to the project: on a database project a database of the master server,
-		/// else a TMX file; with create a new one in the project's source language.
+		/// Adds a translation memory to the project: on a database project, which keeps the connection, a database
+		/// of the master server; with create a new one in the project's source language.
 		/// </summary>
 		private void AddTranslationMemory(bool create)
 		{
@@ -192,19 +191,7 @@ namespace TranslationEditor3.Windows
 					tm = new PostgresDBTranslationMemory(Session_.TEMaster, create ? ((frmCreateDatabase)dlg).DatabaseName : ((frmOpenDatabase)dlg).DatabaseName);
 				}
 				else
-				{
-					FileDialog fd = create ? (FileDialog)new SaveFileDialog() : new OpenFileDialog();
-					fd.Filter = "TMX (*.tmx)|*.tmx";
-					if (fd.ShowDialog(this) != DialogResult.OK)
-						return;
-					if (create)
-					{
-						TMXDocument doc = new TMXDocument();
-						doc.SourceLang = Session_.DataSource.EffSrcCul;
-						doc.Save(fd.FileName);
-					}
-					tm = new TMXTranslationMemory(fd.FileName, Session_.Username);
-				}
+					return;
 				if (create)
 					tm.PrepareTranslationMemory(Session_.DataSource.EffSrcCul);
 				tm.Open();
