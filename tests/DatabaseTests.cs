@@ -127,6 +127,58 @@ public class DatabaseTests : IClassFixture<PgFixture>
         });
     }
 
+    [Fact]
+    public void CreateWithNoFileOpenOpensTheEmptyProject()
+    {
+        string name = fx.NewName("empty");
+        fx.Databases.Add("trans_" + name);
+        MainTests.WithMainWindow((f, session) =>
+        {
+            session.TEMaster = fx.Master;
+            Assert.Equal(1, WithDialogs(() => MainTests.Call(f, "HandleClickDatabaseCreate", new object(), EventArgs.Empty),
+                dlg => dlg.Name == "frmCreateDatabase" && Type(dlg, name) && Click(dlg, b => b.Name == "btnOK")));
+            PostgreSQLDataSource ds = Assert.IsType<PostgreSQLDataSource>(session.DataSource);
+            Assert.Equal(name, ds.DatabaseName);
+            Assert.Empty(ds.GetTranslations().Rows);
+            // a file imported into it brings its texts and languages (the first two, as the languages dialog offers them)
+            session.UserSettings.LastDirectory = fx.Dir;
+            Assert.Equal(4, WithDialogs(() => MainTests.Call(f, "HandleClickFileImportExportFiles", new object(), EventArgs.Empty),
+                dlg => dlg.Name == "frmImportExportFiles" && Click(dlg, b => b.Name == "btnImport"),
+                dlg => ChooseFile(dlg, fx.WriteSourceFile(name)),
+                dlg => dlg.Name == "frmImportExportFiles" && Click(dlg, b => b.Name == "btnClose"),
+                dlg => dlg.Name == "frmProperties" && Click(dlg, b => b.Name == "btnOK")));
+            Assert.Equal("de-DE", ds.EffSrcCul.Name);
+            Assert.Equal("Street", MainTests.Row(ds, "Straße")[ds.EffTgtCul.ColNameText]);
+        });
+    }
+
+    [Fact]
+    public void ImportWithCompressionShowsItsAmbiguousRowInTheFilter()
+    {
+        string file = Path.Combine(fx.Dir, "tanks.csv");
+        File.WriteAllText(file, "TEXT LIBRARY;;\r\nVersion;1;\r\n;;\r\nText-ID;German (Germany);English (United States)\r\n" +
+            "1;Tank 1 bis 1 oder 2;Tank 1 to 1 or 2\r\n2;Tank 3 bis 4 oder 4;Tank 3 to 4 or 4\r\n", System.Text.Encoding.GetEncoding(1252));
+        MainTests.WithMainWindow((f, session) =>
+        {
+            PostgreSQLDataSource ds = OpenProject(f, session, "ambiguous");
+            session.UserSettings.LastDirectory = fx.Dir;
+            Assert.Equal(3, WithDialogs(() => MainTests.Call(f, "HandleClickFileImportExportFiles", new object(), EventArgs.Empty),
+                dlg => dlg.Name == "frmImportExportFiles" && Check(dlg, "chkCompress") && Click(dlg, b => b.Name == "btnImport"),
+                dlg => ChooseFile(dlg, file),
+                dlg => dlg.Name == "frmImportExportFiles" && Click(dlg, b => b.Name == "btnClose")));
+            MainTests.Field<ToolStripMenuItem>(f, "mnuViewTextFilter").DropDownItems["mnuViewFilterAmbiguousCompression"].PerformClick();
+            DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
+            Assert.Equal(1, grid.RowCount);
+            Assert.StartsWith("Tank ", grid.Rows[0].Cells[PgFixture.De.ColNameText].Value.ToString());
+        });
+    }
+
+    private static bool Check(Form dlg, string box)
+    {
+        ((CheckBox)dlg.Controls.Find(box, true)[0]).Checked = true;
+        return true;
+    }
+
     private static bool Type(Form dlg, string text)
     {
         dlg.Controls.Find("txtName", true)[0].Text = text;

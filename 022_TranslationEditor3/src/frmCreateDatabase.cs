@@ -8,6 +8,7 @@ using System.Windows.Forms;
 
 using Telvinia.DbFactory;
 using Telvinia.Globalization;
+using Telvinia.TE.DataSource;
 
 namespace TranslationEditor3
 {
@@ -36,11 +37,24 @@ namespace TranslationEditor3
 			btnOK = new Button() { Name = "btnOK", Text = "OK", Left = 152, Top = 52 };
 			btnCancel = new Button() { Name = "btnCancel", Text = "Cancel", Left = 233, Top = 52, DialogResult = DialogResult.Cancel };
 			Controls.AddRange(new Control[] { lblName, txtName, btnOK, btnCancel });
+			ImportOptions = new ucImportOptions() { Left = 12, Top = 44 };
+			if (type == TelviniaDBType.Translation && session.DataSource is FileDataSource)
+			{
+				// the open file goes into the new project: the choices of its import
+				Controls.Add(ImportOptions);
+				ClientSize = new System.Drawing.Size(320, 90 + ImportOptions.Height);
+				btnOK.Top = btnCancel.Top += ImportOptions.Height;
+			}
 			AcceptButton = btnOK;
 			CancelButton = btnCancel;
 			btnOK.Click += HandleOKClick;
 			LanguageTexts.DefaultTexts.LocalizeControls(this, Name);
 		}
+
+		/// <summary>
+		/// The choices of the open file's import into the new project.
+		/// </summary>
+		public ucImportOptions ImportOptions { get; private set; }
 
 		public string DatabaseName
 		{

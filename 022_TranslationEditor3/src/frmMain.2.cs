@@ -127,7 +127,7 @@ namespace TranslationEditor3
 			tsbtnSave.Enabled = hasDataSource && session_.DataSource.CanSave && session_.DataSource.HasChanged && licenseValid;
 
 			mnuFileUploadTranslations.Enabled = false;
-            mnuFileProperties.Enabled = hasDataSource && session_.TaskRights.CanReadTranslation;
+            mnuFileProperties.Enabled = hasDataSource && session_.TaskRights.CanReadTranslation && session_.DataSource.EffTgtCul != null; // a new, empty project has no languages yet
             mnuFileImportExportFiles.Enabled = hasDataSource && ((session_.TaskRights.CanImportFiles && session_.DataSource.CanImport) || (session_.TaskRights.CanReadTranslation && session_.DataSource.CanExport && licenseValid));
             mnuFileStatistics.Enabled = hasDataSource && session_.TaskRights.CanReadTranslation;
 

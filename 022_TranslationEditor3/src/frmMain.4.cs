@@ -401,7 +401,7 @@ namespace TranslationEditor3
 			session_.DataSource = ds;
 
 			// languages of the project: from its settings, else chosen by the user
-			if (!SetCulturesFromIni(ds))
+			if (!SetCulturesFromIni(ds) && ds.CulCol.getAllCuls().Any())
 			{
 				CloseSplash();
 				List<CultureEntry> culs = ds.CulCol.getAllCuls().ToList();
@@ -421,6 +421,12 @@ namespace TranslationEditor3
 				ini.Save(false);
 			}
 
+			if (ds.EffTgtCul == null) // a new, empty project: its languages and windows come with its first file (File > Import/Export Files)
+			{
+				UpdateMenus(null);
+				Text = string.Format("{0} - {1}", LanguageTexts.DefaultTexts.GetText("frmMain.Title"), ds.Filename);
+				return true;
+			}
 			ds.DataSourceWarning += HandleDataSourceWarning;
 			session_.Terminologies = ds.GetConnectedTerminologies();
 			foreach (ITerminology terminology in session_.Terminologies)
@@ -753,7 +759,13 @@ namespace TranslationEditor3
 			frmImportExportFiles dlg = new frmImportExportFiles(session_);
 			LanguageTexts.DefaultTexts.LocalizeControls(dlg, dlg.Name);
 			dlg.ShowDialog(this);
-			if (dlg.DataChanged)
+			if (dlg.DataChanged && session_.DataSource.EffTgtCul == null)
+			{
+				// the new, empty project has its first file: its languages are chosen and its windows shown as on opening
+				if (!OpenDataSource(session_.DataSource))
+					UpdateMenus(null);
+			}
+			else if (dlg.DataChanged)
 			{
 				Notify(WindowInfo.SessionDatasourceChanged);
 				UpdateMenus(m_activewindow);
@@ -945,7 +957,7 @@ namespace TranslationEditor3
 				{
 					db.PrepareDatabase();
 					db.Open(false);
-					db.ImportData(file, file.EffSrcCul, file.EffTgtCul, true, true, false, false);
+					db.ImportData(file, file.EffSrcCul, file.EffTgtCul, dlg.ImportOptions.KeepNumbers, dlg.ImportOptions.CaseSensitive, dlg.ImportOptions.Compress, dlg.ImportOptions.CompressAmbiguous);
 					SetCultures(db, file.EffSrcCul, null, file.EffTgtCul);
 					db.IniObject.Save(false);
 				}
@@ -962,7 +974,7 @@ namespace TranslationEditor3
 			}
 			if (!CloseFile(false))
 				return;
-			if (OpenDB(dlg.DatabaseName, false))
+			if (OpenDB(dlg.DatabaseName, false) && session_.DataSource.EffTgtCul != null)
 				Notify(WindowInfo.AfterCreateTranslationDatabase);
 		}
 
