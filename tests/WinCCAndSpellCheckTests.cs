@@ -255,6 +255,12 @@ public class WinCCAndSpellCheckTests : IDisposable
             File.WriteAllText(Path.Combine(Path.GetTempPath(), "te_spellcheckinstallpath.dccte"), installed + "\n");
             MainTests.Call(f, "HandleDictInstallerExited", new Process(), EventArgs.Empty);
             Assert.Equal("de_DE", session.DictionaryManager.Dictionaries[0].ShortName);
+            // a second install into the folder now in use
+            foreach (string name in new[] { "en_US.dic", "en_US.aff" })
+                File.Copy(Path.Combine("/usr/share/hunspell", name), Path.Combine(installed, name));
+            File.WriteAllText(Path.Combine(Path.GetTempPath(), "te_spellcheckinstallpath.dccte"), installed + "\n");
+            MainTests.Call(f, "HandleDictInstallerExited", new Process(), EventArgs.Empty);
+            Assert.Equal(2, session.DictionaryManager.Dictionaries.Count);
             session.UserSettings.SpellCheckDictionaryPath = "";
         });
     }

@@ -549,6 +549,7 @@ namespace TranslationEditor3
                         return;
                     session_.UserSettings.SpellCheckDictionaryPath = path;
                     session_.UserSettings.ActivateSpellCheck = true;
+                    session_.DictionaryManager = null;
                 }
 
                 if (String.IsNullOrEmpty(session_.UserSettings.SpellCheckUserDictionaryPath))
