@@ -241,6 +241,38 @@ public class WinCCAndSpellCheckTests : IDisposable
     }
 
     [Fact]
+    public void PropertiesChangesALanguagesDictionary()
+    {
+        string file = WriteProject(true);
+        MainTests.WithMainWindow((f, session) =>
+        {
+            session.UserSettings.SpellCheckDictionaryPath = "/usr/share/hunspell";
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            object shown = null;
+            // File > Properties > Spell Check: German takes de_DE, then OK
+            using (MainTests.Answer("frmProperties", dlg =>
+            {
+                ((TabControl)dlg.Controls.Find("tabProperties", true)[0]).SelectedTab = (TabPage)dlg.Controls.Find("tbpgSpellCheck", true)[0];
+                DataGridView grid = (DataGridView)dlg.Controls.Find("dgvSpellCheck", true)[0];
+                shown = grid["Dictionary", 1].FormattedValue;
+                grid.Focus();
+                grid.CurrentCell = grid["Dictionary", 0];
+                grid.BeginEdit(true);
+                ComboBox box = (ComboBox)grid.EditingControl;
+                box.SelectedIndex = box.FindStringExact("de_DE");
+                Button ok = (Button)dlg.Controls.Find("btnOK", true)[0];
+                ok.Focus();
+                MainTests.Pump();
+                ok.PerformClick();
+            }))
+                MenuItem(f.MainMenuStrip.Items, "mnuFileProperties").PerformClick();
+            Assert.Equal("en_US", shown);
+            Assert.Equal("de_DE.dic", session.DataSource.IniObject.GetSectionValue("Languages", "de-DE#Dictionary"));
+            session.UserSettings.SpellCheckDictionaryPath = "";
+        });
+    }
+
+    [Fact]
     public void InstalledDictionariesAreListedWithoutARestart()
     {
         string installed = Path.Combine(dir, "dictionaries");

@@ -211,7 +211,7 @@ namespace TranslationEditor3
 			AutoStartIME = false;
 
 			// Backing table for the spell-check grid: one row per culture, keyed by display name,
-			// with a dictionary name or null.
+			// with a dictionary's display name or null.
 			DataTable table = new DataTable();
 			table.Columns.Add(LANGUAGE, typeof(string));
 			table.Columns.Add(DICTIONARY, typeof(string));
@@ -236,7 +236,7 @@ namespace TranslationEditor3
 			{
 				dictCol.DataSource = m_session.DictionaryManager.Dictionaries;
 				dictCol.DisplayMember = "DisplayName";
-				dictCol.ValueMember = "DictName";
+				dictCol.ValueMember = "DisplayName";
 			}
 			dgvSpellCheck.Columns.Add(dictCol);
 			
@@ -545,7 +545,7 @@ namespace TranslationEditor3
 		/// The getter maps each grid row back to a culture by display name. A null cell yields an
 		/// empty string. A dictionary name not found in the manager's list leaves that culture out
 		/// entirely. For example, rows {German, null} and {French, "fr"} give German→"" and
-		/// French→"fr" if "fr" exists.
+		/// French→"fr.dic" if "fr" exists.
 		/// </summary>
 		public Dictionary<Cul, string> Dictionaries
 		{
@@ -563,7 +563,7 @@ namespace TranslationEditor3
 						if (row[DICTIONARY] != DBNull.Value)
 						{
 							SpellingDict dict = m_session.DictionaryManager.Dictionaries.Find(
-								d => d.DictName == (string)row[DICTIONARY]);
+								d => d.DisplayName == (string)row[DICTIONARY]);
 							
 							if (dict != null)
 							{
@@ -599,7 +599,7 @@ namespace TranslationEditor3
 							
 							if (dict != null)
 							{
-								table.Rows[i][DICTIONARY] = dict.DictName;
+								table.Rows[i][DICTIONARY] = dict.DisplayName;
 								break;
 							}
 						}
