@@ -194,6 +194,21 @@ public class MainTests : IDisposable
     }
 
     [Fact]
+    public void AutosaveWritesNoEditsInTheDemo()
+    {
+        string file = WriteProject("autosave.csv");
+        WriteSettings(file, "1.3.0");
+        WithMainWindow((f, session) =>
+        {
+            Assert.True((bool)Call(f, "OpenFile", file));
+            DataSourceBase ds = session.DataSource;
+            Row(ds, "Welt")[ds.EffTgtCul.ColNameText] = "Earth";
+            Call(f, "HandleAutosaveTimerTick", new object(), EventArgs.Empty);
+            Assert.DoesNotContain("Earth", File.ReadAllText(file + ".tmp", Encoding.GetEncoding(1252)));
+        });
+    }
+
+    [Fact]
     public void ControlFileOpensTheFileWithItsLanguages()
     {
         string file = WriteProject("ctrl.csv");

@@ -658,7 +658,7 @@ namespace TranslationEditor3
 		private void HandleAutosaveTimerTick(object sender, EventArgs e)
 		{
 			FileDataSource fds = session_.DataSource as FileDataSource;
-			if (fds == null || !fds.HasChanged || fds.Worker != null)
+			if (fds == null || !fds.HasChanged || fds.Worker != null || !Helpers.IsDataSourceLicensed(fds))
 				return;
 			try
 			{
