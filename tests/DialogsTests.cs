@@ -248,11 +248,14 @@ public class DialogsTests : IDisposable
             Assert.Equal(new[] { "Start" }, Filter(h, "mnuViewFilterEqualTranslation"));
             Assert.Equal(new[] { "Wert 12 %d" }, Filter(h, "mnuViewFilterFormats"));
             Assert.Equal(new[] { "Zeile" }, Filter(h, "mnuViewFilterLineCount"));
+            string saveAsDefault = null;
             Assert.Equal(new[] { "Achtung!" }, Filter(h, "mnuViewFilterPunctuation", f =>
             {
+                saveAsDefault = f.Controls.Find("btnSaveAsStandard", true)[0].Text;
                 ((CheckBox)f.Controls.Find("chkExclamationMark", true)[0]).Checked = true;
                 f.DialogResult = DialogResult.OK;
             }));
+            Assert.Equal("Save as Default", saveAsDefault);
         });
     }
 

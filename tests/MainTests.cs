@@ -306,6 +306,9 @@ public class MainTests : IDisposable
             Assert.True((bool)Call(f, "OpenFile", file));
             DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
             Pump();
+            // the tool strips lie side by side
+            Control[] strips = Field<ToolStrip>(f, "tsLayout").Parent.Controls.Cast<Control>().ToArray();
+            Assert.All(strips, a => Assert.Single(strips, b => a.Bounds.IntersectsWith(b.Bounds)));
             Field<ToolStripMenuItem>(f, "mnuFileClose").PerformClick();
             Pump();
             Assert.Null(session.DataSource);

@@ -283,6 +283,8 @@ namespace TranslationEditor3
                     location = session.UserSettings.tsQSFilterLocation;
                 else if (ts.Name == "tsWinCCFlex")
                     location = session.UserSettings.tsWinCCFlexLocation;
+                // at its own size: Mono's panel puts back a strip it resizes where it stood before, over its neighbours
+                ts.Size = ts.GetPreferredSize(Size.Empty);
 
                 if (location == null)
                     container.TopToolStripPanel.Controls.Add(ts);
