@@ -194,6 +194,21 @@ public class MainTests : IDisposable
     }
 
     [Fact]
+    public void AutosaveWritesNoEditsInTheDemo()
+    {
+        string file = WriteProject("autosave.csv");
+        WriteSettings(file, "1.3.0");
+        WithMainWindow((f, session) =>
+        {
+            Assert.True((bool)Call(f, "OpenFile", file));
+            DataSourceBase ds = session.DataSource;
+            Row(ds, "Welt")[ds.EffTgtCul.ColNameText] = "Earth";
+            Call(f, "HandleAutosaveTimerTick", new object(), EventArgs.Empty);
+            Assert.DoesNotContain("Earth", File.ReadAllText(file + ".tmp", Encoding.GetEncoding(1252)));
+        });
+    }
+
+    [Fact]
     public void ControlFileOpensTheFileWithItsLanguages()
     {
         string file = WriteProject("ctrl.csv");
@@ -291,6 +306,9 @@ public class MainTests : IDisposable
             Assert.True((bool)Call(f, "OpenFile", file));
             DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
             Pump();
+            // the tool strips lie side by side
+            Control[] strips = Field<ToolStrip>(f, "tsLayout").Parent.Controls.Cast<Control>().ToArray();
+            Assert.All(strips, a => Assert.Single(strips, b => a.Bounds.IntersectsWith(b.Bounds)));
             Field<ToolStripMenuItem>(f, "mnuFileClose").PerformClick();
             Pump();
             Assert.Null(session.DataSource);
