@@ -422,10 +422,10 @@ namespace TranslationEditor3
 				ini.Save(false);
 			}
 
+			Text = string.Format("{0} - {1}", LanguageTexts.DefaultTexts.GetText("frmMain.Title"), ds is FileDataSource ? Path.GetFileName(ds.Filename) : ds.Filename);
 			if (ds.EffTgtCul == null) // a new, empty project: its languages and windows come with its first file (File > Import/Export Files)
 			{
 				UpdateMenus(null);
-				Text = string.Format("{0} - {1}", LanguageTexts.DefaultTexts.GetText("frmMain.Title"), ds.Filename);
 				return true;
 			}
 			ds.DataSourceWarning += HandleDataSourceWarning;
@@ -443,7 +443,6 @@ namespace TranslationEditor3
 			UpdateMenus(m_wndTranslation);
 			m_activewindow = m_wndTranslation;
 			UpdateStatusStrip();
-			Text = string.Format("{0} - {1}", LanguageTexts.DefaultTexts.GetText("frmMain.Title"), ds is FileDataSource ? Path.GetFileName(ds.Filename) : ds.Filename);
 
 			if (ds is FileDataSource && session_.UserSettings.AutosaveInterval > 0)
 			{
