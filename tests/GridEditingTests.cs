@@ -62,15 +62,14 @@ public class GridEditingTests : IClassFixture<PgFixture>
             Open(f, session, name);
             DataSourceBase ds = session.DataSource;
             DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
-            string target = ds.EffTgtCul.ColNameText;
 
             // an edited text reaches tbl_translation; the Expand Cell, shown after the row was chosen, is clicked
             // into and left for the grid's cell (its box must hold the row's text, not write another over it)
-            grid.CurrentCell = grid[target, ds.GetTranslations().Rows.IndexOf(PgFixture.Row(ds, "Hallo Welt"))];
+            MainTests.GoTo(grid, ds, "Hallo Welt");
             MainTests.Pump();
             MainTests.Call(f, "HandleClickViewExpandCell", new object(), EventArgs.Empty);
             MainTests.Pump();
-            ((ExpandedCell)MainTests.Field<TranslationEditor3.Windows.WindowTranslation>(f, "m_wndTranslation").GetExpandControl()).TargetBox.TextArea.Focus();
+            MainTests.ExpandCell(f).TargetBox.TextArea.Focus();
             MainTests.Pump();
             grid.Focus();
             MainTests.Pump();
@@ -82,7 +81,7 @@ public class GridEditingTests : IClassFixture<PgFixture>
             Assert.False(grid.IsCurrentCellInEditMode);
             Assert.Equal("Hello world!", fx.Sql(db, "select txt from tbl_translation where culture = 'en-US' and txt like 'Hello%'"));
             // a text not yet translated opens empty, and Escape leaves it so
-            grid.CurrentCell = grid[target, ds.GetTranslations().Rows.IndexOf(PgFixture.Row(ds, "Straße"))];
+            MainTests.GoTo(grid, ds, "Straße");
             MainTests.Pump();
             Key(grid, Keys.F2);
             Assert.Equal("", ((TETextBox)grid.EditingControl).GetData());
@@ -101,7 +100,7 @@ public class GridEditingTests : IClassFixture<PgFixture>
             Open(f, session, name);
             DataSourceBase ds = session.DataSource;
             DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
-            grid.CurrentCell = grid[ds.EffTgtCul.ColNameText, ds.GetTranslations().Rows.IndexOf(PgFixture.Row(ds, "Hallo Welt"))];
+            MainTests.GoTo(grid, ds, "Hallo Welt");
             MainTests.Pump();
             // from the target's editor into the edit state's cell, whose own editor takes the letters typed
             Key(grid, Keys.F2);

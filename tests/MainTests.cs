@@ -315,7 +315,13 @@ public class MainTests : IDisposable
         });
     }
 
-    private static Telvinia.TE.Forms.ExpandedCell ExpandCell(frmMain f)
+    /// <summary>Makes the target cell of the row with the given source text the grid's current cell.</summary>
+    internal static void GoTo(DataGridView grid, DataSourceBase ds, string source)
+    {
+        grid.CurrentCell = grid[ds.EffTgtCul.ColNameText, ds.GetTranslations().Rows.IndexOf(Row(ds, source))];
+    }
+
+    internal static Telvinia.TE.Forms.ExpandedCell ExpandCell(frmMain f)
     {
         return (Telvinia.TE.Forms.ExpandedCell)Field<TranslationEditor3.Windows.WindowTranslation>(f, "m_wndTranslation").GetExpandControl();
     }
@@ -349,12 +355,12 @@ public class MainTests : IDisposable
             DataSourceBase ds = session.DataSource;
             DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
             grid.Focus();
-            grid.CurrentCell = grid[ds.EffTgtCul.ColNameText, ds.GetTranslations().Rows.IndexOf(Row(ds, "Welt"))];
+            GoTo(grid, ds, "Welt");
             Keys_(grid, Keys.F2);
             Type(grid, "x");
             Keys_(grid, Keys.Return); // another row's edit, in the grid's history
             object edited = Row(ds, "Welt")[ds.EffTgtCul.ColNameText];
-            grid.CurrentCell = grid[ds.EffTgtCul.ColNameText, ds.GetTranslations().Rows.IndexOf(Row(ds, "Hallo"))];
+            GoTo(grid, ds, "Hallo");
             Field<ToolStripMenuItem>(f, "mnuViewExpandCell").PerformClick();
             Pump();
             Control box = ExpandCell(f).TargetBox.TextArea;
@@ -381,7 +387,7 @@ public class MainTests : IDisposable
             DataSourceBase ds = session.DataSource;
             DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
             Field<ToolStripMenuItem>(f, "mnuViewExpandCell").PerformClick();
-            grid.CurrentCell = grid[ds.EffTgtCul.ColNameText, ds.GetTranslations().Rows.IndexOf(Row(ds, "Welt"))];
+            GoTo(grid, ds, "Welt");
             Pump();
             Field<ToolStripMenuItem>(f, "mnuViewApplyTextFilter").PerformClick(); // Ctrl+D
             Pump();
@@ -423,7 +429,7 @@ public class MainTests : IDisposable
             DataSourceBase ds = session.DataSource;
             DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
             grid.Focus();
-            grid.CurrentCell = grid[ds.EffTgtCul.ColNameText, ds.GetTranslations().Rows.IndexOf(Row(ds, "Hallo"))];
+            GoTo(grid, ds, "Hallo");
             Pump();
 
             // the grid keeps the focus while its editor is open: the keys go to the grid

@@ -164,7 +164,7 @@ public class TranslationMemoryTests : IDisposable
     {
         DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
         grid.Focus();
-        grid.CurrentCell = grid[En.ColNameText, ds.GetTranslations().Rows.IndexOf(MainTests.Row(ds, row))];
+        MainTests.GoTo(grid, ds, row);
         MainTests.Pump();
         MainTests.Keys_(grid, Keys.F2);
         MainTests.Type(grid, typed);
@@ -187,28 +187,35 @@ public class TranslationMemoryTests : IDisposable
         });
     }
 
+    /// <summary>Opens a new project database in the main window; the user creates a translation memory for it from
+    /// the translation memory window, naming its database; the memory's database name.</summary>
+    private static string OpenProjectAndCreateMemory(PgFixture fx, frmMain f, SessionData session, string what)
+    {
+        PostgreSQLDataSource project = fx.CreateProject(what);
+        SetLanguages(project.IniObject);
+        project.Close();
+        string tmname = fx.NewName(what);
+        fx.Databases.Add("tm_" + tmname);
+        session.TEMaster = fx.Master;
+        Assert.True((bool)MainTests.Call(f, "OpenDB", project.DatabaseName, false));
+        WindowTranslationMemory window = MainTests.Field<WindowTranslationMemory>(f, "m_wndTranslationMemory");
+        using (MainTests.Answer("frmCreateDatabase", dlg =>
+        {
+            dlg.Controls.Find("txtName", true)[0].Text = tmname;
+            ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick();
+        }))
+            window.HandleClickTranslationMemoryCreate(window, EventArgs.Empty);
+        return tmname;
+    }
+
     [Fact]
     public void TranslationMemoryCreatedAndAddedToAProjectDatabaseGivesAMatch()
     {
         using (PgFixture fx = new PgFixture())
         {
-            PostgreSQLDataSource project = fx.CreateProject("tmwin");
-            SetLanguages(project.IniObject);
-            project.Close();
-            string tmname = fx.NewName("tmwin");
-            fx.Databases.Add("tm_" + tmname);
             MainTests.WithMainWindow((f, session) =>
             {
-                session.TEMaster = fx.Master;
-                Assert.True((bool)MainTests.Call(f, "OpenDB", project.DatabaseName, false));
-                // the user creates a translation memory from the translation memory window, naming its database
-                WindowTranslationMemory window = MainTests.Field<WindowTranslationMemory>(f, "m_wndTranslationMemory");
-                using (MainTests.Answer("frmCreateDatabase", dlg =>
-                {
-                    dlg.Controls.Find("txtName", true)[0].Text = tmname;
-                    ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick();
-                }))
-                    window.HandleClickTranslationMemoryCreate(window, EventArgs.Empty);
+                string tmname = OpenProjectAndCreateMemory(fx, f, session, "tmwin");
                 Assert.Equal(tmname + "@" + fx.Master.ServerPort, session.TranslationMemory.Name);
 
                 // a translated row is learnt; a similar text gets it as its match
@@ -217,6 +224,7 @@ public class TranslationMemoryTests : IDisposable
                 Assert.Equal("Hello World!", match.TargetText);
                 Assert.Equal(session.TranslationMemory.Name, session.DataSource.GetConnectedTranslationMemory().Name);
 
+                WindowTranslationMemory window = MainTests.Field<WindowTranslationMemory>(f, "m_wndTranslationMemory");
                 window.HandleClickTranslationMemoryRemove(window, EventArgs.Empty);
                 Assert.Null(session.TranslationMemory);
                 Assert.Null(session.DataSource.GetConnectedTranslationMemory());
@@ -229,22 +237,9 @@ public class TranslationMemoryTests : IDisposable
     {
         using (PgFixture fx = new PgFixture())
         {
-            PostgreSQLDataSource project = fx.CreateProject("tmcompl");
-            SetLanguages(project.IniObject);
-            project.Close();
-            string tmname = fx.NewName("tmcompl");
-            fx.Databases.Add("tm_" + tmname);
             MainTests.WithMainWindow(true, (f, session) =>
             {
-                session.TEMaster = fx.Master;
-                Assert.True((bool)MainTests.Call(f, "OpenDB", project.DatabaseName, false));
-                WindowTranslationMemory window = MainTests.Field<WindowTranslationMemory>(f, "m_wndTranslationMemory");
-                using (MainTests.Answer("frmCreateDatabase", dlg =>
-                {
-                    dlg.Controls.Find("txtName", true)[0].Text = tmname;
-                    ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick();
-                }))
-                    window.HandleClickTranslationMemoryCreate(window, EventArgs.Empty);
+                OpenProjectAndCreateMemory(fx, f, session, "tmcompl");
                 // the new memory learns an edited text, which the list offers in the next edit
                 Assert.False(CompletionShows(f, session.DataSource, "Hallo Welt", "Hi, "));
                 Assert.True(CompletionShows(f, session.DataSource, "Straße", "Hi"), "no list from the added memory");
