@@ -1,5 +1,5 @@
 // Tests of the translation memory in the main window (022): the context window's matches after a .dtx with
-// its TMX opens, the translation memory window shown and searched, no memory created or added on a file
+// its TMX opens, the translation memory window shown and searched with no column chosen, no memory created or added on a file
 // project, a translation memory created from the translation memory window and added to a project
 // database, a match taken over into the current row's target by a double-click's message, and the completion
 // list the memory's texts fill in the grid's editor.
@@ -110,8 +110,8 @@ public class TranslationMemoryTests : IDisposable
             searchItem.PerformClick();
             Form dlg = MainTests.Field<Form>(f, "m_dlgSearch");
             Telvinia.TE.Components.Search.ISearchWin search = (Telvinia.TE.Components.Search.ISearchWin)dlg.Controls.Find("ucSearch", true)[0];
+            // no column chosen: the box offers the memory's texts at once
             search.cbFind.Text = "Stop pump";
-            search.cboColumns.SelectedIndex = 0;
             search.FindBtn.PerformClick();
             Assert.Equal("Stop pump", ((DataGridView)window.Controls[0]).CurrentCell.Value);
             // the dialog goes with its window, as File > Exit closes it, so no later test finds it

@@ -240,6 +240,8 @@ namespace TranslationEditor3.Windows
 			try
 			{
 				m_dgvTranslationMemory.DataSource = Session_.TranslationMemory.GetTranslationMemory(Session_.DataSource.EffSrcCul, Session_.DataSource.EffTgtCul);
+				if (m_dgvTranslationMemory.RowCount > 0) // as in the translations: on the target text, a column the search offers
+					m_dgvTranslationMemory.CurrentCell = m_dgvTranslationMemory[Session_.DataSource.EffTgtCul.ColNameText, 0];
 			}
 			catch (Exception ex)
 			{
