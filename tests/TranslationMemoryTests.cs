@@ -1,8 +1,8 @@
 // Tests of the translation memory in the main window (022): the context window's matches after a .dtx with
-// its TMX opens, the translation memory window shown and searched with no column chosen, no memory created or added on a file
-// project, a translation memory created from the translation memory window and added to a project
-// database, a match taken over into the current row's target by a double-click's message, and the completion
-// list the memory's texts fill in the grid's editor.
+// its TMX opens, the translation memory window shown and searched with no column chosen, no memory created or
+// added on a file project, a translation memory created from the translation memory window and added to a project
+// database, its window listing the entries authorized, a match taken over into the current row's target by a
+// double-click's message, and the completion list the memory's texts fill in the grid's editor.
 using System;
 using System.Data;
 using System.IO;
@@ -228,6 +228,25 @@ public class TranslationMemoryTests : IDisposable
                 window.HandleClickTranslationMemoryRemove(window, EventArgs.Empty);
                 Assert.Null(session.TranslationMemory);
                 Assert.Null(session.DataSource.GetConnectedTranslationMemory());
+            });
+        }
+    }
+
+    [Fact]
+    public void TranslationMemoryWindowListsTheEntriesAuthorized()
+    {
+        using (PgFixture fx = new PgFixture())
+        {
+            MainTests.WithMainWindow((f, session) =>
+            {
+                OpenProjectAndCreateMemory(fx, f, session, "tmauth");
+                // the memory learns an edit as a temporary entry; Tools > Translation Memory > Authorize Temporary Entries
+                PgFixture.Row(session.DataSource, "Hallo Welt")[En.ColNameText] = "Hello World!";
+                WindowTranslationMemory window = MainTests.Field<WindowTranslationMemory>(f, "m_wndTranslationMemory");
+                ((ToolStripMenuItem)typeof(WindowTranslationMemory).GetField("mnuTranslationMemoryConvertTemporary", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window)).PerformClick();
+                DataGridView grid = (DataGridView)window.Controls[0];
+                Assert.Equal(1, grid.RowCount);
+                Assert.Equal("Hello World!", grid[En.ColNameText, 0].Value);
             });
         }
     }

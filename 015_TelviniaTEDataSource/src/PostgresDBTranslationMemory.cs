@@ -692,6 +692,7 @@ namespace Telvinia.TE.DataSource
                             }
                         }
                         transaction.Commit();
+                        m_tblCache = null; // the window reads the authorized entries anew
                     }
                     catch (Exception)
                     {
