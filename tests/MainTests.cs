@@ -335,7 +335,9 @@ public class MainTests : IDisposable
         {
             Assert.True((bool)Call(f, "OpenFile", file));
             Field<ToolStripMenuItem>(f, "mnuViewExpandCell").PerformClick();
-            Pump();
+            DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
+            grid.Focus();
+            Keys_(grid, Keys.Down, Keys.Down); // on row 3, not the first
             ExpandCell(f).TargetBox.TextArea.Focus(); // the user clicks into its box
             Pump();
             Field<ToolStripMenuItem>(f, "mnuFileClose").PerformClick();

@@ -352,6 +352,7 @@ namespace TranslationEditor3.Windows
 			releaseCompletion();
 			releaseTerminology();
 			m_dgvTranslation.Visible = false; // Mono's grid keeps its first column index: a paint would index cleared columns
+			m_dgvTranslation.CurrentCell = null; // the rows removed would move it row by row, each handed to the Expand Cell
 			m_dgvTranslation.RowCount = 0;
 			m_dgvTranslation.Columns.Clear();
 			m_translationcache.Dispose();
