@@ -1,7 +1,7 @@
 // Tests of the terminology jobs of the main window (022): a .dtx with an embedded TBX opened through the
-// program's path, the terminology window shown, a TBX added to an open project, a database terminology made
-// through the dialog, fill terminology (file and database) with the translations, and the terminology sheet
-// exported and imported back.
+// program's path, the terminology window shown, a TBX added to an open project (the current row kept), a database
+// terminology made through the dialog, fill terminology (file and database) with the translations, and the
+// terminology sheet exported and imported back.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -161,28 +161,56 @@ public class TerminologyTests : IDisposable
         });
     }
 
+    /// <summary>A WinCC flexible CSV of three rows (German, English) with its settings, and a TBX beside it.</summary>
+    private string WriteCsv(out string tbx)
+    {
+        string file = Path.Combine(dir, "texts.csv");
+        tbx = Path.Combine(dir, "terms.tbx");
+        File.WriteAllText(tbx, Tbx());
+        File.WriteAllText(file, "\"//$_Export WinCC flexible 2005\"\r\n\"//Maximum text length: 40 characters\"\r\n\"$_Typ Text\"\r\n\"$_Languages\"\r\n\"1031(1031) Deutsch\";\"1033(1033) English\"\r\n\"Motor ein\";\"motor on\"\r\n\"Pumpe\";\"pump\"\r\n\"Pumpe stoppen\";\"stop pump\"\r\n");
+        MainTests.WriteSettings(file, "1.3.0");
+        return file;
+    }
+
+    /// <summary>Tools > Terminology > Add (its handler: the demo has no such menu): the user names the TBX file.</summary>
+    private static void AddTbx(frmMain f, string tbx)
+    {
+        using (MainTests.Answer("frmSelectCreateTerminology", dlg =>
+        {
+            dlg.Controls.Find("txtFile", true)[0].Text = tbx;
+            ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick();
+        }))
+            Invoke(MainTests.Field<object>(f, "m_wndTerminology"), "HandleClickTerminologyAdd", new object(), EventArgs.Empty);
+    }
+
     [Fact]
     public void TbxAddedToAnOpenProjectMarksItsTermForTheRowAndShowsItsWindow()
     {
-        string tbx = Path.Combine(dir, "terms.tbx"), file = Path.Combine(dir, "texts.csv");
-        File.WriteAllText(tbx, Tbx());
-        File.WriteAllText(file, "\"//$_Export WinCC flexible 2005\"\r\n\"//Maximum text length: 40 characters\"\r\n\"$_Typ Text\"\r\n\"$_Languages\"\r\n\"1031(1031) Deutsch\";\"1033(1033) English\"\r\n\"Motor ein\";\"motor on\"\r\n\"Pumpe\";\"pump\"\r\n");
-        MainTests.WriteSettings(file, "1.3.0");
+        string tbx, file = WriteCsv(out tbx);
         MainTests.WithMainWindow((f, session) =>
         {
             Assert.True((bool)MainTests.Call(f, "OpenFile", file));
             DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
             grid.CurrentCell = grid[session.DataSource.EffTgtCul.ColNameText, 0];
-            // Tools > Terminology > Add: the user names the TBX file
-            var terminology = MainTests.Field<WeifenLuo.WinFormsUI.Docking.DockContent>(f, "m_wndTerminology");
-            using (MainTests.Answer("frmSelectCreateTerminology", dlg =>
-            {
-                dlg.Controls.Find("txtFile", true)[0].Text = tbx;
-                ((Button)dlg.Controls.Find("btnOK", true)[0]).PerformClick();
-            }))
-                Invoke(terminology, "HandleClickTerminologyAdd", new object(), EventArgs.Empty);
+            AddTbx(f, tbx);
             Assert.Equal(new[] { "motor", "Motor" }, ContextTerms(f));
-            Assert.Equal(WeifenLuo.WinFormsUI.Docking.DockState.Document, terminology.DockState);
+            Assert.Equal(WeifenLuo.WinFormsUI.Docking.DockState.Document, MainTests.Field<WeifenLuo.WinFormsUI.Docking.DockContent>(f, "m_wndTerminology").DockState);
+        });
+    }
+
+    [Fact]
+    public void FirstTerminologyAddedKeepsTheCurrentRow()
+    {
+        string tbx, file = WriteCsv(out tbx);
+        MainTests.WithMainWindow(true, (f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
+            MainTests.GoTo(grid, session.DataSource, "Pumpe stoppen");
+            MainTests.Pump();
+            AddTbx(f, tbx);
+            MainTests.Pump();
+            Assert.Equal("Pumpe stoppen", grid[session.DataSource.EffSrcCul.ColNameText, grid.CurrentCellAddress.Y].Value);
         });
     }
 

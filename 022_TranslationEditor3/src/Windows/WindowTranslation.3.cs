@@ -43,6 +43,8 @@ namespace TranslationEditor3.Windows
 			m_dgvTranslation.Name = "dgvTranslation";
 			m_dgvTranslation.Dock = DockStyle.Fill;
 			m_dgvTranslation.VirtualMode = true;
+			// a binding context of its own: Mono binds the grid again, its current cell to the first row, when its parents get theirs late (the terminology window's first showing)
+			m_dgvTranslation.BindingContext = new BindingContext();
 			m_dgvTranslation.AllowUserToAddRows = false;
 			m_dgvTranslation.AllowUserToDeleteRows = false;
 			m_dgvTranslation.AllowUserToResizeRows = false;
