@@ -1,7 +1,7 @@
 // Tests of the terminology jobs of the main window (022): a .dtx with an embedded TBX opened through the
-// program's path, the terminology window shown, a TBX added to an open project (the current row kept), a database
-// terminology made through the dialog, fill terminology (file and database) with the translations, and the
-// terminology sheet exported and imported back.
+// program's path, the terminology window shown, a TBX added to an open project (the current row kept, a term added
+// written to its file at close), a database terminology made through the dialog, fill terminology (file and database)
+// with the translations, and the terminology sheet exported and imported back.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -211,6 +211,28 @@ public class TerminologyTests : IDisposable
             AddTbx(f, tbx);
             MainTests.Pump();
             Assert.Equal("Pumpe stoppen", grid[session.DataSource.EffSrcCul.ColNameText, grid.CurrentCellAddress.Y].Value);
+        });
+    }
+
+    [Fact]
+    public void TermAddedToATbxIsInItsFileAfterClose()
+    {
+        string tbx, file = WriteCsv(out tbx);
+        MainTests.WithMainWindow(true, (f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            AddTbx(f, tbx);
+            var terminology = MainTests.Field<WeifenLuo.WinFormsUI.Docking.DockContent>(f, "m_wndTerminology");
+            terminology.Activate(); // the user picks its tab
+            MainTests.Pump();
+            TermEditor editor = Member<TermEditor>(terminology, "m_TermEditor");
+            ((Button)editor.Controls.Find("btnAddTerm", true)[0]).PerformClick();
+            MainTests.Type(editor.Controls.Find("txtTerm", true)[0], "Pumpe");
+            ((Button)editor.Controls.Find("btnEdit", true)[0]).PerformClick();
+            MainTests.Field<ToolStripMenuItem>(f, "mnuFileClose").PerformClick();
+            MainTests.Pump();
+            Assert.Null(session.DataSource);
+            Assert.Contains(">Pumpe</term>", File.ReadAllText(tbx));
         });
     }
 

@@ -724,6 +724,9 @@ namespace TranslationEditor3
             }
 
             session_.TranslationMemory = null;
+            if (session_.Terminologies != null)
+                foreach (ITerminology terminology in session_.Terminologies)
+                    terminology.Close();
             session_.Terminologies = null;
             m_wndExpanded.Reset();
             StopTELVINIAIme();

@@ -780,6 +780,7 @@ namespace TranslationEditor3.Windows
                 TEMessageBox.ShowError("error.TerminologyConnectionRemoveFailed");
                 return;
             }
+            Session_.Terminologies.CurrentTerminology.Close();
             Session_.Terminologies.Remove(Session_.Terminologies.CurrentTerminology);
             this.cbxTerm.Items.RemoveAt(removeIndex);
             if (this.cbxTerm.Items.Count == 0) {
