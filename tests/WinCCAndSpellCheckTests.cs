@@ -273,6 +273,33 @@ public class WinCCAndSpellCheckTests : IDisposable
     }
 
     [Fact]
+    public void PropertiesKeepsADictionaryCellEnteredAndLeft()
+    {
+        string file = WriteProject(true);
+        MainTests.WithMainWindow((f, session) =>
+        {
+            session.UserSettings.SpellCheckDictionaryPath = "/usr/share/hunspell";
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            // File > Properties > Spell Check: English's list opened with F4 and left for OK, nothing chosen
+            using (MainTests.Answer("frmProperties", dlg =>
+            {
+                ((TabControl)dlg.Controls.Find("tabProperties", true)[0]).SelectedTab = (TabPage)dlg.Controls.Find("tbpgSpellCheck", true)[0];
+                DataGridView grid = (DataGridView)dlg.Controls.Find("dgvSpellCheck", true)[0];
+                grid.Focus();
+                grid.CurrentCell = grid["Dictionary", 1];
+                MainTests.Keys_(grid, Keys.F4);
+                Button ok = (Button)dlg.Controls.Find("btnOK", true)[0];
+                ok.Focus();
+                MainTests.Pump();
+                ok.PerformClick();
+            }))
+                MenuItem(f.MainMenuStrip.Items, "mnuFileProperties").PerformClick();
+            Assert.Equal("en_US.dic", session.DataSource.IniObject.GetSectionValue("Languages", "en-US#Dictionary"));
+            session.UserSettings.SpellCheckDictionaryPath = "";
+        });
+    }
+
+    [Fact]
     public void InstalledDictionariesAreListedWithoutARestart()
     {
         string installed = Path.Combine(dir, "dictionaries");

@@ -218,6 +218,8 @@ namespace TranslationEditor3
 
 
             dgvSpellCheck.DataError += new DataGridViewDataErrorEventHandler(Helpers.HandleDataError);
+			// Mono's combo editor of a bound column shows the list's first dictionary, not the cell's, which leaving it would keep
+			dgvSpellCheck.EditingControlShowing += (s, e) => ((ComboBox)e.Control).SelectedValue = dgvSpellCheck.CurrentCell.Value;
 			// Column generation is off so the grid shows only the two columns added below.
 			dgvSpellCheck.AutoGenerateColumns = false;
 			dgvSpellCheck.DataSource = table;
