@@ -119,6 +119,32 @@ public class WinCCAndSpellCheckTests : IDisposable
         });
     }
 
+    [Fact]
+    public void UnderlinedWinCCFlexTextIsDrawnWithItsLine()
+    {
+        string file = Path.Combine(dir, "underlined.csv");
+        File.WriteAllText(file, "\"//$_Export WinCC flexible 2005\"\r\n\"//Maximum text length: 40 characters\"\r\n\"$_Typ Text\"\r\n\"$_Languages\"\r\n" +
+            "\"1031(1031) Deutsch\";\"1033(1033) English\"\r\n\"Hallo\";\"Hello\"\r\n\"<text>gestoppt</text>\";\"<text><b><u>stopped</u></b> now</text>\"\r\n", Encoding.GetEncoding(1252));
+        MainTests.WriteSettings(file, "1.3.0");
+        MainTests.WithMainWindow(true, (f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            SpellCheckDataGridView grid = Grid(f);
+            MainTests.Pump();
+            System.Drawing.Rectangle cell = grid.GetCellDisplayRectangle(grid.Columns[session.DataSource.EffTgtCul.ColNameText].Index, 1, false);
+            using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(grid.Width, grid.Height))
+            {
+                grid.DrawToBitmap(bmp, new System.Drawing.Rectangle(0, 0, grid.Width, grid.Height));
+                // the longest dark stretch of a pixel row in the cell: the line under "stopped", not a letter's stroke
+                int longest = 0;
+                for (int y = cell.Top; y < cell.Bottom - 1; y++)
+                    for (int x = cell.Left + 1, run = 0; x < cell.Right - 1; x++)
+                        longest = Math.Max(longest, run = bmp.GetPixel(x, y).GetBrightness() < 0.5 ? run + 1 : 0);
+                Assert.True(longest > 30, "longest dark stretch " + longest);
+            }
+        });
+    }
+
     private class QueueContext : SynchronizationContext
     {
         private readonly System.Collections.Generic.Queue<Action> posted = new System.Collections.Generic.Queue<Action>();

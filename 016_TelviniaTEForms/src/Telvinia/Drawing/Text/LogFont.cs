@@ -34,7 +34,8 @@ namespace Telvinia.Drawing.Text {
 			FontStyle style = FontStyle.Regular;
 			if (lfWeight >= 600) style |= FontStyle.Bold;
 			if (lfItalic != 0) style |= FontStyle.Italic;
-			if (lfUnderline != 0) style |= FontStyle.Underline;
+			// no Underline style: libgdiplus leaves its line out where it is under a pixel thick (DejaVu Sans
+			// below 16 px) and draws it elsewhere; the layout draws the line itself (Layout.DrawRun)
 			if (lfStrikeOut != 0) style |= FontStyle.Strikeout;
 			float size = lfHeight == 0 ? 12 : System.Math.Abs(lfHeight);
 			string face = string.IsNullOrEmpty(lfFaceName) ? SystemFonts.DefaultFont.Name : lfFaceName;

@@ -342,6 +342,12 @@ namespace Telvinia.Drawing.Text {
 					if (r.Whole == -1)
 						r.Whole = !r.Rtl && part.IndexOf('\t') < 0
 							&& (int)Math.Ceiling(g.MeasureString(part, r.Font, PointF.Empty, Format).Width) == r.Width ? 1 : 0;
+					// an underlined run's line, on the pixel row below the baseline: the measured line height
+					// split as the font's ascent and descent (see LogFont.CreateFont)
+					if (r.Attr.font != null && r.Attr.font.lfUnderline != 0) {
+						int a = r.Font.FontFamily.GetCellAscent(r.Font.Style), d = r.Font.FontFamily.GetCellDescent(r.Font.Style);
+						g.FillRectangle(brush, p.X, p.Y + (int)Math.Ceiling(g.MeasureString(part, r.Font, PointF.Empty, Format).Height * a / (a + d)), r.Width, 1);
+					}
 					if (r.Whole == 1) {
 						g.DrawString(part, r.Font, brush, p.X, p.Y, Format);
 						return r.Width;
