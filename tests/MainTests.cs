@@ -41,6 +41,18 @@ public class MainTests : IDisposable
         return file;
     }
 
+    /// <summary>The project written with its settings and opened in the main window, shown; the body gets its translations grid.</summary>
+    private void WithProjectOpen(string name, Action<frmMain, SessionData, DataGridView> body)
+    {
+        string file = WriteProject(name);
+        WriteSettings(file, "1.3.0");
+        WithMainWindow(true, (f, session) =>
+        {
+            Assert.True((bool)Call(f, "OpenFile", file));
+            body(f, session, (DataGridView)f.Controls.Find("dgvTranslation", true)[0]);
+        });
+    }
+
     internal static void WriteSettings(string file, string version)
     {
         IniObjectFile ini = new IniObjectFile(file + ".te3.ini", false);
@@ -299,12 +311,8 @@ public class MainTests : IDisposable
     [Fact]
     public void FileCloseWithTheWindowShown()
     {
-        string file = WriteProject("close.csv");
-        WriteSettings(file, "1.3.0");
-        WithMainWindow(true, (f, session) =>
+        WithProjectOpen("close.csv", (f, session, grid) =>
         {
-            Assert.True((bool)Call(f, "OpenFile", file));
-            DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
             Pump();
             // the tool strips lie side by side
             Control[] strips = Field<ToolStrip>(f, "tsLayout").Parent.Controls.Cast<Control>().ToArray();
@@ -329,13 +337,9 @@ public class MainTests : IDisposable
     [Fact]
     public void FileCloseWithExpandCellShown()
     {
-        string file = WriteProject("expand.csv");
-        WriteSettings(file, "1.3.0");
-        WithMainWindow(true, (f, session) =>
+        WithProjectOpen("expand.csv", (f, session, grid) =>
         {
-            Assert.True((bool)Call(f, "OpenFile", file));
             Field<ToolStripMenuItem>(f, "mnuViewExpandCell").PerformClick();
-            DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
             grid.Focus();
             Keys_(grid, Keys.Down, Keys.Down); // on row 3, not the first
             ExpandCell(f).TargetBox.TextArea.Focus(); // the user clicks into its box
@@ -349,13 +353,9 @@ public class MainTests : IDisposable
     [Fact]
     public void UndoInExpandCellKeepsTheOtherRows()
     {
-        string file = WriteProject("undo.csv");
-        WriteSettings(file, "1.3.0");
-        WithMainWindow(true, (f, session) =>
+        WithProjectOpen("undo.csv", (f, session, grid) =>
         {
-            Assert.True((bool)Call(f, "OpenFile", file));
             DataSourceBase ds = session.DataSource;
-            DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
             grid.Focus();
             GoTo(grid, ds, "Welt");
             Keys_(grid, Keys.F2);
@@ -381,13 +381,9 @@ public class MainTests : IDisposable
     [Fact]
     public void ExpandCellShowsTheCurrentRowAfterAFilter()
     {
-        string file = WriteProject("expfilter.csv");
-        WriteSettings(file, "1.3.0");
-        WithMainWindow(true, (f, session) =>
+        WithProjectOpen("expfilter.csv", (f, session, grid) =>
         {
-            Assert.True((bool)Call(f, "OpenFile", file));
             DataSourceBase ds = session.DataSource;
-            DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
             Field<ToolStripMenuItem>(f, "mnuViewExpandCell").PerformClick();
             GoTo(grid, ds, "Welt");
             Pump();
@@ -423,13 +419,9 @@ public class MainTests : IDisposable
     [Fact]
     public void GridEditorTakesTheKeysAUserTypes()
     {
-        string file = WriteProject("edit.csv");
-        WriteSettings(file, "1.3.0");
-        WithMainWindow(true, (f, session) =>
+        WithProjectOpen("edit.csv", (f, session, grid) =>
         {
-            Assert.True((bool)Call(f, "OpenFile", file));
             DataSourceBase ds = session.DataSource;
-            DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
             grid.Focus();
             GoTo(grid, ds, "Hallo");
             Pump();
@@ -467,12 +459,8 @@ public class MainTests : IDisposable
     [Fact]
     public void FilterAfterASearchNarrowsTheRows()
     {
-        string file = WriteProject("filter.csv");
-        WriteSettings(file, "1.3.0");
-        WithMainWindow(true, (f, session) =>
+        WithProjectOpen("filter.csv", (f, session, grid) =>
         {
-            Assert.True((bool)Call(f, "OpenFile", file));
-            DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
             Pump();
 
             // the user searches for "Value" (found in the last row), then filters on that cell

@@ -269,58 +269,55 @@ public class WinCCAndSpellCheckTests : IDisposable
     [Fact]
     public void PropertiesChangesALanguagesDictionary()
     {
-        string file = WriteProject(true);
-        MainTests.WithMainWindow((f, session) =>
+        object shown = null;
+        // German takes de_DE
+        InSpellCheckProperties(grid =>
         {
-            session.UserSettings.SpellCheckDictionaryPath = "/usr/share/hunspell";
-            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
-            object shown = null;
-            // File > Properties > Spell Check: German takes de_DE, then OK
-            using (MainTests.Answer("frmProperties", dlg =>
-            {
-                ((TabControl)dlg.Controls.Find("tabProperties", true)[0]).SelectedTab = (TabPage)dlg.Controls.Find("tbpgSpellCheck", true)[0];
-                DataGridView grid = (DataGridView)dlg.Controls.Find("dgvSpellCheck", true)[0];
-                shown = grid["Dictionary", 1].FormattedValue;
-                grid.Focus();
-                grid.CurrentCell = grid["Dictionary", 0];
-                grid.BeginEdit(true);
-                ComboBox box = (ComboBox)grid.EditingControl;
-                box.SelectedIndex = box.FindStringExact("de_DE");
-                Button ok = (Button)dlg.Controls.Find("btnOK", true)[0];
-                ok.Focus();
-                MainTests.Pump();
-                ok.PerformClick();
-            }))
-                MenuItem(f.MainMenuStrip.Items, "mnuFileProperties").PerformClick();
+            shown = grid["Dictionary", 1].FormattedValue;
+            grid.CurrentCell = grid["Dictionary", 0];
+            grid.BeginEdit(true);
+            ComboBox box = (ComboBox)grid.EditingControl;
+            box.SelectedIndex = box.FindStringExact("de_DE");
+        }, ini =>
+        {
             Assert.Equal("en_US", shown);
-            Assert.Equal("de_DE.dic", session.DataSource.IniObject.GetSectionValue("Languages", "de-DE#Dictionary"));
-            session.UserSettings.SpellCheckDictionaryPath = "";
+            Assert.Equal("de_DE.dic", ini.GetSectionValue("Languages", "de-DE#Dictionary"));
         });
     }
 
     [Fact]
     public void PropertiesKeepsADictionaryCellEnteredAndLeft()
     {
+        // English's list opened with F4 and left for OK, nothing chosen
+        InSpellCheckProperties(grid =>
+        {
+            grid.CurrentCell = grid["Dictionary", 1];
+            MainTests.Keys_(grid, Keys.F4);
+        }, ini => Assert.Equal("en_US.dic", ini.GetSectionValue("Languages", "en-US#Dictionary")));
+    }
+
+    /// <summary>The project opened with the system's dictionaries; in File > Properties > Spell Check the user does
+    /// what is given in the grid, then OK; the project's settings are checked after.</summary>
+    private void InSpellCheckProperties(Action<DataGridView> inGrid, Action<Telvinia.Data.IniObject> check)
+    {
         string file = WriteProject(true);
         MainTests.WithMainWindow((f, session) =>
         {
             session.UserSettings.SpellCheckDictionaryPath = "/usr/share/hunspell";
             Assert.True((bool)MainTests.Call(f, "OpenFile", file));
-            // File > Properties > Spell Check: English's list opened with F4 and left for OK, nothing chosen
             using (MainTests.Answer("frmProperties", dlg =>
             {
                 ((TabControl)dlg.Controls.Find("tabProperties", true)[0]).SelectedTab = (TabPage)dlg.Controls.Find("tbpgSpellCheck", true)[0];
                 DataGridView grid = (DataGridView)dlg.Controls.Find("dgvSpellCheck", true)[0];
                 grid.Focus();
-                grid.CurrentCell = grid["Dictionary", 1];
-                MainTests.Keys_(grid, Keys.F4);
+                inGrid(grid);
                 Button ok = (Button)dlg.Controls.Find("btnOK", true)[0];
                 ok.Focus();
                 MainTests.Pump();
                 ok.PerformClick();
             }))
                 MenuItem(f.MainMenuStrip.Items, "mnuFileProperties").PerformClick();
-            Assert.Equal("en_US.dic", session.DataSource.IniObject.GetSectionValue("Languages", "en-US#Dictionary"));
+            check(session.DataSource.IniObject);
             session.UserSettings.SpellCheckDictionaryPath = "";
         });
     }
