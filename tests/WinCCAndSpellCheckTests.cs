@@ -5,6 +5,7 @@ using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using Telvinia.Data;
@@ -197,6 +198,10 @@ public class WinCCAndSpellCheckTests : IDisposable
             Assert.StartsWith("{\\rtf1", rtf);
             Assert.Contains("Hallo", rtf);
             Assert.Contains("Wrold", rtf);
+            // no row's cells on black: each cell background (\clcbpatN) is a colour-table entry other than black
+            string[] colours = Regex.Match(rtf, @"\\colortbl;([^}]*)").Groups[1].Value.Split(';');
+            foreach (Match m in Regex.Matches(rtf, @"\\clcbpat(\d+)"))
+                Assert.NotEqual("\\red0\\green0\\blue0", colours[int.Parse(m.Groups[1].Value) - 1]);
         });
     }
 

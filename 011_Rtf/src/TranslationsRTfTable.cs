@@ -92,7 +92,7 @@ namespace Telvinia.Rtf
 
             mgs.font_m.registerByHandle(new FontTableEntry(dgv.DefaultCellStyle.Font));
             int standardBackColor = mgs.color_m.registerByHandle(new ColorTableEntry(dgv.DefaultCellStyle.BackColor));
-            int altBackColor = mgs.color_m.registerByHandle(new ColorTableEntry(dgv.AlternatingRowsDefaultCellStyle.BackColor));
+            int altBackColor = mgs.color_m.registerByHandle(new ColorTableEntry(dgv.getDefaultCellBgColor(1)));
             mgs.color_m.registerByHandle(new ColorTableEntry(dgv.DefaultCellStyle.ForeColor));
             int headerBackColor = mgs.color_m.registerByHandle(new ColorTableEntry(Color.LightGray));
             int RowCount = -1;
