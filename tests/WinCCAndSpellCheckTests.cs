@@ -301,6 +301,17 @@ public class WinCCAndSpellCheckTests : IDisposable
         }, ini => Assert.Equal("en_US.dic", ini.GetSectionValue("Languages", "en-US#Dictionary")));
     }
 
+    [Fact]
+    public void PropertiesLeavesAnEmptyDictionaryCellEnteredAfterAnother()
+    {
+        // English's list opened with F4 and left with Escape, then German's, which is empty, with Up and F4 and left for OK
+        InSpellCheckProperties(grid =>
+        {
+            grid.CurrentCell = grid["Dictionary", 1];
+            MainTests.Keys_(grid, Keys.F4, Keys.Escape, Keys.Up, Keys.F4);
+        }, ini => Assert.Equal("", ini.GetSectionValue("Languages", "de-DE#Dictionary", "")));
+    }
+
     /// <summary>The project opened with the system's dictionaries; in File > Properties > Spell Check the user does
     /// what is given in the grid, then OK; the project's settings are checked after.</summary>
     private void InSpellCheckProperties(Action<DataGridView> inGrid, Action<Telvinia.Data.IniObject> check)

@@ -218,8 +218,9 @@ namespace TranslationEditor3
 
 
             dgvSpellCheck.DataError += new DataGridViewDataErrorEventHandler(Helpers.HandleDataError);
-			// Mono's combo editor of a bound column shows the list's first dictionary, not the cell's, which leaving it would keep
-			dgvSpellCheck.EditingControlShowing += (s, e) => ((ComboBox)e.Control).SelectedValue = dgvSpellCheck.CurrentCell.Value;
+			// Mono's combo editor of a bound column shows the list's first dictionary, not the cell's, which leaving it would keep;
+			// its list position is its own: the form's, left on the last cell's dictionary, would go to the first for an empty cell
+			dgvSpellCheck.EditingControlShowing += (s, e) => { e.Control.BindingContext = new BindingContext(); ((ComboBox)e.Control).SelectedValue = dgvSpellCheck.CurrentCell.Value; };
 			// Column generation is off so the grid shows only the two columns added below.
 			dgvSpellCheck.AutoGenerateColumns = false;
 			dgvSpellCheck.DataSource = table;
