@@ -342,9 +342,11 @@ public class MainTests : IDisposable
             Field<ToolStripMenuItem>(f, "mnuViewExpandCell").PerformClick();
             grid.Focus();
             Keys_(grid, Keys.Down, Keys.Down); // on row 3, not the first
-            ExpandCell(f).TargetBox.TextArea.Focus(); // the user clicks into its box
+            Control box = ExpandCell(f).TargetBox.TextArea;
+            box.Focus(); // the user clicks into its box, the pointer resting on it
+            Cursor.Position = box.PointToScreen(new System.Drawing.Point(box.Width / 2, box.Height / 2));
             Pump();
-            Field<ToolStripMenuItem>(f, "mnuFileClose").PerformClick();
+            Keys_(box, Keys.Control | Keys.W); // File > Close by its keys: the box goes from under the pointer
             Pump();
             Assert.Null(session.DataSource);
         });

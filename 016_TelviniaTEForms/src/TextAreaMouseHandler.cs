@@ -78,7 +78,8 @@ namespace Telvinia.TE.Forms
                 this._popup.Close();
                 this._popup = null;
             }
-            this._area.Invalidate();
+            if (this._area.TopLevelControl != null) // a text area let go of by its window (the Expand Cell after a close, the mouse leaving it) paints no more
+                this._area.Invalidate();
         }
         
         internal void _ResetStates()
