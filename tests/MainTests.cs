@@ -320,6 +320,7 @@ public class MainTests : IDisposable
             Field<ToolStripMenuItem>(f, "mnuFileClose").PerformClick();
             Pump();
             Assert.Null(session.DataSource);
+            Assert.Equal(LanguageTexts.DefaultTexts.GetText("frmMain.Title"), f.Text); // the closed file's name is gone
         });
     }
 

@@ -745,6 +745,7 @@ namespace TranslationEditor3
             ClearDockWindows();
             session_.DataSource.Close();
             session_.DataSource = null;
+            Text = LanguageTexts.DefaultTexts.GetText("frmMain.Title");
 
             Notify(WindowInfo.EditorCursor);
             UpdateMenus(null);
