@@ -1,8 +1,9 @@
 // Tests of the translation memory in the main window (022): the context window's matches after a .dtx with
 // its TMX opens, the translation memory window shown and searched with no column chosen, no memory created or
 // added on a file project, a translation memory created from the translation memory window and added to a project
-// database, its window listing the entries authorized, a match taken over into the current row's target by a
-// double-click's message, and the completion list the memory's texts fill in the grid's editor.
+// database, its window listing the entries authorized and those a Database > Restore brings back, a match taken
+// over into the current row's target by a double-click's message, and the completion list the memory's texts fill
+// in the grid's editor.
 using System;
 using System.Data;
 using System.IO;
@@ -247,6 +248,36 @@ public class TranslationMemoryTests : IDisposable
                 DataGridView grid = (DataGridView)window.Controls[0];
                 Assert.Equal(1, grid.RowCount);
                 Assert.Equal("Hello World!", grid[En.ColNameText, 0].Value);
+            });
+        }
+    }
+
+    [Fact]
+    public void TranslationMemoryWindowListsTheEntriesRestored()
+    {
+        using (PgFixture fx = new PgFixture())
+        {
+            MainTests.WithMainWindow((f, session) =>
+            {
+                OpenProjectAndCreateMemory(fx, f, session, "tmrestore");
+                WindowTranslationMemory window = MainTests.Field<WindowTranslationMemory>(f, "m_wndTranslationMemory");
+                ToolStripMenuItem authorize = (ToolStripMenuItem)typeof(WindowTranslationMemory).GetField("mnuTranslationMemoryConvertTemporary", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window);
+                // a text authorized and backed up, then changed and authorized again
+                PgFixture.Row(session.DataSource, "Hallo Welt")[En.ColNameText] = "Hello World!";
+                authorize.PerformClick();
+                string backup = Path.Combine(dir, "project.dtb");
+                MainTests.Call(f, "BackupDatabase", backup, false, false, true);
+                PgFixture.Row(session.DataSource, "Hallo Welt")[En.ColNameText] = "Hi World";
+                authorize.PerformClick();
+                // Database > Restore of the memory
+                using (MainTests.Answer("frmRestoreDatabase", dlg =>
+                {
+                    dlg.Controls.Find("txtFile", true)[0].Text = backup;
+                    ((CheckBox)dlg.Controls.Find("chkTranslationMemory", true)[0]).Checked = true;
+                    ((Button)dlg.Controls.Find("btnBackup", true)[0]).PerformClick();
+                }))
+                    MainTests.Call(f, "HandleClickDatabaseRestore", new object(), EventArgs.Empty);
+                Assert.Equal("Hello World!", ((DataGridView)window.Controls[0])[En.ColNameText, 0].Value);
             });
         }
     }

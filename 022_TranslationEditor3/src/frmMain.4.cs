@@ -1162,6 +1162,7 @@ namespace TranslationEditor3
 					session_.TranslationMemory.Open();
 					session_.TranslationMemory.GetTranslationMemory(ds.EffSrcCul, ds.EffTgtCul);
 					session_.TranslationMemory.ImportXML(doc);
+					Notify(WindowInfo.AfterOpenTranslationMemory); // the completion reads the restored memory
 				}
 			}
 		}

@@ -254,6 +254,7 @@ namespace TranslationEditor3.Windows
 			switch (info)
 			{
 				case WindowInfo.SessionDatasourceChanged:
+				case WindowInfo.DataChanged: // a restore drops the memory's cached entries
 					LoadEntries();
 					break;
 				case WindowInfo.DataSourceClosed:
