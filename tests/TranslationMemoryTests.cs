@@ -1,9 +1,9 @@
 // Tests of the translation memory in the main window (022): the context window's matches after a .dtx with
-// its TMX opens, the translation memory window shown and searched with no column chosen, no memory created or
-// added on a file project, a translation memory created from the translation memory window and added to a project
-// database, its window listing the entries authorized and those a Database > Restore brings back, a match taken
-// over into the current row's target by a double-click's message, and the completion list the memory's texts fill
-// in the grid's editor.
+// its TMX opens, the translation memory window shown and searched with no column chosen, its search keeping to the
+// chosen column and saying when nothing is found, no memory created or added on a file project, a translation memory
+// created from the translation memory window and added to a project database, its window listing the entries
+// authorized and those a Database > Restore brings back, a match taken over into the current row's target by a
+// double-click's message, and the completion list the memory's texts fill in the grid's editor.
 using System;
 using System.Data;
 using System.IO;
@@ -116,6 +116,52 @@ public class TranslationMemoryTests : IDisposable
             search.FindBtn.PerformClick();
             Assert.Equal("Stop pump", ((DataGridView)window.Controls[0]).CurrentCell.Value);
             // the dialog goes with its window, as File > Exit closes it, so no later test finds it
+            MainTests.Call(f, "CloseFile", true);
+            dlg.Dispose();
+        });
+    }
+
+    /// <summary>Runs the action; the text of the message box it shows, closed as the user closes it (null if none showed).</summary>
+    private static string MessageShown(Action action)
+    {
+        string message = null;
+        using (Timer timer = new Timer() { Interval = 50 })
+        {
+            timer.Tick += delegate
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Visible && x.GetType().Name == "MessageBoxForm");
+                if (box == null)
+                    return;
+                message = (string)box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(box);
+                box.Close();
+            };
+            timer.Start();
+            action();
+        }
+        return message;
+    }
+
+    [Fact]
+    public void TranslationMemorySearchKeepsToTheChosenColumnAndSaysWhenNothingIsFound()
+    {
+        string file = WriteDtxWithTmx();
+        MainTests.WithMainWindow(true, (f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            WindowTranslationMemory window = MainTests.Field<WindowTranslationMemory>(f, "m_wndTranslationMemory");
+            window.Pane.ActiveContent = window;
+            MainTests.Pump();
+            MainTests.Field<ToolStripMenuItem>(f, "mnuEditSearchReplace").PerformClick();
+            Form dlg = MainTests.Field<Form>(f, "m_dlgSearch");
+            Telvinia.TE.Components.Search.ISearchWin search = (Telvinia.TE.Components.Search.ISearchWin)dlg.Controls.Find("ucSearch", true)[0];
+            DataGridView grid = (DataGridView)window.Controls[0];
+            // the English column chosen: "pump" is found in "Stop pump", not in the German "Pumpe stoppen"
+            search.cboColumns.SelectedItem = grid.Columns[En.ColNameText];
+            search.cbFind.Text = "pump";
+            search.FindBtn.PerformClick();
+            Assert.Equal(En.ColNameText, grid.CurrentCell.OwningColumn.Name);
+            search.cbFind.Text = "valve";
+            Assert.Equal(LanguageTexts.DefaultTexts.GetText("info.NoMoreResults"), MessageShown(search.FindBtn.PerformClick));
             MainTests.Call(f, "CloseFile", true);
             dlg.Dispose();
         });

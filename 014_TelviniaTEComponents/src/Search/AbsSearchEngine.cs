@@ -278,6 +278,8 @@ namespace Telvinia.TE.Components.Search
                 gt.Grid.BeginEdit(false);
 
             var control = gt.Grid.EditingControl as ITETextBoxEditingControl;
+            if (control == null) // a read-only grid (the translation memory's) opens no editor: the found cell is current
+                return;
 
             control.Document.SelectW_NLCR(res.StartIndex, res.EndIndex);
             control.CaretPosition = control.Document.SelectionEnd;

@@ -122,27 +122,17 @@ namespace TranslationEditor3.Windows
 		}
 
 		/// <summary>
-		/// Finds the next entry containing the search text, below the current cell.
+		/// Finds the next entry in the dialog's columns with its engine, below the current cell.
 		/// </summary>
 		public void HandleSearchRequest(object sender, SearchEventArgs args)
 		{
 			if (args.Action != SearchAction.Find || m_dgvTranslationMemory.RowCount == 0 || string.IsNullOrEmpty(args.SearchText))
 				return;
-			StringComparison cmp = args.MatchCase ? StringComparison.CurrentCulture : StringComparison.CurrentCultureIgnoreCase;
-			int cols = m_dgvTranslationMemory.ColumnCount;
-			int rows = m_dgvTranslationMemory.RowCount;
-			Point start = m_dgvTranslationMemory.CurrentCellAddress;
-			int pos = start.Y < 0 ? 0 : start.Y * cols + start.X + 1;
-			for (int i = 0; i < rows * cols; i++)
-			{
-				int p = (pos + i) % (rows * cols);
-				DataGridViewCell c = m_dgvTranslationMemory[p % cols, p / cols];
-				if (c.Visible && c.Value != null && c.Value.ToString().IndexOf(args.SearchText, cmp) >= 0)
-				{
-					m_dgvTranslationMemory.CurrentCell = c;
-					return;
-				}
-			}
+			GridTraverser trav = new GridTraverser(m_dgvTranslationMemory, args);
+			if (trav.Cell == m_dgvTranslationMemory.CurrentCell) // no editor keeps the last find's place in the cell: on below it
+				trav.TravToNextCell();
+			args.Engine.FindNextAndSelect(trav, args);
+			trav.DetachEvents();
 		}
 
 		/// <summary>
