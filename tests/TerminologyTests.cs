@@ -1,7 +1,8 @@
 // Tests of the terminology jobs of the main window (022): a .dtx with an embedded TBX opened through the
 // program's path, the terminology window shown, a TBX added to an open project (the current row kept, a term added
-// written to its file at close), a database terminology made through the dialog, fill terminology (file and database)
-// with the translations, and the terminology sheet exported and imported back.
+// written to its file at close, its part of speech kept), terminologies removed (the next or none shown), a database
+// terminology made through the dialog, a project database's TBX removed and added twice, fill terminology (file and
+// database) with the translations, and the terminology sheet exported and imported back.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -173,7 +174,7 @@ public class TerminologyTests : IDisposable
     }
 
     /// <summary>Tools > Terminology > Add (its handler: the demo has no such menu): the user names the TBX file.</summary>
-    private static void AddTbx(frmMain f, string tbx)
+    internal static void AddTbx(frmMain f, string tbx)
     {
         using (MainTests.Answer("frmSelectCreateTerminology", dlg =>
         {
@@ -233,6 +234,62 @@ public class TerminologyTests : IDisposable
             MainTests.Pump();
             Assert.Null(session.DataSource);
             Assert.Contains(">Pumpe</term>", File.ReadAllText(tbx));
+        });
+    }
+
+    [Fact]
+    public void RemoveOfTheCurrentTerminologyShowsTheNextOrNone()
+    {
+        string tbx, file = WriteCsv(out tbx), pumps = Path.Combine(dir, "pumps.tbx");
+        File.WriteAllText(pumps, Tbx().Replace("Motor", "Pumpe").Replace("motor", "pump"));
+        MainTests.WithMainWindow(true, (f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            AddTbx(f, tbx);
+            AddTbx(f, pumps);
+            object window = MainTests.Field<object>(f, "m_wndTerminology");
+            ComboBox combo = (ComboBox)((Control)window).Controls.Find("cbxTerminology", true)[0];
+            // Remove (its handler: the demo hides the button) takes the shown one off; the first is shown again
+            Invoke(window, "HandleClickRemoveTerminology", new object(), EventArgs.Empty);
+            Assert.Equal(new object[] { tbx }, combo.Items.Cast<object>().ToArray());
+            Assert.Equal(new[] { "motor", "Motor" }, ContextTerms(f));
+            Invoke(window, "HandleClickRemoveTerminology", new object(), EventArgs.Empty);
+            Assert.Empty(combo.Items);
+            Assert.Null(Member<TermViewer>(MainTests.Field<object>(f, "m_wndTerminologyContext"), "m_termviewer").DataSource);
+            AddTbx(f, pumps);
+            Assert.Equal(new object[] { pumps }, combo.Items.Cast<object>().ToArray());
+        });
+    }
+
+    [Fact]
+    public void PartOfSpeechOfTbxTermsIsKeptThroughCloseAndReopen()
+    {
+        string tbx, file = WriteCsv(out tbx);
+        MainTests.WithMainWindow(true, (f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            AddTbx(f, tbx);
+            var terminology = MainTests.Field<WeifenLuo.WinFormsUI.Docking.DockContent>(f, "m_wndTerminology");
+            terminology.Activate();
+            MainTests.Pump();
+            TermEditor editor = Member<TermEditor>(terminology, "m_TermEditor");
+            ComboBox pos = (ComboBox)editor.Controls.Find("cboPartOfSpeech", true)[0];
+            Button save = (Button)editor.Controls.Find("btnEdit", true)[0];
+            // Motor, the term shown, made a noun (Substantiv); Pumpe added as a verb
+            Assert.Equal("Motor", editor.Controls.Find("txtTerm", true)[0].Text);
+            pos.SelectedIndex = 0;
+            save.PerformClick();
+            ((Button)editor.Controls.Find("btnAddTerm", true)[0]).PerformClick();
+            MainTests.Type(editor.Controls.Find("txtTerm", true)[0], "Pumpe");
+            pos.SelectedIndex = 1;
+            save.PerformClick();
+            MainTests.Field<ToolStripMenuItem>(f, "mnuFileClose").PerformClick();
+            MainTests.Pump();
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            AddTbx(f, tbx);
+            TerminologyData data = session.Terminologies.CurrentTerminology.GetTerminology(session.DataSource.EffSrcCul, session.DataSource.EffTgtCul);
+            Assert.Equal(PartOfSpeech.Noun, data.Terms.Keys.Single(t => t.Text == "Motor").PartOfSpeech);
+            Assert.Equal(PartOfSpeech.Verb, data.Terms.Keys.Single(t => t.Text == "Pumpe").PartOfSpeech);
         });
     }
 
@@ -333,6 +390,57 @@ public class TerminologyDbTests : IClassFixture<PgFixture>
             connected.Open();
             connected.GetTerminology(PgFixture.De, PgFixture.En);
             Assert.Equal(new[] { "Welt" }, connected.GetTranslation("Hallo Welt", PgFixture.De, "Hello world", PgFixture.En).Keys.Select(t => t.Text).ToArray());
+        });
+    }
+
+    /// <summary>A project database with a TBX file connected, opened in the main window.</summary>
+    private void WithTbxProject(string what, Action<frmMain, SessionData, PostgreSQLDataSource, string> body)
+    {
+        PostgreSQLDataSource ds = CreateProject(what);
+        string tbx = Path.Combine(fx.Dir, what + ".tbx");
+        File.WriteAllText(tbx, "<martif type=\"TBX\" xml:lang=\"de-DE\"><text><body /></text></martif>");
+        ds.AddTerminologyConnection(new TBXTerminology(tbx));
+        MainTests.WithMainWindow((f, session) =>
+        {
+            session.TEMaster = fx.Master;
+            Assert.True((bool)MainTests.Call(f, "OpenDataSource", ds));
+            body(f, session, ds, tbx);
+        });
+    }
+
+    [Fact]
+    public void RemoveOfATbxFileTakesItOffTheProjectDatabase()
+    {
+        WithTbxProject("tbxremove", (f, session, ds, tbx) =>
+        {
+            TerminologyTests.Invoke(MainTests.Field<object>(f, "m_wndTerminology"), "HandleClickRemoveTerminology", new object(), EventArgs.Empty);
+            Assert.Empty(ds.GetConnectedTerminologies());
+            Assert.Equal(0, session.Terminologies.Count);
+        });
+    }
+
+    [Fact]
+    public void SecondAddOfATerminologyToAProjectDatabaseIsAnsweredWithTheMessage()
+    {
+        WithTbxProject("tbxtwice", (f, session, ds, tbx) =>
+        {
+            string message = null;
+            using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
+            {
+                timer.Tick += delegate
+                {
+                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Visible && x.GetType().Name == "MessageBoxForm");
+                    if (box == null)
+                        return;
+                    message = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+                    box.Close();
+                };
+                timer.Start();
+                TerminologyTests.AddTbx(f, tbx);
+            }
+            Assert.Contains("Terminology already exists in the collection", message);
+            Assert.Single(ds.GetConnectedTerminologies());
+            Assert.Equal(1, session.Terminologies.Count);
         });
     }
 

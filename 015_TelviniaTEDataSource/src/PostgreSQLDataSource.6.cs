@@ -955,6 +955,15 @@ namespace Telvinia.TE.DataSource
             {
                 if (terminology == null) { return false; }
 
+                // a terminology file is stored by its path
+                if (terminology.Type == DictionaryType.TBXTerm)
+                {
+                    DbCommand deltbx = m_dbfactory.CreateCommand(conn, "delete from tbl_dictionaries where dictionary=:dictionary and dictionarytype=:dictionarytype");
+                    deltbx.Parameters.Add(m_dbfactory.CreateParameter("dictionary", DbType.String, terminology.Name));
+                    deltbx.Parameters.Add(m_dbfactory.CreateParameter("dictionarytype", DbType.String, terminology.Type.ToString()));
+                    return deltbx.ExecuteNonQuery() > 0;
+                }
+
                 // set the hostname and port
                 string host, db;
                 int port;

@@ -390,7 +390,7 @@ namespace Telvinia.TE.DataSource
                     posnote = tigterm.ParentNode.InsertAfter(m_doc.CreateElement("termNote"), tigterm);
                     posnote.Attributes.Append(m_doc.CreateAttribute("type")).Value = "partOfSpeech";
                 }
-                posnote.InnerText = mterm.PartOfSpeech.ToString();
+                posnote.InnerText = mterm.PartOfSpeech.ToString().ToLowerInvariant();
 
                 foreach (System.Xml.XmlNode xn in tigterm.ParentNode.SelectNodes("transacGrp"))
                 {
@@ -548,7 +548,7 @@ namespace Telvinia.TE.DataSource
 
             node = m_doc.CreateElement("termNote");
             node.Attributes.Append(m_doc.CreateAttribute("type")).Value = "partOfSpeech";
-            node.InnerText = term.PartOfSpeech.ToString();
+            node.InnerText = term.PartOfSpeech.ToString().ToLowerInvariant();
             tignode.AppendChild(node);
 
             System.Xml.XmlElement grpnode = m_doc.CreateElement("transacGrp");

@@ -676,8 +676,8 @@ namespace TranslationEditor3.Windows
                 try {
                     if (!CheckVersionUpdate(dlgNewTerminology.Terminology))
                         return;
-                    Session_.DataSource.AddTerminologyConnection(dlgNewTerminology.Terminology);
                     Session_.Terminologies.Add(dlgNewTerminology.Terminology);
+                    Session_.DataSource.AddTerminologyConnection(dlgNewTerminology.Terminology);
                     dlgNewTerminology.Terminology.Open();
                 } catch (DataSourceException ex) {
                     TEMessageBox.ShowError("error.GenericError", "Add Terminology failed:\n" + ex.Message);
@@ -790,6 +790,7 @@ namespace TranslationEditor3.Windows
                 this.m_TermEditor.Visible = false;
                 m_cache = null;
                 m_TermEditor.DataSource = null;
+                Notify(WindowInfo.TerminologyChanged);
                 Notify(WindowInfo.UpdateMenu);
             }
             else if (removeIndex > this.cbxTerm.Items.Count - 1) {
@@ -976,6 +977,8 @@ namespace TranslationEditor3.Windows
         }
 
         private void HandleTerminologySelectedIndexChanged(object sender, EventArgs e) {
+            if (this.cbxTerm.SelectedIndex < 0) // Mono's combo on removing the selected item
+                return;
             this.Session_.Terminologies.CurrentTerminologyIndex = this.cbxTerm.SelectedIndex;
 
             this.m_cache = Session_.Terminologies.CurrentTerminology.GetTerminology(Session_.DataSource.EffSrcCul, Session_.DataSource.EffTgtCul);
