@@ -1,8 +1,9 @@
-// Tests of the terminology jobs of the main window (022): a .dtx with an embedded TBX opened through the
-// program's path, the terminology window shown, a TBX added to an open project (the current row kept, a term added
-// written to its file at close, its part of speech kept), terminologies removed (the next or none shown), a database
-// terminology made through the dialog, a project database's TBX removed and added twice, fill terminology (file and
-// database) with the translations, and the terminology sheet exported and imported back.
+// Tests of the terminology jobs of the main window (022): a .dtx with an embedded TBX opened through the program's
+// path, the terminology window shown, the Expand Cell shown beside its term editor, a TBX added to an open project
+// (the current row kept, a term added written to its file at close, its part of speech kept), terminologies removed
+// (the next or none shown), a database terminology made through the dialog, a project database's TBX removed and
+// added twice, fill terminology (file and database) with the translations, and the terminology sheet exported and
+// imported back.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -139,6 +140,20 @@ public class TerminologyTests : IDisposable
             Assert.Same(MainTests.Field<object>(f, "m_wndTranslation"), terminology.Pane.ActiveContent);
             // the term editor holds the project's terminology
             Assert.Equal(2, Member<TermEditor>(terminology, "m_TermEditor").DataSource.Terms.Count);
+        });
+    }
+
+    [Fact]
+    public void ExpandCellShownOnAProjectWithATerminologyTakesTheRow()
+    {
+        string file = WriteDtx();
+        MainTests.WithMainWindow(true, (f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file)); // the term editor chooses its first term
+            DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
+            MainTests.Pump();
+            MainTests.Keys_(grid, Keys.Control | Keys.E); // View > Expand Cell by its keys
+            Assert.Equal("motor on", MainTests.ExpandCell(f).TargetBox.GetData());
         });
     }
 

@@ -91,12 +91,11 @@ namespace TranslationEditor3.Windows
 					if (data != null && data.Length > 0)
 						SetControl(data[0] as Window);
 					break;
-				case WindowInfo.SwitchIMEForColumn:
-					if (data != null && data.Length > 1 && data[1] is DataGridViewCell)
+				case WindowInfo.SwitchIMEForColumn: // also TerminologySelectionChanged: the term editor's cell is no window's
+					if (data != null && data.Length > 1 && data[1] is DataGridViewCell && ((DataGridViewCell)data[1]).DataGridView?.Parent is Window)
 					{
 						DataGridViewCell cell = m_cell = (DataGridViewCell)data[1];
-						if (cell.DataGridView != null)
-							SetControl(cell.DataGridView.Parent as Window);
+						SetControl(cell.DataGridView.Parent as Window);
 						if (m_control != null && DockPanel != null && !IsHidden)
 							m_control.UpdateCell(cell);
 					}
