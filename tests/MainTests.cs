@@ -141,6 +141,26 @@ public class MainTests : IDisposable
         return timer;
     }
 
+    /// <summary>Runs the action; the text of the message box it shows, closed as the user closes it (null if none showed).</summary>
+    internal static string MessageShown(Action action)
+    {
+        string message = null;
+        using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer() { Interval = 50 })
+        {
+            timer.Tick += delegate
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Visible && x.GetType().Name == "MessageBoxForm");
+                if (box == null)
+                    return;
+                message = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+                box.Close();
+            };
+            timer.Start();
+            action();
+        }
+        return message;
+    }
+
     internal static object Call(frmMain f, string method, params object[] args)
     {
         MethodInfo m = typeof(frmMain).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null,

@@ -439,20 +439,7 @@ public class TerminologyDbTests : IClassFixture<PgFixture>
     {
         WithTbxProject("tbxtwice", (f, session, ds, tbx) =>
         {
-            string message = null;
-            using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
-            {
-                timer.Tick += delegate
-                {
-                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Visible && x.GetType().Name == "MessageBoxForm");
-                    if (box == null)
-                        return;
-                    message = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
-                    box.Close();
-                };
-                timer.Start();
-                TerminologyTests.AddTbx(f, tbx);
-            }
+            string message = MainTests.MessageShown(() => TerminologyTests.AddTbx(f, tbx));
             Assert.Contains("Terminology already exists in the collection", message);
             Assert.Single(ds.GetConnectedTerminologies());
             Assert.Equal(1, session.Terminologies.Count);

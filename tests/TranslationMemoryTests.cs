@@ -121,26 +121,6 @@ public class TranslationMemoryTests : IDisposable
         });
     }
 
-    /// <summary>Runs the action; the text of the message box it shows, closed as the user closes it (null if none showed).</summary>
-    private static string MessageShown(Action action)
-    {
-        string message = null;
-        using (Timer timer = new Timer() { Interval = 50 })
-        {
-            timer.Tick += delegate
-            {
-                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Visible && x.GetType().Name == "MessageBoxForm");
-                if (box == null)
-                    return;
-                message = (string)box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(box);
-                box.Close();
-            };
-            timer.Start();
-            action();
-        }
-        return message;
-    }
-
     [Fact]
     public void TranslationMemorySearchKeepsToTheChosenColumnAndSaysWhenNothingIsFound()
     {
@@ -161,7 +141,7 @@ public class TranslationMemoryTests : IDisposable
             search.FindBtn.PerformClick();
             Assert.Equal(En.ColNameText, grid.CurrentCell.OwningColumn.Name);
             search.cbFind.Text = "valve";
-            Assert.Equal(LanguageTexts.DefaultTexts.GetText("info.NoMoreResults"), MessageShown(search.FindBtn.PerformClick));
+            Assert.Equal(LanguageTexts.DefaultTexts.GetText("info.NoMoreResults"), MainTests.MessageShown(search.FindBtn.PerformClick));
             MainTests.Call(f, "CloseFile", true);
             dlg.Dispose();
         });
