@@ -230,8 +230,9 @@ public class TerminologyTests : IDisposable
         });
     }
 
-    [Fact]
-    public void TermAddedToATbxIsInItsFileAfterClose()
+    /// <summary>The CSV project opened in the shown window and its TBX added, the terminology's tab picked by the user:
+    /// hands the project's file, the TBX and the term editor.</summary>
+    private void WithTbxInTheTermEditor(Action<frmMain, SessionData, string, string, TermEditor> body)
     {
         string tbx, file = WriteCsv(out tbx);
         MainTests.WithMainWindow(true, (f, session) =>
@@ -241,7 +242,15 @@ public class TerminologyTests : IDisposable
             var terminology = MainTests.Field<WeifenLuo.WinFormsUI.Docking.DockContent>(f, "m_wndTerminology");
             terminology.Activate(); // the user picks its tab
             MainTests.Pump();
-            TermEditor editor = Member<TermEditor>(terminology, "m_TermEditor");
+            body(f, session, file, tbx, Member<TermEditor>(terminology, "m_TermEditor"));
+        });
+    }
+
+    [Fact]
+    public void TermAddedToATbxIsInItsFileAfterClose()
+    {
+        WithTbxInTheTermEditor((f, session, file, tbx, editor) =>
+        {
             ((Button)editor.Controls.Find("btnAddTerm", true)[0]).PerformClick();
             MainTests.Type(editor.Controls.Find("txtTerm", true)[0], "Pumpe");
             ((Button)editor.Controls.Find("btnEdit", true)[0]).PerformClick();
@@ -279,15 +288,8 @@ public class TerminologyTests : IDisposable
     [Fact]
     public void PartOfSpeechOfTbxTermsIsKeptThroughCloseAndReopen()
     {
-        string tbx, file = WriteCsv(out tbx);
-        MainTests.WithMainWindow(true, (f, session) =>
+        WithTbxInTheTermEditor((f, session, file, tbx, editor) =>
         {
-            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
-            AddTbx(f, tbx);
-            var terminology = MainTests.Field<WeifenLuo.WinFormsUI.Docking.DockContent>(f, "m_wndTerminology");
-            terminology.Activate();
-            MainTests.Pump();
-            TermEditor editor = Member<TermEditor>(terminology, "m_TermEditor");
             ComboBox pos = (ComboBox)editor.Controls.Find("cboPartOfSpeech", true)[0];
             Button save = (Button)editor.Controls.Find("btnEdit", true)[0];
             // Motor, the term shown, made a noun (Substantiv); Pumpe added as a verb

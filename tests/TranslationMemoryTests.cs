@@ -97,32 +97,20 @@ public class TranslationMemoryTests : IDisposable
     [Fact]
     public void TranslationMemoryWindowOfAProjectWithAMemoryIsShownAndSearched()
     {
-        string file = WriteDtxWithTmx();
-        MainTests.WithMainWindow(true, (f, session) =>
+        InMemorySearch((f, window, search) =>
         {
-            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
-            WindowTranslationMemory window = MainTests.Field<WindowTranslationMemory>(f, "m_wndTranslationMemory");
             Assert.Equal(WeifenLuo.WinFormsUI.Docking.DockState.Document, window.DockState);
-            // the user chooses its tab beside the translations, then Edit > Search
-            window.Pane.ActiveContent = window;
-            MainTests.Pump();
-            ToolStripMenuItem searchItem = MainTests.Field<ToolStripMenuItem>(f, "mnuEditSearchReplace");
-            Assert.Equal(LanguageTexts.DefaultTexts.GetText("frmMain.mnuEditSearchTM"), searchItem.Text);
-            searchItem.PerformClick();
-            Form dlg = MainTests.Field<Form>(f, "m_dlgSearch");
-            Telvinia.TE.Components.Search.ISearchWin search = (Telvinia.TE.Components.Search.ISearchWin)dlg.Controls.Find("ucSearch", true)[0];
+            Assert.Equal(LanguageTexts.DefaultTexts.GetText("frmMain.mnuEditSearchTM"), MainTests.Field<ToolStripMenuItem>(f, "mnuEditSearchReplace").Text);
             // no column chosen: the box offers the memory's texts at once
             search.cbFind.Text = "Stop pump";
             search.FindBtn.PerformClick();
             Assert.Equal("Stop pump", ((DataGridView)window.Controls[0]).CurrentCell.Value);
-            // the dialog goes with its window, as File > Exit closes it, so no later test finds it
-            MainTests.Call(f, "CloseFile", true);
-            dlg.Dispose();
         });
     }
 
-    [Fact]
-    public void TranslationMemorySearchKeepsToTheChosenColumnAndSaysWhenNothingIsFound()
+    /// <summary>The .dtx with its memory opened in the shown window; the user chooses the memory's tab beside the
+    /// translations, then Edit > Search: hands the window and the dialog's search.</summary>
+    private void InMemorySearch(Action<frmMain, WindowTranslationMemory, Telvinia.TE.Components.Search.ISearchWin> body)
     {
         string file = WriteDtxWithTmx();
         MainTests.WithMainWindow(true, (f, session) =>
@@ -133,7 +121,18 @@ public class TranslationMemoryTests : IDisposable
             MainTests.Pump();
             MainTests.Field<ToolStripMenuItem>(f, "mnuEditSearchReplace").PerformClick();
             Form dlg = MainTests.Field<Form>(f, "m_dlgSearch");
-            Telvinia.TE.Components.Search.ISearchWin search = (Telvinia.TE.Components.Search.ISearchWin)dlg.Controls.Find("ucSearch", true)[0];
+            body(f, window, (Telvinia.TE.Components.Search.ISearchWin)dlg.Controls.Find("ucSearch", true)[0]);
+            // the dialog goes with its window, as File > Exit closes it, so no later test finds it
+            MainTests.Call(f, "CloseFile", true);
+            dlg.Dispose();
+        });
+    }
+
+    [Fact]
+    public void TranslationMemorySearchKeepsToTheChosenColumnAndSaysWhenNothingIsFound()
+    {
+        InMemorySearch((f, window, search) =>
+        {
             DataGridView grid = (DataGridView)window.Controls[0];
             // the English column chosen: "pump" is found in "Stop pump", not in the German "Pumpe stoppen"
             search.cboColumns.SelectedItem = grid.Columns[En.ColNameText];
@@ -142,8 +141,6 @@ public class TranslationMemoryTests : IDisposable
             Assert.Equal(En.ColNameText, grid.CurrentCell.OwningColumn.Name);
             search.cbFind.Text = "valve";
             Assert.Equal(LanguageTexts.DefaultTexts.GetText("info.NoMoreResults"), MainTests.MessageShown(search.FindBtn.PerformClick));
-            MainTests.Call(f, "CloseFile", true);
-            dlg.Dispose();
         });
     }
 
