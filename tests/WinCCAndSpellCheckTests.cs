@@ -198,6 +198,8 @@ public class WinCCAndSpellCheckTests : IDisposable
             Assert.StartsWith("{\\rtf1", rtf);
             Assert.Contains("Hallo", rtf);
             Assert.Contains("Wrold", rtf);
+            // the font's name follows its control words after a space
+            Assert.Matches(@"\{\\fonttbl\{\\f0(\\[a-z]+\d*)+ [^\\;]+;\}", rtf);
             // no row's cells on black: each cell background (\clcbpatN) is a colour-table entry other than black
             string[] colours = Regex.Match(rtf, @"\\colortbl;([^}]*)").Groups[1].Value.Split(';');
             foreach (Match m in Regex.Matches(rtf, @"\\clcbpat(\d+)"))

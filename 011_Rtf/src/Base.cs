@@ -790,7 +790,7 @@ namespace Telvinia.Rtf
                 }
                 if (pi.PropertyType.Equals(typeof(string)) && !string.IsNullOrEmpty((string)val))
                 {
-                    sw.Write("\\" + (string)val);
+                    sw.Write(" " + (string)val);
                 }
             }
         }
