@@ -215,7 +215,8 @@ public class DatabaseTests : IClassFixture<PgFixture>
         term.Open();
         term.GetTerminology(PgFixture.De, PgFixture.En);
         TermRelation entry = new TermRelation { TermRelationID = Guid.NewGuid(), TermsRelated = new List<MainTerm>() };
-        term.AddTerm(TermType.Term, "Welt", PgFixture.De, "", PartOfSpeech.Noun, entry);
+        term.AddSubTerm(term.AddTerm(TermType.Term, "Welt", PgFixture.De, "", PartOfSpeech.Noun, entry), TermType.Abbreviation, "W.");
+        term.AddTerm(TermType.NotTerm, "Erdball", PgFixture.De, "", PartOfSpeech.Other, entry);
         term.AddTerm(TermType.Term, "world", PgFixture.En, "", PartOfSpeech.Noun, entry);
         string tmname = fx.CreateDatabase("btm", TelviniaDBType.TranslationMemory);
         PostgresDBTranslationMemory tm = new PostgresDBTranslationMemory(fx.Master, tmname);
@@ -223,12 +224,12 @@ public class DatabaseTests : IClassFixture<PgFixture>
         tm.Open();
         tm.GetTranslationMemory(PgFixture.De, PgFixture.En);
         string backup = Path.Combine(fx.Dir, "project.dtb");
-        MainTests.WithMainWindow((f, session) =>
+        MainTests.WithMainWindow(true, (f, session) =>
         {
             PostgreSQLDataSource ds = OpenProject(f, session, "backup");
-            // connected as the terminology window connects one
-            ds.AddTerminologyConnection(term);
-            session.Terminologies.Add(term);
+            // Tools > Terminology > Add of the database
+            Assert.Equal(1, WithDialogs(() => TerminologyTests.Invoke(MainTests.Field<object>(f, "m_wndTerminology"), "HandleClickTerminologyAdd", new object(), EventArgs.Empty),
+                dlg => dlg.Name == "frmSelectCreateTerminology" && (((RadioButton)dlg.Controls.Find("rbDatabase", true)[0]).Checked = true) && SetText(dlg, "txtDatabase", termname) && Click(dlg, b => b.Name == "btnOK")));
             ds.AddTranslationMemoryConnection(tm);
             session.TranslationMemory = tm;
             MainTests.Row(ds, "Straße")[PgFixture.En.ColNameText] = "Road";
@@ -237,9 +238,14 @@ public class DatabaseTests : IClassFixture<PgFixture>
                 dlg => dlg.Name == "frmDumpDatabase" && SetText(dlg, "txtFile", backup) && Click(dlg, b => b.Name == "btnBackup"),
                 dlg => IsMessageBox(dlg) && Click(dlg, b => true)));
 
-            // the project is emptied: a text changed, the term and the memory entry removed
+            // the project is emptied: a text changed, the terms deleted in the term editor, the memory entry removed
             MainTests.Row(ds, "Straße")[PgFixture.En.ColNameText] = "";
-            term.DeleteTerms(term.GetTerminology(PgFixture.De, PgFixture.En).Terms.Keys.Cast<ITerm>().ToList(), true);
+            Control window = MainTests.Field<Control>(f, "m_wndTerminology");
+            DataGridView listed = (DataGridView)window.Controls.Find("dgvTerms", true)[0];
+            ((WeifenLuo.WinFormsUI.Docking.DockContent)window).Activate(); // the user picks its tab
+            listed.SelectAll();
+            WithDialogs(((Button)window.Controls.Find("btnDeleteTerm", true)[0]).PerformClick);
+            Assert.Equal(0, listed.RowCount);
             PostgresDBTranslationMemory entries = new PostgresDBTranslationMemory(fx.Master, tmname);
             entries.Open();
             foreach (DataRow r in entries.GetTranslationMemory(PgFixture.De, PgFixture.En).Rows)
@@ -252,10 +258,16 @@ public class DatabaseTests : IClassFixture<PgFixture>
                 dlg => ChooseFile(dlg, backup),
                 dlg => dlg.Name == "frmRestoreDatabase" && Click(dlg, b => b.Name == "btnBackup")));
             Assert.Equal("Road", MainTests.Row(ds, "Straße")[PgFixture.En.ColNameText]);
+            Assert.Equal(new[] { "Erdball", "W.", "Welt" }, Enumerable.Range(0, listed.RowCount).Select(i => (string)listed[0, i].Value).OrderBy(t => t));
         });
         PostgresDBTerminology terms = new PostgresDBTerminology(fx.Master, termname);
         terms.Open();
-        Assert.Equal(new[] { "Welt", "world" }, terms.GetTerminology(PgFixture.De, PgFixture.En).Terms.Keys.Select(t => t.Text).OrderBy(t => t));
+        Dictionary<string, MainTerm> restored = terms.GetTerminology(PgFixture.De, PgFixture.En).Terms.Keys.ToDictionary(t => t.Text);
+        Assert.Equal(new[] { "Erdball", "Welt", "world" }, restored.Keys.OrderBy(t => t));
+        Assert.Equal(PartOfSpeech.Noun, restored["Welt"].PartOfSpeech);
+        Assert.Equal(TermType.NotTerm, restored["Erdball"].Type);
+        Assert.Equal(PartOfSpeech.Other, restored["Erdball"].PartOfSpeech);
+        Assert.Equal("W.", restored["Welt"].SubTerms.Keys.Single().Text);
         PostgresDBTranslationMemory memory = new PostgresDBTranslationMemory(fx.Master, tmname);
         memory.Open();
         Assert.Equal("Road", memory.GetTranslationMemory(PgFixture.De, PgFixture.En).Rows.Cast<DataRow>().Single()[PgFixture.En.ColNameText]);

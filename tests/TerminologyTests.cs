@@ -63,7 +63,7 @@ public class TerminologyTests : IDisposable
         return file;
     }
 
-    private static string Tbx()
+    internal static string Tbx()
     {
         return "<martif type=\"TBX\" xml:lang=\"de-DE\"><text><body><termEntry id=\"" + Guid.NewGuid() + "\">" +
             "<langSet xml:lang=\"de-DE\"><tig><term id=\"" + Guid.NewGuid() + "\">Motor</term><termNote type=\"termType\">Term</termNote><termNote type=\"partOfSpeech\">Unspecified</termNote></tig></langSet>" +
@@ -88,12 +88,18 @@ public class TerminologyTests : IDisposable
     /// <summary>Calls a menu handler of a dock window, as its menu item does.</summary>
     internal static void Click(object window, string handler)
     {
+        OnThisThread(() => Invoke(window, handler, new object(), EventArgs.Empty));
+    }
+
+    /// <summary>Runs the action with the workers it starts handing their completions to this thread.</summary>
+    internal static void OnThisThread(Action action)
+    {
         SynchronizationContext ui = SynchronizationContext.Current;
         WindowsFormsSynchronizationContext.AutoInstall = false;
         SynchronizationContext.SetSynchronizationContext(new ThisThreadContext());
         try
         {
-            Invoke(window, handler, new object(), EventArgs.Empty);
+            action();
         }
         finally
         {
@@ -277,9 +283,13 @@ public class TerminologyTests : IDisposable
             Invoke(window, "HandleClickRemoveTerminology", new object(), EventArgs.Empty);
             Assert.Equal(new object[] { tbx }, combo.Items.Cast<object>().ToArray());
             Assert.Equal(new[] { "motor", "Motor" }, ContextTerms(f));
+            TermViewer viewer = Member<TermViewer>(MainTests.Field<object>(f, "m_wndTerminologyContext"), "m_termviewer");
+            System.Drawing.Rectangle motor = Member<Dictionary<ITerm, System.Drawing.Rectangle>>(viewer, "m_positions").Values.First();
             Invoke(window, "HandleClickRemoveTerminology", new object(), EventArgs.Empty);
             Assert.Empty(combo.Items);
-            Assert.Null(Member<TermViewer>(MainTests.Field<object>(f, "m_wndTerminologyContext"), "m_termviewer").DataSource);
+            Assert.Null(viewer.DataSource);
+            // a double-click where its term stood does nothing
+            typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(viewer, new object[] { new MouseEventArgs(MouseButtons.Left, 2, motor.X + 1, motor.Y + 1, 0) });
             AddTbx(f, pumps);
             Assert.Equal(new object[] { pumps }, combo.Items.Cast<object>().ToArray());
         });
@@ -292,13 +302,12 @@ public class TerminologyTests : IDisposable
         {
             ComboBox pos = (ComboBox)editor.Controls.Find("cboPartOfSpeech", true)[0];
             Button save = (Button)editor.Controls.Find("btnEdit", true)[0];
-            // Motor, the term shown, made a noun (Substantiv); Pumpe added as a verb
+            // Motor, the term shown, made a noun (Substantiv); Pumpe added with the editor's preset, Other (Andere)
             Assert.Equal("Motor", editor.Controls.Find("txtTerm", true)[0].Text);
             pos.SelectedIndex = 0;
             save.PerformClick();
             ((Button)editor.Controls.Find("btnAddTerm", true)[0]).PerformClick();
             MainTests.Type(editor.Controls.Find("txtTerm", true)[0], "Pumpe");
-            pos.SelectedIndex = 1;
             save.PerformClick();
             MainTests.Field<ToolStripMenuItem>(f, "mnuFileClose").PerformClick();
             MainTests.Pump();
@@ -306,7 +315,7 @@ public class TerminologyTests : IDisposable
             AddTbx(f, tbx);
             TerminologyData data = session.Terminologies.CurrentTerminology.GetTerminology(session.DataSource.EffSrcCul, session.DataSource.EffTgtCul);
             Assert.Equal(PartOfSpeech.Noun, data.Terms.Keys.Single(t => t.Text == "Motor").PartOfSpeech);
-            Assert.Equal(PartOfSpeech.Verb, data.Terms.Keys.Single(t => t.Text == "Pumpe").PartOfSpeech);
+            Assert.Equal(PartOfSpeech.Other, data.Terms.Keys.Single(t => t.Text == "Pumpe").PartOfSpeech);
         });
     }
 
@@ -443,6 +452,19 @@ public class TerminologyDbTests : IClassFixture<PgFixture>
         {
             string message = MainTests.MessageShown(() => TerminologyTests.AddTbx(f, tbx));
             Assert.Contains("Terminology already exists in the collection", message);
+            Assert.Single(ds.GetConnectedTerminologies());
+            Assert.Equal(1, session.Terminologies.Count);
+        });
+    }
+
+    [Fact]
+    public void AddOfAnXmlFileThatIsNoTbxLeavesNothingInTheProjectDatabase()
+    {
+        WithTbxProject("notbx", (f, session, ds, tbx) =>
+        {
+            string xml = Path.Combine(fx.Dir, "export.xml");
+            File.WriteAllText(xml, "<terminology />");
+            Assert.Contains("no martif node", MainTests.MessageShown(() => TerminologyTests.AddTbx(f, xml)));
             Assert.Single(ds.GetConnectedTerminologies());
             Assert.Equal(1, session.Terminologies.Count);
         });

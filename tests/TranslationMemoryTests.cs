@@ -145,6 +145,44 @@ public class TranslationMemoryTests : IDisposable
     }
 
     [Fact]
+    public void TranslationMemorySearchFindsAfterTheMemoryWindowReloaded()
+    {
+        InMemorySearch((f, window, search) =>
+        {
+            // the dialog closed; Tools > Translation Memory > Authorize reloads the window's entries; Edit > Search again
+            search.CloseBtn.PerformClick();
+            window.HandleClickTranslationMemoryConvertTemporary(window, EventArgs.Empty);
+            MainTests.Field<ToolStripMenuItem>(f, "mnuEditSearchReplace").PerformClick();
+            DataGridView grid = (DataGridView)window.Controls[0];
+            search.cboColumns.SelectedItem = grid.Columns[De.ColNameText];
+            search.cbFind.Text = "Pumpe";
+            search.FindBtn.PerformClick();
+            Assert.Equal("Pumpe stoppen", grid.CurrentCell.Value);
+        });
+    }
+
+    [Fact]
+    public void TranslationsTabAfterATermWasChosenShowsTheRowsMatches()
+    {
+        string file = WriteDtxWithTmx(), tbx = Path.Combine(dir, "pump.tbx");
+        File.WriteAllText(tbx, TerminologyTests.Tbx().Replace("Motor", "Pumpe").Replace("motor", "pump"));
+        MainTests.WithMainWindow(true, (f, session) => TerminologyTests.OnThisThread(() =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            TerminologyTests.AddTbx(f, tbx);
+            var terminology = MainTests.Field<WeifenLuo.WinFormsUI.Docking.DockContent>(f, "m_wndTerminology");
+            terminology.Activate(); // the user picks its tab, then the term
+            MainTests.Pump();
+            DataGridView terms = (DataGridView)terminology.Controls.Find("dgvTerms", true)[0];
+            terms.CurrentCell = terms[0, 0];
+            Assert.Equal("Pumpe stoppen", ContextGrid(f)["txt|de-DE", 0].Value); // the row with the term
+            MainTests.Field<WeifenLuo.WinFormsUI.Docking.DockContent>(f, "m_wndTranslation").Activate();
+            MainTests.Pump();
+            Assert.Equal("Stop pump", ContextGrid(f)["txt|en-US", 0].Value);
+        }));
+    }
+
+    [Fact]
     public void TranslationMemoryCreateAndAddAreNotOfferedOnAFileProject()
     {
         string file = Path.Combine(dir, "texts.csv");

@@ -997,7 +997,7 @@ namespace Telvinia.TE.DataSource
                                     String type = tnote.Attributes["type"].Value;
                                     if (type == "termType")
                                     {
-                                        switch (tnote.InnerText)
+                                        switch (tnote.InnerText.ToLowerInvariant())
                                         {
                                             case "abbreviation": term.Type = TermType.Abbreviation; break;
                                             case "notterm": term.Type = TermType.NotTerm; break;
@@ -1005,13 +1005,14 @@ namespace Telvinia.TE.DataSource
                                     }
                                     if (type == "partOfSpeech")
                                     {
-                                        switch (tnote.InnerText)
+                                        switch (tnote.InnerText.ToLowerInvariant())
                                         {
                                             case "adjective": term.PartOfSpeech = PartOfSpeech.Adjective; break;
                                             case "adverb": term.PartOfSpeech = PartOfSpeech.Adverb; break;
                                             case "noun": term.PartOfSpeech = PartOfSpeech.Noun; break;
                                             case "preposition": term.PartOfSpeech = PartOfSpeech.Preposition; break;
                                             case "verb": term.PartOfSpeech = PartOfSpeech.Verb; break;
+                                            case "other": term.PartOfSpeech = PartOfSpeech.Other; break;
                                         }
                                     }
                                     if (type == "abbreviatedForm")
@@ -1111,7 +1112,7 @@ namespace Telvinia.TE.DataSource
                         m_cache.Terms.Add(term, relation);
                         foreach (SubTerm t in term.SubTerms.Keys)
                         {
-                            AddSubTerm(maintermdict[term.ID], t.Type, t.Text);
+                            AddSubTerm(maintermdict[term.ID], t, action);
                             m_cache.SubTerms.Add(t, maintermdict[term.ID]);
                         }
                     }

@@ -168,6 +168,9 @@ namespace Telvinia.TE.DataSource
                                             case "verb":
                                                 term.PartOfSpeech = PartOfSpeech.Verb;
                                                 break;
+                                            case "other":
+                                                term.PartOfSpeech = PartOfSpeech.Other;
+                                                break;
                                         }
                                     }
 

@@ -150,6 +150,9 @@ namespace TranslationEditor3 {
 			this.Invalidate();
 		}
 		private void HandleMouseDoubleClick_pnlView(Object sender, MouseEventArgs e) {
+			if (this.m_datasource == null) { // the positions of the last drawing outlive its terminology
+				return;
+			}
 			Point p = e.Location;
 			p.Offset(this.scroll_x, this.scroll_y);
 			foreach (ITerm t in this.m_positions.Keys) {

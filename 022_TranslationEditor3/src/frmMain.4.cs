@@ -1084,7 +1084,6 @@ namespace TranslationEditor3
 			{
 				foreach (ITerminology term in session_.Terminologies)
 				{
-					term.Open();
 					term.GetTerminology(ds.EffSrcCul, ds.EffTgtCul);
 					System.Xml.XmlElement martif = (System.Xml.XmlElement)term.GetXML();
 					// the terminology's import keeps terms changed after this date
@@ -1150,9 +1149,9 @@ namespace TranslationEditor3
 					if (!terminology || i >= session_.Terminologies.Count)
 						continue;
 					ITerminology term = session_.Terminologies.ElementAt(i);
-					term.Open();
 					term.GetTerminology(ds.EffSrcCul, ds.EffTgtCul);
 					term.ImportXML(LoadXml(data).DocumentElement, ImportModes.External);
+					Notify(WindowInfo.ContentChanged); // the terminology window lists the restored terms
 				}
 				if (memory && offset > 0 && session_.TranslationMemory != null)
 				{

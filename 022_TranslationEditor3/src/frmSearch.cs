@@ -294,16 +294,17 @@ namespace TranslationEditor3
         }
 
         /// <summary>
-        /// The setter ignores assigning the same grid, detaches the old grid's cell handler before
+        /// The setter ignores assigning null again, detaches the old grid's cell handler before
         /// attaching the new one, then rebuilds columns and tabs and syncs the selected column even
-        /// when the value is null.
+        /// when the value is null; the same grid again rebuilds them, as a grid bound anew has new
+        /// columns.
         /// </summary>
         public DataGridView Grid
         {
             get { return _grid; }
             set
             {
-                if (_grid == value)
+                if (_grid == null && value == null)
                     return;
                 if (_grid != null)
                 {

@@ -676,9 +676,9 @@ namespace TranslationEditor3.Windows
                 try {
                     if (!CheckVersionUpdate(dlgNewTerminology.Terminology))
                         return;
+                    dlgNewTerminology.Terminology.Open(); // a file it refuses is left out of the session and the project
                     Session_.Terminologies.Add(dlgNewTerminology.Terminology);
                     Session_.DataSource.AddTerminologyConnection(dlgNewTerminology.Terminology);
-                    dlgNewTerminology.Terminology.Open();
                 } catch (DataSourceException ex) {
                     TEMessageBox.ShowError("error.GenericError", "Add Terminology failed:\n" + ex.Message);
                     return;

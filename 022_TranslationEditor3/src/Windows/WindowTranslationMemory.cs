@@ -244,7 +244,7 @@ namespace TranslationEditor3.Windows
 			switch (info)
 			{
 				case WindowInfo.SessionDatasourceChanged:
-				case WindowInfo.DataChanged: // a restore drops the memory's cached entries
+				case WindowInfo.AfterOpenTranslationMemory: // a restore of the memory drops its cached entries
 					LoadEntries();
 					break;
 				case WindowInfo.DataSourceClosed:

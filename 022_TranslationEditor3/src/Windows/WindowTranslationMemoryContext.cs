@@ -640,6 +640,7 @@ namespace TranslationEditor3.Windows
                     }
 
                     m_currentwindow = data[0] as Window;
+                    dgvTranslationMemoryContext.Rows.Clear(); // the other window's rows have other fields
                     SetTitle();
 
                     if (m_currentwindow is WindowTranslation)
