@@ -374,6 +374,23 @@ public class MainTests : IDisposable
     }
 
     [Fact]
+    public void FileCloseAfterTheGridEditorWasOpen()
+    {
+        WithProjectOpen("expedit.csv", (f, session, grid) =>
+        {
+            Field<ToolStripMenuItem>(f, "mnuViewExpandCell").PerformClick();
+            grid.Focus();
+            Keys_(grid, Keys.F2); // the grid's editor opens on row 1
+            Control box = ExpandCell(f).TargetBox.TextArea;
+            box.Focus(); // then the user clicks into the Expand Cell's box
+            Pump();
+            Field<ToolStripMenuItem>(f, "mnuFileClose").PerformClick();
+            Pump();
+            Assert.Null(session.DataSource);
+        });
+    }
+
+    [Fact]
     public void UndoInExpandCellKeepsTheOtherRows()
     {
         WithProjectOpen("undo.csv", (f, session, grid) =>

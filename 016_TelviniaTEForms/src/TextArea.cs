@@ -131,7 +131,7 @@ namespace Telvinia.TE.Forms {
             _caret = new TextCaret(this);
             _caret.PositionChanged += new EventHandler(_updateCaretToStatusbar);
             _caret.PositionChanged += (o, a) => Invalidate(); // the caret is painted in OnPaint
-            LostFocus += (o, a) => { if (TopLevelControl != null) Invalidate(); }; // a text area let go of by its window (the Expand Cell after a close) paints no more
+            LostFocus += (o, a) => Invalidate();
             _InitDocumentBindings();
 
             _cache.Add(IntPtr.Zero);
@@ -1454,6 +1454,7 @@ namespace Telvinia.TE.Forms {
         }
 
         protected override void OnPaint(PaintEventArgs e) {            
+            if (TopLevelControl == null) return; // a text area let go of by its window (the Expand Cell after a close) paints no more, however it was invalidated before
             _PaintDocument(e.Graphics, e.ClipRectangle);
 
             if (_mousehandler._DragOver && _mousehandler._DropPosition != EmptyPosition.Instance) {

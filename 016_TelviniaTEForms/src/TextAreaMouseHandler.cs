@@ -78,8 +78,7 @@ namespace Telvinia.TE.Forms
                 this._popup.Close();
                 this._popup = null;
             }
-            if (this._area.TopLevelControl != null) // a text area let go of by its window (the Expand Cell after a close, the mouse leaving it) paints no more
-                this._area.Invalidate();
+            this._area.Invalidate();
         }
         
         internal void _ResetStates()
