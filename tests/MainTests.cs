@@ -391,6 +391,22 @@ public class MainTests : IDisposable
     }
 
     [Fact]
+    public void AltFOpensTheFileMenuAfterFileClose()
+    {
+        WithProjectOpen("keys.csv", (f, session, grid) =>
+        {
+            Pump();
+            Field<ToolStripMenuItem>(f, "mnuFileClose").PerformClick();
+            Pump();
+            // Alt+F as the message loop hands it to the control that has the keyboard focus
+            IntPtr focus = (IntPtr)typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("GetFocus", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            Send(Control.FromHandle(focus), 0x0106, 'f'); // WM_SYSCHAR
+            Assert.True(Field<ToolStripMenuItem>(f, "mnuFile").DropDown.Visible);
+            Field<ToolStripMenuItem>(f, "mnuFile").DropDown.Close();
+        });
+    }
+
+    [Fact]
     public void UndoInExpandCellKeepsTheOtherRows()
     {
         WithProjectOpen("undo.csv", (f, session, grid) =>

@@ -751,6 +751,7 @@ namespace TranslationEditor3
             UpdateMenus(null);
             UpdateStatusStrip();
             Activate();
+            Focus(); // under Mono Activate leaves the keyboard on the dock window ClearDockWindows took out (the Messages')
 
             return true;
         }
