@@ -407,6 +407,21 @@ public class MainTests : IDisposable
     }
 
     [Fact]
+    public void TerminologyTabOfAProjectOpenedAfterOneWithout()
+    {
+        using (TerminologyTests terms = new TerminologyTests())
+        {
+            string dtx = (string)typeof(TerminologyTests).GetMethod("WriteDtx", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(terms, null);
+            WithProjectOpen("noterms.csv", (f, session, grid) =>
+            {
+                Field<ToolStripMenuItem>(f, "mnuFileClose").PerformClick(); // the layout of a project without a terminology is saved
+                Assert.True((bool)Call(f, "OpenFile", dtx));
+                Assert.NotNull(Field<WeifenLuo.WinFormsUI.Docking.DockContent>(f, "m_wndTerminology").DockPanel);
+            });
+        }
+    }
+
+    [Fact]
     public void UndoInExpandCellKeepsTheOtherRows()
     {
         WithProjectOpen("undo.csv", (f, session, grid) =>

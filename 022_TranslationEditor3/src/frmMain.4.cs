@@ -1403,11 +1403,24 @@ namespace TranslationEditor3
 			}
 			if (!loaded)
 				ShowDefaultLayout(new List<Window>(new Window[] { m_wndTerminologyContext, m_wndTranslationMemoryContext, m_wndMessages }));
+			else // the saved layout holds the terminology and memory windows of the project it was saved with
+			{
+				ShowIfPresent(m_wndTerminology, session_.Terminologies.Count > 0);
+				ShowIfPresent(m_wndTranslationMemory, session_.TranslationMemory != null);
+			}
 			m_dockPanelMain.Visible = true;
 			m_toolstripMain.ContentPanel.PerformLayout();
 			SendAutoHideStripBack();
 			m_suspendactivecontentchange = false;
 			UpdateViewChecks();
+		}
+
+		private void ShowIfPresent(Window w, bool present)
+		{
+			if (!present)
+				w.DockPanel = null;
+			else if (w.DockPanel == null)
+				w.Show(m_dockPanelMain, DockState.Document);
 		}
 
 		private void ShowDefaultLayout(List<Window> shown)
