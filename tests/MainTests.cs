@@ -374,6 +374,54 @@ public class MainTests : IDisposable
     }
 
     [Fact]
+    public void FileCloseAfterTheGridEditorWasOpen()
+    {
+        WithProjectOpen("expedit.csv", (f, session, grid) =>
+        {
+            Field<ToolStripMenuItem>(f, "mnuViewExpandCell").PerformClick();
+            grid.Focus();
+            Keys_(grid, Keys.F2); // the grid's editor opens on row 1
+            Control box = ExpandCell(f).TargetBox.TextArea;
+            box.Focus(); // then the user clicks into the Expand Cell's box
+            Pump();
+            Field<ToolStripMenuItem>(f, "mnuFileClose").PerformClick();
+            Pump();
+            Assert.Null(session.DataSource);
+        });
+    }
+
+    [Fact]
+    public void AltFOpensTheFileMenuAfterFileClose()
+    {
+        WithProjectOpen("keys.csv", (f, session, grid) =>
+        {
+            Pump();
+            Field<ToolStripMenuItem>(f, "mnuFileClose").PerformClick();
+            Pump();
+            // Alt+F as the message loop hands it to the control that has the keyboard focus
+            IntPtr focus = (IntPtr)typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("GetFocus", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            Send(Control.FromHandle(focus), 0x0106, 'f'); // WM_SYSCHAR
+            Assert.True(Field<ToolStripMenuItem>(f, "mnuFile").DropDown.Visible);
+            Field<ToolStripMenuItem>(f, "mnuFile").DropDown.Close();
+        });
+    }
+
+    [Fact]
+    public void TerminologyTabOfAProjectOpenedAfterOneWithout()
+    {
+        using (TerminologyTests terms = new TerminologyTests())
+        {
+            string dtx = (string)typeof(TerminologyTests).GetMethod("WriteDtx", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(terms, null);
+            WithProjectOpen("noterms.csv", (f, session, grid) =>
+            {
+                Field<ToolStripMenuItem>(f, "mnuFileClose").PerformClick(); // the layout of a project without a terminology is saved
+                Assert.True((bool)Call(f, "OpenFile", dtx));
+                Assert.NotNull(Field<WeifenLuo.WinFormsUI.Docking.DockContent>(f, "m_wndTerminology").DockPanel);
+            });
+        }
+    }
+
+    [Fact]
     public void UndoInExpandCellKeepsTheOtherRows()
     {
         WithProjectOpen("undo.csv", (f, session, grid) =>
