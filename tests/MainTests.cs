@@ -411,7 +411,7 @@ public class MainTests : IDisposable
     {
         using (TerminologyTests terms = new TerminologyTests())
         {
-            string dtx = (string)typeof(TerminologyTests).GetMethod("WriteDtx", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(terms, null);
+            string dtx = terms.WriteDtx();
             WithProjectOpen("noterms.csv", (f, session, grid) =>
             {
                 Field<ToolStripMenuItem>(f, "mnuFileClose").PerformClick(); // the layout of a project without a terminology is saved

@@ -35,7 +35,7 @@ public class TerminologyTests : IDisposable
 
     /// <summary>A .dtx of two rows (German, English) holding a TBX with the term Motor / motor (motor without the
     /// optional part-of-speech note).</summary>
-    private string WriteDtx()
+    internal string WriteDtx()
     {
         var doc = new TelviniaXMLDocument();
         doc.Cultures = new List<Cul> { De, En };
