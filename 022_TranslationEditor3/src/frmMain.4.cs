@@ -1425,10 +1425,8 @@ namespace TranslationEditor3
 		private void ShowDefaultLayout(List<Window> shown)
 		{
 			m_wndTranslation.Show(m_dockPanelMain, DockState.Document);
-			if (session_.Terminologies.Count > 0)
-				m_wndTerminology.Show(m_dockPanelMain, DockState.Document);
-			if (session_.TranslationMemory != null)
-				m_wndTranslationMemory.Show(m_dockPanelMain, DockState.Document);
+			ShowIfPresent(m_wndTerminology, session_.Terminologies.Count > 0);
+			ShowIfPresent(m_wndTranslationMemory, session_.TranslationMemory != null);
 			if (shown.Contains(m_wndExpanded))
 				m_wndExpanded.Show(m_dockPanelMain, DockState.DockBottom);
 			if (shown.Contains(m_wndTerminologyContext))
