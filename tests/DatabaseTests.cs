@@ -259,6 +259,10 @@ public class DatabaseTests : IClassFixture<PgFixture>
                 dlg => dlg.Name == "frmRestoreDatabase" && Click(dlg, b => b.Name == "btnBackup")));
             Assert.Equal("Road", MainTests.Row(ds, "Straße")[PgFixture.En.ColNameText]);
             Assert.Equal(new[] { "Erdball", "W.", "Welt" }, Enumerable.Range(0, listed.RowCount).Select(i => (string)listed[0, i].Value).OrderBy(t => t));
+            // the restored entry lists its translation
+            listed.CurrentCell = listed[0, Enumerable.Range(0, listed.RowCount).First(i => (string)listed[0, i].Value == "Welt")];
+            ListBox translations = (ListBox)window.Controls.Find("lstTargetTerms", true)[0];
+            Assert.Equal(new[] { "world" }, translations.Items.Cast<ListItem<ITerm>>().Select(t => t.Text));
         });
         PostgresDBTerminology terms = new PostgresDBTerminology(fx.Master, termname);
         terms.Open();

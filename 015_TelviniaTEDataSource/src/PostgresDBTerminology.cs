@@ -1107,6 +1107,7 @@ namespace Telvinia.TE.DataSource
                             relation = new TermRelation();
                             relation.TermRelationID = id;
                             relation.TermsRelated = new List<MainTerm>();
+                            termrelations.Add(id, relation);
                         }
                         relation.TermsRelated.Add(term);
                         m_cache.Terms.Add(term, relation);
