@@ -398,9 +398,39 @@ public class MainTests : IDisposable
             Pump();
             Field<ToolStripMenuItem>(f, "mnuFileClose").PerformClick();
             Pump();
-            // Alt+F as the message loop hands it to the control that has the keyboard focus
-            IntPtr focus = (IntPtr)typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("GetFocus", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-            Send(Control.FromHandle(focus), 0x0106, 'f'); // WM_SYSCHAR
+            Send(KeyboardFocus(), 0x0106, 'f'); // Alt+F (WM_SYSCHAR)
+            Assert.True(Field<ToolStripMenuItem>(f, "mnuFile").DropDown.Visible);
+            Field<ToolStripMenuItem>(f, "mnuFile").DropDown.Close();
+        });
+    }
+
+    /// <summary>The control that has the keyboard focus, to which the message loop hands the keys.</summary>
+    private static Control KeyboardFocus()
+    {
+        IntPtr focus = (IntPtr)typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("GetFocus", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+        return Control.FromHandle(focus);
+    }
+
+    [Fact]
+    public void KeysReachTheMenuAfterTheOpenDialogWasCancelled()
+    {
+        WithMainWindow(true, (f, session) =>
+        {
+            Pump();
+            for (int i = 0; i < 2; i++)
+                using (System.Windows.Forms.Timer cancel = new System.Windows.Forms.Timer() { Interval = 50 })
+                {
+                    cancel.Tick += delegate
+                    {
+                        Form dlg = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Visible && x.GetType().Name == "DialogForm");
+                        if (dlg != null)
+                            dlg.CancelButton.PerformClick();
+                    };
+                    cancel.Start();
+                    Keys_(KeyboardFocus(), Keys.Control | Keys.O); // File > Open by its keys, then Cancel
+                    Pump();
+                }
+            Send(KeyboardFocus(), 0x0106, 'f'); // Alt+F
             Assert.True(Field<ToolStripMenuItem>(f, "mnuFile").DropDown.Visible);
             Field<ToolStripMenuItem>(f, "mnuFile").DropDown.Close();
         });

@@ -242,7 +242,10 @@ namespace TranslationEditor3
 			ofd.RestoreDirectory = true;
 			ofd.InitialDirectory = session_.UserSettings.LastDirectory;
 			if (ofd.ShowDialog(this) != DialogResult.OK)
+			{
+				Focus(); // as in CloseFile: under Mono the keyboard otherwise reaches no control of the window
 				return;
+			}
 
 			session_.UserSettings.LastDirectory = Path.GetDirectoryName(ofd.FileName);
 			if (!CloseFile(false))
