@@ -34,8 +34,8 @@ public class TranslationMemoryTests : IDisposable
         try { Directory.Delete(dir, true); } catch (IOException) { }
     }
 
-    /// <summary>A .dtx (German, English) with an untranslated row and an embedded TMX that knows it.</summary>
-    private string WriteDtxWithTmx()
+    /// <summary>A .dtx (German, English) with an untranslated row and an embedded TMX that knows it (and the TBX given).</summary>
+    private string WriteDtxWithTmx(string tbx = null)
     {
         TelviniaXMLDocument doc = new TelviniaXMLDocument();
         doc.Cultures = new System.Collections.Generic.List<Cul> { De, En };
@@ -49,6 +49,12 @@ public class TranslationMemoryTests : IDisposable
         tu.CreateTranslationUnit(De).Text = "Pumpe stoppen";
         tu.CreateTranslationUnit(En).Text = "Stop pump";
         doc.ImportTranslationMemory(tmx, true);
+        if (tbx != null)
+        {
+            System.Xml.XmlDocument terms = new System.Xml.XmlDocument();
+            terms.LoadXml(tbx);
+            doc.ImportTerminology(terms.DocumentElement, true);
+        }
         SetLanguages(new IniObjectXML(doc.TranslationRoot.AppendChild(doc.Document.CreateElement("iniobject"))));
         string file = Path.Combine(dir, "pump.dtx");
         using (FileStream fs = File.Create(file))
@@ -179,6 +185,22 @@ public class TranslationMemoryTests : IDisposable
             MainTests.Field<WeifenLuo.WinFormsUI.Docking.DockContent>(f, "m_wndTranslation").Activate();
             MainTests.Pump();
             Assert.Equal("Stop pump", ContextGrid(f)["txt|en-US", 0].Value);
+        }));
+    }
+
+    [Fact]
+    public void OneClickOnTheTerminologyTabOfTheDefaultLayoutShowsTheTermsMatches()
+    {
+        string file = WriteDtxWithTmx(TerminologyTests.Tbx().Replace("Motor", "Pumpe").Replace("motor", "pump"));
+        MainTests.WithMainWindow(true, (f, session) => TerminologyTests.OnThisThread(() =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file)); // no saved layout: the default one
+            Assert.Equal("Stop pump", ContextGrid(f)["txt|en-US", 0].Value);
+            var terminology = MainTests.Field<WeifenLuo.WinFormsUI.Docking.DockContent>(f, "m_wndTerminology");
+            terminology.Pane.ActiveContent = terminology; // one click on its tab, its term chosen
+            MainTests.Pump();
+            DataGridView grid = ContextGrid(f);
+            Assert.Equal(new object[] { "Pumpe stoppen", "" }, new[] { grid["txt|de-DE", 0].Value, grid["txt|en-US", 0].Value });
         }));
     }
 

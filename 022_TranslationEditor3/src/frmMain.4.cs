@@ -1387,6 +1387,7 @@ namespace TranslationEditor3
 		{
 			m_suspendactivecontentchange = true;
 			ClearDockWindows();
+			m_dockPanelMain.Visible = true; // before the windows are shown: on a hidden panel DockPanelSuite leaves a document behind another one visible
 			bool loaded = false;
 			MemoryStream layout = session_.UserSettings.DockingLayout;
 			if (layout != null && layout.Length > 0)
@@ -1410,7 +1411,6 @@ namespace TranslationEditor3
 				ShowIfPresent(m_wndTerminology, session_.Terminologies.Count > 0);
 				ShowIfPresent(m_wndTranslationMemory, session_.TranslationMemory != null);
 			}
-			m_dockPanelMain.Visible = true;
 			m_toolstripMain.ContentPanel.PerformLayout();
 			SendAutoHideStripBack();
 			m_suspendactivecontentchange = false;
