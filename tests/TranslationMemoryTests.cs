@@ -197,10 +197,16 @@ public class TranslationMemoryTests : IDisposable
             Assert.True((bool)MainTests.Call(f, "OpenFile", file)); // no saved layout: the default one
             Assert.Equal("Stop pump", ContextGrid(f)["txt|en-US", 0].Value);
             var terminology = MainTests.Field<WeifenLuo.WinFormsUI.Docking.DockContent>(f, "m_wndTerminology");
-            terminology.Pane.ActiveContent = terminology; // one click on its tab, its term chosen
-            MainTests.Pump();
-            DataGridView grid = ContextGrid(f);
-            Assert.Equal(new object[] { "Pumpe stoppen", "" }, new[] { grid["txt|de-DE", 0].Value, grid["txt|en-US", 0].Value });
+            for (int open = 0; open < 2; open++) // and again after the Translations tab, File > Close and a second open in this run
+            {
+                terminology.Pane.ActiveContent = terminology; // one click on its tab, its term chosen
+                MainTests.Pump();
+                DataGridView grid = ContextGrid(f);
+                Assert.Equal(new object[] { "Pumpe stoppen", "" }, new[] { grid["txt|de-DE", 0].Value, grid["txt|en-US", 0].Value });
+                terminology.Pane.ActiveContent = MainTests.Field<WeifenLuo.WinFormsUI.Docking.DockContent>(f, "m_wndTranslation");
+                Assert.True((bool)MainTests.Call(f, "CloseFile", true));
+                Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            }
         }));
     }
 

@@ -1411,6 +1411,14 @@ namespace TranslationEditor3
 				ShowIfPresent(m_wndTerminology, session_.Terminologies.Count > 0);
 				ShowIfPresent(m_wndTranslationMemory, session_.TranslationMemory != null);
 			}
+			foreach (Window w in DockWindows) // under Mono a window shown before in this run comes back to its pane on screen though hidden, and showing it then raises no VisibleChanged: shown and hidden once, the click on its tab is seen as at the first start
+			{
+				if (w.Pane != null && w.Pane.ActiveContent != w)
+				{
+					w.Visible = true;
+					w.Visible = false;
+				}
+			}
 			m_toolstripMain.ContentPanel.PerformLayout();
 			SendAutoHideStripBack();
 			m_suspendactivecontentchange = false;
