@@ -148,7 +148,7 @@ namespace Telvinia.AutoCompletionImp
 
 		protected string getDisplayedString(string s)
 		{
-			return s.Replace(Environment.NewLine, endlineReplacement).Replace("\\t", tabReplacement); ;
+			return s.Replace(Environment.NewLine, endlineReplacement).Replace("\t", tabReplacement); ;
 		}
 
 		#endregion
@@ -198,7 +198,7 @@ namespace Telvinia.AutoCompletionImp
 							this._textsOriginal.Insert(index, n);
 							this._textsDisplayed.Insert(index, getDisplayedString(n));
 							this._textsComparable.Insert(index, getComparableString(n));
-							this._objects.Insert(index, dr);
+							this._objects.Insert(index, this._textSources[n]);
 						}
 						else
 						{
@@ -231,7 +231,7 @@ namespace Telvinia.AutoCompletionImp
 							if (!dro.ItemArray.Count().Equals(dr.ItemArray.Count()))
 							{
 								match = false ;
-								break;
+								continue;
 							}
 							for(int i=1;i<dr.ItemArray.Count();i++)
 							{
