@@ -127,9 +127,9 @@ namespace Telvinia.AutoCompletion
                         rect.Y = Math.Min(newR.Top, old.Top);
                         rect.Width = Math.Max(newR.Right, old.Right) - rect.Left;
                         rect.Height = Math.Max(newR.Bottom, old.Bottom) - rect.Top;
-                        rect.Y -= scrollPos;
                     }
                 }
+                rect.Y -= scrollPos;
                 Invalidate(rect);
             };
             ParentChanged += (o, e) => {
@@ -144,10 +144,12 @@ namespace Telvinia.AutoCompletion
         
         protected virtual void OnDrawItem(DrawItemEventArgs e) {
             if (e.Index < 0) return;
-            e.Graphics.FillRectangle(new SolidBrush(BackColor),e.Bounds);
+            using (SolidBrush bg = new SolidBrush(BackColor))
+                e.Graphics.FillRectangle(bg,e.Bounds);
             // highlight background
             if (e.State == DrawItemState.Selected && conf.useHighlightColor)
-                e.Graphics.FillRectangle(new SolidBrush(conf.HighLightColor1), 
+                using (SolidBrush hl = new SolidBrush(conf.HighLightColor1))
+                e.Graphics.FillRectangle(hl, 
                                          new Rectangle()
                                             { X = e.Bounds.X + IconSize.Width,
                                               Y = e.Bounds.Y,
@@ -167,12 +169,13 @@ namespace Telvinia.AutoCompletion
         protected void paintDoublebuffered(PaintEventArgs e)
         {
             Rectangle rect = new Rectangle(0, -scrollPos, ItemSize.Width, ItemSize.Height);
-            Rectangle itemRect = new Rectangle(0, 0, ItemSize.Width, ItemSize.Height);
+            Rectangle itemRect = new Rectangle(0, -scrollPos - e.ClipRectangle.Y, ItemSize.Width, ItemSize.Height);
             for (int i = 0; i < state.LBIndices.Count; i++)
             {
                 if (!e.ClipRectangle.IntersectsWith(rect))
                 {
                     rect.Y += ItemSize.Height;
+                    itemRect.Y += ItemSize.Height;
                     continue;
                 }
                 
@@ -191,12 +194,13 @@ namespace Telvinia.AutoCompletion
             try 
             { 
             Rectangle bounds = e.ClipRectangle;
-            Bitmap b = new Bitmap(bounds.Width, e.ClipRectangle.Height);
-            Graphics newBg = Graphics.FromImage(b);
-            
+            using (Bitmap b = new Bitmap(bounds.Width, e.ClipRectangle.Height))
+            using (Graphics newBg = Graphics.FromImage(b))
+            {
             paintDoublebuffered(new PaintEventArgs(newBg, e.ClipRectangle));
             
             e.Graphics.DrawImageUnscaled(b, e.ClipRectangle.Location);
+            }
             }
             catch (Exception)
             {
@@ -239,7 +243,7 @@ namespace Telvinia.AutoCompletion
         public bool HandleMouseWheel(Message m)
         {
             if (!hitClient) return false;
-            int sign = ((int)m.WParam) & int.MinValue;
+            int sign = unchecked((int)m.WParam.ToInt64()) & int.MinValue;
             int orig = scrollPos;
             scrollPos = scrollPos + (sign != 0 ? 1 : -1) * ItemSize.Height;
             return scrollPos != orig;
