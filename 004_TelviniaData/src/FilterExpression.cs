@@ -261,9 +261,10 @@ namespace Telvinia.Data {
             }
             // For the LIKE operator, cast to a string for starters, we'll assume all fields are strings, though it would be more prudent (and symetric with the filter text)
             if (type != typeof(String) && this.Operator == "LIKE") {
-                // The conversion wraps everything built so far, so the column reference becomes
-                // the first argument of Convert.
-                buffer = new StringBuilder(string.Format("Convert({0}, 'System.String')", buffer.ToString()));
+                // The conversion wraps the column reference built so far, leaving any NOT in front,
+                // so the column reference becomes the first argument of Convert.
+                int start = this.Negated ? "NOT ".Length : 0;
+                buffer = new StringBuilder(string.Format("{0}Convert({1}, 'System.String') ", buffer.ToString(0, start), buffer.ToString(start, buffer.Length - start)));
             }
             // Build the expression
             buffer = buffer.AppendFormat("{0} ", this.Operator);
@@ -275,16 +276,16 @@ namespace Telvinia.Data {
                 // exact match.
                 switch (matchtype) {
                     case FilterMatchType.FromStart:
-                        buffer = buffer.AppendFormat("'{0}*'", ParseDataRowFilter(this.FilterText));
+                        buffer = buffer.AppendFormat("'{0}*'", ParseDataRowFilter(this.FilterText).Replace("'", "''"));
                         break;
                     case FilterMatchType.FromEnd:
-                        buffer = buffer.AppendFormat("'*{0}'", ParseDataRowFilter(this.FilterText));
+                        buffer = buffer.AppendFormat("'*{0}'", ParseDataRowFilter(this.FilterText).Replace("'", "''"));
                         break;
                     case FilterMatchType.Indifferent:
-                        buffer = buffer.AppendFormat("'*{0}*'", ParseDataRowFilter(this.FilterText));
+                        buffer = buffer.AppendFormat("'*{0}*'", ParseDataRowFilter(this.FilterText).Replace("'", "''"));
                         break;
                     default:
-                        buffer = buffer.AppendFormat("'{0}'", ParseDataRowFilter(this.FilterText));
+                        buffer = buffer.AppendFormat("'{0}'", ParseDataRowFilter(this.FilterText).Replace("'", "''"));
                         break;
                 }
             }
@@ -292,7 +293,7 @@ namespace Telvinia.Data {
             else {
                 // Values for all other operators are appended without quotes, so a string compared
                 // with = must already carry its own quotes in FilterText.
-                buffer = buffer.AppendFormat("{0}", ParseDataRowFilter(this.FilterText));
+                buffer = buffer.AppendFormat("{0}", this.FilterText);
             }
             return buffer.ToString();
         }
@@ -339,7 +340,7 @@ namespace Telvinia.Data {
 
         /// <summary>
         /// Reference equality is tested first, which also makes two nulls equal. After that, a
-        /// single null gives false, and otherwise the seven settings below are compared.
+        /// single null gives false, and otherwise the settings below are compared.
         /// </summary>
         public static bool operator ==(FilterExpression a, FilterExpression b) {
             if (Object.ReferenceEquals(a, b)) {
@@ -356,7 +357,24 @@ namespace Telvinia.Data {
                 a.Function == b.Function &&
                 a.Negated == b.Negated &&
                 a.Operator == b.Operator &&
-                a.MatchType == b.MatchType);
+                a.MatchType == b.MatchType &&
+                a.useList == b.useList &&
+                ListsEqual(a.FilterTextList, b.FilterTextList));
+        }
+
+        private static bool ListsEqual(List<string> x, List<string> y) {
+            if (Object.ReferenceEquals(x, y)) {
+                return true;
+            }
+            if (x == null || y == null || x.Count != y.Count) {
+                return false;
+            }
+            for (int i = 0; i < x.Count; i++) {
+                if (x[i] != y[i]) {
+                    return false;
+                }
+            }
+            return true;
         }
 
         /// <summary>
