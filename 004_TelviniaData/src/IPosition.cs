@@ -64,7 +64,7 @@ namespace Telvinia.Data {
 			return false;
 		}
 		public override int GetHashCode() {
-			return base.GetHashCode();
+			return Line.GetHashCode() ^ Column.GetHashCode();
 		}
 		public event EventHandler Changed;
 		#endregion
