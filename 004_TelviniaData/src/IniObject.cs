@@ -17,7 +17,12 @@ namespace Telvinia.Data
 		public string GetSectionValue(string section, string key, bool strip_quotes, string defaultvalue)
 		{
 			if (m_sections.ContainsKey(section) && m_sections[section].ContainsKey(key))
-				return m_sections[section][key];
+			{
+				string val = m_sections[section][key];
+				if (strip_quotes && val != null && val.Length >= 2 && val.StartsWith("\"") && val.EndsWith("\""))
+					val = val.Substring(1, val.Length - 2);
+				return val;
+			}
 			else
 				return defaultvalue;
 		}
