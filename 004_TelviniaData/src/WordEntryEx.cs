@@ -26,6 +26,10 @@ namespace Telvinia.Data {
 			this.offset = we.offset;
 			this.wordIndexDoc = we.wordIndexDoc;
 			this.leadingWS = we.leadingWS;
+			this.trailingWS = we.trailingWS;
+			this.prefix = we.prefix;
+			this.suffix = we.suffix;
+			this.word = we.word;
 			this.LineOffset = we.LineOffset;
 			this.LineNumber = we.LineNumber;
 			this.WordIndexLine = we.WordIndexLine;
