@@ -198,6 +198,7 @@ namespace Telvinia.Data.RalroRix
 
 			g.DrawRectangle(Pens.Black, rect);
 			g.Clip = oldclip;
+			oldclip.Dispose();
 
 			return new Size((int)size.Width+3, (int)size.Height+3);
 		}
