@@ -47,7 +47,7 @@ namespace Telvinia.Data.RalroRix.LineManagement
 		public void Insert(int line, int length){
 			if(length == 0)
 				return;
-			if(line >= this.TotalLines){
+			if(line >= this._lines.Count){
 				this._lines.Add(length);
 				return;
 			}
@@ -55,6 +55,8 @@ namespace Telvinia.Data.RalroRix.LineManagement
 		}
 
 		public void InsertNewLine(int line, int column){			
+			if(this._lines.Count == 0)
+				this._lines.Add(0);
 			if(line+1 > this.TotalLines){
 				this._lines.Add(0);
 				return;
@@ -84,6 +86,8 @@ namespace Telvinia.Data.RalroRix.LineManagement
 		public int GetLengthWONLCR(int line){
 			if(line >= this.TotalLines)
 				throw new ArgumentOutOfRangeException("line", line, "Line exceeds the total amount of lines.");
+			if(this._lines.Count == 0)
+				return 0;
 			return this._lines[line];
 		}
 
