@@ -56,6 +56,7 @@ namespace Telvinia.Data.RalroRix
 			_formats.Clear();
 			_cur_fmt = null;
 			_cur_seg = null;
+			_fmtdepth = 0;
 		}
 		
 		private FieldType _GetFieldType(string type)
@@ -572,6 +573,7 @@ namespace Telvinia.Data.RalroRix
 
 			//Creation of Images needs this
 			_pos = PositionFactory.Create(0, 0);
+			_placeholders.Clear();
 			try{
 				_CreateContent(reader, doc);
 				_SetFormats(doc);
