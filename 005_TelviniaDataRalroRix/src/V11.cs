@@ -173,7 +173,7 @@ namespace Telvinia.Data.RalroRix {
 		#region IImageBase Members
 
 		public virtual object Clone() {
-			return new FieldImageTIAV11(this.Name, this.Length, this.Type, this.RefIndex);
+			return new FieldImageTIAV11(this.Name, this.Length, this.Type, this.RefIndex) { Font = this._font };
 		}
 
 		#endregion
@@ -332,6 +332,7 @@ namespace Telvinia.Data.RalroRix {
 			this._formats.Clear();
 			this._cur_fmt = null;
 			this._cur_seg = null;
+			this._fmtdepth = 0;
 		}
 
 		private bool _IsFormatting(string name) {
@@ -773,6 +774,11 @@ namespace Telvinia.Data.RalroRix {
 				this._SetFormats(doc);
 			}
 			catch (XmlException) {
+				this._formats.Clear();
+				doc.Clear();
+				doc.Insert(0, 0, content);
+			}
+			catch (FormatException) {
 				this._formats.Clear();
 				doc.Clear();
 				doc.Insert(0, 0, content);
