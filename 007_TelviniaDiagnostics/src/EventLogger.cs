@@ -44,7 +44,8 @@ namespace Telvinia.Diagnostics
     /// This method registers Handler for all available events
     public void RegisterAllEvents(object _oObject)
     {
-      foutput = Logger.StartLog("eventlog");
+      if (foutput == null)
+        foutput = Logger.StartLog("eventlog");
       string[] saEvents = GetEventNames(_oObject);
       AttachEventHandler(_oObject, saEvents);
     }
@@ -129,20 +130,23 @@ namespace Telvinia.Diagnostics
 
       //now we add our event
       Delegate ev = handler.CreateDelegate(typeD);
-      eventInfo.AddEventHandler(_oSelectedObject, ev);
 
       if (m_oDelegatesDictionary.ContainsKey(_sEvent))
       {
         Console.WriteLine("This Event already has been added!");
         return;
       }
+      eventInfo.AddEventHandler(_oSelectedObject, ev);
       m_oDelegatesDictionary.Add(_sEvent, ev);
     }
 
     public void RemoveEventHandler(object _oSelectedObject, string _sEvent)
     {
       EventInfo eventInfo = _oSelectedObject.GetType().GetEvent(_sEvent);
-      eventInfo.RemoveEventHandler(_oSelectedObject, m_oDelegatesDictionary[_sEvent]);
+      Delegate ev;
+      if (!m_oDelegatesDictionary.TryGetValue(_sEvent, out ev))
+        return;
+      eventInfo.RemoveEventHandler(_oSelectedObject, ev);
       m_oDelegatesDictionary.Remove(_sEvent);
     }
 
