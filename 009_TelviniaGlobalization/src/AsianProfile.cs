@@ -50,7 +50,7 @@ namespace Telvinia.Globalization
 
             
             int subval;
-            for (int x = 0; x < subtype.Length-2; x++)
+            for (int x = 0; x < subtype.Length-1; x++)
             {
                 subval = Convert.ToInt32(subtype[x + 1]);
                 if (subval >= 64 && subval <= 126)
