@@ -16,6 +16,8 @@ namespace Telvinia.Globalization
 
         public static Cul EngDIspToCul(this string tag)
         {
+            if (engToCul.Count == 0)
+                addCulsAll();
             if (!engToCul.ContainsKey(tag))
                 return Cul.InvariantCulture;
             else
@@ -138,7 +140,7 @@ namespace Telvinia.Globalization
             addCul(CulFac.FromIETF(tag));
         }
         static void addCul(Cul ci) {
-            engToCul.Add(ci.DisplayName, ci);
+            engToCul[ci.DisplayName] = ci;
         }
 
         static void addCuls(IEnumerable<Cul> tags)
