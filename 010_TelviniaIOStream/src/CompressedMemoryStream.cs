@@ -16,7 +16,11 @@ namespace Telvinia.IO.Stream
 		public CompressedMemoryStream(System.IO.Stream stream) : base()
 		{
 			Byte[] buf = new Byte[stream.Length];
-			int bytecount = stream.Read(buf, 0, buf.Length);
+			stream.Position = 0;
+			int bytecount = 0;
+			int n;
+			while (bytecount < buf.Length && (n = stream.Read(buf, bytecount, buf.Length - bytecount)) > 0)
+				bytecount += n;
 			this.Write(buf, 0, bytecount);
 		}
 		
