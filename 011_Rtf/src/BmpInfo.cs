@@ -22,7 +22,7 @@ namespace Telvinia.Rtf
         [DefaultTag("wbmplanes")]
         protected internal Int32? wbmplanesN { get { return 1; } }
 
-        [DefaultTag("wbmwidthbytesN"), DefaultValue(24)]
+        [DefaultTag("wbmwidthbytes"), DefaultValue(24)]
         protected internal Int32? wbmwidthbytesN { get; set; }
     }
 }
