@@ -52,10 +52,16 @@ namespace Telvinia.Rtf
                 }
                 fullPath = Path.Combine(path, filename);
             }
-            var mystream = new FileStream(fullPath, FileMode.Create);
-            emitToStream(mystream);
-            mystream.Flush();
-            mystream.Close();
+            else if (filename != null)
+            {
+                fullPath = Path.Combine(path, fileExtension != null ? filename + "." + fileExtension : filename);
+            }
+            using (var mystream = new FileStream(fullPath, FileMode.Create))
+            {
+                emitToStream(mystream);
+                mystream.Flush();
+                mystream.Close();
+            }
 
         }
 
