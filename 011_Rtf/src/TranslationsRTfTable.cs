@@ -381,7 +381,7 @@ namespace Telvinia.Rtf
                 //first check colname
                 TETextBoxColumn tmp = colsWithCult[i].Key as TETextBoxColumn;
                 string[] name = tmp.Name.Split('|').ToArray();
-                if ((name.FirstOrDefault() ?? "").Equals("txt"))
+                if ((name.FirstOrDefault() ?? "").Equals("txt") && name.Length > 1)
                 {
                     try
                     {
