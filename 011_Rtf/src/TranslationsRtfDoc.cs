@@ -18,6 +18,7 @@ namespace Telvinia.Rtf {
             baseDoc = new RtfDoc();
             bw = new BackgroundWorker();
             bw.WorkerReportsProgress = true;
+            bw.WorkerSupportsCancellation = true;
         }
         #endregion
 
