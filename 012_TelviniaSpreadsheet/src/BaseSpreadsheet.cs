@@ -26,10 +26,10 @@ namespace Telvinia.Spreadsheet
             {
                 File.Delete(file);
             }
-            string extension = Path.GetExtension(file);
+            string extension = (Path.GetExtension(file) ?? string.Empty).ToLowerInvariant();
             if(extension == ".tmp")
             {
-                extension = Path.GetExtension(file.Substring(0, file.Length - 4));
+                extension = Path.GetExtension(file.Substring(0, file.Length - 4)).ToLowerInvariant();
             }
 
             if (extension == ".xls")
