@@ -239,7 +239,7 @@ namespace Telvinia.Spreadsheet
                     continue;
                 }
                 m_sheet.Cells.Cell((int)rowindex, i).FillPattern = EXLPattern.Solid;
-                int index = (int)fill.ForegroundColorIndex - 7;
+                int index = (int)fill.BackgroundColorIndex - 7;
                 if (Enum.IsDefined(typeof(EXLColorIndex), index))
                 {
                     m_sheet.Cells.Cell((int)rowindex, i).FillPatternBGColorIndex = (EXLColorIndex)index;
@@ -249,7 +249,7 @@ namespace Telvinia.Spreadsheet
                     m_sheet.Cells.Cell((int)rowindex, i).FillPatternBGColorIndex = EXLColorIndex.NoColor;
                 }
                 
-                int index2 = (int)fill.BackgroundColorIndex - 7;
+                int index2 = (int)fill.ForegroundColorIndex - 7;
                 if (Enum.IsDefined(typeof(EXLColorIndex), index2))
                 {
                     m_sheet.Cells.Cell((int)rowindex, i).FillPatternFGColorIndex = (EXLColorIndex)index2;
