@@ -136,7 +136,7 @@ namespace Telvinia.Spreadsheet
             foreach (ExcelWorksheet ws in m_xlsfile.Workbook.Worksheets)
             {
                 oldfile.Workbook.Worksheets.Add(ws.Name);
-                for (colIndex = 1; colIndex <= ws.Dimension.End.Column; colIndex++)
+                for (colIndex = 1; ws.Dimension != null && colIndex <= ws.Dimension.End.Column; colIndex++)
                 {
                     for (rowIndex = 1; rowIndex <= ws.Dimension.End.Row; rowIndex++)
                     {
@@ -148,6 +148,7 @@ namespace Telvinia.Spreadsheet
                     }
                 }
             }
+            m_xlsfile.Dispose();
             m_xlsfile = oldfile;
         }
 
@@ -158,6 +159,10 @@ namespace Telvinia.Spreadsheet
 
         public override void Close()
         {
+            if (m_xlsfile != null)
+            {
+                m_xlsfile.Dispose();
+            }
             m_xlsfile = null;
         }
         #endregion
