@@ -79,7 +79,7 @@ namespace Telvinia.TE.Components.Search
 
 		private SearchResult[] findAllCell(GridTraverser gt, SearchEventArgs e){
 			//mache die gt.pos auch mal gültig :-)
-			gt.Pos.StartIndex = gt.Pos.EndIndex = e.SearchDown ? 0 : (gt.Cell.Value as string).Length;
+			gt.Pos.StartIndex = gt.Pos.EndIndex = e.SearchDown ? 0 : gt.Text.Length;
 			List<SearchResult> result = new List<SearchResult>();
 
 			var doc = gt.Doc;
@@ -130,7 +130,7 @@ namespace Telvinia.TE.Components.Search
             gt.Grid.SuspendLayout();
             gt.Grid.EndEdit();
 
-            for (int i = 0; i < gt.Grid.RowCount; i++)
+            for (int i = 0; i < gt.Grid.RowCount * gt.ColIndices.Count(); i++)
             {
                 var result = findAllCell(gt, e);
 
@@ -138,7 +138,7 @@ namespace Telvinia.TE.Components.Search
                 {
                     lastResult = result.First().Clone() as SearchResult;
                     var vector = e.ReplaceText.Length - lastResult.Length;
-                    lastResult.StartIndex = lastResult.StartIndex + vector * (result.Count() - 1);
+                    lastResult.StartIndex = lastResult.StartIndex + (e.SearchDown ? vector * (result.Count() - 1) : 0);
                     lastResult.EndIndex = lastResult.StartIndex + e.ReplaceText.Length;
                 }
 
@@ -231,7 +231,7 @@ namespace Telvinia.TE.Components.Search
                 return;
 
             var doc = gt.Doc;
-            foreach (var result in findResults)
+            foreach (var result in findResults.OrderByDescending(r => r.StartIndex))
             {
                 doc.RemoveW_NLCR(result.StartIndex, result.EndIndex);
                 doc.InsertW_NLCR(result.StartIndex, e.ReplaceText);
