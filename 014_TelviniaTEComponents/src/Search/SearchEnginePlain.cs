@@ -49,7 +49,7 @@ namespace Telvinia.TE.Components.Search
 				found = txt.IndexOf(term,index);
 			}else
 			{
-				found = txt.LastIndexOf(term);
+				found = txt.LastIndexOf(term, index);
 			}
 			if (found < 0) {result = SearchResultFactory.CreateNoneFound(txt,e.SearchDown);}
 			else {result = SearchResultFactory.Create(found,e.SearchText);}
