@@ -16,8 +16,8 @@ namespace Telvinia.TE.Components.Search
         public static SearchResult CreateFresh(String txt, bool searchDown, int col, int row)
         {
             if (!searchDown)
-                return FromEnd(txt);
-            return FromBegin(txt);
+                return FromEnd(txt, col, row);
+            return FromBegin(txt, col, row);
         }
 
         public static SearchResult CreateFresh(String txt, bool searchDown)
