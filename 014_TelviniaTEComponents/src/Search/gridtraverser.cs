@@ -159,7 +159,7 @@ namespace Telvinia.TE.Components.Search
 			}
 			else
 			{
-				Doc =TextParserFactory.CreateDocument(Grid["contenttype",Cell.RowIndex].Value as string, Cell.Value.ToString());
+				Doc =TextParserFactory.CreateDocument(Grid["contenttype",Cell.RowIndex].Value as string, Convert.ToString(Cell.Value));
 			
 			}
 			updateText();
