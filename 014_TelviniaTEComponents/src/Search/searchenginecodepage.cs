@@ -57,7 +57,7 @@ namespace Telvinia.TE.Components.Search
 			var invCHars = origChars.Reverse().ToArray();
 			var inv = new string(invCHars);
 			SearchResult res = new SearchResult();//create fail result | success result
-			res = StringFindForward(inv, 0, e);
+			res = StringFindForward(inv, original.Length - index, e);
 			SearchResult test = SearchResultFactory.CreateInverted(res,original);
 			return test; //invert
 		}
