@@ -28,6 +28,7 @@ namespace Telvinia.TE.Components
 		public DummytranslateModelBase(string sample,int runlen,bool useWordBounds,bool replaceExist)
 		{
 			ReplaceExisting = replaceExist;
+			UseWordBounds = useWordBounds;
 			SampleText = sample;
 			RunLength = runlen;
 			MaxIndex = SampleText.Length;
