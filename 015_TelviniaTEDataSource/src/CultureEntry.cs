@@ -28,7 +28,7 @@ namespace Telvinia.TE.DataSource
         private string GetEffColName (Cul cul)
         {
             if (cul != null)
-                return this.Eff.ColNameText;
+                return cul.ColNameText;
             else
                 return null;
         }
