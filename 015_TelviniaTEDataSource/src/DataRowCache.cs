@@ -227,7 +227,7 @@ namespace Telvinia.TE.DataSource
                 if (value <= 0)
                     throw new ArgumentException("minimum height cannot be smaller than 1");
                 minimumheight = value;
-                foreach (DataRow row in rowheights.Keys)
+                foreach (DataRow row in rowheights.Keys.ToList())
                     rowheights[row] = Math.Max(rowheights[row], value);
             }
         }
@@ -360,12 +360,12 @@ namespace Telvinia.TE.DataSource
         {
             if (dictrowindex == null)
                 dictrowindex = new Dictionary<TKey, int>();
-            dictrowindex.Clear();
 
             filter.Worker = Worker;
             List<DataRow> retv = filter.ApplyFilter(rows);
             if (retv == null)
                 return;
+            dictrowindex.Clear();
             rows = retv;
             filters.Add(filter);
 
@@ -431,6 +431,18 @@ namespace Telvinia.TE.DataSource
             string propertyname = table.Columns[index].ColumnName;
             sorter = new DataRowSorter(propertyname, order, specialcontenttype);
             rows.Sort(sorter);
+            RebuildRowIndex();
+        }
+
+        private void RebuildRowIndex()
+        {
+            dictrowindex.Clear();
+            bool hasID = table.Columns.Contains("_id");
+            for (int i = 0; i < rows.Count; i++)
+            {
+                if (hasID) dictrowindex.Add((TKey)rows[i]["_id"], i);
+                else dictrowindex.Add((TKey)rows[i][rowkey], i);
+            }
         }
 
         public void ResetSort()
@@ -444,19 +456,21 @@ namespace Telvinia.TE.DataSource
             if (inaddition)
                 throw new InvalidOperationException("An addition is already in progress");
             inaddition = true;
-            rows.Add(row);
             if (table.Rows.IndexOf(row) == -1)
                 table.Rows.Add(row);
+            if (!rows.Contains(row))
+                rows.Add(row);
+            newrowindex = rows.IndexOf(row);
             if (!rowheights.ContainsKey(row))
                 rowheights.Add(row, minimumheight);
             if (!dictrowindex.ContainsKey((TKey)row[rowkey]))
-                dictrowindex.Add((TKey)row[rowkey], rows.Count - 1);
-            newrowindex = rows.Count - 1;
+                dictrowindex.Add((TKey)row[rowkey], newrowindex);
         }
 
         public void RemoveRow(int idx)
         {
             rows.RemoveAt(idx);
+            RebuildRowIndex();
         }
 
         public DataRow CommitNewRow()
@@ -502,7 +516,12 @@ namespace Telvinia.TE.DataSource
         public void Dispose()
         {
             if (table != null)
+            {
                 table.Columns.CollectionChanged -= CollectionChanged;
+                table.RowDeleted -= RowDeleted;
+                table.RowChanged -= RowChanged;
+            }
+            discardBW();
         }
         #endregion
 
@@ -599,11 +618,16 @@ namespace Telvinia.TE.DataSource
                             ROWresult_saved = true;
                             break;
                         }
+                        catch (Exception)
+                        {
+                            queueempty = true;
+                            ROWresult_saved = true;
+                        }
                     }
 
                     //find row number
                     for (i = 0; i < Rows.Count; i++)
-                        if (((int)Rows[i]["id"]) == row)
+                        if (Equals(Rows[i]["id"], row))
                             break;
 
                     //trigger event or write to dict
@@ -707,19 +731,8 @@ namespace Telvinia.TE.DataSource
                 _worker.WorkerReportsProgress = false;
                 _worker.DoWork += _workerMainLoop;
                 _worker.WorkerSupportsCancellation = true;
-                table.RowChanged += (object o, DataRowChangeEventArgs e) =>
-                {
-                    if (queueNewRowsToWorker)
-                        lock (_workerQ)
-                            QRow(e.Row);
-                    return;
-                };
-                table.RowDeleting += (object o, DataRowChangeEventArgs e) =>
-                {
-                    lock (_workerQ)
-                        removeItemFromQ(e.Row);
-                    return;
-                };
+                table.RowChanged += table_RowChangedHandler;
+                table.RowDeleting += table_RowDeletingHandler;
             }
             if (!_worker.IsBusy)
                 _worker.RunWorkerAsync();
@@ -733,9 +746,21 @@ namespace Telvinia.TE.DataSource
             if (_worker != null)
             {
                 _worker.CancelAsync();
-                workerThread.Abort();
+                table.RowChanged -= table_RowChangedHandler;
+                table.RowDeleting -= table_RowDeletingHandler;
+                if (workerThread != null)
+                {
+                    try
+                    {
+                        workerThread.Abort();
+                    }
+                    catch (PlatformNotSupportedException)
+                    {
+                    }
+                }
             }
             _worker = null;
+            workerThread = null;
         }
         #endregion
 
