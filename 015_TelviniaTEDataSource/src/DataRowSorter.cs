@@ -41,6 +41,12 @@ namespace Telvinia.TE.DataSource
             IComparable cmpX, cmpY;
             cmpX = (valueX is IComparable) ? (IComparable)(valueX) : "";
             cmpY = (valueY is IComparable) ? (IComparable)(valueY) : "";
+            if (!(valueX is IComparable) || !(valueY is IComparable))
+            {
+                // empty cells sort before any value
+                int order = (valueX is IComparable ? 1 : 0) - (valueY is IComparable ? 1 : 0);
+                return (direction == System.Windows.Forms.SortOrder.Ascending) ? order : -order;
+            }
             if (direction == System.Windows.Forms.SortOrder.Ascending)
                 return cmpX.CompareTo(cmpY);
             return cmpY.CompareTo(cmpX);
