@@ -214,8 +214,8 @@ namespace Telvinia.TE.DataSource
             try
             {
                 // Copy work file to file
-                File.Copy(m_workfilename, filename);
-                File.Copy(m_workfilename, filename + ".tmp");
+                File.Copy(m_workfilename, filename, true);
+                File.Copy(m_workfilename, filename + ".tmp", true);
 
             }
             catch (Exception ex)
