@@ -22,7 +22,7 @@ namespace Telvinia.TE.DataSource
             var text = row[m_column].ToString();
             if (!row.Table.Columns.Contains("LengthRef"))
                 return false;
-            string reference = (string)row["LengthRef"];
+            string reference = row["LengthRef"] as string;
             if (string.IsNullOrEmpty(reference))
                 return false;
             if (m_lengthinfo == null)
