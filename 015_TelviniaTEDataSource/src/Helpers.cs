@@ -140,6 +140,8 @@ namespace Telvinia.TE.DataSource
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
+                st.Position = oldPosition;
+                throw;
             }
             st.Position = oldPosition;
             return Convert.ToInt64(crc ^ poly);
@@ -167,7 +169,7 @@ namespace Telvinia.TE.DataSource
 
         public String ConvertUTF8ToUTF16(String text)
         {
-            byte[] bytes = new byte[text.Length + 1];
+            byte[] bytes = new byte[text.Length];
             for (int i = 0; i < text.Length; i++)
             {
                 bytes[i] = (byte)text[i];
@@ -486,7 +488,7 @@ namespace Telvinia.TE.DataSource
                 System.Diagnostics.Debug.Print("TAG: " + tg);
                 for(int i = 0; i < tg.Length; i++)
                 {
-                    if (tg[i] > 128)
+                    if (tg[i] > 127)
                     {
                         return node1.InnerText;
                     }
