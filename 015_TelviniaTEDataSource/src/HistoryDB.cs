@@ -91,7 +91,8 @@ namespace Telvinia.TE.DataSource
 					fittingcommand.Parameters.Add(m_dbfactory.CreateParameter("createdate", DbType.DateTime, DateTime.Now));
 					fittingcommand.Parameters.Add(m_dbfactory.CreateParameter("createusr", DbType.String, username));
 					fittingcommand.ExecuteNonQuery();
-					fittingcommand = m_dbfactory.CreateCommand(transaction, "select max(idx) from tbl_history");
+					fittingcommand = m_dbfactory.CreateCommand(transaction, "select max(idx) from tbl_history where usersessionid=:usersessionid");
+					fittingcommand.Parameters.Add(m_dbfactory.CreateParameter("usersessionid", DbType.Int32, pid));
 					undoindex = Convert.ToInt32(fittingcommand.ExecuteScalar());
 					redoindex = -1;
 					transaction.Commit();
