@@ -348,7 +348,7 @@ namespace Telvinia.TE.DataSource
                     if (marked.Count > 0)
                     {
                         //store level for mark
-                        if (alllevels.ContainsKey(bestMatch))
+                        if (method == MarkMatchMethod.markAllAboveTreshhold || alllevels.ContainsKey(bestMatch))
                         {
                             targetList.updateMultiple(
                                    targetwords
@@ -765,7 +765,7 @@ namespace Telvinia.TE.DataSource
 
             var tgtwords = MultiwordStringOps.SplitWordsEx(targettext);
 
-            if (tgtwords.Count > 500) tgtwords = tgtwords.GetRange(0, 499);
+            if (tgtwords.Count > 500) tgtwords = tgtwords.GetRange(0, 500);
 
             Dictionary<ITerm, TermRelation> terms = new Dictionary<ITerm, TermRelation>();
 
