@@ -238,7 +238,7 @@ namespace Telvinia.TE.DataSource
 					string[] columns = Helpers.SplitCSVLine(line, m_separator);
 					Helpers.StripCharacters(columns, true);
 					
-					if(writelines<STARTOFFSET || Helpers.IsColumnsEmpty(columns, m_startcol)) {
+					if(writelines<STARTOFFSET || line.StartsWith(COMMENT) || Helpers.IsColumnsEmpty(columns, m_startcol)) {
 						m_workfilestream.WriteLine(line);
 						writelines ++;
 						continue;
@@ -253,6 +253,12 @@ namespace Telvinia.TE.DataSource
 					{
 						if(pos.pos!=-1) {
 							string resval = row[pos.culture.Eff.ColNameText].ToString();
+							if(m_startcol+posinculturepositions >= columns.Length) {
+								int oldlength = columns.Length;
+								Array.Resize(ref columns, m_startcol+posinculturepositions+1);
+								for(int i=oldlength;i<columns.Length;i++)
+									columns[i] = "";
+							}
 							columns[m_startcol+posinculturepositions] = resval.FromUnicode(pos.culture.EffANSICodePage);
 						}
 						posinculturepositions++;
