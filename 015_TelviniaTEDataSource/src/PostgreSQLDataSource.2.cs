@@ -147,7 +147,7 @@ namespace  Telvinia.TE.DataSource
                 cmd = m_dbfactory.CreateCommand(action,"insert into tbl_datasource_files(" +
                                                      "sourcefiledata,filename,sourcefilecrc,datasource_id) " +
                                                      "values(:sourcefiledata,:filename,:sourcefilecrc,:datasource_id)");
-                cmd.Parameters.Add(m_dbfactory.CreateParameter("datasource_id",DbType.Int16,dataid));
+                cmd.Parameters.Add(m_dbfactory.CreateParameter("datasource_id",DbType.Int32,dataid));
                 cmd.Parameters.Add(m_dbfactory.CreateParameter("sourcefiledata",DbType.Binary,data));
                 cmd.Parameters.Add(m_dbfactory.CreateParameter("filename",DbType.String,datasource.Filename));
                 cmd.Parameters.Add(m_dbfactory.CreateParameter("sourcefilecrc",DbType.Int64,crcvalue));
@@ -161,7 +161,7 @@ namespace  Telvinia.TE.DataSource
                     cmd = m_dbfactory.CreateCommand(action,"insert into tbl_datasource_files(" +
                                                      "sourcefiledata,filename,sourcefilecrc,datasource_id) " +
                                                      "values(:sourcefiledata,:filename,:sourcefilecrc,:datasource_id)");
-                    cmd.Parameters.Add(m_dbfactory.CreateParameter("datasource_id",DbType.Int16,dataid));
+                    cmd.Parameters.Add(m_dbfactory.CreateParameter("datasource_id",DbType.Int32,dataid));
                     cmd.Parameters.Add(m_dbfactory.CreateParameter("sourcefiledata",DbType.Binary,data));
                     cmd.Parameters.Add(m_dbfactory.CreateParameter("filename",DbType.String,((FileReaderWriter)entry.Value).Name));
                     cmd.Parameters.Add(m_dbfactory.CreateParameter("sourcefilecrc",DbType.Int64,crcvalue));
@@ -177,7 +177,7 @@ namespace  Telvinia.TE.DataSource
                 cmd = m_dbfactory.CreateCommand(action,"insert into tbl_datasource_files(" +
                                                      "sourcefiledata,filename,sourcefilecrc,datasource_id) " +
                                                      "values(:sourcefiledata,:filename,:sourcefilecrc,:datasource_id)");
-                cmd.Parameters.Add(m_dbfactory.CreateParameter("datasource_id",DbType.Int16,dataid));
+                cmd.Parameters.Add(m_dbfactory.CreateParameter("datasource_id",DbType.Int32,dataid));
                 cmd.Parameters.Add(m_dbfactory.CreateParameter("sourcefiledata",DbType.Binary,data));
                 cmd.Parameters.Add(m_dbfactory.CreateParameter("filename",DbType.String,datasource.Filename));
                 cmd.Parameters.Add(m_dbfactory.CreateParameter("sourcefilecrc",DbType.Int64,crcvalue));
