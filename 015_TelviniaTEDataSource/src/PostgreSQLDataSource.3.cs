@@ -171,7 +171,7 @@ namespace Telvinia.TE.DataSource
                 //handle meta info
                 int maxchars = Int32.MaxValue;
 
-                if (!string.IsNullOrEmpty((string)r["LengthRef"]) && r["LengthRef"].ToString().StartsWith("maxchars"))
+                if (!string.IsNullOrEmpty(r["LengthRef"].ToString()) && r["LengthRef"].ToString().StartsWith("maxchars"))
                     maxchars = Convert.ToInt32((r["LengthRef"].ToString().Substring(8)));
 
                 NumericSplitter ns = new NumericSplitter(txt);
@@ -525,6 +525,10 @@ namespace Telvinia.TE.DataSource
                     {
                         action2.Rollback();
                         throw new DataSourceException(String.Format("Could not read SQL script {0}.", filename), e);
+                    }
+                    finally
+                    {
+                        if (sr != null) sr.Close();
                     }
 
                     try
