@@ -45,10 +45,6 @@ namespace Telvinia.TE.DataSource
         /// </summary>
         public override int ImportXML(TelviniaXMLDocument import, ImportModes importmode)
         {
-            // Translation memory changes are held back while cached rows are rewritten, and
-            // released again once the entry loop has finished.
-            if (m_connected_translation_memory != null)
-                m_connected_translation_memory.LockChanges = true;
             //check database hash
             if (!import.Name.Equals(Filename))
             {
@@ -84,6 +80,12 @@ namespace Telvinia.TE.DataSource
             var trans = import.Translations;
             var total = trans.Count;
             int i = 0;
+            // Translation memory changes are held back while cached rows are rewritten, and
+            // released again once the entry loop has finished.
+            if (m_connected_translation_memory != null)
+                m_connected_translation_memory.LockChanges = true;
+            try
+            {
             foreach (TelviniaXMLEntry e in trans)
             {
                 if (CancellationPending) return -1;
@@ -133,8 +135,12 @@ namespace Telvinia.TE.DataSource
                 }
             }
 
-            if (m_connected_translation_memory != null)
-                m_connected_translation_memory.LockChanges = false;
+            }
+            finally
+            {
+                if (m_connected_translation_memory != null)
+                    m_connected_translation_memory.LockChanges = false;
+            }
 
             //---------
             //import text content references
@@ -377,7 +383,7 @@ namespace Telvinia.TE.DataSource
                                     cmd.ExecuteNonQuery();
                                     //update tm
                                     if (m_connected_translation_memory != null)
-                                        m_connected_translation_memory.UpdateEntry(dbsource, newtranslation, contenttype, CulCol.Src.Eff, CulCol.Src.Eff, Filename);
+                                        m_connected_translation_memory.UpdateEntry(dbsource, newtranslation, contenttype, CulCol.Src.Eff, CulCol.Tgt.Eff, Filename);
                                     // Notifies listeners of each changed cell by its row id and
                                     // column name, then marks the project as changed since the
                                     // current revision.
@@ -471,6 +477,8 @@ namespace Telvinia.TE.DataSource
                 catch (Exception e)
                 {
                     dbtrans.Rollback();
+                    SuspendColumnChanged = false;
+                    throw new DataSourceException(e.Message, e);
                 }
             }
             SuspendColumnChanged = false;
@@ -767,7 +775,7 @@ namespace Telvinia.TE.DataSource
                                 {
                                     // TTF fonts store only the family name and the size, as
                                     // "<family>,<size>\n".
-                                    var ttf = string.Format("{0},{1}\n", ((FontCalcTTF)entry.Value).Font.FontFamily.Name, ((FontCalcTTF)entry.Value).Font.Size.ToString());
+                                    var ttf = string.Format("{0},{1}\n", ((FontCalcTTF)entry.Value).Font.FontFamily.Name, ((FontCalcTTF)entry.Value).Font.Size.ToString(System.Globalization.CultureInfo.InvariantCulture));
                                     cmd.Parameters.Add(m_dbfactory.CreateParameter("fonttype", DbType.String, "ttf"));
                                     cmd.Parameters.Add(m_dbfactory.CreateParameter("fontdata", DbType.Binary, System.Text.Encoding.ASCII.GetBytes(ttf.ToString())));
                                 }
