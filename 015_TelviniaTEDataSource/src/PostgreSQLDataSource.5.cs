@@ -46,7 +46,7 @@ namespace Telvinia.TE.DataSource
                     {
                         String strln = System.Text.Encoding.ASCII.GetString((byte[]) _dr["fontdata"]);
                         string[] tstr = strln.Split(',');
-                        FontCalcTTF _fc = new FontCalcTTF(_fontref, tstr[0], float.Parse(tstr[1]));
+                        FontCalcTTF _fc = new FontCalcTTF(_fontref, tstr[0], float.Parse(tstr[1], System.Globalization.CultureInfo.InvariantCulture));
                         m_fontinfo.Add(_fontref, _fc);
                         _fontuidinfo.Add((Guid) _dr["id"], _fc);
                     }
@@ -150,7 +150,7 @@ namespace Telvinia.TE.DataSource
                     if (_row["tablename"].Equals("tbl_translation_header"))
                     {
                         DataRow[] _res = m_tblCache.Select(string.Format("{0} = {1}", "id", (int) _row["refid"]));
-                        if (_res.Length == -1)
+                        if (_res.Length != 1)
                             throw new DataSourceException("Could not find the changed record or its ID is not unique");
 
                         Type _type = m_dbfactory.NpgsqlDbTypeStringMappings[(string) _row["dtype"]];
@@ -173,7 +173,8 @@ namespace Telvinia.TE.DataSource
                         string culture;
                         using (DbDataReader _r = _cmd.ExecuteReader())
                         {
-                            _r.Read();
+                            if (!_r.Read())
+                                continue;
                             tid = (int) _r["tid"];
                             culture = (string) _r["culture"];
                         }
@@ -712,6 +713,14 @@ namespace Telvinia.TE.DataSource
                         }
                     }
 
+                    _cmd =
+                        m_dbfactory.CreateCommand(_trans,
+                                                  string.Format("update tbl_expand set compressid=fullid, isambiguous=false where compressid = {0}",
+                                                                _compressid));
+                    _cmd.ExecuteNonQuery();
+
+                    _trans.Commit();
+
                     int k = -1;
                     for (int i = 0; i < m_tblCache.Rows.Count; i++)
                     {
@@ -727,13 +736,6 @@ namespace Telvinia.TE.DataSource
                     foreach (DataRow row in _rows)
                         m_tblCache.Rows.InsertAt(row, k);
 
-                    _cmd =
-                        m_dbfactory.CreateCommand(_trans,
-                                                  string.Format("update tbl_expand set compressid=fullid, isambiguous=false where compressid = {0}",
-                                                                _compressid));
-                    _cmd.ExecuteNonQuery();
-
-                    _trans.Commit();
                     ChangedFromCurrentRevision = true;
 
                     return _rows;
@@ -742,7 +744,8 @@ namespace Telvinia.TE.DataSource
                 {
                     _trans.Rollback();
                     ErrorManager.Write("Error UncompressItems()", ex);
-                    return _rows;
+                    throw new DataSourceException(
+                        "Error during creation of internal database cache table.", ex);
                 }
             }
         }
