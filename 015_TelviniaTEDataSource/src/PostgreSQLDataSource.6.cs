@@ -158,6 +158,7 @@ namespace Telvinia.TE.DataSource
                 }
                 catch (Exception e)
                 {
+                    m_tblCache = null;
                     throw new DataSourceException(
                         "Error during creation of internal database cache table.", e);
                 }
