@@ -370,8 +370,11 @@ namespace Telvinia.TE.DataSource
             {
                 throw new DataSourceException("Database Update to Version 2 failed: Script V1toV2ChangeLogTrigger.sql not found.");
             }
-            StreamReader reader = new StreamReader(fi[0].FullName);
-            string script = reader.ReadToEnd();
+            string script;
+            using (StreamReader reader = new StreamReader(fi[0].FullName))
+            {
+                script = reader.ReadToEnd();
+            }
 
             // The whole file is sent as one command, so a script holding several statements runs
             // in a single ExecuteNonQuery inside the transaction.
@@ -401,8 +404,11 @@ namespace Telvinia.TE.DataSource
             {
                 throw new DataSourceException("Database Update to Version 3 failed: Script V2toV3contains_term.sql not found.");
             }
-            StreamReader reader = new StreamReader(fi[0].FullName);
-            string script = reader.ReadToEnd();
+            string script;
+            using (StreamReader reader = new StreamReader(fi[0].FullName))
+            {
+                script = reader.ReadToEnd();
+            }
 
             DbCommand command = this.m_dbfactory.CreateCommand(action, script);
             command.ExecuteNonQuery();
@@ -425,8 +431,11 @@ namespace Telvinia.TE.DataSource
             {
                 throw new DataSourceException("Database Update to Version 4 failed: Script V3toV4ContextInformation.sql not found.");
             }
-            StreamReader reader = new StreamReader(fi[0].FullName);
-            string script = reader.ReadToEnd();
+            string script;
+            using (StreamReader reader = new StreamReader(fi[0].FullName))
+            {
+                script = reader.ReadToEnd();
+            }
 
             DbCommand cmd = this.m_dbfactory.CreateCommand(Transaction, script);
             cmd.ExecuteNonQuery();
@@ -578,7 +587,7 @@ namespace Telvinia.TE.DataSource
             {
                 // Creates tbl_datasource_files with a serial id, so each copied row gets a new id,
                 // while datasource_id keeps the link back to tbl_datasource.id.
-                DbCommand cmd = this.m_dbfactory.CreateCommand(action, "CREATE TABLE tbl_datasource_files ( id serial NOT NULL, datasource_id integer NOT NULL, sourcefiledata bytea, filename character varying(1000), sourcefilecrc bigint, CONSTRAINT pk_tbl_datasource_files PRIMARY KEY (id) ) WITH ( OIDS=FALSE ); ALTER TABLE tbl_datasource OWNER TO postgres;");
+                DbCommand cmd = this.m_dbfactory.CreateCommand(action, "CREATE TABLE tbl_datasource_files ( id serial NOT NULL, datasource_id integer NOT NULL, sourcefiledata bytea, filename character varying(1000), sourcefilecrc bigint, CONSTRAINT pk_tbl_datasource_files PRIMARY KEY (id) ) WITH ( OIDS=FALSE ); ALTER TABLE tbl_datasource_files OWNER TO postgres;");
                 cmd.ExecuteNonQuery();
                 //insert all datasource data
                 foreach (DataRow row in dt.Rows)
@@ -586,7 +595,7 @@ namespace Telvinia.TE.DataSource
                     // A new command with fresh parameters is built for every row. The :name
                     // placeholders are filled from the matching columns of the loaded row.
                     cmd = this.m_dbfactory.CreateCommand(action, "INSERT INTO tbl_datasource_files ( datasource_id, sourcefiledata, filename, sourcefilecrc) VALUES (:datasource_id, :sourcefiledata, :filename, :sourcefilecrc)");
-                    cmd.Parameters.Add(this.m_dbfactory.CreateParameter("datasource_id", DbType.Int16, row["id"]));
+                    cmd.Parameters.Add(this.m_dbfactory.CreateParameter("datasource_id", DbType.Int32, row["id"]));
                     cmd.Parameters.Add(this.m_dbfactory.CreateParameter("sourcefiledata", DbType.Binary, row["sourcefiledata"]));
                     cmd.Parameters.Add(this.m_dbfactory.CreateParameter("filename", DbType.String, row["sourcefilename"]));
                     cmd.Parameters.Add(this.m_dbfactory.CreateParameter("sourcefilecrc", DbType.Int64, row["sourcefilecrc"]));
