@@ -324,7 +324,9 @@ namespace Telvinia.TE.DataSource
                                         if (Convert.ToInt32(dbcmd.ExecuteScalar()) > 0)
                                         {
                                                 dbcmd = m_dbfactory.CreateCommand(dbtrans,
-                                                        string.Format("UPDATE tbl_contextinformation SET content = :content, datatype = :datatype, changedate = :changedate, changeusr = :changeusr WHERE id = {0}", content.Id));
+                                                        string.Format("UPDATE tbl_contextinformation SET content = :content, datatype = :datatype, title = :title, description = :description, changedate = :changedate, changeusr = :changeusr WHERE id = {0}", content.Id));
+                                                dbcmd.Parameters.Add(m_dbfactory.CreateParameter("title", DbType.String, content.Title));
+                                                dbcmd.Parameters.Add(m_dbfactory.CreateParameter("description", DbType.String, content.Description));
                                                 dbcmd.Parameters.Add(m_dbfactory.CreateParameter("changedate", DbType.DateTime, DateTime.Now));
                                                 dbcmd.Parameters.Add(m_dbfactory.CreateParameter("changeusr", DbType.String, m_username));
                                                 dbcmd.Parameters.Add(m_dbfactory.CreateParameter("datatype", DbType.String, content.DataType));
@@ -334,7 +336,9 @@ namespace Telvinia.TE.DataSource
                                         else
                                         {
                                                 dbcmd = m_dbfactory.CreateCommand(dbtrans,
-                                                        "INSERT into tbl_contextinformation (id, createusr, createdate, changeusr, changedate, datatype, content) VALUES (:id, :createusr, :createdate, :changeusr, :changedate, :datatype, :content)");
+                                                        "INSERT into tbl_contextinformation (id, createusr, createdate, changeusr, changedate, datatype, title, description, content) VALUES (:id, :createusr, :createdate, :changeusr, :changedate, :datatype, :title, :description, :content)");
+                                                dbcmd.Parameters.Add(m_dbfactory.CreateParameter("title", DbType.String, content.Title));
+                                                dbcmd.Parameters.Add(m_dbfactory.CreateParameter("description", DbType.String, content.Description));
                                                 dbcmd.Parameters.Add(m_dbfactory.CreateParameter("id", DbType.Int64, content.Id));
                                                 dbcmd.Parameters.Add(m_dbfactory.CreateParameter("createusr", DbType.String, m_username));
                                                 dbcmd.Parameters.Add(m_dbfactory.CreateParameter("createdate", DbType.DateTime, DateTime.Now));
@@ -435,6 +439,7 @@ namespace Telvinia.TE.DataSource
                                         dbcmd.Prepare();
 
                                         object data;
+                                        bool cancelled = false;
                                         FileStream sr;
                                         foreach (string file in files)
                                         {
@@ -442,13 +447,17 @@ namespace Telvinia.TE.DataSource
                                                 {
                                                         dbtrans.Rollback();
                                                         m_lastcid = oldcid;
+                                                        newrows.Clear();
+                                                        cancelled = true;
                                                         break;
                                                 }
                                                 try
                                                 {
-                                                        sr = new FileStream(file, FileMode.Open, FileAccess.Read);
-                                                        data = (byte[])Encode(sr);
-                                                        sr.Close();
+                                                        using (sr = new FileStream(file, FileMode.Open, FileAccess.Read))
+                                                        {
+                                                                data = (byte[])Encode(sr);
+                                                                sr.Close();
+                                                        }
                                                 }
                                                 catch (Exception)
                                                 {
@@ -478,7 +487,7 @@ namespace Telvinia.TE.DataSource
                                                         newrows.Add(newrow);
                                                 }
                                         }
-                                        if (!CancellationPending)
+                                        if (!cancelled)
                                         {
                                                 dbtrans.Commit();
                                         }
@@ -596,6 +605,10 @@ namespace Telvinia.TE.DataSource
                                                         {
                                                                 newrow["_hascontent"] = true;
                                                         }
+                                                        else
+                                                        {
+                                                                newrow["_hascontent"] = false;
+                                                        }
                                                         m_tblCache.Rows.Add(newrow);
                                                 }
                                         }
@@ -603,6 +616,7 @@ namespace Telvinia.TE.DataSource
                         }
                         catch (DbException e)
                         {
+                                m_tblCache = null;
                                 throw new DataSourceException("Could not retrieve the content", e);
                         }
                         m_tblCache.AcceptChanges();
@@ -735,7 +749,12 @@ namespace Telvinia.TE.DataSource
                         }
                         byte[] buffer = new byte[length];
 
-                        data.Read(buffer, 0, (int)length);
+                        int offset = 0;
+                        int read;
+                        while (offset < (int)length && (read = data.Read(buffer, offset, (int)length - offset)) > 0)
+                        {
+                                offset += read;
+                        }
 
                         return buffer;
                 }
