@@ -113,6 +113,7 @@ namespace Telvinia.TE.DataSource
                             StreamReader reader = null;
                             reader = new StreamReader(filename);
                             string sql = reader.ReadToEnd();
+                            reader.Close();
                             DbCommand createcommand = m_dbfactory.CreateCommand(transaction, sql);
                             createcommand.ExecuteNonQuery();
                         }
@@ -253,13 +254,13 @@ namespace Telvinia.TE.DataSource
             int retval = 0;
             if (!m_sourceculture.Equals(srcculture))
                 throw new DataSourceException("Translation Memory has a different source culture.");
-            m_lockchanges = true;
             using (DbConnection connection = m_dbfactory.OpenConnection(false))
             {
                 using (DbTransaction transaction = connection.BeginTransaction())
                 {
                     try
                     {
+                        m_lockchanges = true;
                         int curentry = 0;
                         foreach (TelviniaXMLEntry entry in doc.Translations)
                         {
@@ -456,7 +457,8 @@ namespace Telvinia.TE.DataSource
                             command.ExecuteNonQuery();
                             command = m_dbfactory.CreateCommand(transaction,
                                                                 "insert into tbl_tm_entries(id,sourceid,targetid,groupid,projectname,istemporary,contenttype,createdate,createid,changedate,changeid)\r\n                                values(:id,:sourceid,:targetid,:groupid,:prjname,:istemp,:contenttype,:createdate,:createid,:changedate,:changeid)");
-                            command.Parameters.Add(m_dbfactory.CreateParameter("id", DbType.Guid, Guid.NewGuid()));
+                            id = Guid.NewGuid();
+                            command.Parameters.Add(m_dbfactory.CreateParameter("id", DbType.Guid, (Guid) id));
                             command.Parameters.Add(m_dbfactory.CreateParameter("sourceid", DbType.Guid, srcTextId));
                             command.Parameters.Add(m_dbfactory.CreateParameter("targetid", DbType.Guid, targetTextId));
                             command.Parameters.Add(m_dbfactory.CreateParameter("groupid", DbType.Guid, Guid.NewGuid()));
@@ -472,9 +474,10 @@ namespace Telvinia.TE.DataSource
                         }
                         else
                         { 
-                            string queryStr = "select t.txt, t.id, e.id from tbl_tm_entries e left join tbl_tm_texts t on t.id = e.targetid where sourceid IN (select id from tbl_tm_texts  where txt=:srcTXT) and e.istemporary = true";
+                            string queryStr = "select t.txt, t.id, e.id from tbl_tm_entries e left join tbl_tm_texts t on t.id = e.targetid where sourceid IN (select id from tbl_tm_texts  where txt=:srcTXT) and e.istemporary = true and e.id=:entryid";
                             command = m_dbfactory.CreateCommand(transaction, queryStr);
                             command.Parameters.Add(m_dbfactory.CreateParameter("srcTXT", DbType.String,src));
+                            command.Parameters.Add(m_dbfactory.CreateParameter("entryid", DbType.Guid, (Guid) id));
                             DbDataReader reader = command.ExecuteReader();
                             if (reader.Read())
                             {
@@ -694,10 +697,10 @@ namespace Telvinia.TE.DataSource
                         transaction.Commit();
                         m_tblCache = null; // the window reads the authorized entries anew
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
                         transaction.Rollback();
-                        return;
+                        throw new DataSourceException("Converting temporary TM entries failed", e);
                     }
                 }
             }
@@ -877,13 +880,13 @@ namespace Telvinia.TE.DataSource
         {
             if (!m_sourceculture.Equals(import.SourceLang))
                 throw new DataSourceException("Different source language in translation memories");
-            m_lockchanges = true;
             using (DbConnection connection = m_dbfactory.OpenConnection(false))
             {
                 using (DbTransaction transaction = connection.BeginTransaction())
                 {
                     try
                     {
+                        m_lockchanges = true;
                         List<TMXTUEntry> units = import.TranslationUnits;
                         int unitcount = units.Count;
                         int currentunit = 0;
@@ -1152,7 +1155,6 @@ namespace Telvinia.TE.DataSource
                     {
                         case -1:
                         case 0:
-                            UpgradeToVersion1(transaction);
                             UpgradeToVersion2(transaction);
                             UpgradeToVersion3(transaction);
                             UpgradeToVersion4(transaction);
