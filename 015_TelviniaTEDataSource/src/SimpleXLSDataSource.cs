@@ -162,37 +162,44 @@ namespace Telvinia.TE.DataSource
 
             DataTable dt = (DataTable)data;
             m_workfilestream.Close();
+            if (m_xlsfile != null) m_xlsfile.Close();
             OpenXLS(m_workfilename);
-            var sheet = m_xlsfile.Sheets[0];
-
-            uint rowindex = 2;
-            int translationsave_index = 0;
-            
-            foreach (DataRow dr in dt.Rows)
+            try
             {
-                ReportProgress(translationsave_index++ * 100 / dt.Rows.Count);
+                var sheet = m_xlsfile.Sheets[0];
 
-                for (int i = 0; i < cultures.Count; i++)
+                uint rowindex = 2;
+                int translationsave_index = 0;
+                
+                foreach (DataRow dr in dt.Rows)
                 {
-                    if (m_culturecolumns.ContainsKey(cultures[i]))
-                    {
-                        Cul cul = cultures[i];
-                        string newtext = dr[cul.ColNameText].ToString();
-                        uint curcol = (uint)m_culturecolumns[cul];
-                        sheet.SetValue(rowindex, curcol, newtext.Replace("\r\n", "\n"));
-                    }
-                }
-                rowindex++;
-            }
+                    ReportProgress(translationsave_index++ * 100 / dt.Rows.Count);
 
-            m_xlsfile.Save();
-            m_xlsfile.Close();
+                    for (int i = 0; i < cultures.Count; i++)
+                    {
+                        if (m_culturecolumns.ContainsKey(cultures[i]))
+                        {
+                            Cul cul = cultures[i];
+                            string newtext = dr[cul.ColNameText].ToString();
+                            uint curcol = (uint)m_culturecolumns[cul];
+                            sheet.SetValue(rowindex, curcol, newtext.Replace("\r\n", "\n"));
+                        }
+                    }
+                    rowindex++;
+                }
+
+                m_xlsfile.Save();
+            }
+            finally
+            {
+                m_xlsfile.Close();
+            }
             m_workfilestream = new FileReaderWriter(m_workfilename, false);
         }
 
         public override int GetTextCount()
         {
-            return (int)m_xlsfile.Sheets[0].RowCount;
+            return (int)m_xlsfile.Sheets[0].RowCount - 1;
         }
 
         public override DataTable GetTranslations()
@@ -275,8 +282,8 @@ namespace Telvinia.TE.DataSource
                 if (m_maxlencolumn != -1)
                 {
                     string maxlen = sheet.GetValue(pos, (uint)m_maxlencolumn);
-                    string font = sheet.GetValue(pos, (uint)m_fontcolumn);
-                    string size = sheet.GetValue(pos, (uint)m_fontsizecolumn);
+                    string font = m_fontcolumn != -1 ? sheet.GetValue(pos, (uint)m_fontcolumn) : "";
+                    string size = m_fontsizecolumn != -1 ? sheet.GetValue(pos, (uint)m_fontsizecolumn) : "";
 
                     string lengthref = maxlen + font + size;
                     if (lengthref != "")
@@ -288,11 +295,18 @@ namespace Telvinia.TE.DataSource
                             li.MaxChars = 0;
                             li.MaxHeight = 0;
                             li.MaxLines = 0;
-                            li.MaxWidth = int.Parse(maxlen);
+                            int maxwidth;
+                            int.TryParse(maxlen, out maxwidth);
+                            li.MaxWidth = maxwidth;
                             if (m_fontinfo == null) m_fontinfo = new Dictionary<string, FontCalc>();
-                            if (!m_fontinfo.ContainsKey(font + size))
+                            int fontsize;
+                            if (string.IsNullOrEmpty(font) || !int.TryParse(size, out fontsize))
                             {
-                                li.Font = new FontCalcTTF(font + size, font, int.Parse(size));
+                                li.Font = null;
+                            }
+                            else if (!m_fontinfo.ContainsKey(font + size))
+                            {
+                                li.Font = new FontCalcTTF(font + size, font, fontsize);
                                 m_fontinfo.Add(font + size, li.Font);
                             }
                             else
