@@ -215,6 +215,7 @@ namespace Telvinia.TE.DataSource {
                             // replace escaped xml text
                             curouttext = curouttext.Replace("&gt;", ">");
                             curouttext = curouttext.Replace("&lt;", "<");
+                            curouttext = curouttext.Replace("&amp;", "&");
                             
                             // and save it into the file at cell (where cellline is calulated as
                             // the cell starts at line 2)
