@@ -223,6 +223,7 @@ namespace Telvinia.TE.DataSource
             if (m_entrycache.ContainsKey(src))
             {
                 List<TMXTUEntry> cleanup = new List<TMXTUEntry>();
+                bool duplicate = false;
                 foreach (TMXTUEntry tu in m_entrycache[src])
                 {
                     // Check for duplicates
@@ -230,6 +231,7 @@ namespace Telvinia.TE.DataSource
                         tu[tgtcul].Text == tgt &&
                         !tu.IsTemporary)
                     {
+                        duplicate = true;
                         foreach (TMXTUEntry tu1 in m_entrycache[src])
                         {
                             if (tu1.IsTemporary)
@@ -237,7 +239,7 @@ namespace Telvinia.TE.DataSource
                         }
                     }
                 }
-                if (cleanup.Count > 0)
+                if (duplicate)
                 {
                     // Clean up obsolete entries
                     foreach (TMXTUEntry tu2 in cleanup)
@@ -333,7 +335,7 @@ namespace Telvinia.TE.DataSource
         /// </summary>
         public override DataTable GetTranslationMemory(Cul srccul, Cul tgtcul)
         {
-            if (m_tblCache != null)
+            if (m_tblCache != null && srccul.Equals(m_sourceculture) && tgtcul.Equals(m_targetculture))
                 return m_tblCache;
 
             m_sourceculture = srccul;
