@@ -87,6 +87,8 @@ namespace Telvinia.TE.DataSource {
 			}
 			set {
 				m_doc.Comment = value;
+				HasChanged = true;
+				OnDataSourceChanged();
 			}
 		}
 
@@ -107,7 +109,7 @@ namespace Telvinia.TE.DataSource {
 		/// </summary>
 		public DateTime ExportDate {
 			get { return m_doc.ExportDate; }
-			set { m_doc.ExportDate = value; }
+			set { m_doc.ExportDate = value; HasChanged = true; OnDataSourceChanged(); }
 		}
 
 		///<summary>
@@ -127,7 +129,7 @@ namespace Telvinia.TE.DataSource {
 		///</summary>
 		public Guid TaskId {
 			get { return m_doc.TaskId; }
-			set { m_doc.TaskId = value; }
+			set { m_doc.TaskId = value; HasChanged = true; OnDataSourceChanged(); }
 		}
 
 		public override bool RequiresAuthentication {
@@ -649,7 +651,7 @@ namespace Telvinia.TE.DataSource {
 				string str = value as string;
 				if ( str == null )
 					return ValueValidationType.Invalid;
-				if ( Char.IsDigit(str, 0) )
+				if ( str.Length == 0 || Char.IsDigit(str, 0) )
 					return ValueValidationType.Invalid;
 				//does the key already exist?
 				if ( m_tblCache.Select(String.Format("{0} LIKE '{1}'", "linelabel", EscapeLikeValue(str))).Length > 1 )
