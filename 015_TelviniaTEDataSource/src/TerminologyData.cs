@@ -74,7 +74,7 @@ namespace Telvinia.TE.DataSource
                 {
                     if ( x.CreateDate.Equals( y.CreateDate ) )
                     {
-                        return -1; // lower values at front
+                        return x.ID.CompareTo( y.ID ); // lower values at front
                     }
                     return x.CreateDate.CompareTo( y.CreateDate );
                 }
