@@ -121,7 +121,8 @@ namespace Telvinia.TE.DataSource
                 throw new DataSourceException("Language file " + tmp + "_Languages" + extension + " not found.");
             }
 
-            StreamReader sr = new StreamReader(path);
+            using (StreamReader sr = new StreamReader(path))
+            {
             line = sr.ReadLine();
             if (!line.Equals("<Languages>")) throw new DataSourceException("Language file " + tmp + "_Languages" + extension + " invalid.");
             line = sr.ReadLine();
@@ -130,7 +131,7 @@ namespace Telvinia.TE.DataSource
             {
                 string[] fields = line.Split(m_separator);
 
-                if (fields.Length > 0)
+                if (fields.Length > 1)
                 {
                     Cul c;
                     try
@@ -144,6 +145,7 @@ namespace Telvinia.TE.DataSource
                     }
                     CulCol.AddInternalCulture(c, fields[0]);
                 }
+            }
             }
         }
 
@@ -489,7 +491,7 @@ namespace Telvinia.TE.DataSource
 
                 // check first line
                 line = frw.ReadLine();
-                if (!line.StartsWith("<") || !line.TrimEnd().EndsWith(">"))
+                if (line == null || !line.StartsWith("<") || !line.TrimEnd().EndsWith(">"))
                     return false;
 
                 return true;
@@ -566,6 +568,8 @@ namespace Telvinia.TE.DataSource
             }
             finally
             {
+                m_workfilestream.Close();
+                m_filestream.Close();
                 m_workfilestream = new FileReaderWriter(m_workfilename, false);
                 m_filestream = new FileReaderWriter(Filename, false);
             }
