@@ -224,6 +224,11 @@ namespace Telvinia.TE.DataSource
 				Close();
 				throw new DataSourceException(ex.Message, ex);
 			}
+			catch (Exception)
+			{
+				Close();
+				throw;
+			}
 
 			return true;
 		}
