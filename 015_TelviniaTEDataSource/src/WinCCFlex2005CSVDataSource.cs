@@ -188,6 +188,7 @@ namespace Telvinia.TE.DataSource
                     break;
                 }
             }
+            this.m_contentstart = i;
         }
 
         private String[] ReadLineAsColumns( FileReaderWriter stream )
@@ -239,6 +240,11 @@ namespace Telvinia.TE.DataSource
             {
                 Close();
                 throw new DataSourceException( e.Message, e );
+            }
+            catch
+            {
+                Close();
+                throw;
             }
             
             return true;
