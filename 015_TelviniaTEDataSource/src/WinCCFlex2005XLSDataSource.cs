@@ -188,7 +188,9 @@ namespace Telvinia.TE.DataSource
                     }
 
                 }
+                m_contentstart = i;
                 GetCultures();
+                CloseXLS();
                 m_workfilestream = new FileReaderWriter(m_workfilename, IsReadOnly);
             }
             catch (Exception e)
@@ -317,6 +319,7 @@ namespace Telvinia.TE.DataSource
             //=========================================
             //save
             wb.Save();
+            wb.Close();
             outsheet = null;
             insheet = null;
             wb = null;
@@ -334,7 +337,9 @@ namespace Telvinia.TE.DataSource
             {
 
                 OpenXLS(m_workfilename);
-                return (int)(m_xlsfile.Sheets[0].RowCount - m_contentstart) + 1;
+                int count = (int)(m_xlsfile.Sheets[0].RowCount - m_contentstart) + 1;
+                CloseXLS();
+                return count;
             }
             finally
             {
@@ -395,6 +400,8 @@ namespace Telvinia.TE.DataSource
                     val = val.Replace("\r\n", "\n").Replace("\n", "\r\n");
                     if (!StringOps.CheckWinCCFlexXMLConformance(val))
                     {
+                        CloseXLS();
+                        m_tblCache = null;
                         throw new DataSourceException(String.Format(LanguageTexts.DefaultTexts.GetText("WinCCFlex.InvalidXLSXML"), rnum, cnum + 1, val));
                     }
                     row[ce.Eff.ColNameText] = val;
