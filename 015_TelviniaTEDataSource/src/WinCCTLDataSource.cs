@@ -179,9 +179,10 @@ namespace Telvinia.TE.DataSource
             string culturename = lang.Split('(')[0].Trim();
             foreach (Cul cul in installedCultures)
             {
-                if (cul.EnglishName == culturename ||
+                if ((matchingCulture == null || culturename == lang) &&
+                    (cul.EnglishName == culturename ||
                     cul.NativeName == culturename ||
-                    cul.DisplayName == culturename)
+                    cul.DisplayName == culturename))
                 {
                     matchingCulture = CulFac.FromIETF(cul.Name);
                 }
@@ -197,7 +198,7 @@ namespace Telvinia.TE.DataSource
                 while ((Fields = ReadLineAsColumns(m_workfilestream)) != null)
                 {
                     // take the actual column, minus the label column
-                    if (column < Fields.Length - 1 ) detector.Add(Fields[column]);
+                    if (column < Fields.Length) detector.Add(Fields[column]);
                     
                 }
                 if (detector.IsBIG5)
