@@ -233,6 +233,7 @@ namespace Telvinia.TE.DataSource
             }
             else
             {
+                cinfo.Attributes["datatype"].Value = content.DataType;
                 XmlNode ttl = cinfo.SelectSingleNode("title");
                 ttl.InnerText = content.Title;
                 XmlNode desc = cinfo.SelectSingleNode("description");
@@ -330,8 +331,14 @@ namespace Telvinia.TE.DataSource
                     try
                     {
                         fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
-                        encodedcontent = Encode(fs);
-                        fs.Close();
+                        try
+                        {
+                            encodedcontent = Encode(fs);
+                        }
+                        finally
+                        {
+                            fs.Close();
+                        }
                     }
                     catch (Exception)
                     {
