@@ -95,7 +95,7 @@ namespace Telvinia.TE.Forms
 			else
 			{
 				textAreaBounds.X = 0;
-				vsbarXPos = Bounds.Right - SystemInformation.VerticalScrollBarWidth;
+				vsbarXPos = Width - SystemInformation.VerticalScrollBarWidth;
 			}
 
 			if (_vscroll.Visible && _hscroll.Visible)
@@ -106,7 +106,7 @@ namespace Telvinia.TE.Forms
 					Height - SystemInformation.HorizontalScrollBarHeight);
 
 				_hscroll.Bounds = new Rectangle(
-					hsbarXPos, Bounds.Bottom - SystemInformation.HorizontalScrollBarHeight,
+					hsbarXPos, Height - SystemInformation.HorizontalScrollBarHeight,
 					Width - SystemInformation.VerticalScrollBarWidth,
 					SystemInformation.HorizontalScrollBarHeight);
 			}
@@ -120,7 +120,7 @@ namespace Telvinia.TE.Forms
 			else if (_hscroll.Visible)
 			{
 				_hscroll.Bounds = new Rectangle(
-					0, Bounds.Bottom - SystemInformation.HorizontalScrollBarHeight,
+					0, Height - SystemInformation.HorizontalScrollBarHeight,
 					Width,
 					SystemInformation.HorizontalScrollBarHeight);
 			}
@@ -396,8 +396,8 @@ namespace Telvinia.TE.Forms
 				_vscroll.ValueChanged -= new EventHandler(_VValueChanged);
 				_hscroll.ValueChanged -= new EventHandler(_HValueChanged);
 
-				Controls.Add(_vscroll);
-				Controls.Add(_hscroll);
+				Controls.Remove(_vscroll);
+				Controls.Remove(_hscroll);
 
 				// Eventhandler to register when the content of the TextArea has changed,
 				// and when the user presses a key.
