@@ -303,8 +303,10 @@ namespace Telvinia.TE.Forms
 			foreach (var itm in lines)
 			{
 				if (itm.col_indication >= 0)
-					g.DrawLines(new Pen(new SolidBrush(itm.col_indication > 99 ? Color.Green : Color.FromArgb(0xFF, (Math.Max(0, itm.col_indication * 2 - 100) * 255 / 100), 0x00))),
-						new Point[] { itm.start, itm.stop });
+					using (var brush = new SolidBrush(itm.col_indication > 99 ? Color.Green : Color.FromArgb(0xFF, (Math.Max(0, itm.col_indication * 2 - 100) * 255 / 100), 0x00)))
+					using (var pen = new Pen(brush))
+						g.DrawLines(pen,
+							new Point[] { itm.start, itm.stop });
 			}
 		}
 
