@@ -406,10 +406,11 @@ namespace Telvinia.TE.Forms
 			String comment_en = "";
 			if (column != null && column.LengthCheck && column.LengthInfo != null)
 			{
-				if (column.LengthInfo.ContainsKey((String)row.Cells["LengthRef"].Value))
+				String lengthref = row.Cells["LengthRef"].Value as String;
+				if (lengthref != null && column.LengthInfo.ContainsKey(lengthref))
 				{
 					//Es gibt Längeninformationen für den Inhalt:
-					TargetBox.LengthInfo = column.LengthInfo[(String)row.Cells["LengthRef"].Value];
+					TargetBox.LengthInfo = column.LengthInfo[lengthref];
 
 					if (TargetBox.LengthInfo.MaxWidth > 0)
 					{
@@ -431,12 +432,12 @@ namespace Telvinia.TE.Forms
 
 			if (cell.DataGridView.Columns.Contains("CommentEN"))
 			{
-				dictTxtComment["CommentEN"].Text = comment_en + Environment.NewLine + row.Cells["CommentEN"].Value.ToString();
+				dictTxtComment["CommentEN"].Text = comment_en + Environment.NewLine + Convert.ToString(row.Cells["CommentEN"].Value);
 				splitMain.Panel1Collapsed = false;
 			}
 			if (cell.DataGridView.Columns.Contains("CommentDE"))
 			{
-				dictTxtComment["CommentDE"].Text = comment_de + Environment.NewLine + row.Cells["CommentDE"].Value.ToString();
+				dictTxtComment["CommentDE"].Text = comment_de + Environment.NewLine + Convert.ToString(row.Cells["CommentDE"].Value);
 				splitMain.Panel1Collapsed = false;
 			}
 			if (!cell.DataGridView.Columns.Contains("CommentEN") && !cell.DataGridView.Columns.Contains("CommentDE"))
@@ -467,7 +468,19 @@ namespace Telvinia.TE.Forms
 			{
 				throw new ArgumentNullException("layout");
 			}
+			TabPage[] oldpages = tabSource.TabPages.Cast<TabPage>().ToArray();
+			foreach (TETextBox box in sourcetextboxes.Values)
+			{
+				if (box.ContextMenuStrip != null)
+				{
+					box.ContextMenuStrip.Dispose();
+				}
+			}
 			tabSource.TabPages.Clear();
+			foreach (TabPage page in oldpages)
+			{
+				page.Dispose();
+			}
 			sourcetextboxes.Clear();
 			SetSourceTabs(layout.SourceTabs, layout.SourceRTL, !layout.SourceTabsReadOnly, layout.SelectionBackgroundColor);
 			SetSourceFonts(layout.SourceFonts);
@@ -484,6 +497,10 @@ namespace Telvinia.TE.Forms
 			}
 			TargetBox.SpellCheck = layout.TargetSpellCheck;
 			TargetBox.SelectionBackgroundColor = new SolidBrush(layout.SelectionBackgroundColor);
+			if (targetbox.ContextMenuStrip != null)
+			{
+				targetbox.ContextMenuStrip.Dispose();
+			}
 			CreateContextMenu(targetbox);
 		}
 
