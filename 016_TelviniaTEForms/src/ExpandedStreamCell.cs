@@ -42,7 +42,7 @@ namespace Telvinia.TE.Forms
 
 		public override bool ReadOnly
 		{
-			get { return true; }
+			get { return txtTitle.ReadOnly; }
 			set
 			{
 				txtTitle.ReadOnly = value;
@@ -170,13 +170,14 @@ namespace Telvinia.TE.Forms
 		private void HandleShowContentClick(Object sender, EventArgs e)
 		{
 			string filename = null;
+			FileStream file = null;
 			try
 			{
 				string tempfn = TempFile.CreateFile();
 				filename = String.Format(@"{0}.{1}", tempfn, txtType.Text);
 				File.Move(tempfn, filename);
 
-				FileStream file = new FileStream(filename, FileMode.Open);
+				file = new FileStream(filename, FileMode.Open);
 				byte[] data = new byte[m_stream.Length];
 				m_stream.Seek(0, SeekOrigin.Begin);
 				m_stream.Read(data, 0, (int)m_stream.Length);
@@ -202,6 +203,11 @@ namespace Telvinia.TE.Forms
 			catch (Exception ex)
 			{
 				TEMessageBox.ShowError("error.GenericError", ex);
+			}
+			finally
+			{
+				if (file != null)
+					file.Close();
 			}
 		}
 
@@ -261,9 +267,10 @@ namespace Telvinia.TE.Forms
 				return;
 
 			string filename = open.FileName;
+			Stream inStream = null;
 			try
 			{
-				Stream inStream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+				inStream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 				byte[] inData = new byte[inStream.Length];
 				inStream.Read(inData, 0, (int)inStream.Length);
 
@@ -284,6 +291,11 @@ namespace Telvinia.TE.Forms
 			catch (Exception ex)
 			{
 				TEMessageBox.ShowError("error.GenericError", ex);
+			}
+			finally
+			{
+				if (inStream != null)
+					inStream.Close();
 			}
 		}
 
@@ -350,7 +362,10 @@ namespace Telvinia.TE.Forms
 			{
 				DialogResult ask = TEMessageBox.ShowYesNo(String.Empty, "ExpandedStreamCell.ChangeStream");
 				if (ask == DialogResult.No)
+				{
+					m_streamchanged = false;
 					return;
+				}
 
 				m_streamchanged = false;
 				ContentStream content = new ContentStream(txtType.Text, m_stream, (int)m_row.Cells["id"].Value, txtTitle.Text, rtbDescription.Text);
@@ -413,6 +428,12 @@ namespace Telvinia.TE.Forms
 				if (m_ctxtinfo != null && (bool)m_row.Cells["_hascontent"].Value == true)
 				{
 					m_stream = m_ctxtinfo.GetContent((int)m_row.Cells["id"].Value).Stream as MemoryStream;
+					m_streamchanged = false;
+					RenderStream();
+				}
+				else
+				{
+					m_stream = null;
 					m_streamchanged = false;
 					RenderStream();
 				}
