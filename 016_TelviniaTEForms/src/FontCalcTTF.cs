@@ -44,7 +44,8 @@ namespace Telvinia.TE.Forms
 
 		public override Size CalcSize(string text)
 		{
-			using (Graphics g = new Control().CreateGraphics())
+			using (Control c = new Control())
+			using (Graphics g = c.CreateGraphics())
 			{
 				Size result = DocumentDraw.GetTextSize(m_unicontext, g, m_font, text, false);
 				return result;
