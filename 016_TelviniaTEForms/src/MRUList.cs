@@ -42,7 +42,7 @@ namespace Telvinia.TE.Forms
 
 				String name;
 				int loaded = 0;
-				Array.Sort(names);
+				Array.Sort(names, (a, b) => a.Length != b.Length ? a.Length.CompareTo(b.Length) : string.CompareOrdinal(a, b));
 
 				for (int i = names.Length - 1; i >= 0; i--)
 				{
