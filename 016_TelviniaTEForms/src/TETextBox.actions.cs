@@ -61,6 +61,7 @@ namespace Telvinia.TE.Forms
 				if (p.Column == caret_position.Column - 1)
 				{
 					caret_position.Column--;
+					imgBreak = true;
 				}
 				else
 					if (p.Column < caret_position.Column)
@@ -298,7 +299,7 @@ namespace Telvinia.TE.Forms
 			else
 				area.Caret.Position = new System.Drawing.Point(psit.Column, psit.Line);
 
-			area._TmpCaretPosition = new System.Drawing.Point(area._TmpCaretPosition.X, area.Padding);
+			area._TmpCaretPosition = new System.Drawing.Point(area._TmpCaretPosition.X, area.Caret.ScreenPosition.Y);
 			return true;
 		}
 	}
