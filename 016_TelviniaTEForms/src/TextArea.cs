@@ -1278,13 +1278,21 @@ namespace Telvinia.TE.Forms {
             _document.SelectionChanged += new EventHandler(_SelectionChanged);
             _document.FormatChanged += new FormatEventHandler(_FormatChanged);
             _document.Cleared += new EventHandler(_DocumentCleared);
-            _document.DocumentChanged += (o, e) => OnTextChanged(EventArgs.Empty);
+            _document.DocumentChanged += new DocumentEventHandler(_DocumentTextChanged);
         }
 
         private void _RemoveDocumentBindings() {
             _document.DocumentChanged -= new DocumentEventHandler(_DocumentChanged);
             _document.SelectionChanged -= new EventHandler(_SelectionChanged);
             _document.FormatChanged -= new FormatEventHandler(_FormatChanged);
+            _document.Cleared -= new EventHandler(_DocumentCleared);
+            _document.DocumentChanged -= new DocumentEventHandler(_DocumentTextChanged);
+            _document.SelectionChanged -= new EventHandler(_updateSelectionToStatusbar);
+            _document.DocumentChanged -= new DocumentEventHandler(_updateDocumentToStatusbar);
+        }
+
+        private void _DocumentTextChanged(object sender, DocumentEventArgs e) {
+            OnTextChanged(EventArgs.Empty);
         }
 
         private void _DocumentChanged(object sender, DocumentEventArgs e) {
@@ -1461,7 +1469,8 @@ namespace Telvinia.TE.Forms {
                 Point point = this.GetPointFromLineColumn(_mousehandler._DropPosition.Line,
                                                           _mousehandler._DropPosition.Column);
                 Size lineSize = GetAbsLineSize(_mousehandler._DropPosition.Line);
-                e.Graphics.DrawRectangle(new Pen(ForeColor), point.X, point.Y, 2, lineSize.Height);
+                using (Pen pen = new Pen(ForeColor))
+                    e.Graphics.DrawRectangle(pen, point.X, point.Y, 2, lineSize.Height);
             }
 
             if (Focused) Caret.ValidatePosition();
@@ -1869,9 +1878,9 @@ namespace Telvinia.TE.Forms {
                     if (_cache[tmp] != IntPtr.Zero)
                         Uniscribe.FreeAnalysis(_cache[tmp]);
                 }
-                _cache.RemoveRange(e.Start.Line + 1, Math.Max(1, secchange - 1));
-                _runcache.RemoveRange(e.Start.Line + 1, Math.Max(1, secchange - 1));
-                _sizes.RemoveRange(e.Start.Line + 1, Math.Max(1, secchange - 1));
+                _cache.RemoveRange(e.Start.Line + 1, secchange);
+                _runcache.RemoveRange(e.Start.Line + 1, secchange);
+                _sizes.RemoveRange(e.Start.Line + 1, secchange);
             }
 
             if (e.Start.Line != e.End.Line) {
@@ -2083,11 +2092,15 @@ namespace Telvinia.TE.Forms {
                 _linespacing = value;
                 _sizes.Clear();
                 _runcache.Clear();
+                for (int i = 0; i < _cache.Count; i++)
+                    Uniscribe.FreeAnalysis(_cache[i]);
                 _cache.Clear();
                 _imagecache.Clear();
                 using (Graphics g = CreateGraphics()) {
-                    for (int i = 0; i < _document.LineCount; i++)
+                    for (int i = 0; i < _document.LineCount; i++) {
+                        _CacheLine(g, i, false);
                         _StoreLineSize(g, i, false);
+                    }
                 }
 
                 Invalidate();
