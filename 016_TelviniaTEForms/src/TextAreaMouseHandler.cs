@@ -425,7 +425,7 @@ namespace Telvinia.TE.Forms
                         {
                             if (end.Line != start.Line)
                             {
-                                this._droppos.Column = this._droppos.Column - end.Column;
+                                this._droppos.Column = this._droppos.Column - end.Column + start.Column;
                             }
                             else
                             {
@@ -585,6 +585,7 @@ namespace Telvinia.TE.Forms
             }
 
             this._area.ContextMenuStrip.Opened += new EventHandler(this._ContextMenuPopup);
+            this._area.ContextMenuStrip.Closed += new ToolStripDropDownClosedEventHandler(this._ContextMenuDisposed);
             this._area.ContextMenuStrip.Disposed += new EventHandler(this._ContextMenuDisposed);
         }
 
