@@ -75,7 +75,10 @@ namespace Telvinia.TE.Forms
             {
                 _caretmode = value;
 
-                User32Wrappers.DestroyCaret();
+                if(_created)
+                {
+                    User32Wrappers.DestroyCaret();
+                }
                 _created = false;
                 _size.Height = _control.GetLineSize(Line).Height;
                 _CreateSelf();
@@ -105,10 +108,14 @@ namespace Telvinia.TE.Forms
 
         public Font Font
         {
-            get { return _ime.Font; }
+            get { return _ime != null ? _ime.Font : (_font ?? _control.Font); }
             set
             {
-                _ime.Font = value;
+                _font = value;
+                if(_ime != null)
+                {
+                    _ime.Font = value;
+                }
                 ValidateFont();
             }
         }
@@ -122,7 +129,7 @@ namespace Telvinia.TE.Forms
                 {
                     User32Wrappers.HideCaret(_control.Handle);
                 }
-                else
+                else if(value && !_visible)
                 {
                     User32Wrappers.ShowCaret(_control.Handle);
                 }
@@ -217,15 +224,18 @@ namespace Telvinia.TE.Forms
 
             if(_ime == null)
             {
-                _ime = new Ime(_control.Handle, _control.Font);
+                _ime = new Ime(_control.Handle, _font ?? _control.Font);
             }
             else
             {
-                _ime.Font = _control.Font;
+                _ime.Font = _font ?? _control.Font;
             }
             _SetPosition();
 
-            User32Wrappers.ShowCaret(_control.Handle);
+            if(_visible)
+            {
+                User32Wrappers.ShowCaret(_control.Handle);
+            }
         }
 
         private void _SetPosition()
@@ -240,6 +250,7 @@ namespace Telvinia.TE.Forms
         private TextCaretMode _caretmode;
         private bool _created;
         private Ime _ime;
+        private Font _font;
         private Size _size = new Size(1, 0);
         private bool _visible = true;
 
