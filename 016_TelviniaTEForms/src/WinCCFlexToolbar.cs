@@ -79,7 +79,7 @@ namespace Telvinia.TE.Forms
             set {
                 // Only the previously attached box loses its handlers, so a replaced box no longer
                 // drives the buttons.
-                if (value != m_textbox && m_textbox != null)
+                if (m_textbox != null)
                 {
                     m_textbox.Leave -= new EventHandler(HandleEditControlLeave);
                     m_textbox.CaretChanged -= new EventHandler(HandleEditContextChanged);
