@@ -113,7 +113,8 @@ namespace TEMaster
 	    set
 	    {
 		_version = value;
-		_databasename = "trans_" + Databasename + "_V" + _version;
+		if (_databasename != null)
+		    _databasename = "trans_" + Databasename + "_V" + _version;
 	    }
 	}
 
