@@ -20,7 +20,7 @@ namespace TranslationEditor3
             for (int i = 0; i < Parameters.TotalTiles; i ++)
             {
                 int tile = i + Parameters.FirstTile;
-                delegates[i] = new CustomFlagPaintDelegate(tile, Parameters, null);
+                delegates[i] = new CustomFlagPaintDelegate(i, Parameters, null);
             }
         }
 
