@@ -17,7 +17,7 @@ namespace TranslationEditor3 {
 			HasTM = (s.TranslationMemory != null);
 			CanTermRead = (s.TaskRights.CanReadTerminology);
 			CanTMRead = (s.TaskRights.CanReadTranslationMemory);
-			Rle = (Exists && (s.DataSource.ApplicationType == ApplicationType.RLE_CSV || ds.ApplicationType == ApplicationType.ResX));
+			Rle = (Exists && (ds.ApplicationType == ApplicationType.RLE_CSV || ds.ApplicationType == ApplicationType.ResX));
 			_tsvis1 = (Exists && (ds.ApplicationType == ApplicationType.RW2007_DLG_DB || ds.ApplicationType == ApplicationType.EBCode_XLIFF_XML));
 			IsPGSQL_or_IsDCCXML = (Exists && (ds.ApplicationType == ApplicationType.RW2007_XML || ds.ApplicationType == ApplicationType.TELVINIA_Xml));
 			_escb = s.TaskRights.IsSupportedEditState;
