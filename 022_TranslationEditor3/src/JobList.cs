@@ -209,8 +209,11 @@ namespace TranslationEditor3
         protected Job Peek()
         {
             TestWorker();
-            Job j = Queued.Peek();
-            return j;
+            lock (Lock)
+            {
+                Job j = Queued.Peek();
+                return j;
+            }
         }
         /// <summary>
         /// testing whether it's fine to enqueue another job or whether 
@@ -289,13 +292,16 @@ namespace TranslationEditor3
         #region basic verification methods & settings (e.g., Count)
         public bool ContainsKey(Point index)
         {
-            bool result = Sorted.ContainsKey(index);
-            return result;
+            lock (Lock)
+            {
+                bool result = Sorted.ContainsKey(index);
+                return result;
+            }
         }
 
         /// count elements
         public int Count
-        { get { return Queued.Count; } }
+        { get { lock (Lock) { return Queued.Count; } } }
 
         #endregion
 
