@@ -82,7 +82,9 @@ namespace TranslationEditor3
         {
             disableChanges = true;
             if (Worker == null) { return; }
+            Dialog.Dispose();
             Dialog = new frmProgress(barsShowing);
+            Dialog.StartPosition = FormStartPosition.CenterScreen;
             Dialog.btnCancel.Click += delegate(object o, EventArgs e) { Worker.CancelAsync(); };
             if (Worker.WorkerSupportsCancellation && !_disableCancellation) { Dialog.btnCancel.Enabled = true; }
             Worker.ProgressChanged += delegate(object o, ProgressChangedEventArgs e) { if (e.ProgressPercentage != Dialog.barProgress.Value) { Dialog.barProgress.Value = e.ProgressPercentage; } };
@@ -94,7 +96,7 @@ namespace TranslationEditor3
             else { Dialog.barProgress.Style = ProgressBarStyle.Marquee; }
 
             Worker.RunWorkerAsync();
-            if (Worker.IsBusy) { Dialog.ShowDialog(); }
+            if (Worker.IsBusy) { Dialog.ShowDialog(); Dialog.Dispose(); }
         }
     }
 
