@@ -113,11 +113,12 @@ namespace TranslationEditor3
 				{
 					ChooseUserMessage = Telvinia.Globalization.LanguageTexts.DefaultTexts.GetText("frmMain.LoginSuperuser");
 				}
-				frmLogin login = new frmLogin(fixedserver, UserSettings, rememberlastuser, ChooseUserMessage);
+				using (frmLogin login = new frmLogin(fixedserver, UserSettings, rememberlastuser, ChooseUserMessage))
+				{
+				login.Username = username ?? "";
+				login.PasswordPlain = password ?? "";
 				while (true)
 				{
-					login.Username = username ?? "";
-					login.PasswordPlain = password ?? "";
 
 					if (firstLogin || (login.ShowDialog() != DialogResult.Cancel))
 					{
@@ -155,6 +156,7 @@ namespace TranslationEditor3
 					{
 						return null;
 					}
+				}
 				}
 			}
 			else
