@@ -341,10 +341,10 @@ namespace TranslationEditor3
 
             if (e.Delta < 0)
             {
-                if (dgvTerms.FirstDisplayedScrollingRowIndex + scrolllines <= dgvTerms.Rows.Count)
+                if (dgvTerms.FirstDisplayedScrollingRowIndex + scrolllines < dgvTerms.Rows.Count)
                     dgvTerms.FirstDisplayedScrollingRowIndex += scrolllines;
                 else
-                    dgvTerms.FirstDisplayedScrollingRowIndex = dgvTerms.Rows.Count;
+                    dgvTerms.FirstDisplayedScrollingRowIndex = dgvTerms.Rows.Count - 1;
             }
             else if (e.Delta > 0)
             {
@@ -1239,6 +1239,7 @@ namespace TranslationEditor3
             chkFilterTerm.Enabled = enable;
             cboCategory.Enabled = enable;
             txtFilter.Enabled = enable;
+            if (enable) cboLanguage.Enabled = true;
         }
 
         /// <summary>
@@ -1529,7 +1530,8 @@ namespace TranslationEditor3
 
         /// <summary>
         /// Sets each row's height to its wrapped text height, using the same font and width as the
-        /// draw handler: full client width for main terms, less OFFSET_SUBTERM for subterms, at
+        /// draw handler: full client width for main terms, less the icon width for Unwort main
+        /// terms, less OFFSET_SUBTERM for subterms, at
         /// most MAX_ENTRY_HEIGHT. Unwort rows are at least as tall as the term_unwort icon. Main
         /// terms pick the font from their own culture, subterms from their owner's culture, and
         /// Note subterms use italics.
@@ -1550,7 +1552,7 @@ namespace TranslationEditor3
                 if (mt.Culture.Equals(this.m_datasource.SourceCulture)) fnt = this.m_sourcefontnormal;
                 else fnt = this.m_targetfontnormal;
 
-                textsize = e.Graphics.MeasureString(mt.Text, fnt, new SizeF(sourcetarget.ClientSize.Width, MAX_ENTRY_HEIGHT), StringFormat.GenericTypographic);
+                textsize = e.Graphics.MeasureString(mt.Text, fnt, new SizeF(sourcetarget.ClientSize.Width - (mt.Type == TermType.Unwort ? Resources.Properties.Resources.term_unwort.Width : 0), MAX_ENTRY_HEIGHT), StringFormat.GenericTypographic);
 
                 if (mt.Type == TermType.NotTerm)
                     textsize.Height = Math.Max(textsize.Height, Resources.Properties.Resources.term_unwort.Height);
@@ -1645,6 +1647,8 @@ namespace TranslationEditor3
             }
 
             e.DrawFocusRectangle();
+            forebrush.Dispose();
+            backbrush.Dispose();
         }
 
         /// <summary>
