@@ -95,12 +95,16 @@ namespace TranslationEditor3 {
 
 		public Font TargetFont {
 			set {
+				if (m_targetfontnormal != null) m_targetfontnormal.Dispose();
+				if (m_targetfontitalic != null) m_targetfontitalic.Dispose();
 				m_targetfontnormal = new Font(value, FontStyle.Regular);
 				m_targetfontitalic = new Font(value, FontStyle.Italic);
 			}
 		}
 		public Font SourceFont {
 			set {
+				if (m_sourcefontnormal != null) m_sourcefontnormal.Dispose();
+				if (m_sourcefontitalic != null) m_sourcefontitalic.Dispose();
 				m_sourcefontnormal = new Font(value, FontStyle.Regular);
 				m_sourcefontitalic = new Font(value, FontStyle.Italic);
 			}
@@ -211,7 +215,7 @@ namespace TranslationEditor3 {
 				if (this.m_linedrawn) {
 					ControlPaint.DrawReversibleLine(new Point(this.m_currentline.X, this.m_currentline.Y), new Point(this.m_currentline.Right, this.m_currentline.Y), Color.White);
 				}
-				this.m_currentline = new Rectangle(this.PointToScreen(new Point(this.m_positions[t].Left, this.m_positions[t].Bottom)), new Size(this.m_positions[t].Width, this.m_positions[t].Height));
+				this.m_currentline = new Rectangle(this.PointToScreen(new Point(this.m_positions[t].Left, this.m_positions[t].Bottom - this.scroll_y)), new Size(this.m_positions[t].Width, this.m_positions[t].Height));
 				this.m_linedrawn = true;
 				ControlPaint.DrawReversibleLine(new Point(this.m_currentline.X, this.m_currentline.Y), new Point(this.m_currentline.Right, this.m_currentline.Y), Color.White);
 				targettrm = t;
@@ -357,7 +361,7 @@ namespace TranslationEditor3 {
 		}
 		public void UpdateTerminologyContext() {
 			if ((this.CurrentSourceCell != null) && (m_datasource != null) && (this.CurrentSourceCell.RowIndex >= 0)) {
-				Int32 py = 1;
+				Int32 py = 3;
 				TEContentType rowContent = TEContentType.ParseContentType(this.CurrentSourceCell.DataGridView["contenttype", this.CurrentSourceCell.RowIndex].Value);
 				string value_src = StringOps.SubstituteXMLText((string)this.CurrentSourceCell.FormattedValue, true, true, rowContent);
 				string value_tgt = StringOps.SubstituteXMLText((string)this.CurrentTargetCell.FormattedValue, true, true, rowContent);
@@ -417,7 +421,7 @@ namespace TranslationEditor3 {
 				return;
 			}
 
-			e.Graphics.FillRectangle(new SolidBrush(this.BackColor), e.ClipRectangle);
+			using (SolidBrush backbrush = new SolidBrush(this.BackColor)) { e.Graphics.FillRectangle(backbrush, e.ClipRectangle); }
 
 			
 		    int py = 0;
@@ -482,6 +486,7 @@ namespace TranslationEditor3 {
 						transparency = new SolidBrush(Color.FromArgb(255, (mt.MatchPercent * 255 / 100), 0));
 					}
 					g.FillRectangle(transparency, new Rectangle(0, py - scroll_y, OFFSET_MATCH, (int)stringsize.Height + 2 * padd_y));
+					transparency.Dispose();
 
 					if (mt.MatchPercent == 100 && mt.HasTargetMatch == false) {
 						pen = Brushes.DarkRed;
@@ -523,6 +528,7 @@ namespace TranslationEditor3 {
 							transparency = new SolidBrush(Color.FromArgb(255, (t.MatchPercent * 255 / 100), 0));
 						}
 						g.FillRectangle(transparency, new Rectangle(0, py - scroll_y, OFFSET_MATCH, (int)stringsize.Height + 2 * padd_y));
+						transparency.Dispose();
 						if (t.MatchPercent == 100 && t.HasTargetMatch == false) {
 							pen = Brushes.DarkRed;
 						}
