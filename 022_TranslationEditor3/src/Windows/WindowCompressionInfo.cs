@@ -265,7 +265,6 @@ namespace TranslationEditor3.Windows {
 			int item_id = (int)e.Argument;
 			if (Session_.DataSource is IDbDataSource) {
 				DataTable cache = ((IDbDataSource)Session_.DataSource).GetCompressedItems(item_id);
-				UpdateRowHeights(cache);
 				e.Result = cache;
 			}
 		}
@@ -291,7 +290,7 @@ namespace TranslationEditor3.Windows {
 				}
 			}
 
-			Control tb = new Control();
+			using (Control tb = new Control())
 			using (Graphics g = tb.CreateGraphics()) {
 				foreach (DataRow dr in cache.Rows) {
 					maxheight = 0;
@@ -318,12 +317,13 @@ namespace TranslationEditor3.Windows {
 		void WorkerUpdateContextCompleted(object sender, RunWorkerCompletedEventArgs e) {
 			if (e.Error != null) {
 				this.dgvCompressionInfo.Rows.Clear();
-				this.dgvCompressionInfo.Rows.Add(0, null, e.Error.Message);
+				TEMessageBox.ShowError("error.GenericError", e.Error);
 				return;
 			}
 
 			if (e.Result != null) {
 				m_cache = e.Result as DataTable;
+				UpdateRowHeights(m_cache);
 				this.dgvCompressionInfo.RowCount = m_cache.Rows.Count;
 			}
 		}
