@@ -176,13 +176,14 @@ namespace TranslationEditor3.Windows
 				File.Move (tempfile0, tempfile);
 				String effectivetype = Path.GetExtension (tempfile).TrimStart ('.');
 
-				FileStream fileStream = new FileStream (tempfile, FileMode.Open);
+				using (FileStream fileStream = new FileStream (tempfile, FileMode.Open)) {
 				Byte [] buff = new Byte [this.m_stream.Length];
 				this.m_stream.Seek (0, SeekOrigin.Begin);
 				this.m_stream.Read (buff, 0, (Int32) this.m_stream.Length);
 				fileStream.Write (buff, 0, buff.Length);
 				fileStream.Flush ();
 				fileStream.Close ();
+				}
 
 				if (!ContentStream.IsUnsafeType (massivetype) && !ContentStream.IsUnsafeType (extension) && !ContentStream.IsUnsafeType (effectivetype)) {
 					Process process = new Process ();
@@ -250,7 +251,11 @@ namespace TranslationEditor3.Windows
 				}
 			} else if (ContentStream.IsImage (massivetype)) {
 				try {
+					Image oldimage = this.pbxPicture.Image;
 					this.pbxPicture.Image = Image.FromStream (this.m_stream, false, false);
+					if (oldimage != null && oldimage != this.pbxPicture.ErrorImage) {
+						oldimage.Dispose ();
+					}
 					this.pbxPicture.Size = this.pbxPicture.Image.Size;
 				} catch (ArgumentException) {
 					this.pbxPicture.Image = this.pbxPicture.ErrorImage;
