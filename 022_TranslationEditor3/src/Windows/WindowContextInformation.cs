@@ -186,6 +186,10 @@ namespace TranslationEditor3.Windows
 
         private void ImportFiles(ICollection<string> files)
         {
+            if (Session_.DataSource == null || m_contextcache == null)
+            {
+                return;
+            }
             List<string> filelist = new List<string>();
             ProgressWorker wrk = new ProgressWorker(LanguageTexts.DefaultTexts.GetText("WindowContextInformation.SearchFiles"), null);
             wrk.DoWork += delegate(object _sender, DoWorkEventArgs _e)
@@ -378,8 +382,13 @@ namespace TranslationEditor3.Windows
         {
             ContentStream cs = Session_.DataSource.GetContextInformation().CreateContent();
             Session_.DataSource.GetContextInformation().StoreContent(cs);
+            if (dgvContextInformation.RowCount == 0)
+            {
+                return;
+            }
             dgvContextInformation.UpdateRowHeightInfo(dgvContextInformation.RowCount - 1, false);
-            dgvContextInformation.CurrentCell = dgvContextInformation[dgvContextInformation.CurrentCell.ColumnIndex, dgvContextInformation.RowCount - 1];
+            int colindex = dgvContextInformation.CurrentCell != null ? dgvContextInformation.CurrentCell.ColumnIndex : 0;
+            dgvContextInformation.CurrentCell = dgvContextInformation[colindex, dgvContextInformation.RowCount - 1];
         }
 
         /// <summary>
