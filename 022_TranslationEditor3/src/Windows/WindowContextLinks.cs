@@ -148,7 +148,12 @@ namespace TranslationEditor3.Windows
 
             SortedDictionary<string, FlowLayoutPanel> _words = new SortedDictionary<string, FlowLayoutPanel>();
 
+            List<Control> _oldcontrols = m_panel.Controls.Cast<Control>().ToList();
             m_panel.Controls.Clear();
+            foreach (Control c in _oldcontrols)
+            {
+                c.Dispose();
+            }
 
             int maxwidth = 0;
             foreach (string s in _words_in_cell)
