@@ -208,7 +208,7 @@ namespace TranslationEditor3.Windows
             if (e.Error != null)
             {
                 this.m_grid.Rows.Clear();
-                this.m_grid.Rows.Add(new object[] { 0, null, e.Error.Message });
+                this.m_grid.Rows.Add(new object[] { null, e.Error.Message, null, "", null, null, null, null, "" });
             }
             else if (e.Result != null)
             {
