@@ -619,7 +619,7 @@ namespace TranslationEditor3.Windows
         }
 
         private void HandleClickTerminologyExportXLS(object sender, EventArgs e) {
-            frmExportTerm dlg = new frmExportTerm();
+            using (frmExportTerm dlg = new frmExportTerm()) {
             if (dlg.ShowDialog() == DialogResult.Cancel)
                 return;
             SaveFileDialog sfd = new SaveFileDialog();
@@ -646,10 +646,11 @@ namespace TranslationEditor3.Windows
                         TEMessageBox.ShowInfo("WindowTerminology.ExportXLSFinished");
                 }
             }.DoWorkerAndWait(true);
+            }
         }
 
         private void HandleClickTerminologyCreate(object sender, EventArgs e) {
-            frmSelectCreateTerminology dlgNewTerminology = new frmSelectCreateTerminology(true, this.Session_);
+            using (frmSelectCreateTerminology dlgNewTerminology = new frmSelectCreateTerminology(true, this.Session_))
             if (dlgNewTerminology.ShowDialog() == DialogResult.OK && dlgNewTerminology.Terminology != null) {
                 try {
                     Session_.DataSource.AddTerminologyConnection(dlgNewTerminology.Terminology);
@@ -671,7 +672,7 @@ namespace TranslationEditor3.Windows
         }
 
         private void HandleClickTerminologyAdd(object sender, EventArgs e) {
-            frmSelectCreateTerminology dlgNewTerminology = new frmSelectCreateTerminology(false, this.Session_);
+            using (frmSelectCreateTerminology dlgNewTerminology = new frmSelectCreateTerminology(false, this.Session_))
             if (dlgNewTerminology.ShowDialog() == DialogResult.OK && dlgNewTerminology.Terminology != null) {
                 try {
                     if (!CheckVersionUpdate(dlgNewTerminology.Terminology))
@@ -718,17 +719,21 @@ namespace TranslationEditor3.Windows
                 }
                 if (version < dbterm.LatestVersion) {
                     if (TEMessageBox.ShowYesNo("info.UpgradeDatabaseShort","info.UpgradeDatabaseTerm") == DialogResult.Yes) {
+                        bool upgradeFailed = false;
                         ProgressWorker upgradeWorker = new ProgressWorker(LanguageTexts.DefaultTexts.GetText("progress.UpgradeDatabase"), dbterm);
                         upgradeWorker.DoWork = delegate(object _sender, DoWorkEventArgs _e) {
                             dbterm.UpgradeDatabase();
                         };
                         upgradeWorker.WorkCompleted = delegate(object _sender, RunWorkerCompletedEventArgs _e) {
                             if (_e.Error != null) {
+                                upgradeFailed = true;
                                 ErrorManager.Write("Could not upgrade database", _e.Error);
                                 TEMessageBox.ShowError("error.UpgradeDatabase", _e.Error);
                             }
                         };
                         upgradeWorker.DoWorkerAndWait(false);
+                        if (upgradeFailed)
+                            return false;
                     }
                     else {
                         return false;
@@ -745,7 +750,7 @@ namespace TranslationEditor3.Windows
 
         private void HandleClickTerminologyFill(object sender, EventArgs e) {
             ITerminology currentTerminology = Session_.Terminologies.CurrentTerminology;
-            frmGenerateTerminology generateDlg = new frmGenerateTerminology();
+            using (frmGenerateTerminology generateDlg = new frmGenerateTerminology()) {
             LanguageTexts.DefaultTexts.LocalizeControls(generateDlg, "frmGenerateTerminology");
             generateDlg.cboSource.Items.Add(Session_.DataSource.EffSrcCul);
             generateDlg.cboSource.SelectedIndex = 0;
@@ -772,6 +777,7 @@ namespace TranslationEditor3.Windows
             Notify(WindowInfo.TerminologyChanged);
             Notify(WindowInfo.UpdateMenu);
             Cursor = Cursors.Default;
+            }
         }
 
         private void HandleClickRemoveTerminology(object sender, EventArgs e) {
@@ -804,8 +810,10 @@ namespace TranslationEditor3.Windows
 
         private void HandleClickTerminologyGenerate(object sender, EventArgs e) {
             var dlg = new frmAutoGenerateTerminology(this.Session_);
-            if (dlg.ShowDialog() == DialogResult.Cancel)
+            if (dlg.ShowDialog() == DialogResult.Cancel) {
+                dlg.Dispose();
                 return;
+            }
             ProgressWorker findTermWorker = new ProgressWorker(LanguageTexts.DefaultTexts.GetText("progress.GenerateTerminology"), null);
             int selectedIndex = this.cbxTerm.SelectedIndex;
             findTermWorker.DoWork = delegate(object _sender, DoWorkEventArgs _e) {
@@ -974,6 +982,7 @@ namespace TranslationEditor3.Windows
                 Notify(WindowInfo.UpdateMenu);
             };
             findTermWorker.DoWorkerAndWait(true);
+            dlg.Dispose();
         }
 
         private void HandleTerminologySelectedIndexChanged(object sender, EventArgs e) {
