@@ -282,6 +282,7 @@ namespace TranslationEditor3.Windows
 				m_translationcache.SetRowHeight(datarow, rowheight + 8);
 				m_dgvTranslation.UpdateRowHeightInfo(rowindex, false);
 			}
+			c.Dispose();
 		}
 		private void UpdateRowHeights() {
 			if (m_translationcache == null) {
@@ -330,6 +331,7 @@ namespace TranslationEditor3.Windows
 						m_translationcache.SetRowHeight(datarow, rowheight + 8);
 					}
 				}
+				c.Dispose();
 				return;
 			};
 			bw.RunWorkerCompleted += delegate(object _sender, RunWorkerCompletedEventArgs _e) {
