@@ -300,11 +300,14 @@ namespace TranslationEditor3.Windows
         {
             if (csea.Control is TETextBoxEditingControl)
             {
-                (csea.Control as TETextBoxEditingControl).Leave += (o, e)=>
+                EventHandler leaveHandler = null;
+                leaveHandler = (o, e)=>
                 {
                     ((csea.Control as TETextBoxEditingControl) as TETextBox).TextArea.MouseClick -=
                         new MouseEventHandler(HandleEditingControlMouseEvent);
+                    (csea.Control as TETextBoxEditingControl).Leave -= leaveHandler;
                 };
+                (csea.Control as TETextBoxEditingControl).Leave += leaveHandler;
 
                 ((csea.Control as TETextBoxEditingControl) as TETextBox).TextArea.MouseClick += new MouseEventHandler(HandleEditingControlMouseEvent);
             }
