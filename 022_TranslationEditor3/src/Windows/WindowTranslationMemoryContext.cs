@@ -196,7 +196,8 @@ namespace TranslationEditor3.Windows
         {
             if (m_currentwindow is WindowTranslation)
             {
-                dgvTranslationMemoryContext.Columns[1].Visible = true;
+                if (dgvTranslationMemoryContext.Columns.Count > 1)
+                    dgvTranslationMemoryContext.Columns[1].Visible = true;
                 if (Session_.TranslationMemory != null)
                 {
 
@@ -217,7 +218,8 @@ namespace TranslationEditor3.Windows
             }
             else if (m_currentwindow is WindowTerminology)
             {
-                dgvTranslationMemoryContext.Columns[1].Visible = false;
+                if (dgvTranslationMemoryContext.Columns.Count > 1)
+                    dgvTranslationMemoryContext.Columns[1].Visible = false;
                 this.TabText = LanguageTexts.DefaultTexts.GetText("WindowTranslation.WindowContextTranslation");
                 dgvTranslationMemoryContext.Visible = true;
                 
@@ -464,7 +466,7 @@ namespace TranslationEditor3.Windows
                 return;
 
             int lines = Session_.UserSettings.RowHeightLines;
-            Control c = new Control();
+            using (Control c = new Control())
             using (Graphics g = c.CreateGraphics())
             {
                 int h = 0;
