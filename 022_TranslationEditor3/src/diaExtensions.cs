@@ -221,7 +221,7 @@ namespace TranslationEditor3
             AutoSizeMode = AutoSizeMode.GrowAndShrink;
             FormBorderStyle = FormBorderStyle.FixedDialog;
             Controls.Add(panel = new myLst());
-            foreach (var c in cs) { panel.Controls.Add(c); }
+            foreach (var c in cs) { ((myLst)panel).Add(c); }
             Shown += (o, e) => this.BringToFront();
             Style.S1.treatFrm(this);
         }
