@@ -200,7 +200,8 @@ namespace TranslationEditor3
                 string strVersions = Helpers.GetAssemblyVersions().Replace(";", Environment.NewLine);
                 string strLanguages = "";
                 string strTools = "";
-                StreamWriter sw = new StreamWriter(sfd.FileName);
+                using (StreamWriter sw = new StreamWriter(sfd.FileName))
+                {
                 sw.WriteLine("Telvinia Translation Editor " + ValidateLicense.CurrentProgramStyleName);
                 sw.WriteLine();
                 sw.WriteLine("[Versions]");
@@ -245,6 +246,7 @@ namespace TranslationEditor3
                 sw.WriteLine(strTools.Trim(Environment.NewLine.ToCharArray()));
 				sw.Flush();
 				sw.Close();
+                }
                 
                 
 				TEMessageBox.ShowInfo("frmAbout.SaveSuccess", sfd.FileName);
