@@ -286,7 +286,7 @@ namespace TranslationEditor3
             // Called directly so udLength's enabled state matches the selection without relying on
             // the event.
             cbxLength_SelectedIndexChanged(this, System.EventArgs.Empty);
-            udLength.Maximum = System.Decimal.MaxValue;
+            udLength.Maximum = int.MaxValue;
 
         }
 
