@@ -492,9 +492,10 @@ namespace TranslationEditor3
                 try
                 {
                     // tries to open the stored version file and retrieve the version
-                    System.IO.StreamReader sr = new System.IO.StreamReader(System.IO.Path.Combine(dictpath, "version.txt"));
-                    installed = new Version(sr.ReadLine());
-                    sr.Close();
+                    using (System.IO.StreamReader sr = new System.IO.StreamReader(System.IO.Path.Combine(dictpath, "version.txt")))
+                    {
+                        installed = new Version(sr.ReadLine());
+                    }
                 }
                 catch (Exception)
                 {
