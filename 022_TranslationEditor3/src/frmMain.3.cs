@@ -148,8 +148,8 @@ namespace TranslationEditor3
 
                 for (int i = 0; i < Komprstats.Length; i++)
                 {
-                    Ausgabesheet.SetValue(Spalte_kompText, stat_startZeile+i, Komprstats[i].Text);
-                    Ausgabesheet.SetValue(Spalte_kompWord, stat_startZeile+i, Komprstats[i].wordSum);
+                    Ausgabesheet.SetValue(stat_startZeile+i, Spalte_kompText, Komprstats[i].Text);
+                    Ausgabesheet.SetValue(stat_startZeile+i, Spalte_kompWord, Komprstats[i].wordSum);
                 }
 
                
@@ -158,18 +158,19 @@ namespace TranslationEditor3
                 Ausgabesheet.SetValue(RowProjektierung, startZeile_gesamt, DBProperties.Projektierung);
                 Ausgabesheet.SetValue(RowTranslang, startZeile_gesamt, DBProperties.Sprachen);
 
-                Ausgabesheet.SetValue(Spalte_gesamtText, stat_startZeile, _Statistics.pWordTransl);
-                Ausgabesheet.SetValue(Spalte_gesamtWord, stat_startZeile, _Statistics.pWordKompr);
+                Ausgabesheet.SetValue(stat_startZeile, Spalte_gesamtText, _Statistics.pWordTransl);
+                Ausgabesheet.SetValue(stat_startZeile, Spalte_gesamtWord, _Statistics.pWordKompr);
 
-                Ausgabesheet.SetValue(Spalte_Text, stat_startZeile, _Statistics.WordNetto);
-                Ausgabesheet.SetValue(Spalte_Word, stat_startZeile, _Statistics.WordBrutto);
+                Ausgabesheet.SetValue(stat_startZeile, Spalte_Text, _Statistics.WordNetto);
+                Ausgabesheet.SetValue(stat_startZeile, Spalte_Word, _Statistics.WordBrutto);
 
                 for (int i = 0; i < _Statistics.FileStats.Count; i++)
                 {
-                    Ausgabesheet.SetValue(Spalte_TBrutto, stat_startZeile + i, ((StatisticsBrutto)_Statistics.FileStats[i]).TextBrutto);
-                    Ausgabesheet.SetValue(Spalte_WBrutto, stat_startZeile + i, ((StatisticsBrutto)_Statistics.FileStats[i]).WordBrutto);
+                    Ausgabesheet.SetValue(stat_startZeile + i, Spalte_TBrutto, ((StatisticsBrutto)_Statistics.FileStats[i]).TextBrutto);
+                    Ausgabesheet.SetValue(stat_startZeile + i, Spalte_WBrutto, ((StatisticsBrutto)_Statistics.FileStats[i]).WordBrutto);
                 }
                 xlsout.Save();
+                xlsout.Close();
 
                 return true;
             }
@@ -295,7 +296,7 @@ namespace TranslationEditor3
                             else if (highlightMode == HighlightMode.LengthInfo.ToString())
                             {
                                 if (row.Table.Columns.Contains("LengthRef") &&
-                                    !string.IsNullOrEmpty((string)row["LengthRef"]) &&
+                                    !string.IsNullOrEmpty(row["LengthRef"].ToString()) &&
                                     row["LengthRef"].ToString().StartsWith("maxchars"))
                                 {
                                     uint maxChars = Convert.ToUInt32(row["LengthRef"].ToString().Substring("maxchars".Length));
