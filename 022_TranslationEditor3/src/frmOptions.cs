@@ -1656,6 +1656,10 @@ namespace TranslationEditor3
 			{
 				state = HostState.SecurityError;
 			}
+			finally
+			{
+				if (client != null) client.Close();
+			}
 			return state;
 		}
 
