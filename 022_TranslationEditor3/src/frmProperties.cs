@@ -921,7 +921,7 @@ namespace TranslationEditor3
 				// When unchecked, source 2 is disabled and its font preview is cleared;
 				// SourceCulture2 then returns null.
 				cbxSourceLanguage2.Enabled = false; btnFont2.Enabled = false;
-				txtFontSource2.Enabled = true; txtFontSource2.Text = "";
+				txtFontSource2.Enabled = false; txtFontSource2.Text = "";
 			}
 		}
 
