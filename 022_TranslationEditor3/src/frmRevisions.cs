@@ -45,6 +45,12 @@ namespace TranslationEditor3
 		private Font font_bold = new Font(FontFamily.GenericSansSerif, 10F, FontStyle.Bold);
 		private Font font_small = new Font(FontFamily.GenericSansSerif, 8F);
 
+		/// <summary>
+		/// Pens are shared between shapes and redraws, one per border brush.
+		/// </summary>
+		private Dictionary<Brush, Pen> border_pens = new Dictionary<Brush, Pen>();
+		private Pen pen_selected = new Pen(Brushes.Black, 2F);
+
 		public frmRevisions(SessionData data)
 		{
 			InitializeComponent();
@@ -193,8 +199,14 @@ namespace TranslationEditor3
             rShape.Width = rev_width;
             rShape.Height = rev_height;
             rShape.BackgroundBrush = background;
-            rShape.BorderPen = new Pen(border, 1F);
-            rShape.BorderSelectedPen = new Pen(Brushes.Black, 2F);
+            Pen borderPen;
+            if (!border_pens.TryGetValue(border, out borderPen))
+            {
+                borderPen = new Pen(border, 1F);
+                border_pens.Add(border, borderPen);
+            }
+            rShape.BorderPen = borderPen;
+            rShape.BorderSelectedPen = pen_selected;
             rShape.Font = font_reg;
             rShape.SmallFont = font_small;
 
@@ -337,11 +349,15 @@ namespace TranslationEditor3
 					frmRevisionText dlg = new frmRevisionText();
 					if (dlg.ShowDialog() == DialogResult.Cancel) return;
 
+					bool allowed = true;
 					ProgressWorker worker = new ProgressWorker(LanguageTexts.DefaultTexts.GetText("frmRevisions.ProgressCreateNewRevision"), _datasource);
 					worker.DoWork += delegate(object _sender, System.ComponentModel.DoWorkEventArgs _e)
 					{
-						if (!isRevisionAllowed())
+						if (!_datasource.RevisionChangeAllowed())
+						{
+							allowed = false;
 							return;
+						}
 
 						_datasource.CreateNewRevision(dlg.txtRevisionText.Text,false);
 					};
@@ -356,6 +372,11 @@ namespace TranslationEditor3
 					};
 
 					worker.DoWorkerAndWait(false);
+					if (!allowed)
+					{
+						isRevisionAllowed();
+						return;
+					}
 					if (!success)
 						return;
 				}
