@@ -65,7 +65,7 @@ namespace TranslationEditor3
             this.ucSearch.Invert = false;
             this.ucSearch.Location = new System.Drawing.Point(0, 0);
             this.ucSearch.Margin = new System.Windows.Forms.Padding(0);
-            this.ucSearch.Modus = TranslationEditor3.ucReplace.Mode.Replace;
+            this.ucSearch.Modus = TranslationEditor3.ucReplace.Mode.Search;
             this.ucSearch.Name = "ucSearch";
             this.ucSearch.Opts = searchExtraSettings1;
             this.ucSearch.SearchChanged = false;
@@ -94,7 +94,7 @@ namespace TranslationEditor3
             this.ucReplace.Invert = false;
             this.ucReplace.Location = new System.Drawing.Point(0, 0);
             this.ucReplace.Margin = new System.Windows.Forms.Padding(0);
-            this.ucReplace.Modus = TranslationEditor3.ucReplace.Mode.Search;
+            this.ucReplace.Modus = TranslationEditor3.ucReplace.Mode.Replace;
             this.ucReplace.Name = "ucReplace";
             this.ucReplace.Opts = searchExtraSettings2;
             this.ucReplace.SearchChanged = false;
