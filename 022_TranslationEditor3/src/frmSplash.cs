@@ -323,6 +323,7 @@ namespace TranslationEditor3
             m_loadstring = loadstring;
             if (ms_frmSplash != null)	// ein anderer Thread hat es bereits erstellt
                 return;
+            m_workdone = false;
             ms_oThread = new Thread(new ThreadStart(ShowForm));
             // A background thread does not keep the process alive, and Windows Forms needs the STA
             // apartment for its controls.
@@ -339,6 +340,7 @@ namespace TranslationEditor3
         {
             ms_frmSplash = new frmSplash(m_license);
             LanguageTexts.DefaultTexts.LocalizeControls(ms_frmSplash, ms_frmSplash.Name);
+            IntPtr handle = ms_frmSplash.Handle;    // Create the window handle on this thread before signalling
             m_formshown.Set();                      // Signal that form was shown
             Application.Run(ms_frmSplash);
         }
@@ -370,7 +372,7 @@ namespace TranslationEditor3
         /// </summary>
         public static void CloseForm()
         {
-            if (ms_frmSplash != null)
+            if (ms_frmSplash != null && !ms_frmSplash.IsDisposed && ms_frmSplash.IsHandleCreated)
             {
                 // Invoke blocks until the splash thread has stopped the timer and closed the form,
                 // and any exception raised there is swallowed.
