@@ -27,7 +27,7 @@ namespace TranslationEditor3
             cboSpalte.SelectedIndex = 
 				Math.Min(cboSpalte.Items.Count - 1, dataFilterLineTarget.index);
             nudLineCount.Value = dataFilterLineTarget.count;
-            cboOp.SelectedIndex = 0;
+            cboOp.SelectedIndex = (int)dataFilterLineTarget.rel;
 
             cboSpalte.SelectedIndexChanged += (o, e) =>
                 dataFilterLineTarget.index = cboSpalte.SelectedIndex;
