@@ -27,6 +27,7 @@ namespace TranslationEditor3
         public void setValue(long invert, long active)
         {
             long flagCode = 1;
+            bool? oldState = this.State;
             this.State = null;
             flagCode <<= this.DataIndex;
 
@@ -35,13 +36,15 @@ namespace TranslationEditor3
             else if ((flagCode & active) > 0)
                 this.State = true;
 
-            // Events and the refresh run only when a mask set a value; a null result raises
-            // nothing.
+            // Events run only when a mask set a value; a null result raises nothing but still
+            // refreshes the display when a value was shown before.
             if (this.State.HasValue)
             {
                 onStateChangedUser();
                 HandleStateChanged();
             }
+            else if (oldState.HasValue)
+                HandleStateChanged();
         }
 
         public int UIIndex { get { return paintDelegate.UIIndex; } }
@@ -81,7 +84,7 @@ namespace TranslationEditor3
             }
             // Clicks on the label cycle the state too, because the label covers the area to the
             // right of the tile.
-            this.Controls[0].MouseClick += HandleMouseClick;
+            if (this.Controls.Count > 0) this.Controls[0].MouseClick += HandleMouseClick;
             updateText();
             this.ResumeLayout(true);
         }
@@ -103,7 +106,7 @@ namespace TranslationEditor3
                 if (!this.State.HasValue) txt = texts.GetText("frmFilterFlags.importunselected"); else txt = texts.GetText(this.State.Value ? "frmFilterFlags.importselected" : "frmFilterFlags.importinverted");
             }
 
-            this.Controls[0].Text = txt;
+            if (this.Controls.Count > 0) this.Controls[0].Text = txt;
         }
 
         private void HandleStateChanged()
