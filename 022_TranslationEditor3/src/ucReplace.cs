@@ -507,7 +507,7 @@ namespace TranslationEditor3
         {
             Collapsed = !Collapsed;
             
-            SizeChanged.Invoke(this, EventArgs.Empty);
+            if (SizeChanged != null) SizeChanged.Invoke(this, EventArgs.Empty);
             updateButtonMoreLess();
         }
         public void updateButtonMoreLess()
@@ -626,6 +626,7 @@ namespace TranslationEditor3
         {
             if (col == null)
                 return;
+            cbCulCol.SelectedValueChanged -= CulColValueChanged;
             cbCulCol.SelectedValueChanged += CulColValueChanged;
             if (cboColumns.Items.Contains(col))
             {
