@@ -54,6 +54,7 @@ namespace Telvinia.Drawing.Text {
 				lock (Layout.Format)
 					g.DrawString(text, font, f, x, y, Layout.Format);
 			g.Clip = old;
+			old.Dispose();
 		}
 	}
 }
