@@ -165,6 +165,7 @@ namespace Telvinia.Data.RalroRix {
 			g.DrawRectangle(Pens.Black, rect);
 
 			g.Clip = clipreg;
+			clipreg.Dispose();
 			return new Size((int) size.Width + 3, (int) size.Height + 3);
 		}
 
