@@ -205,7 +205,7 @@ namespace Telvinia.Data.RalroRix
 
 		public virtual object Clone()
 		{
-			return new FieldImageWinCCflex(Handle,Length,DecimalPlaces,Type,DataType,ListTagHandle,HandleType,XMLText);
+			return new FieldImageWinCCflex(Handle,Length,DecimalPlaces,Type,DataType,ListTagHandle,HandleType,XMLText) { Font = _font };
 		}
 
 		#endregion
