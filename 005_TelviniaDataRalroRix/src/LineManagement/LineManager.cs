@@ -94,7 +94,7 @@ namespace Telvinia.Data.RalroRix.LineManagement
 		public int GetLengthW_NLCR(int line){
 			if(line >= this.TotalLines)
 				throw new ArgumentOutOfRangeException("line", line, "Line exceeds the total amount of lines.");
-			return this._lines[line] + Environment.NewLine.Length;
+			return GetLengthWONLCR(line) + Environment.NewLine.Length;
 		}
 		
 		#region ICloneable Members
