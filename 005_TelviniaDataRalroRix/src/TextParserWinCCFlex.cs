@@ -581,6 +581,10 @@ namespace Telvinia.Data.RalroRix
 				_formats.Clear();
 				doc.Clear();
 				doc.Insert(0, 0, text);
+			}catch(FormatException){
+				_formats.Clear();
+				doc.Clear();
+				doc.Insert(0, 0, text);
 			}
 			
 			doc.UndoStack.AcceptChanges = true;
