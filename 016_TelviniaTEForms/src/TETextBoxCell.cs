@@ -228,7 +228,7 @@ namespace Telvinia.TE.Forms
 
 			// Length checking
 			if (column.LengthCheck)
-				if ((column.LengthInfo != null) && (
+				if ((column.LengthInfo != null) && DataGridView["LengthRef", rowIndex].Value is string && (
 					column.LengthInfo.ContainsKey((string)DataGridView["LengthRef", rowIndex].Value)))
 					control.LengthInfo = column.LengthInfo[(string)DataGridView["LengthRef", rowIndex].Value];
 		}
