@@ -767,6 +767,7 @@ namespace Telvinia.TE.DataSource
 
                     sr = new StreamReader(filename);
                     string txt = sr.ReadToEnd();
+                    sr.Close();
 
                     DbCommand cmd = m_dbfactory.CreateCommand(action, txt);
                     cmd.ExecuteNonQuery();
