@@ -800,6 +800,8 @@ namespace Telvinia.TE.DataSource
 			finally
 			{
 				//reopen for reading
+				m_filestream.Close();
+				m_workfilestream.Close();
 				m_filestream = new FileReaderWriter(Filename, IsReadOnly);
 				m_workfilestream = new FileReaderWriter(m_workfilename, IsReadOnly);
 			}
