@@ -177,12 +177,17 @@ namespace Telvinia.TE.DataSource
             try
             {
                 m_separator = m_workfilestream.GetSeparator();
+                GetCultures();
             }
             catch (IOException ex)
             {
                 throw new DataSourceException(ex.Message, ex);
             }
-            GetCultures();
+            catch (Exception)
+            {
+                Close();
+                throw;
+            }
             return true;
 		}
 
