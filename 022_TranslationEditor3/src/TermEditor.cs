@@ -276,12 +276,12 @@ namespace TranslationEditor3
         public Font TargetFont
         {
             set
-            { m_targetfontnormal = new Font(value, FontStyle.Regular); m_targetfontitalic = new Font(value, FontStyle.Italic); }
+            { m_targetfontnormal.Dispose(); m_targetfontitalic.Dispose(); m_targetfontnormal = new Font(value, FontStyle.Regular); m_targetfontitalic = new Font(value, FontStyle.Italic); }
         }
         public Font SourceFont
         {
             set
-            { m_sourcefontnormal = new Font(value, FontStyle.Regular); m_sourcefontitalic = new Font(value, FontStyle.Italic); }
+            { m_sourcefontnormal.Dispose(); m_sourcefontitalic.Dispose(); m_sourcefontnormal = new Font(value, FontStyle.Regular); m_sourcefontitalic = new Font(value, FontStyle.Italic); }
         }
 
         /// <summary>
