@@ -69,6 +69,7 @@ namespace Telvinia.Drawing.RevisionGraph
 
         public void Clear()
         {
+            foreach (Connection c in connections) c.Pen.Dispose();
             shapes.Clear();
             connections.Clear();
             selectedRevision = null;
