@@ -8,13 +8,15 @@ namespace Telvinia.Drawing.RevisionGraph
     /// </summary>
     public class RevisionShape : ShapeBase
     {
+        private static readonly Pen s_selectedpen = new Pen(Color.Black, 2F);
+
         public RevisionShape(Revision revision, Point location)
             : base(location)
         {
             Revision = revision;
             BackgroundBrush = Brushes.White;
             BorderPen = Pens.Black;
-            BorderSelectedPen = new Pen(Color.Black, 2F);
+            BorderSelectedPen = s_selectedpen;
             Font = SystemFonts.DefaultFont;
             SmallFont = SystemFonts.DefaultFont;
         }
