@@ -151,6 +151,25 @@ public class CoreTests : IDisposable
     }
 
     [Fact]
+    public void Search_ReplaceAll_ReplacesInEveryCellOfTheSearchedColumnsBothWays()
+    {
+        foreach (bool down in new[] { true, false })
+        {
+            DataGridView g = MakeGrid();
+            var table = new DataTable();
+            table.Columns.Add("id", typeof(int));
+            foreach (string name in new[] { "contenttype", "source", "target" })
+                table.Columns.Add(name);
+            foreach (DataGridViewRow r in g.Rows)
+                table.Rows.Add(int.Parse((string)r.Cells[0].Value), r.Cells[1].Value, r.Cells[2].Value, r.Cells[3].Value);
+            var e = new SearchEventArgs { SearchText = "o", ReplaceText = "00", SearchDown = down, ColIndices = new[] { 2, 3 }, Options = new SearchExtraSettings() };
+            new SearchEnginePlain().ReplaceAllAndSelectLast(new GridTraverser(g, e), new Telvinia.TE.DataSource.DataRowCache<int>(table, "id"), e);
+            Assert.Equal(new[] { "M00t00r start", "M00t00r Start", "Pump 12 st00p", "Pumpe 12 St00pp", "Speed 1x5 00r 1.5", "Temp00 1,5" },
+                table.Rows.Cast<DataRow>().SelectMany(r => new[] { (string)r["source"], (string)r["target"] }).ToArray());
+        }
+    }
+
+    [Fact]
     public void Search_CodePage_FindsRunsInAndOutsideTheSet()
     {
         var digits = new SearchEngineCodePage("0123456789".ToCharArray());

@@ -213,6 +213,21 @@ public class EditorTests
                 Point w = area.GetPointFromLineColumn(0, 3);
                 Mouse(area, "MouseDown", new Point(w.X + 1, w.Y + 3), 2);
                 Assert.StartsWith("Welt", tb.Selection.GetText());
+
+                // after a context menu was opened and closed, a click places the caret again
+                using (ContextMenuStrip menu = new ContextMenuStrip())
+                {
+                    menu.Items.Add("Copy");
+                    area.ContextMenuStrip = menu;
+                    menu.Show(area, Point.Empty);
+                    Pump();
+                    menu.Close();
+                    Pump();
+                    Point c = area.GetPointFromLineColumn(0, 2);
+                    foreach (string what in new[] { "MouseDown", "MouseUp", "MouseClick" })
+                        Mouse(area, what, new Point(c.X + 1, c.Y + 3));
+                    Assert.Equal(2, area.Caret.Column);
+                }
             }
         });
     }

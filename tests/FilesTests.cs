@@ -105,7 +105,7 @@ public class FilesTests : IDisposable
     [Fact]
     public void WinCC7TextExportWithLanguageFile()
     {
-        Write("wincc7/Proj_Languages.txt", "<Languages>\r\nName\tLCID\r\nEnglish\t1033\r\nDeutsch\t1031\r\n", Encoding.Unicode);
+        Write("wincc7/Proj_Languages.txt", "<Languages>\r\nName\tLCID\r\nEnglish\t1033\r\nDeutsch\t1031\r\n\r\n", Encoding.Unicode);
         string file = Write("wincc7/Proj_Texts.txt", "<TextLibrary>\r\nTextId\tEnglish\tDeutsch\r\n1\tHello\tHallo\r\n2\tWorld{LF}wide\tWelt{LF}weit\r\n", Encoding.Unicode);
         EditSaveReopen(file, "en", new[] { "Hello", "World\nwide" }, "de", "Welt\nweit", "Erde\nweit");
         Assert.Contains("2\tWorld{LF}wide\tErde{LF}weit", File.ReadAllText(file, Encoding.Unicode));
@@ -134,9 +134,9 @@ public class FilesTests : IDisposable
     [Fact]
     public void IntouchRecipeCsv()
     {
-        string file = Write("intouch/recipe.csv", ":Tag,UNIT,RECIPE,RECIPE\r\n:Name,Unit,Deutsch,English\r\nT1,U1,Hallo,Hello\r\nT2,U1,Größe,Size\r\nT3,U1,Welt,World\r\nT4,U1,Ende,End\r\n", Ansi);
+        string file = Write("intouch/recipe.csv", ":Tag,UNIT,RECIPE,RECIPE\r\n:Name,Unit,Deutsch,English\r\nT1,U1,Hallo,Hello\r\n:Old,U1,Alt,Former\r\nT2,U1,Größe,Size\r\nT3,U1,Welt,World\r\nT4,U1,Ende,End\r\n", Ansi);
         EditSaveReopen(file, "de", new[] { "Hallo", "Größe", "Welt", "Ende" }, "en", "Size", "Dimension");
-        Assert.Contains("T2,U1,Größe,Dimension", File.ReadAllText(file, Ansi));
+        Assert.Contains("Hello\r\n:Old,U1,Alt,Former\r\nT2,U1,Größe,Dimension\r\nT3,U1,Welt,World", File.ReadAllText(file, Ansi));
     }
 
     [Fact]
@@ -339,12 +339,12 @@ public class FilesTests : IDisposable
         {
             Assert.Equal(new[] { "<text>Wert <field ref=\"0\" type=\"Tag\" name=\"Motor1\" length=\"10\" /></text>", "<text>Hallo</text>" }, Texts(rw, "de").ToArray());
             DataRow row = rw.GetTranslations().Rows.Cast<DataRow>().Single(r => r[Col(rw, "en")].ToString() == "<text>Hello</text>");
-            row[Col(rw, "en")] = "<text>Good day</text>";
+            row[Col(rw, "en")] = "<text>Good &amp; day</text>";
             ((FileDataSource)rw).SaveTranslations(rw.CulCol.getAllCuls().Select(c => c.Eff).ToList(), false, BackupFileFormat.Unknown);
         }
         finally { rw.Close(); }
         var check = new XMLExcelSpreadsheet(file);
-        Assert.Equal("Good day", check.Sheets[0].GetValue(3, 6));
+        Assert.Equal("Good & day", check.Sheets[0].GetValue(3, 6));
         Assert.Equal("Value <field ref=\"0\" />", check.Sheets[0].GetValue(2, 6));
     }
 

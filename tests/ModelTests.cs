@@ -84,6 +84,12 @@ public class ModelTests : IDisposable
         Assert.Equal(new[] { 1, 5 }, formats.Select(f => f.Start).ToArray());
         Assert.True(formats[1].Font.Bold && formats[1].Font.Italic);
         Assert.Equal(xml, parser.GetData(doc));
+
+        // the same parser serves the source boxes and the target: a text keeps only its own placeholders
+        parser.ParseData("<text>a<field type=\"placeholder\"><index>1</index></field></text>");
+        string second = parser.GetData(parser.ParseData("<text>b<field type=\"placeholder\"><index>2</index></field></text>"));
+        Assert.Contains("<index>2</index>", second);
+        Assert.DoesNotContain("<index>1</index>", second);
     }
 
     [Fact]

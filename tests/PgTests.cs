@@ -325,12 +325,15 @@ public class PgTests : IClassFixture<PgFixture>
             IContextInformation ci = ds.GetContextInformation();
             ContentStream content = ci.CreateContent();
             content.DataType = "txt";
+            content.Title = "Screen 1";
+            content.Description = "start screen";
             content.Stream = new MemoryStream(Encoding.UTF8.GetBytes("screen 1"));
             ci.StoreContent(content);
             ci.SetContentReference(id, content.Id);
 
             ContentStream linked = new PostgreSQLDataSource(fx.Master, ds.DatabaseName).GetContextInformation().GetReferencedContent(id).Single();
             Assert.Equal("txt", linked.DataType);
+            Assert.Equal(new[] { "Screen 1", "start screen" }, new[] { linked.Title, linked.Description });
             Assert.Equal("screen 1", Encoding.UTF8.GetString(((MemoryStream)linked.Stream).ToArray()));
         }
         finally
