@@ -34,12 +34,12 @@ public class AppInfoTests
         string bin = Path.GetDirectoryName(typeof(frmMain).Assembly.Location);
         string src = Environment.GetEnvironmentVariable("TE_SOURCE_DIR");
         for (DirectoryInfo d = new DirectoryInfo(bin); d != null && src == null; d = d.Parent)
-            if (Directory.Exists(Path.Combine(d.FullName, "022_TranslationEditor3")))
+            if (Directory.Exists(Path.Combine(d.FullName, "src", "TranslationEditor3")))
                 src = d.FullName;
         LanguageTexts texts = new LanguageTexts(Path.Combine(bin, "TranslationEditor3.xml"));
         // GetText("key") (not "prefix." + name), TEMessageBox.ShowError("key", ...) / ShowYesNo("title", "key", ...), OnDataSourceWarning("key", ...)
         Regex call = new Regex(@"\bTEMessageBox\.Show(?:YesNo|Abort)\w*\(\s*""([^""]+)""\s*,\s*""([^""]+)""|\b(?:GetText|TEMessageBox\.Show\w*|OnDataSourceWarning)\s*\(\s*@?""([^""]+)""(?!\s*\+)");
-        var missing = Directory.GetDirectories(src, "0*").SelectMany(d => Directory.GetFiles(Path.Combine(d, "src"), "*.cs", SearchOption.AllDirectories))
+        var missing = Directory.GetFiles(Path.Combine(src, "src"), "*.cs", SearchOption.AllDirectories)
             .SelectMany(file => call.Matches(File.ReadAllText(file)).Cast<Match>())
             .SelectMany(m => new[] { m.Groups[1], m.Groups[2], m.Groups[3] }.Where(g => g.Success).Select(g => g.Value))
             .Where(key => texts.GetText(key) == "").Distinct().ToList();

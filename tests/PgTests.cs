@@ -55,7 +55,7 @@ public class PgFixture : IDisposable
                 continue;
             string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
             if (!Directory.Exists(source))
-                source = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(testfile), "..", "015_TelviniaTEDataSource", "sql", name));
+                source = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(testfile), "..", "src", "Telvinia", "TE", "DataSource", "sql", name));
             string link = Path.Combine(System.Windows.Forms.Application.StartupPath, name);
             System.Diagnostics.Process.Start("ln", "-sfn \"" + source + "\" \"" + link + "\"").WaitForExit();
         }

@@ -9,7 +9,7 @@ HOST=${TE_PG_HOST:-pg.te.test}
 ADMIN=${TE_PG_USER:-admin}
 ADMINPW=${TE_PG_PASSWORD:-admin}
 MASTERDB=${TE_PG_MASTERDB:-temaster}
-SQLDIR="$(cd "$(dirname "$0")/.." && pwd)/015_TelviniaTEDataSource/sql"
+SQLDIR="$(cd "$(dirname "$0")/.." && pwd)/src/Telvinia/TE/DataSource/sql"
 
 grep -qE "^127\.0\.0\.1[[:space:]](.*[[:space:]])?$HOST([[:space:]]|\$)" /etc/hosts ||
   echo "127.0.0.1 $HOST" >> /etc/hosts || echo "pg-setup: could not add $HOST to /etc/hosts (set TE_PG_HOST for the tests)" >&2
