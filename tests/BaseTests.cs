@@ -1,4 +1,4 @@
-// Tests of the base parts: 004 Data, 007 Diagnostics, 009 Globalization, 010 IO.Stream, 018 licence file reader.
+// Tests of the base parts: Data, Diagnostics, Globalization, IO.Stream, licence file reader.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -33,7 +33,7 @@ public class BaseTests : IDisposable
         return f;
     }
 
-    // ---- 010 FileReaderWriter: CSV lines in the three encodings with a byte order mark ----
+    // ---- FileReaderWriter: CSV lines in the three encodings with a byte order mark ----
 
     [Theory]
     [InlineData(new byte[] { 0xEF, 0xBB, 0xBF }, FileEncoding.UTF8)]
@@ -87,7 +87,7 @@ public class BaseTests : IDisposable
         }
     }
 
-    // ---- 010 compressed streams over the native stand-in ----
+    // ---- compressed streams over the native stand-in ----
 
     [Fact]
     public void CompressedDataRoundTrip()
@@ -113,7 +113,7 @@ public class BaseTests : IDisposable
         Assert.Throws<IOException>(() => new CompressedMemoryStream(broken).GetUncompressedData());
     }
 
-    // ---- 009 cultures ----
+    // ---- cultures ----
 
     [Fact]
     public void CulturesFromIetfTagsAndTheirComparisons()
@@ -193,7 +193,7 @@ public class BaseTests : IDisposable
         Assert.Equal("Übernehmen", btn.Text);
     }
 
-    // ---- 018 licence file ----
+    // ---- licence file ----
 
     [Fact]
     public void LicenceFileRead()
@@ -209,7 +209,7 @@ public class BaseTests : IDisposable
         Assert.False(new LicenseFile(Path.Combine(dir, "missing.lic")).Exists);
     }
 
-    // ---- 004 history of cell edits ----
+    // ---- history of cell edits ----
 
     static DataTable NewTable()
     {
@@ -283,7 +283,7 @@ public class BaseTests : IDisposable
         Assert.False(h.CanUndo);
     }
 
-    // ---- 004 filters ----
+    // ---- filters ----
 
     [Fact]
     public void FilterExpressionSelectsRows()
@@ -308,7 +308,7 @@ public class BaseTests : IDisposable
         Assert.False(Filter.Check("baz", clone));
     }
 
-    // ---- 007 error log ----
+    // ---- error log ----
 
     [Fact]
     public void ErrorLogWritesTheLoggedTypesOnly()

@@ -1,5 +1,5 @@
-// Tests of the settings, shared components, licence check, translation XML and TEMaster parts (013, 014, 017,
-// 019, 020) through their own code: user settings saved and read back, grid search with each engine, q-gram and
+// Tests of the settings, shared components, licence check, translation XML and TEMaster parts through their own
+// code: user settings saved and read back, grid search with each engine, q-gram and
 // term matching, dummy translation, the text helpers, the licence check without a licence, .dtx and TMX files,
 // task rights and the database factory's connection settings.
 using System;
@@ -42,7 +42,7 @@ public class CoreTests : IDisposable
         try { Directory.Delete(m_dir, true); } catch (IOException) { }
     }
 
-    // ---------------------------------------------------------------- 013 settings
+    // ---------------------------------------------------------------- settings
 
     [Fact]
     public void UserSettings_SavedAndReadBack_CreatesFolder()
@@ -78,7 +78,7 @@ public class CoreTests : IDisposable
         }
     }
 
-    // ---------------------------------------------------------------- 014 search over a grid
+    // ---------------------------------------------------------------- search over a grid
 
     private static DataGridView MakeGrid()
     {
@@ -182,7 +182,7 @@ public class CoreTests : IDisposable
         Assert.Equal(4, r.EndIndex);
     }
 
-    // ---------------------------------------------------------------- 014 matching, dummy translation, text helpers
+    // ---------------------------------------------------------------- matching, dummy translation, text helpers
 
     [Fact]
     public void QGrams_SimilarityOrdersCandidates()
@@ -295,7 +295,7 @@ public class CoreTests : IDisposable
         Assert.Equal("5f4dcc3b5aa765d61d8327deb882cf99", StringOps.CalculateMD5("password"));
     }
 
-    // ---------------------------------------------------------------- 017 licence
+    // ---------------------------------------------------------------- licence
 
     [Fact]
     public void Licence_NoFileNoDongle_RunsAsDemo()
@@ -327,7 +327,7 @@ public class CoreTests : IDisposable
         Assert.False(ValidateLicense.IsValid("TELVINIA_XML", null));
     }
 
-    // ---------------------------------------------------------------- 019 translation files
+    // ---------------------------------------------------------------- translation files
 
     [Fact]
     public void TranslationXml_WrittenCompressedAndReadBack()
@@ -392,7 +392,7 @@ public class CoreTests : IDisposable
         Assert.Equal(De, back.SourceLang);
     }
 
-    // ---------------------------------------------------------------- 020 TEMaster
+    // ---------------------------------------------------------------- TEMaster
 
     [Fact]
     public void TaskRights_WithAndWithoutRights()

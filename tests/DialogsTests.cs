@@ -1,4 +1,4 @@
-// Tests of the bulk operations and filters of the translation window (022) on a file data source:
+// Tests of the bulk operations and filters of the translation window on a file data source:
 // each operation runs through the delegates BulkDelegateInitFact / TranslationWindowBulkDelegateGroup
 // register, each filter through its Start() as the menu click does (dialogs are answered by a timer).
 using System;

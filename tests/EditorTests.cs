@@ -1,6 +1,6 @@
-// Tests of the text editor controls (016 TETextBox/TextArea over the Telvinia.Drawing layer, the
-// grid editor TETextBoxColumn in a SpellCheckDataGridView), the RTF copy (011) and the
-// autocompletion (001/002). Input goes through the controls' own message handling: typed
+// Tests of the text editor controls (TETextBox/TextArea over the Telvinia.Drawing layer, the
+// grid editor TETextBoxColumn in a SpellCheckDataGridView), the RTF copy and the
+// autocompletion. Input goes through the controls' own message handling: typed
 // characters as WM_CHAR to the TextArea's WndProc, keys through ProcessDialogKey (the key map),
 // mouse through the mouse events the handler listens to.
 using System;

@@ -1,4 +1,4 @@
-// Tests of the file data sources (015), translation memory / terminology files and machine translation (003).
+// Tests of the file data sources, translation memory / terminology files and machine translation.
 // Each format test writes a small sample, opens it through DataSourceBase.CreateFileDatasource, edits a
 // target text, saves, reopens and reads the text back.
 using System;

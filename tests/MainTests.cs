@@ -1,4 +1,4 @@
-// Tests of the main window (022 frmMain): opening a project through the File menu's path, editing and
+// Tests of the main window (frmMain): opening a project through the File menu's path, editing and
 // undoing in the translation grid's data, the recent-files list, control files and project settings of an
 // older version, the Expand Cell beside the grid. The window is built on its own thread named "TEMain", as Program.Main does.
 using System;

@@ -1,4 +1,4 @@
-// Tests of the document model, spell check and spreadsheet parts (005, 006, 012) through their own code:
+// Tests of the document model, spell check and spreadsheet parts through their own code:
 // documents of each content type edited (insert, delete, format, field image) and undone/redone, a
 // document copied as the clipboard does it, hunspell words (German umlauts included) with suggestions
 // and the personal dictionary, and sheets written to .xlsx and .xls and read back.
@@ -32,7 +32,7 @@ public class ModelTests : IDisposable
         return PositionFactory.Create(line, column);
     }
 
-    // ---------------------------------------------------------------- 005 document model
+    // ---------------------------------------------------------------- document model
 
     [Theory]
     [InlineData("Text", "Hello World")]
@@ -176,7 +176,7 @@ public class ModelTests : IDisposable
         Assert.Equal("", ec.getCurrentString() + ec.getLimitString() + ec.getSelectString() + ec.getCompleteCursorString());
     }
 
-    // ---------------------------------------------------------------- 006 spell check
+    // ---------------------------------------------------------------- spell check
 
     private const string Dicts = "/usr/share/hunspell/";
 
@@ -226,7 +226,7 @@ public class ModelTests : IDisposable
         }
     }
 
-    // ---------------------------------------------------------------- 012 spreadsheets
+    // ---------------------------------------------------------------- spreadsheets
 
     [Theory]
     [InlineData(".xlsx")]

@@ -1,4 +1,4 @@
-// Tests of the terminology jobs of the main window (022): a .dtx with an embedded TBX opened through the program's
+// Tests of the terminology jobs of the main window: a .dtx with an embedded TBX opened through the program's
 // path, the terminology window shown, the Expand Cell shown beside its term editor, a TBX added to an open project
 // (the current row kept, a term added written to its file at close, its part of speech kept), terminologies removed
 // (the next or none shown), a database terminology made through the dialog, a project database's TBX removed and

@@ -1,4 +1,4 @@
-// Tests of the translation memory in the main window (022): the context window's matches after a .dtx with
+// Tests of the translation memory in the main window: the context window's matches after a .dtx with
 // its TMX opens, the translation memory window shown and searched with no column chosen, its search keeping to the
 // chosen column and saying when nothing is found, no memory created or added on a file project, a translation memory
 // created from the translation memory window and added to a project database, its window listing the entries

@@ -1,4 +1,4 @@
-// Tests of the update check (frmVersionCheck over UpdateCheck), the updater TEUpdater.exe (021) and the dictionary
+// Tests of the update check (frmVersionCheck over UpdateCheck), the updater TEUpdater.exe and the dictionary
 // install of the Help menu, against the stand-in download server stubs/DownloadServer (start.sh: needs root, it maps
 // updates.example and download.example to this machine and serves on ports 80 and 443). The stand-in is found above
 // the test folder, else in $TE_SOURCE_DIR.

@@ -1,5 +1,5 @@
 // Stand-in for the olexlsf COM component (ProgID olexlsf.XLSFileObject, a Windows-only ActiveX
-// reader/writer of Excel .xls files), with only the members Telvinia.Spreadsheet (012) calls.
+// reader/writer of Excel .xls files), with only the members Telvinia.Spreadsheet calls.
 // It reads and writes .xls (BIFF8) through NPOI's HSSF.
 // Conventions (taken from the callers): sheet and cell indexes are 1-based; colours are OLE
 // colours (0x00BBGGRR, as ColorTranslator.ToOle gives); FontHeight is in points; a column

@@ -1,6 +1,6 @@
 /*
  * Stand-in for libhunspell.dll, the Windows build of Hunspell with its old C wrapper
- * (hunspell_* export names), as Telvinia.Data.SpellCheck (006) calls it. Each export hands on
+ * (hunspell_* export names), as Telvinia.Data.SpellCheck calls it. Each export hands on
  * to Debian's libhunspell (Hunspell_* C API). Mono reaches this library through the dllmap
  * for libhunspell.dll in the exe's config. Words pass through as the dictionary's bytes.
  */
