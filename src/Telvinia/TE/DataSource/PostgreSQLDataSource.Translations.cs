@@ -836,10 +836,10 @@ namespace Telvinia.TE.DataSource
                             string host, db;
                             int port;
 
-                            StringOps.GetDBHostPort(d, out host, out db, out port);
+                            StringOps.GetDBHostPort(d, out db, out host, out port);
 
                             // we have only a single tm connection atm
-                            m_connected_translation_memory = new PostgresDBTranslationMemory(m_temaster, host);
+                            m_connected_translation_memory = new PostgresDBTranslationMemory(m_temaster, db);
                         }
                         else if (c == DictionaryType.TMXTM)
                         {
@@ -926,8 +926,8 @@ namespace Telvinia.TE.DataSource
                             string host, db;
                             int port;
 
-                            StringOps.GetDBHostPort(d, out host, out db, out port);
-                            terminologies.Add(new PostgresDBTerminology(m_temaster, host));
+                            StringOps.GetDBHostPort(d, out db, out host, out port);
+                            terminologies.Add(new PostgresDBTerminology(m_temaster, db));
                         }
                         else if (c == DictionaryType.TBXTerm)
                         {
