@@ -240,16 +240,16 @@ namespace Telvinia.TE.Components.Search
 			int currCol = -1;//grid col number in search_arg_col_indices
 			int nextCol = -1;//this is the next selected grid col number
 			int nextRow = Pos.Row;
-			int currRow = Pos.Col;
+			int currGridCol = Pos.Col;
 			if (SearchDown)
 			{
 				for (int i = 0; i < ColIndices.Length; i++)
 				{
-					if (currRow == ColIndices[i]) {currCol = i;break;}
+					if (currGridCol == ColIndices[i]) {currCol = i;break;}
 				}
 				bool wrap;
 				if (currCol < 0) {//current column is not searched: next searched column to its right
-					currCol = Array.FindIndex(ColIndices, c => c > currRow);
+					currCol = Array.FindIndex(ColIndices, c => c > currGridCol);
 					wrap = currCol < 0;
 					if (wrap) currCol = 0;
 				} else {
@@ -262,10 +262,10 @@ namespace Telvinia.TE.Components.Search
 			{
 				for (int i = ColIndices.Length-1; i >-1; i--)
 				{
-					if (currRow == ColIndices[i]) {currCol = i;break;}
+					if (currGridCol == ColIndices[i]) {currCol = i;break;}
 				}
 				if (currCol < 0) {//current column is not searched: next searched column to its left
-					currCol = Array.FindLastIndex(ColIndices, c => c < currRow) + 1;
+					currCol = Array.FindLastIndex(ColIndices, c => c < currGridCol) + 1;
 				}
 				--currCol;//for previous indx
 				if (currCol < 0) { 
