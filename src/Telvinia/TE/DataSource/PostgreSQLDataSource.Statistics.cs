@@ -153,7 +153,7 @@ namespace Telvinia.TE.DataSource {
 			}
 			allCount all = new allCount();
 			foreach (DataRow row in m_tblCache.Rows) {
-				bool translatable = !((bool)row["translatable"]);
+				bool untranslatable = !((bool)row["translatable"]);
 				int id = (int)row["id"];
 				int compression = (int)row["compressed"];
 				String sourcetext = getText(culture, row);
@@ -165,7 +165,7 @@ namespace Telvinia.TE.DataSource {
 						totaltranslatedwords += sourcewordsfiltered.Count;
 				}
 				
-				if (translatable) {
+				if (untranslatable) {
 					all.bruto.text.hiddn += compression;
 					all.bruto.word.hiddn += sourcewordsfiltered.Count * compression;
 					all.netto.text.hiddn ++;
