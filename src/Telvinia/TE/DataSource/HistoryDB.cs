@@ -138,13 +138,13 @@ namespace Telvinia.TE.DataSource
 				DbCommand fittingcommand = m_dbfactory.CreateCommand(connection, String.Format("select * from tbl_history where idx={0}", undoindex));
 				DbDataReader reader = fittingcommand.ExecuteReader();
 				reader.Read();
-                object idx = reader["tid"];
+                object tid = reader["tid"];
                 DataRow row = GetRow(reader["tid"]);
                 string columnname=(string)reader["columnname"];
                 string culture = (string)reader["culture"];
                 string srctb = (string)reader["sourcetable"];
 				reader.Close();
-				fittingcommand = CreateForeignChangesCommand(connection, undoindex, idx, culture, columnname, srctb);
+				fittingcommand = CreateForeignChangesCommand(connection, undoindex, tid, culture, columnname, srctb);
                 long x = (long)fittingcommand.ExecuteScalar();
                 if (x > 0)
                     return HistoryNode.Empty;
@@ -168,20 +168,20 @@ namespace Telvinia.TE.DataSource
 			{
 				DataRow row;
                 string columnname, culture, srctb;
-                object idx, newval;
+                object tid, newval;
 				using (DbConnection connection = m_dbfactory.OpenConnection(false))
 				{
 					DbCommand fittingcommand = m_dbfactory.CreateCommand(connection, String.Format("select * from tbl_history where idx={0}", undoindex.ToString()));
 					DbDataReader reader = fittingcommand.ExecuteReader();
 					reader.Read();
-                    idx = reader["tid"];
+                    tid = reader["tid"];
                     newval = reader["oldvalue"];
                     row = GetRow(reader["tid"]);
                     columnname = (string)reader["columnname"];
                     culture = (string)reader["culture"];
                     srctb = (string)reader["sourcetable"];
 					reader.Close();
-                    fittingcommand = CreateForeignChangesCommand(connection, undoindex, idx, culture, columnname, srctb);
+                    fittingcommand = CreateForeignChangesCommand(connection, undoindex, tid, culture, columnname, srctb);
 					long x = (long) fittingcommand.ExecuteScalar();
 					if (x > 0)
 						return HistoryNode.Empty;
@@ -241,9 +241,9 @@ namespace Telvinia.TE.DataSource
                 string columnname = (string)reader["columnname"];
                 string culture = (string)reader["culture"];
                 string srctb = (string)reader["sourcetable"];
-                object idx = reader["tid"];
+                object tid = reader["tid"];
 				reader.Close();
-                fittingcommand = CreateForeignChangesCommand(connection, redoindex, idx, culture, columnname, srctb);
+                fittingcommand = CreateForeignChangesCommand(connection, redoindex, tid, culture, columnname, srctb);
 				long x = (long)fittingcommand.ExecuteScalar();
 				if (x > 0)
 					return HistoryNode.Empty;
@@ -274,10 +274,10 @@ namespace Telvinia.TE.DataSource
                     string columnname = (string)reader["columnname"];
                     string culture = (string)reader["culture"];
                     string srctb = (string)reader["sourcetable"];
-                    object idx = reader["tid"];
+                    object tid = reader["tid"];
                     object newval = reader["newvalue"];
 					reader.Close();
-                    fittingcommand = CreateForeignChangesCommand(connection, redoindex, idx, culture, columnname, srctb);
+                    fittingcommand = CreateForeignChangesCommand(connection, redoindex, tid, culture, columnname, srctb);
 					long x = (long)fittingcommand.ExecuteScalar(); 
 					if (x > 0)
 						return HistoryNode.Empty;
