@@ -331,8 +331,8 @@ namespace Telvinia.TE.DataSource
             }
 
             int index = 0;
-            int index1 = 0;
-            int index2 = 0;
+            int count1 = 0;
+            int count2 = 0;
 
             if (useascii)
             {
@@ -346,26 +346,26 @@ namespace Telvinia.TE.DataSource
             {
                 // Find strings in sources and targets, and compare their occurences
                 index = 0;
-                index1 = 0;
-                index2 = 0;
+                count1 = 0;
+                count2 = 0;
                 // Each search restarts one character after the last match rather than after its
                 // end, so overlapping matches count: "aa" occurs twice in "aaa".
                 while ((index = value1.IndexOf(s, index)) != -1)
                 {
-                    index1++;
+                    count1++;
                     index++;
                 }
 
                 index = 0;
                 while ((index = value2.IndexOf(s, index)) != -1)
                 {
-                    index2++;
+                    count2++;
                     index++;
                 }
 
                 // Only counts are compared, not positions, so a substring moved elsewhere in the
                 // translation still passes.
-                if (index1 != index2)
+                if (count1 != count2)
                 {
                     return false;
                 }
