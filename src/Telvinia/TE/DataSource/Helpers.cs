@@ -85,7 +85,7 @@ namespace Telvinia.TE.DataSource
 
         #region CRC support
 
-        private const ulong poly = 0xFFFFFFFFUL;
+        private const ulong crcInitXor = 0xFFFFFFFFUL;
 
         private static ulong[] crcLookup = BuildCrcLookup();
 
@@ -120,7 +120,7 @@ namespace Telvinia.TE.DataSource
 
         public static long CalculateCRC(Stream st, long beginPosition, long length)
         {
-            ulong crc = poly;
+            ulong crc = crcInitXor;
             long oldPosition = st.Position;
             long endPosition = beginPosition + length;
             if (endPosition > st.Length)
@@ -144,7 +144,7 @@ namespace Telvinia.TE.DataSource
                 throw;
             }
             st.Position = oldPosition;
-            return Convert.ToInt64(crc ^ poly);
+            return Convert.ToInt64(crc ^ crcInitXor);
         }
 
         public static long CalculateCRC(String text)
@@ -155,12 +155,12 @@ namespace Telvinia.TE.DataSource
 
         public static long CalculateCRC(byte[] by)
         {
-            ulong crc = poly;
+            ulong crc = crcInitXor;
             for (int i = 0; i < by.Length; i++)
             {
                 crc = (crc >> 8) ^ crcLookup[(crc & 0xFF) ^ by[i]];
             }
-            return Convert.ToInt64(crc ^ poly);
+            return Convert.ToInt64(crc ^ crcInitXor);
         }
 
         #endregion
