@@ -589,7 +589,7 @@ namespace Telvinia.TE.DataSource
                     //take a row from the queue and fetch calc from main
                     DataRow r = null;
                     object o = null;
-                    int row = -1;
+                    int rowid = -1;
                     int i = 0;
                     bool queueempty = false;
                     bool ROWresult_saved = false;
@@ -600,10 +600,10 @@ namespace Telvinia.TE.DataSource
                             if (!_workerQ.isEmpty)
                             {
                                 r = _workerQ.DequeueFront();
-                                row = ((int)r["id"]);
+                                rowid = ((int)r["id"]);
                                 if (((bool)r["translatable"]) && AddInfoCallback != null)
                                 {
-                                    o = AddInfoCallback(row);
+                                    o = AddInfoCallback(rowid);
                                 }
                             }
                             else
@@ -627,7 +627,7 @@ namespace Telvinia.TE.DataSource
 
                     //find row number
                     for (i = 0; i < Rows.Count; i++)
-                        if (Equals(Rows[i]["id"], row))
+                        if (Equals(Rows[i]["id"], rowid))
                             break;
 
                     //trigger event or write to dict
@@ -639,16 +639,16 @@ namespace Telvinia.TE.DataSource
                         {
                             lock (results)
                             {
-                                if (results.ContainsKey(row))
-                                    results.Remove(row);
-                                results.Add(row, o);
+                                if (results.ContainsKey(rowid))
+                                    results.Remove(rowid);
+                                results.Add(rowid, o);
                             }
                         }
                         ROWresult_saved = true;
 
                         if (!queueempty & ((_workerMode & resultMode.deliver) == resultMode.deliver && Rows.Count > i))
                         {
-                            onCalcDone(row, i, o);
+                            onCalcDone(rowid, i, o);
                         }
                         queueempty = true;
                     }
