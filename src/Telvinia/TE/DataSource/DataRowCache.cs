@@ -330,12 +330,12 @@ namespace Telvinia.TE.DataSource
             if (sorter != null)
                 rows.Sort(sorter);
 
-            bool hasIDColumnForDddLanguageDataTables = table.Columns.Contains("_id");
+            bool hasID = table.Columns.Contains("_id");
             for (int i = 0; i < rows.Count; i++)
             {
                 if (!rowheights.ContainsKey(rows[i]))
                     rowheights.Add(rows[i], minimumheight);
-                if (hasIDColumnForDddLanguageDataTables) dictrowindex.Add((TKey)rows[i]["_id"], i);
+                if (hasID) dictrowindex.Add((TKey)rows[i]["_id"], i);
                 else dictrowindex.Add((TKey)rows[i][rowkey], i);
             }
             OnCacheChanged();
@@ -369,12 +369,12 @@ namespace Telvinia.TE.DataSource
             rows = retv;
             filters.Add(filter);
 
-            bool hasID4DDD = table.Columns.Contains("_id");
+            bool hasID = table.Columns.Contains("_id");
             for (int i = 0; i < rows.Count; i++)
             {
                 if (!rowheights.ContainsKey(rows[i]))
                     rowheights.Add(rows[i], minimumheight);
-                if (hasID4DDD) dictrowindex.Add((TKey)rows[i]["_id"], i);
+                if (hasID) dictrowindex.Add((TKey)rows[i]["_id"], i);
                 else dictrowindex.Add((TKey)rows[i][rowkey], i);
             }
         }
