@@ -100,11 +100,11 @@ namespace Telvinia.TE.DataSource
             {
                 // Every step below receives this transaction, and each command must be created on
                 // it to run inside the same unit of work.
-                DbTransaction cmd = con.BeginTransaction();
+                DbTransaction transaction = con.BeginTransaction();
 
                 try
                 {
-                    DbCommand command = this.m_dbfactory.CreateCommand(cmd, "select version from tbl_info");
+                    DbCommand command = this.m_dbfactory.CreateCommand(transaction, "select version from tbl_info");
                     object objversion = command.ExecuteScalar();
 
 
@@ -128,158 +128,158 @@ namespace Telvinia.TE.DataSource
                         // starting with the step that adds the version column.
                         case -1:
                             // version  unclear
-                            this.UpgradeToVersion1(cmd);
-                            this.UpgradeToVersion2(cmd);
-                            this.UpgradeToVersion3(cmd);
-                            this.UpgradeToVersion4(cmd);
-                            this.UpgradeToVersion5(cmd);
-                            this.UpgradeToVersion6(cmd);
-                            this.UpgradeToVersion7(cmd);
-                            this.UpgradeToVersion8(cmd);
-                            this.UpgradeToVersion9(cmd);
-                            this.UpgradeToVersion10(cmd);
-                            this.UpgradeToVersion11(cmd);
-                            this.UpgradeToVersion12(cmd);
-                            this.UpgradeToVersion13(cmd);
-                            this.UpgradeToVersion14(cmd);
+                            this.UpgradeToVersion1(transaction);
+                            this.UpgradeToVersion2(transaction);
+                            this.UpgradeToVersion3(transaction);
+                            this.UpgradeToVersion4(transaction);
+                            this.UpgradeToVersion5(transaction);
+                            this.UpgradeToVersion6(transaction);
+                            this.UpgradeToVersion7(transaction);
+                            this.UpgradeToVersion8(transaction);
+                            this.UpgradeToVersion9(transaction);
+                            this.UpgradeToVersion10(transaction);
+                            this.UpgradeToVersion11(transaction);
+                            this.UpgradeToVersion12(transaction);
+                            this.UpgradeToVersion13(transaction);
+                            this.UpgradeToVersion14(transaction);
                             break;
                         case 0:
 
                             // upgrade from version 0 to 1
-                            this.UpgradeToVersion1(cmd);
-                            this.UpgradeToVersion2(cmd);
-                            this.UpgradeToVersion3(cmd);
-                            this.UpgradeToVersion4(cmd);
-                            this.UpgradeToVersion5(cmd);
-                            this.UpgradeToVersion6(cmd);
-                            this.UpgradeToVersion7(cmd);
-                            this.UpgradeToVersion8(cmd);
-                            this.UpgradeToVersion9(cmd);
-                            this.UpgradeToVersion10(cmd);
-                            this.UpgradeToVersion11(cmd);
-                            this.UpgradeToVersion12(cmd);
-                            this.UpgradeToVersion13(cmd);
-                            this.UpgradeToVersion14(cmd);
+                            this.UpgradeToVersion1(transaction);
+                            this.UpgradeToVersion2(transaction);
+                            this.UpgradeToVersion3(transaction);
+                            this.UpgradeToVersion4(transaction);
+                            this.UpgradeToVersion5(transaction);
+                            this.UpgradeToVersion6(transaction);
+                            this.UpgradeToVersion7(transaction);
+                            this.UpgradeToVersion8(transaction);
+                            this.UpgradeToVersion9(transaction);
+                            this.UpgradeToVersion10(transaction);
+                            this.UpgradeToVersion11(transaction);
+                            this.UpgradeToVersion12(transaction);
+                            this.UpgradeToVersion13(transaction);
+                            this.UpgradeToVersion14(transaction);
                             break;
                         case 1:
                             // upgrade from version 1 to 2
-                            this.UpgradeToVersion2(cmd);
-                            this.UpgradeToVersion3(cmd);
-                            this.UpgradeToVersion4(cmd);
-                            this.UpgradeToVersion5(cmd);
-                            this.UpgradeToVersion6(cmd);
-                            this.UpgradeToVersion7(cmd);
-                            this.UpgradeToVersion8(cmd);
-                            this.UpgradeToVersion9(cmd);
-                            this.UpgradeToVersion10(cmd);
-                            this.UpgradeToVersion11(cmd);
-                            this.UpgradeToVersion12(cmd);
-                            this.UpgradeToVersion13(cmd);
-                            this.UpgradeToVersion14(cmd);
+                            this.UpgradeToVersion2(transaction);
+                            this.UpgradeToVersion3(transaction);
+                            this.UpgradeToVersion4(transaction);
+                            this.UpgradeToVersion5(transaction);
+                            this.UpgradeToVersion6(transaction);
+                            this.UpgradeToVersion7(transaction);
+                            this.UpgradeToVersion8(transaction);
+                            this.UpgradeToVersion9(transaction);
+                            this.UpgradeToVersion10(transaction);
+                            this.UpgradeToVersion11(transaction);
+                            this.UpgradeToVersion12(transaction);
+                            this.UpgradeToVersion13(transaction);
+                            this.UpgradeToVersion14(transaction);
                             break;
                         case 2:
                             // upgrade from version 2 to 3
-                            this.UpgradeToVersion3(cmd);
-                            this.UpgradeToVersion4(cmd);
-                            this.UpgradeToVersion5(cmd);
-                            this.UpgradeToVersion6(cmd);
-                            this.UpgradeToVersion7(cmd);
-                            this.UpgradeToVersion8(cmd);
-                            this.UpgradeToVersion9(cmd);
-                            this.UpgradeToVersion10(cmd);
-                            this.UpgradeToVersion11(cmd);
-                            this.UpgradeToVersion12(cmd);
-                            this.UpgradeToVersion13(cmd);
-                            this.UpgradeToVersion14(cmd);
+                            this.UpgradeToVersion3(transaction);
+                            this.UpgradeToVersion4(transaction);
+                            this.UpgradeToVersion5(transaction);
+                            this.UpgradeToVersion6(transaction);
+                            this.UpgradeToVersion7(transaction);
+                            this.UpgradeToVersion8(transaction);
+                            this.UpgradeToVersion9(transaction);
+                            this.UpgradeToVersion10(transaction);
+                            this.UpgradeToVersion11(transaction);
+                            this.UpgradeToVersion12(transaction);
+                            this.UpgradeToVersion13(transaction);
+                            this.UpgradeToVersion14(transaction);
                             break;
                         case 3:
                             // upgrade from version 3 to 4
-                            this.UpgradeToVersion4(cmd);
-                            this.UpgradeToVersion5(cmd);
-                            this.UpgradeToVersion6(cmd);
-                            this.UpgradeToVersion7(cmd);
-                            this.UpgradeToVersion8(cmd);
-                            this.UpgradeToVersion9(cmd);
-                            this.UpgradeToVersion10(cmd);
-                            this.UpgradeToVersion11(cmd);
-                            this.UpgradeToVersion12(cmd);
-                            this.UpgradeToVersion13(cmd);
-                            this.UpgradeToVersion14(cmd);
+                            this.UpgradeToVersion4(transaction);
+                            this.UpgradeToVersion5(transaction);
+                            this.UpgradeToVersion6(transaction);
+                            this.UpgradeToVersion7(transaction);
+                            this.UpgradeToVersion8(transaction);
+                            this.UpgradeToVersion9(transaction);
+                            this.UpgradeToVersion10(transaction);
+                            this.UpgradeToVersion11(transaction);
+                            this.UpgradeToVersion12(transaction);
+                            this.UpgradeToVersion13(transaction);
+                            this.UpgradeToVersion14(transaction);
                             break;
                         case 4:
                             // upgrade from version 4 to 5
-                            this.UpgradeToVersion5(cmd);
-                            this.UpgradeToVersion6(cmd);
-                            this.UpgradeToVersion7(cmd);
-                            this.UpgradeToVersion8(cmd);
-                            this.UpgradeToVersion9(cmd);
-                            this.UpgradeToVersion10(cmd);
-                            this.UpgradeToVersion11(cmd);
-                            this.UpgradeToVersion12(cmd);
-                            this.UpgradeToVersion13(cmd);
-                            this.UpgradeToVersion14(cmd);
+                            this.UpgradeToVersion5(transaction);
+                            this.UpgradeToVersion6(transaction);
+                            this.UpgradeToVersion7(transaction);
+                            this.UpgradeToVersion8(transaction);
+                            this.UpgradeToVersion9(transaction);
+                            this.UpgradeToVersion10(transaction);
+                            this.UpgradeToVersion11(transaction);
+                            this.UpgradeToVersion12(transaction);
+                            this.UpgradeToVersion13(transaction);
+                            this.UpgradeToVersion14(transaction);
                             break;
                         case 5:
                             // upgrade from version 5 to 6
-                            this.UpgradeToVersion6(cmd);
-                            this.UpgradeToVersion7(cmd);
-                            this.UpgradeToVersion8(cmd);
-                            this.UpgradeToVersion9(cmd);
-                            this.UpgradeToVersion10(cmd);
-                            this.UpgradeToVersion11(cmd);
-                            this.UpgradeToVersion12(cmd);
-                            this.UpgradeToVersion13(cmd);
-                            this.UpgradeToVersion14(cmd);
+                            this.UpgradeToVersion6(transaction);
+                            this.UpgradeToVersion7(transaction);
+                            this.UpgradeToVersion8(transaction);
+                            this.UpgradeToVersion9(transaction);
+                            this.UpgradeToVersion10(transaction);
+                            this.UpgradeToVersion11(transaction);
+                            this.UpgradeToVersion12(transaction);
+                            this.UpgradeToVersion13(transaction);
+                            this.UpgradeToVersion14(transaction);
                             break;
                         case 6:
-                            this.UpgradeToVersion7(cmd);
-                            this.UpgradeToVersion8(cmd);this.UpgradeToVersion9(cmd);
-                            this.UpgradeToVersion10(cmd);
-                            this.UpgradeToVersion11(cmd);
-                            this.UpgradeToVersion12(cmd);
-                            this.UpgradeToVersion13(cmd);
-                            this.UpgradeToVersion14(cmd);
+                            this.UpgradeToVersion7(transaction);
+                            this.UpgradeToVersion8(transaction);this.UpgradeToVersion9(transaction);
+                            this.UpgradeToVersion10(transaction);
+                            this.UpgradeToVersion11(transaction);
+                            this.UpgradeToVersion12(transaction);
+                            this.UpgradeToVersion13(transaction);
+                            this.UpgradeToVersion14(transaction);
                             break;
                         case 7:
-                            this.UpgradeToVersion8(cmd);this.UpgradeToVersion9(cmd);
-                            this.UpgradeToVersion10(cmd);
-                            this.UpgradeToVersion11(cmd);
-                            this.UpgradeToVersion12(cmd);
-                            this.UpgradeToVersion13(cmd);
-                            this.UpgradeToVersion14(cmd);
+                            this.UpgradeToVersion8(transaction);this.UpgradeToVersion9(transaction);
+                            this.UpgradeToVersion10(transaction);
+                            this.UpgradeToVersion11(transaction);
+                            this.UpgradeToVersion12(transaction);
+                            this.UpgradeToVersion13(transaction);
+                            this.UpgradeToVersion14(transaction);
                             break;
                         case 8:
-                            this.UpgradeToVersion9(cmd);
-                            this.UpgradeToVersion10(cmd);
-                            this.UpgradeToVersion11(cmd);
-                            this.UpgradeToVersion12(cmd);
-                            this.UpgradeToVersion13(cmd);
-                            this.UpgradeToVersion14(cmd);
+                            this.UpgradeToVersion9(transaction);
+                            this.UpgradeToVersion10(transaction);
+                            this.UpgradeToVersion11(transaction);
+                            this.UpgradeToVersion12(transaction);
+                            this.UpgradeToVersion13(transaction);
+                            this.UpgradeToVersion14(transaction);
                             break;
                         case 9:
-                            this.UpgradeToVersion10(cmd);
-                            this.UpgradeToVersion11(cmd);
-                            this.UpgradeToVersion12(cmd);
-                            this.UpgradeToVersion13(cmd);
-                            this.UpgradeToVersion14(cmd);
+                            this.UpgradeToVersion10(transaction);
+                            this.UpgradeToVersion11(transaction);
+                            this.UpgradeToVersion12(transaction);
+                            this.UpgradeToVersion13(transaction);
+                            this.UpgradeToVersion14(transaction);
                             break;
                         case 10:
-                            this.UpgradeToVersion11(cmd);
-                            this.UpgradeToVersion12(cmd);
-                            this.UpgradeToVersion13(cmd);
-                            this.UpgradeToVersion14(cmd);
+                            this.UpgradeToVersion11(transaction);
+                            this.UpgradeToVersion12(transaction);
+                            this.UpgradeToVersion13(transaction);
+                            this.UpgradeToVersion14(transaction);
                             break;
                         case 11:
-                            this.UpgradeToVersion12(cmd);
-                            this.UpgradeToVersion13(cmd);
-                            this.UpgradeToVersion14(cmd);
+                            this.UpgradeToVersion12(transaction);
+                            this.UpgradeToVersion13(transaction);
+                            this.UpgradeToVersion14(transaction);
                             break;
                         case 12:
-                            this.UpgradeToVersion13(cmd);
-                            this.UpgradeToVersion14(cmd);
+                            this.UpgradeToVersion13(transaction);
+                            this.UpgradeToVersion14(transaction);
                             break;
                         case 13:
-                            this.UpgradeToVersion14(cmd);
+                            this.UpgradeToVersion14(transaction);
                             break;
                         // Already current: no step runs, but the version row is still rewritten
                         // and the empty transaction committed below.
@@ -296,11 +296,11 @@ namespace Telvinia.TE.DataSource
                     // Written only after every step has succeeded, so tbl_info never claims a
                     // version whose steps did not all run. Version 14 is written even when the
                     // database was already at 14.
-                    command = this.m_dbfactory.CreateCommand(cmd, "update tbl_info set version=" + PostgreSQLDataSource.CURRENT_DB_VERSION);
+                    command = this.m_dbfactory.CreateCommand(transaction, "update tbl_info set version=" + PostgreSQLDataSource.CURRENT_DB_VERSION);
                     command.ExecuteNonQuery();
                     // Commit is the last statement in the try block; any exception thrown before
                     // it reaches the rollback below.
-                    cmd.Commit();
+                    transaction.Commit();
 
 
                 }
@@ -309,7 +309,7 @@ namespace Telvinia.TE.DataSource
                     // Undoes every step of this run, then rethrows with the original exception as
                     // the inner exception. A step's own DataSourceException, such as a missing
                     // script, therefore arrives wrapped in this more general one.
-                    cmd.Rollback();
+                    transaction.Rollback();
                     throw new DataSourceException("Database upgrade failed.", ex);
                 }
 
