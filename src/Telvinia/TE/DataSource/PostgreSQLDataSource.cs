@@ -978,14 +978,14 @@ namespace Telvinia.TE.DataSource
 
             string commandtemplate = "";
             // check script directory  
-            DirectoryInfo dirInfoSQLCreateDB = Helpers.TryToFindScripts(S_SCRIPT_UPDATE_DIR);
-            if (dirInfoSQLCreateDB == null)
+            DirectoryInfo dirInfoSQLUpdates = Helpers.TryToFindScripts(S_SCRIPT_UPDATE_DIR);
+            if (dirInfoSQLUpdates == null)
             {
                 throw new DataSourceException("Database Update to Version 13 failed: Script directory SQLUpdateScripts not found.");
             }
 
             // check script directory 
-            FileInfo[] fi = dirInfoSQLCreateDB.GetFiles("V12toV13.sql");
+            FileInfo[] fi = dirInfoSQLUpdates.GetFiles("V12toV13.sql");
             if (fi.Length != 1)
             {
                 throw new DataSourceException("Database Update to Version 13 failed: Script V12toV13.sql not found.");
