@@ -235,8 +235,8 @@ namespace Telvinia.TE.DataSource
         }
 
         private void readRowCount(){
-            OleDbCommand commandCULs = new OleDbCommand("SELECT COUNT(*) FROM " + toTE, con, ta);
-            object o = commandCULs.ExecuteScalar();
+            OleDbCommand commandCount = new OleDbCommand("SELECT COUNT(*) FROM " + toTE, con, ta);
+            object o = commandCount.ExecuteScalar();
             m_rowCount = (int)o;
         }
 
