@@ -48,8 +48,8 @@ namespace Telvinia.TE.DataSource
          }
         
         private static String getconstr(string fn) { return "PROVIDER=MICROSOFT.JET.OLEDB.4.0;DATA SOURCE="+fn+";"; }
-        private OleDbConnection createCon() { return createCOn(m_workfilename); }
-        private static OleDbConnection createCOn(string fn)
+        private OleDbConnection createCon() { return createCon(m_workfilename); }
+        private static OleDbConnection createCon(string fn)
         {            
 
             return new OleDbConnection(getconstr(fn));
@@ -390,7 +390,7 @@ namespace Telvinia.TE.DataSource
             fs.Close();
 
 
-            using (OleDbConnection conn = createCOn(filename))
+            using (OleDbConnection conn = createCon(filename))
             {
 
                 try
