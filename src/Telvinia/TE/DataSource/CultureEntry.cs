@@ -17,15 +17,15 @@ namespace Telvinia.TE.DataSource
 
         public string GetIntColName()
         {
-            return GetEffColName(this.Int);
+            return GetColName(this.Int);
         }
 
         public string GetEffColName()
         {
-            return GetEffColName(this.Eff);
+            return GetColName(this.Eff);
         }
 
-        private string GetEffColName (Cul cul)
+        private string GetColName (Cul cul)
         {
             if (cul != null)
                 return cul.ColNameText;
