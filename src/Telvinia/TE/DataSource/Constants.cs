@@ -74,12 +74,12 @@ namespace Telvinia.TE.DataSource
         }
 
         public static FieldDef[] FIELDS_TRANSLATION = new FieldDef[] { 
-            new FieldDef(Constants.FIELD_TRANSLATION_ID, typeof(Int32), (Int32)0, false, true),
-            new FieldDef(Constants.FIELD_TRANSLATION_CHANGED, typeof(bool), (bool)false, true, false),
-            new FieldDef(Constants.FIELD_TRANSLATION_NEW, typeof(bool), (bool)false, true, false),
-            new FieldDef(Constants.FIELD_TRANSLATION_LINE, typeof(Int32), (Int32)0, false, false),
-            new FieldDef(Constants.FIELD_TRANSLATION_COMPRESSED, typeof(int), (int)0, true, false),
-            new FieldDef(Constants.FIELD_TRANSLATION_TRANSLATABLE, typeof(Boolean), (Boolean)true, true, false),
+            new FieldDef(Constants.FIELD_TRANSLATION_ID, typeof(Int32), 0, false, true),
+            new FieldDef(Constants.FIELD_TRANSLATION_CHANGED, typeof(bool), false, true, false),
+            new FieldDef(Constants.FIELD_TRANSLATION_NEW, typeof(bool), false, true, false),
+            new FieldDef(Constants.FIELD_TRANSLATION_LINE, typeof(Int32), 0, false, false),
+            new FieldDef(Constants.FIELD_TRANSLATION_COMPRESSED, typeof(int), 0, true, false),
+            new FieldDef(Constants.FIELD_TRANSLATION_TRANSLATABLE, typeof(Boolean), true, true, false),
             new FieldDef(Constants.FIELD_TRANSLATION_TEXTTYPE, typeof(string), "Simple", true, false),
             new FieldDef(Constants.FIELD_TRANSLATION_TYPE, typeof(string), TEContentTypes.Undefined.ToString(), true, false)
         };
@@ -87,14 +87,14 @@ namespace Telvinia.TE.DataSource
         public static FieldDef[] FIELDS_COLDEF = new FieldDef[] { 
             new FieldDef(FIELD_COLDEF_NAME, typeof(string), "", false, false),
             new FieldDef(FIELD_COLDEF_TABLE, typeof(string), "", false, false),
-            new FieldDef(FIELD_COLDEF_READONLY, typeof(bool), (bool)false, false, false),
+            new FieldDef(FIELD_COLDEF_READONLY, typeof(bool), false, false, false),
             new FieldDef(FIELD_COLDEF_TYPE, typeof(Type), Type.Missing, false, false),
             new FieldDef(FIELD_COLDEF_DISPLAYNAME, typeof(string), "", false, false),
             new FieldDef(FIELD_COLDEF_XMLEXPORT, typeof(string), "", false, false),
-            new FieldDef(FIELD_COLDEF_VISIBLE, typeof(bool), (bool)false, false, false),
+            new FieldDef(FIELD_COLDEF_VISIBLE, typeof(bool), false, false, false),
             new FieldDef(FIELD_COLDEF_DEFAULTVALUE, typeof(object), null, false, false),
-            new FieldDef(FIELD_COLDEF_ISINTERNAL, typeof(bool), (bool)false, false, false),
-            new FieldDef(FIELD_COLDEF_ISUNIQUE, typeof(bool), (bool)false, false, false),
+            new FieldDef(FIELD_COLDEF_ISINTERNAL, typeof(bool), false, false, false),
+            new FieldDef(FIELD_COLDEF_ISUNIQUE, typeof(bool), false, false, false),
         };
     }
 }

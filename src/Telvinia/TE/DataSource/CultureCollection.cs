@@ -22,7 +22,7 @@ namespace Telvinia.TE.DataSource
 
 		public IEnumerable<CultureEntry> getAllCuls()
 		{
-			return (IEnumerable<CultureEntry>)culs;
+			return culs;
 		}
 
 		public List<CultureEntry> getRefs()

@@ -395,7 +395,7 @@ namespace Telvinia.TE.DataSource
 		{
 			// A missing or unknown reference returns null instead of throwing
 			// KeyNotFoundException.
-			if (m_lengthinfo != null && m_lengthinfo.ContainsKey(lengthref)) { return (LengthInfo)m_lengthinfo[lengthref]; }
+			if (m_lengthinfo != null && m_lengthinfo.ContainsKey(lengthref)) { return m_lengthinfo[lengthref]; }
 			return null;
 		}
 

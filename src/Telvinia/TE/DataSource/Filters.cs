@@ -54,7 +54,7 @@ namespace Telvinia.TE.DataSource
                 bool llong = false;
                 foreach (string line in lines)
                 {
-                    llong |= compareLen((line as string).Length);
+                    llong |= compareLen(line.Length);
                     if (llong)
                         break;
                 }

@@ -666,7 +666,7 @@ namespace Telvinia.TE.DataSource
                     }
                     else
                     {
-                        maintermx = AddTerm(TermType.Term, (string)t1, m_cache.SourceCulture, "", PartOfSpeech.Unspecified, 
+                        maintermx = AddTerm(TermType.Term, t1, m_cache.SourceCulture, "", PartOfSpeech.Unspecified, 
                             groupid == null ? null : relids[(Guid)groupid]);
                         main = maintermx;
                     }
@@ -678,7 +678,7 @@ namespace Telvinia.TE.DataSource
                         {
                             if (!maintermx.ContainsSubTerm(s1.Trim()))
                             {
-                                AddSubTerm(maintermx, TermType.Abbreviation, ((string)s1).Trim());
+                                AddSubTerm(maintermx, TermType.Abbreviation, s1.Trim());
                             }
 
                         }
@@ -695,7 +695,7 @@ namespace Telvinia.TE.DataSource
                         MainTerm maintermx = null;
 
                         if (main != null)
-                            maintermx = AddTerm((tno ? TermType.Term : TermType.NotTerm), (string)t3, m_cache.TargetCulture, "", PartOfSpeech.Unspecified, m_cache.Terms[main]);
+                            maintermx = AddTerm((tno ? TermType.Term : TermType.NotTerm), t3, m_cache.TargetCulture, "", PartOfSpeech.Unspecified, m_cache.Terms[main]);
                         else if (groupid != null)
                         {
                             if (transid != null)
@@ -710,7 +710,7 @@ namespace Telvinia.TE.DataSource
                                 }
                             }
                             else
-                                maintermx = AddTerm((tno ? TermType.Term : TermType.NotTerm), (string)t3, m_cache.TargetCulture, "", PartOfSpeech.Unspecified, relids[(Guid)groupid]);
+                                maintermx = AddTerm((tno ? TermType.Term : TermType.NotTerm), t3, m_cache.TargetCulture, "", PartOfSpeech.Unspecified, relids[(Guid)groupid]);
 
                         }
 
@@ -721,7 +721,7 @@ namespace Telvinia.TE.DataSource
                             {
                                 if (!maintermx.ContainsSubTerm(s1.Trim()))
                                 {
-                                    AddSubTerm(maintermx, TermType.Abbreviation, ((string)s1).Trim());
+                                    AddSubTerm(maintermx, TermType.Abbreviation, s1.Trim());
                                 }
 
                             }

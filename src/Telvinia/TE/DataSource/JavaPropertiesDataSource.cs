@@ -696,7 +696,7 @@ namespace Telvinia.TE.DataSource
 					}
 				}
 
-				string filepath = ((FileStream)(workFileStreamList[lang.Name] as FileReaderWriter)).Name;
+				string filepath = (workFileStreamList[lang.Name] as FileReaderWriter).Name;
 				(workFileStreamList[lang.Name] as FileReaderWriter).Close();
 				FileStream newfilestream = new FileStream(filepath, FileMode.Create, FileAccess.Write);
 				properties.Store(newfilestream, "");

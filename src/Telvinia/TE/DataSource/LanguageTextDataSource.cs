@@ -150,7 +150,7 @@ namespace Telvinia.TE.DataSource
             base.Open();
             try
             {
-                ltext = new LanguageTexts((FileStream)m_workfilestream);
+                ltext = new LanguageTexts(m_workfilestream);
             } catch(System.Xml.Schema.XmlSchemaException ex)
             {
                 throw new DataSourceException("XML validation failed.",ex);

@@ -777,7 +777,7 @@ namespace Telvinia.TE.DataSource
                                     // "<family>,<size>\n".
                                     var ttf = string.Format("{0},{1}\n", ((FontCalcTTF)entry.Value).Font.FontFamily.Name, ((FontCalcTTF)entry.Value).Font.Size.ToString(System.Globalization.CultureInfo.InvariantCulture));
                                     cmd.Parameters.Add(m_dbfactory.CreateParameter("fonttype", DbType.String, "ttf"));
-                                    cmd.Parameters.Add(m_dbfactory.CreateParameter("fontdata", DbType.Binary, System.Text.Encoding.ASCII.GetBytes(ttf.ToString())));
+                                    cmd.Parameters.Add(m_dbfactory.CreateParameter("fontdata", DbType.Binary, System.Text.Encoding.ASCII.GetBytes(ttf)));
                                 }
 
                                 cmd.ExecuteNonQuery();

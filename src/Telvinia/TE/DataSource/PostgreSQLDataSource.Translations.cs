@@ -282,7 +282,7 @@ namespace Telvinia.TE.DataSource
 
                     entry.ContentType = ct;
 
-                    if ((Object)m_lengthinfo != null && m_tblCache.Columns.Contains("LengthRef") && row["LengthRef"] != DBNull.Value)
+                    if (m_lengthinfo != null && m_tblCache.Columns.Contains("LengthRef") && row["LengthRef"] != DBNull.Value)
                     {
                         entry.LengthRef = (string)row["LengthRef"];
                     }
@@ -402,7 +402,7 @@ namespace Telvinia.TE.DataSource
 
                     entry.ContentType = ct;
 
-                    if ((Object)m_lengthinfo != null && m_tblCache.Columns.Contains("LengthRef") && row["LengthRef"] != DBNull.Value)
+                    if (m_lengthinfo != null && m_tblCache.Columns.Contains("LengthRef") && row["LengthRef"] != DBNull.Value)
                     {
                         entry.LengthRef = (string)row["LengthRef"];
                     }

@@ -64,7 +64,7 @@ namespace Telvinia.TE.DataSource
             {
                 return 
                     String.Format("{0}, {1}",
-                    ((StatisticsBase)data).Name, 
+                    data.Name, 
                     ExtDateTime.ToString(DateTime.Now, "G", this.outputCul));
             }
         }

@@ -219,7 +219,7 @@ namespace Telvinia.TE.DataSource {
                             
                             // and save it into the file at cell (where cellline is calulated as
                             // the cell starts at line 2)
-                            worksheet.SetValue((uint)progsum + 2u, (uint)(cinf.pos + 5), curouttext);
+                            worksheet.SetValue(progsum + 2u, (uint)(cinf.pos + 5), curouttext);
                         }
                     } // foreach colpair
                 }

@@ -197,7 +197,7 @@ namespace Telvinia.TE.DataSource {
 			try {
 				// has this DataSource been opened ealier?
 				if ( m_workfilestream != null )
-					m_doc.Load((FileStream) m_workfilestream);
+					m_doc.Load(m_workfilestream);
 
 				// synchronize cultures of datasource and document
 				foreach ( Cul c in m_doc.Cultures )
@@ -350,7 +350,7 @@ namespace Telvinia.TE.DataSource {
 			// clear stream
 			m_workfilestream.Seek(0, SeekOrigin.Begin);
 			m_workfilestream.SetLength(0);
-			xmldoc.Save((FileStream) m_workfilestream);
+			xmldoc.Save(m_workfilestream);
 		}
 
 		void tbxterm_DataChanged(object sender, EventArgs e) {
