@@ -43,9 +43,7 @@ namespace Telvinia.TE.DataSource
 		public CultureEntry refToNon(CultureEntry ce)
 		{
 			Cul cul = CulFac.FromIETF(ce.IntCulStr.Trim('*'), false);
-			CultureEntry ret = new CultureEntry(cul, ce.IntCulStr.Trim('*'));
-
-			return ret;
+			return new CultureEntry(cul, ce.IntCulStr.Trim('*'));
 		}
 
 		public List<CultureEntry> getCulsForImport()
@@ -318,8 +316,7 @@ namespace Telvinia.TE.DataSource
 
         public bool HasIntCul(Cul c)
         {
-            bool has = (this.GetIntIndex(c) > -1);
-            return has;
+            return (this.GetIntIndex(c) > -1);
         }
 
         public bool HasIntCul(string culturestring)

@@ -120,11 +120,7 @@ namespace Telvinia.TE.DataSource
 
         public override String ToString()
         {
-            string myString;
-            
-            myString = String.Format("({0} / Eff: {1} / Int {2})", this.IntCulStr, this.Eff, this.Int);
-            
-            return myString;
+            return String.Format("({0} / Eff: {1} / Int {2})", this.IntCulStr, this.Eff, this.Int);
         }
 
 

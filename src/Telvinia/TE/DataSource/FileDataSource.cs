@@ -363,9 +363,7 @@ namespace Telvinia.TE.DataSource
 
         protected override IniObject GetIniObject()
         {
-            IniObject res = new IniObjectFile(Filename + ".te3.ini", IsReadOnly);
-
-            return res;
+            return new IniObjectFile(Filename + ".te3.ini", IsReadOnly);
         }
 
         protected override History GetHistoryObject()

@@ -41,8 +41,7 @@ namespace Telvinia.TE.DataSource
             List<SimilarTranslation> matches = TM.GetSimilarTranslations(null, sourcetext, contenttype, sourcecul, targetcul, FileName);
             if (matches.Count < 1) return false;
             var results100 = matches.Where(p => p.SimilarityValue == 1).ToList();
-            bool ismulti = results100.Count() > 1;
-            return ismulti;
+            return results100.Count() > 1;
         }
     }
 }

@@ -447,9 +447,7 @@ namespace Telvinia.TE.DataSource
 
         private static String makeBackupFileName(string filename, int backupnum, string format)
         {
-            string backupfilename = String.Format(format, Path.Combine(Path.GetDirectoryName(filename), Path.GetFileNameWithoutExtension(filename)), backupnum, BACKUP_SUFFIX, Path.GetExtension(filename));
-
-            return backupfilename;
+            return String.Format(format, Path.Combine(Path.GetDirectoryName(filename), Path.GetFileNameWithoutExtension(filename)), backupnum, BACKUP_SUFFIX, Path.GetExtension(filename));
         }
 
         #endregion

@@ -619,9 +619,7 @@ namespace Telvinia.TE.DataSource
                 }
             }
 
-            var dataTable = import;
-
-            foreach (DataRow dt in dataTable.Rows)
+            foreach (DataRow dt in import.Rows)
             {
                 Guid? groupid = null;
 

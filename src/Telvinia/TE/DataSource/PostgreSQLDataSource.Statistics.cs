@@ -205,8 +205,7 @@ namespace Telvinia.TE.DataSource {
 		public override string[] GetStatistics(Cul culture) {
 			StatisticsNetto stats = getStats(true);
 			var formatter = new StatsNettoFormatter(LanguageTexts.DefaultTexts.CurrentCulture, stats);
-			string[] linesnetto = formatter.format();
-			return linesnetto;
+			return formatter.format();
 		}
 		
 		private void CreateDefaultDBProperties(DbConnection _conn) {

@@ -528,8 +528,7 @@ namespace Telvinia.TE.DataSource {
             XmlDocument doc = new XmlDocument();
             XmlElement root = doc.CreateElement("root");
             root.InnerXml = escaped;
-            string unescaped = root.InnerText;
-            return unescaped;
+            return root.InnerText;
 		}
         #endregion
     }

@@ -188,8 +188,7 @@ namespace Telvinia.TE.DataSource
         /// </summary>
         public override List<ContentStream> GetReferencedContent(int stringid)
         {
-            List<ContentStream> content = new List<ContentStream>();
-            return content;
+            return new List<ContentStream>();
         }
 
         /// <summary>
@@ -469,8 +468,7 @@ namespace Telvinia.TE.DataSource
         /// </summary>
         public override Dictionary<int, List<int>> GetContentReferences()
         {
-            Dictionary<int, List<int>> dict = new Dictionary<int, List<int>>();
-            return dict;
+            return new Dictionary<int, List<int>>();
         }
 
         /// <summary>
