@@ -30,12 +30,12 @@ namespace Telvinia.IO.Stream
 			uint fromsize, tosize;
 
 			byte[] frombuf = new byte[this.Length];
-			tosize = (uint) this.Read(frombuf, 0, (int)this.Length);
+			fromsize = (uint) this.Read(frombuf, 0, (int)this.Length);
 
-			fromsize = CompressionWrappers.CalcDecompressSize(frombuf, (uint)this.Length);
-			byte[] tobuf = new byte[fromsize];
+			tosize = CompressionWrappers.CalcDecompressSize(frombuf, (uint)this.Length);
+			byte[] tobuf = new byte[tosize];
 			
-			if (!CompressionWrappers.DecompressData(frombuf, tosize, tobuf, ref fromsize))
+			if (!CompressionWrappers.DecompressData(frombuf, fromsize, tobuf, ref tosize))
 			{
 				throw new IOException("could not decompress the data");
 			}
