@@ -69,11 +69,11 @@ namespace Telvinia.Diagnostics
       DateTime time= DateTime.Now;
       string user = SystemInformation.UserName;
       string computer = SystemInformation.ComputerName;
-      string assemblyName = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-      string message = string.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}", time.ToString(), assemblyName,
+      string version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
+      string message = string.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}", time.ToString(), version,
         computer, user, Enum.GetName(typeof(ErrorType), type), content);
       Write(message);
-      OnErrorOccured(time, computer, user, assemblyName, content);
+      OnErrorOccured(time, computer, user, version, content);
     }
 
     public static void Write(Exception exc)
