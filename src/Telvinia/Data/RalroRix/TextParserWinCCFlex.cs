@@ -207,8 +207,8 @@ namespace Telvinia.Data.RalroRix
 		
 		private void _CreateImage(XmlTextReader reader, IDocument doc)
 		{
-			string type = reader.ReadOuterXml();
-			byte[] buffer = Encoding.UTF8.GetBytes(type);
+			string xmltext = reader.ReadOuterXml();
+			byte[] buffer = Encoding.UTF8.GetBytes(xmltext);
 			MemoryStream stream = new MemoryStream();
 			stream.Write(buffer, 0, buffer.Length);
 			stream.Seek(0, SeekOrigin.Begin);
@@ -305,7 +305,7 @@ namespace Telvinia.Data.RalroRix
 				}
 			}
 			FieldImageWinCCflex img = new FieldImageWinCCflex(handle, length, decplaces, field_type, datatype,
-			                                                  listtaghandle, handletype, type);
+			                                                  listtaghandle, handletype, xmltext);
 			img.Font = new Font("Courier New", _def_font.Size);
 			if(field_type == FieldType.Textlist)
 				img.ListTagHandle = listtaghandle;
