@@ -64,7 +64,7 @@ namespace Telvinia.Data.RalroRix
 
 		ImageEntry[] GetImages(int line);
 
-		ImageEntry[] GetImages(IPosition p, int XXX);
+		ImageEntry[] GetImages(IPosition p, int length);
 
 		ImageEntry[] GetImages(int line, int column, int length);
 
@@ -162,7 +162,7 @@ namespace Telvinia.Data.RalroRix
 
         void MergeSegments(System.Collections.Generic.List<GeneralSelection[]> segments);
 
-		IPosition Merge(IDocument doc, IPosition p, bool XXX);
+		IPosition Merge(IDocument doc, IPosition p, bool queued);
 
 		UndoStack UndoStack { get; }
 
