@@ -19,9 +19,9 @@ namespace Telvinia.Globalization
         {
             double faktorLargest = 0.5;
             var russian = CulFac.FromIETF("ru-RU", false);
-            var largesRSunlenth = CultureToRunlength[russian];
+            var russianRunLength = CultureToRunlength[russian];
 
-            var resultFuktor = faktorLargest / (largesRSunlenth - 1);
+            var resultFuktor = faktorLargest / (russianRunLength - 1);
             return resultFuktor;
         }
 
