@@ -161,7 +161,7 @@ namespace Telvinia.AutoCompletion
 
             try
             {
-                if (Showing != null) Showing(sender ?? this, args ?? null);
+                if (Showing != null) Showing(sender ?? this, args);
             }
             catch (CompletionException) { }
             catch (Exception) { HandleError(); }
@@ -174,7 +174,7 @@ namespace Telvinia.AutoCompletion
 
             try
             {
-                if (Hiding != null) Hiding(sender ?? this, args ?? null);
+                if (Hiding != null) Hiding(sender ?? this, args);
             }
             catch (CompletionException) { }
             catch (Exception) { HandleError(); }

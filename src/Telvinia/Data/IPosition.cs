@@ -56,7 +56,7 @@ namespace Telvinia.Data {
 		#endregion
 		public override bool Equals(object obj) {
 			IPosition pos=obj as IPosition;
-			if(pos as IPosition==null) {
+			if(pos==null) {
 				return false;
 			}
 			if(Line==pos.Line && Column==pos.Column)

@@ -107,7 +107,7 @@ namespace Telvinia.Data {
                 throw new System.ArgumentException("must not be null", "value");
             }
             IPositionRO otherpos = value as IPositionRO;
-            if (otherpos == (IPositionRO)null) {
+            if (otherpos == null) {
                 throw new System.ArgumentException("must be a position", "value");
             }
 

@@ -271,7 +271,7 @@ namespace Telvinia.Globalization
                 }
                 if (control is ToolStripDropDownItem)
                 {
-                    ToolStripDropDownItem d = (ToolStripDropDownItem)(object)i;
+                    ToolStripDropDownItem d = (ToolStripDropDownItem)i;
                     foreach (ToolStripItem item in d.DropDownItems)
                     {
                         LocalizeControls(item, prefix);

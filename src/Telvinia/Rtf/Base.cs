@@ -837,7 +837,7 @@ namespace Telvinia.Rtf
             {
                 if (value.Where(p => !(p is Section)).Count() > 0)
                     throw new ArgumentException();
-                _children = (IEnumerable<Section>)value.Cast<Section>();
+                _children = value.Cast<Section>();
             }
         }
         protected internal override void terminate(StreamWriter w)

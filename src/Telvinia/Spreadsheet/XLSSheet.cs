@@ -109,7 +109,7 @@ namespace Telvinia.Spreadsheet
             List<string> col = new List<string>();
             for (int i = 1; i <= m_sheet.Columns.Count; ++i)
             {
-                col.Add(m_sheet.Cells.Cell((int)rowindex, (int)i).ValueAsString);
+                col.Add(m_sheet.Cells.Cell((int)rowindex, i).ValueAsString);
             }
             return col.ToArray();
         }

@@ -2344,7 +2344,7 @@ namespace Telvinia.Data.RalroRix
 		protected void onTextChanged(object sender = null, EventArgs args = null)
 		{
 			// The sender defaults to this document; the args stay null when none are given.
-			if(this.TextChanged != null) this.TextChanged(sender ?? this, args ?? null);
+			if(this.TextChanged != null) this.TextChanged(sender ?? this, args);
 		}
 
 		/// <summary>

@@ -751,7 +751,7 @@ namespace Telvinia.Data.RalroRix {
 		public override IDocument ParseData(string data) {
 			if (data.Contains("field ref"))
 				Console.WriteLine("gefunden field");
-			IDocument doc = (IDocument)new Document(Telvinia.TE.Components.TEContentTypes.TIAV11);
+			IDocument doc = new Document(Telvinia.TE.Components.TEContentTypes.TIAV11);
 
 			doc.DefaultFormat.Font = this._def_font;
 			doc.DefaultFormat.BgColor = this._def_bg_color;
