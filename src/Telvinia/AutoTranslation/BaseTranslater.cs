@@ -58,13 +58,11 @@ namespace Telvinia.AutoTranslation
         {
             var Culs = Culs3;
             if (Culs3 == null) { return false; }
-            var b = (Culs.Contains(sourceculhome) || Culs.Contains(sourceculhome.getNeutral())) && (Culs.Contains(targetculhome) || Culs.Contains(targetculhome.getNeutral()));
-            return b;
+            return (Culs.Contains(sourceculhome) || Culs.Contains(sourceculhome.getNeutral())) && (Culs.Contains(targetculhome) || Culs.Contains(targetculhome.getNeutral()));
         }
         public virtual bool TranslationPossible(TranslationRequest req)
         {
-            bool b = TranslationPossible(req.srcCul, req.tgtCul);
-            return b;
+            return TranslationPossible(req.srcCul, req.tgtCul);
         }
         public string CultureToLanguage(Cul culture)
         {

@@ -18,13 +18,11 @@ namespace Telvinia.AutoTranslation
         public string template { get { return TranslationServiceAddresses.DeepL + "/v1/translate?text={0}&source_lang={1}&target_lang={2}&auth_key={3}&preserve_formatting={4}&split_sentences={5}"; } }
         public string BuildReq(string srccul, string tgtcul, string srctxt, bool preserveFormat, bool splitsent, bool taghandling)
         {
-            string tout = string.Format(template, srctxt, srccul, tgtcul, ApiKey, preserveFormat ? "1" : "0", splitsent ? "1" : "0");
-            return tout;
+            return string.Format(template, srctxt, srccul, tgtcul, ApiKey, preserveFormat ? "1" : "0", splitsent ? "1" : "0");
         }
         public string sentdumy(string s)
         {
-            string r = "{\"translations\":[{\"detected_source_language\":\"DE\",\"text\":\"test Dachshund goes for a walk\"}]}";
-            return r;
+            return "{\"translations\":[{\"detected_source_language\":\"DE\",\"text\":\"test Dachshund goes for a walk\"}]}";
         }
         public string sentreal(string s)
         {
@@ -59,8 +57,7 @@ namespace Telvinia.AutoTranslation
                     .Select(p => p.text).ToList();
             }
             else { return null; }
-            var rett = sss.FirstOrDefault();
-            return rett;
+            return sss.FirstOrDefault();
         }
         public override void DoWork2(TranslationRequest tr)
         {

@@ -38,8 +38,7 @@ namespace Telvinia.Data {
 			throw new NotSupportedException();
 		}
 		public string getAsString(bool isStartingExpression=false, bool isTerminatingExpression=false) {
-			string ret=(isStartingExpression ? "":leadingWS+prefix)+word+(isTerminatingExpression ? "":suffix+trailingWS);
-			return ret;
+			return (isStartingExpression ? "":leadingWS+prefix)+word+(isTerminatingExpression ? "":suffix+trailingWS);
 		}
 
 	}

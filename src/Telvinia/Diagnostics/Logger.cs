@@ -31,8 +31,7 @@ namespace Telvinia.Diagnostics
         string logname = Path.Combine(logpath, string.Format("{0}_{1}_{2}_{3}.TXT",
           filename, DateTime.Now.ToShortDateString().Replace('.', '_').Replace('/', '_'),
           DateTime.Now.ToShortTimeString().Replace(':', '_'), Environment.MachineName));
-        StreamWriter writer= new StreamWriter(new FileStream(logname, FileMode.Append, FileAccess.Write, FileShare.ReadWrite));
-        return writer;
+        return new StreamWriter(new FileStream(logname, FileMode.Append, FileAccess.Write, FileShare.ReadWrite));
       }
       catch (Exception exc)
       {

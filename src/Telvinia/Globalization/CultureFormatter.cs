@@ -4,8 +4,7 @@ namespace Telvinia.Globalization
     {
         public static string getFormattedCul(Cul cul)
         {
-            string tmp = string.Format("{0, -4} / {1}", cul.IetfLanguageTag, cul.DisplayName);
-            return tmp;
+            return string.Format("{0, -4} / {1}", cul.IetfLanguageTag, cul.DisplayName);
         }
     }
 }

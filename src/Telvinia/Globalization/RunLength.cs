@@ -21,8 +21,7 @@ namespace Telvinia.Globalization
             var russian = CulFac.FromIETF("ru-RU", false);
             var russianRunLength = CultureToRunlength[russian];
 
-            var resultFuktor = faktorLargest / (russianRunLength - 1);
-            return resultFuktor;
+            return faktorLargest / (russianRunLength - 1);
         }
 
         private const double FallBackRunLength = 1.15;
@@ -107,8 +106,7 @@ namespace Telvinia.Globalization
         /// </remarks>
         public static double getRunLengthPercent(Cul cisource, Cul citarget)
         {
-            var result = (int)(getRunLength(citarget) / getRunLength(cisource) * 100);
-            return result;
+            return (int)(getRunLength(citarget) / getRunLength(cisource) * 100);
         }
 
     }
@@ -157,8 +155,7 @@ namespace Telvinia.Globalization
 
         public CodePage EnumToPage(CodePageEnum cp)
         {
-        	var result = this.pages[(int)cp];
-            return result;
+            return this.pages[(int)cp];
         }
 
         public List<CodePage> EnumToPage(List<CodePageEnum> cp)

@@ -91,8 +91,7 @@ namespace Telvinia.Spreadsheet
         #region Methods
         public object GetCustomPropertyValue(string Name)
         {
-            object op = m_xlsfile.Workbook.Properties.GetCustomPropertyValue(Name);
-            return op;
+            return m_xlsfile.Workbook.Properties.GetCustomPropertyValue(Name);
         }
 
         public void GetCustomPropertyValue(string Name, Object Value)

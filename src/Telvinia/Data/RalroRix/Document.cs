@@ -1519,8 +1519,7 @@ namespace Telvinia.Data.RalroRix
 		/// </summary>
 		public IPosition GetTextPosition(IPosition pos)
 		{
-			IPosition retval = this.GetTextPosition(pos.Line, pos.Column);
-			return retval;
+			return this.GetTextPosition(pos.Line, pos.Column);
 		}
 
 		/// <summary>

@@ -36,9 +36,7 @@ namespace Telvinia.Data.RalroRix {
 
 			TextParserBase parser = GetParser(contenttype);
 
-			IDocument doc = parser.ParseData(content);
-			
-			return doc;
+			return parser.ParseData(content);
 		}
 
 		#endregion
