@@ -148,7 +148,7 @@ namespace Telvinia.AutoCompletionImp
 
 		protected string getDisplayedString(string s)
 		{
-			return s.Replace(Environment.NewLine, endlineReplacement).Replace("\t", tabReplacement); ;
+			return s.Replace(Environment.NewLine, endlineReplacement).Replace("\t", tabReplacement);
 		}
 
 		#endregion

@@ -90,7 +90,7 @@ namespace Telvinia.Spreadsheet
             {
                 m_sheet.Cells[rowindex, colindex].Style.WrapText = true;
             }
-            m_sheet.Cells[rowindex, colindex].Value = value; ;
+            m_sheet.Cells[rowindex, colindex].Value = value;
         }
 
         public override void SetValue(uint rowindex, uint colindex, string value)
