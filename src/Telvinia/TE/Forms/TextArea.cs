@@ -1866,7 +1866,7 @@ namespace Telvinia.TE.Forms {
         private void _UpdateLines(DocumentEventArgs e) {
             // Keep in mind that a cluster never exceeds more than one line.
             int lines = 0;           
-            bool delete = false;
+            bool insert = false;
             bool update = false;
             int tmp = 0;                // Used for e.g. index-arithmetic
             int secchange = 0;
@@ -1893,11 +1893,11 @@ namespace Telvinia.TE.Forms {
                 secchange = Document.LineCount - _cache.Count;
                 for (int currline = 0; currline <= lines; currline++) {
                     tmp = e.Start.Line + currline;
-                    delete = update && secchange > 0 && e.Type == DocumentEventType.Insert;
-                    if (delete) secchange--;
+                    insert = update && secchange > 0 && e.Type == DocumentEventType.Insert;
+                    if (insert) secchange--;
 
-                    _CacheLine(g, tmp, delete);
-                    _StoreLineSize(g, tmp, delete);
+                    _CacheLine(g, tmp, insert);
+                    _StoreLineSize(g, tmp, insert);
                 }
 
                 for (int line = 0; line < _document.LineCount; line++) {
