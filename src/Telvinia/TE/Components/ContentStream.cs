@@ -141,8 +141,8 @@ namespace Telvinia.TE.Components
         {
             // List based on file types leading to possible macro execution on import
             // source: http://support.microsoft.com/kb/262582
-            string[] imageTypes = new string[] { "xnk", "wsh", "wsf", "wsc", "ws", "vsw", "vsmacros", "vbs", "vbe", "vb", "url", "tmp", "shs", "shb", "sct", "scr", "scf", "reg", "pst", "psc2", "psc1", "ps2xml", "ps2", "ps1xml", "ps1", "prg", "prf", "plg", "pif", "pcd", "ops", "mst", "msp", "msi", "msh2xml", "msh1xml", "mshxml", "msh2", "msh1", "msh", "msc", "mdz", "mdw", "mdt", "mde", "mdb", "mda", "maw", "mav", "mau", "mat", "mas", "mar", "maq", "mam", "mag", "maf", "mad", "lnk", "ksh", "jse", "js", "its", "isp", "ins", "inf", "hta", "hlp", "fxp", "exe", "der", "csh", "crt", "cpl", "com", "cmd", "chm", "cer", "bat", "bas", "asp", "app", "adp", "ade" };
-            return Array.Exists(imageTypes, s => s == type.ToLowerInvariant());
+            string[] unsafeTypes = new string[] { "xnk", "wsh", "wsf", "wsc", "ws", "vsw", "vsmacros", "vbs", "vbe", "vb", "url", "tmp", "shs", "shb", "sct", "scr", "scf", "reg", "pst", "psc2", "psc1", "ps2xml", "ps2", "ps1xml", "ps1", "prg", "prf", "plg", "pif", "pcd", "ops", "mst", "msp", "msi", "msh2xml", "msh1xml", "mshxml", "msh2", "msh1", "msh", "msc", "mdz", "mdw", "mdt", "mde", "mdb", "mda", "maw", "mav", "mau", "mat", "mas", "mar", "maq", "mam", "mag", "maf", "mad", "lnk", "ksh", "jse", "js", "its", "isp", "ins", "inf", "hta", "hlp", "fxp", "exe", "der", "csh", "crt", "cpl", "com", "cmd", "chm", "cer", "bat", "bas", "asp", "app", "adp", "ade" };
+            return Array.Exists(unsafeTypes, s => s == type.ToLowerInvariant());
         }
 
         #endregion Public Methods
