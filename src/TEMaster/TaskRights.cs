@@ -18,18 +18,18 @@ namespace TEMaster
     public class TaskRights
     {
 	private User m_user;
-	private TaskType m_taskid;
+	private TaskType m_tasktype;
 
-	public TaskRights(User user, TaskType taskid)
+	public TaskRights(User user, TaskType tasktype)
 	{
 	    m_user = user;
-	    if (Enum.IsDefined(typeof(TaskType), taskid))
+	    if (Enum.IsDefined(typeof(TaskType), tasktype))
 	    {
-		m_taskid = taskid;
+		m_tasktype = tasktype;
 	    }
 	    else
 	    {
-		m_taskid = TaskType.Project;
+		m_tasktype = TaskType.Project;
 	    }
 	}
 
@@ -40,7 +40,7 @@ namespace TEMaster
 
 	public TaskType TaskType
 	{
-	    get { return m_taskid; }
+	    get { return m_tasktype; }
 	}
 
 	public bool IsAdmin
@@ -174,7 +174,7 @@ namespace TEMaster
 
 	public bool IsSupportedEditState(EditState state)
 	{
-	    switch (m_taskid)
+	    switch (m_tasktype)
 	    {
 	    case TaskType.Preparation:
 		return state == EditState.NotEdited
