@@ -825,7 +825,7 @@ namespace Telvinia.TE.XML
         {
             int id = -1;
             // determine current ids
-            List<int> ids = GetTermEntryIds();
+            List<int> ids = GetTranslationIds();
             foreach (int foundid in ids)
             {
                 if (foundid > id)
@@ -881,7 +881,7 @@ namespace Telvinia.TE.XML
         /// Returns all ids of the translations in here
         /// </summary>
         /// <returns></returns>
-        private List<int> GetTermEntryIds()
+        private List<int> GetTranslationIds()
         {
             List<int> retlist = new List<int>();
             foreach (XmlNode node in m_node_translation.SelectNodes("string"))
