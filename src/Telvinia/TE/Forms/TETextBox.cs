@@ -47,7 +47,7 @@ namespace Telvinia.TE.Forms
 		private const int WM_COPY         =         769;
 		private const int WM_PASTE        =         770;
 		private const int WM_CLEAR        =         771;
-		private const int WM_KEYDOWN      =         257;
+		private const int WM_KEYUP        =         257;
 		
 		/// <summary>
 		/// Hosts the TextArea; every forwarding member reaches the editor through its _TextArea, so
