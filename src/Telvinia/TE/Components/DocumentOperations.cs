@@ -55,8 +55,8 @@ namespace Telvinia.TE.Components
 		{
             var result = doc.getLineIndices(line);
             var sel_to_split_text = doc.GetTextBufferText(result.Start,result.Length);
-            var result23 = StringOps.SplitWordsIncludeTrailingWhitespace(sel_to_split_text, TrailingWS);
-			var fullList = result23.Select(p =>SelectionFactory.CreateFromStartAndStop(result.Start + p.offset, result.Start + p.offset + p.word.Length)).ToArray();
+            var words = StringOps.SplitWordsIncludeTrailingWhitespace(sel_to_split_text, TrailingWS);
+			var fullList = words.Select(p =>SelectionFactory.CreateFromStartAndStop(result.Start + p.offset, result.Start + p.offset + p.word.Length)).ToArray();
 			return fullList;
 
 		}
