@@ -231,14 +231,14 @@ namespace Telvinia.TE.Forms
 						ToolStripMenuItem ignore = new ToolStripMenuItem(LanguageTexts.DefaultTexts.GetText("translationMenu.IgnoreSpellCheckEntry"));
 						ignore.Click += (s, ea) =>
 						{
-							((SpellCheck)targetbox.SpellCheck).Ignore(word);
+							targetbox.SpellCheck.Ignore(word);
 							targetbox.CheckSpelling();
 						};
 						menu.Items.Insert(index++, ignore);
 						ToolStripMenuItem add = new ToolStripMenuItem(LanguageTexts.DefaultTexts.GetText("translationMenu.AddSpellCheckEntry"));
 						add.Click += (s, ea) =>
 						{
-							((SpellCheck)targetbox.SpellCheck).Add(word);
+							targetbox.SpellCheck.Add(word);
 							targetbox.CheckSpelling();
 						};
 						menu.Items.Insert(index++, add);

@@ -13,7 +13,7 @@ namespace Telvinia.TE.Forms
 			get { return m_font; }
 		}
 
-		private static IntPtr m_unicontext = (IntPtr)Uniscribe.CreateContext();
+		private static IntPtr m_unicontext = Uniscribe.CreateContext();
 
 		private Font m_font;
 

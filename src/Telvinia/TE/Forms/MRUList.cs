@@ -84,7 +84,7 @@ namespace Telvinia.TE.Forms
 				for (int i = 0; i < this.list.Count; i++)
 				{
 					string name = this.list[i];
-					key.SetValue(string.Format("{0}{1}", REG_KEYWORD, i), (object)name, RegistryValueKind.String);
+					key.SetValue(string.Format("{0}{1}", REG_KEYWORD, i), name, RegistryValueKind.String);
 				}
 				key.Close();
 			}

@@ -902,7 +902,7 @@ namespace Telvinia.TE.Forms {
 
             DataFormats.Format dform = DataFormats.GetFormat(Telvinia.Data.RalroRix.Properties.Resources.DATAFORMAT);
 
-            string text = Document.GetText(selectionstart, selectionend) as string;
+            string text = Document.GetText(selectionstart, selectionend);
             Document ddoc = Document.GetSelection(selectionstart, selectionend) as Document;
 
             DataObject dataobj = new DataObject();
@@ -940,7 +940,7 @@ namespace Telvinia.TE.Forms {
             }
 
             // Pasting the clipboard-content has to fit the max length allowance
-            if (ddoc.Size + (int)Document.Size > MaximumLength)
+            if (ddoc.Size + Document.Size > MaximumLength)
                 return;
 
             IPosition pos =
@@ -971,7 +971,7 @@ namespace Telvinia.TE.Forms {
 
             if(text != null) {
                 // Check whether the string to be pasted fits the max length allowance
-                if(text.Length + (int)Document.Size > this.MaximumLength)
+                if(text.Length + Document.Size > this.MaximumLength)
                     return;
 
                 IPositionRO pos = Document.Insert(Caret.Line, Caret.Column, text);

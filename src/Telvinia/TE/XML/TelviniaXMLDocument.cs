@@ -277,7 +277,7 @@ namespace Telvinia.TE.XML
                                 }
                             }
                             FontCalcCSV calccsv = new FontCalcCSV(id, chrinfo);
-                            retval.Add(id, (FontCalc)calccsv);
+                            retval.Add(id, calccsv);
                             break;
                     }
                 }
