@@ -2565,8 +2565,7 @@ namespace TEMaster
             // the guid ProjectId is only required, already allocated databases
             if (!Regex.Match(internaldbname, "_V\\d+$").Success && internaldbname.StartsWith("trans_"))
             {
-                Database db = new Database(id, internaldbname, server, port, Guid.Empty, 1, "", Guid.Empty, Guid.Empty);
-                return db;
+                return new Database(id, internaldbname, server, port, Guid.Empty, 1, "", Guid.Empty, Guid.Empty);
             }
 
             Regex r = new Regex("trans_(.*)_V(\\d*)$");
@@ -2574,8 +2573,7 @@ namespace TEMaster
             if (m.Groups.Count != 3)
                 throw new ArgumentException("Illegal internal database name " + internaldbname);
 
-            Database db2 = new Database(id, internaldbname, server, port, Guid.Empty, Convert.ToInt32(m.Groups[2].Value), "", Guid.Empty, Guid.Empty);
-            return db2;
+            return new Database(id, internaldbname, server, port, Guid.Empty, Convert.ToInt32(m.Groups[2].Value), "", Guid.Empty, Guid.Empty);
         }
 
         public Database CreateDatabase(string dbname, int version, string versiontext)

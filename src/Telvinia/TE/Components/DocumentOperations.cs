@@ -56,8 +56,7 @@ namespace Telvinia.TE.Components
             var result = doc.getLineIndices(line);
             var sel_to_split_text = doc.GetTextBufferText(result.Start,result.Length);
             var words = StringOps.SplitWordsIncludeTrailingWhitespace(sel_to_split_text, TrailingWS);
-			var fullList = words.Select(p =>SelectionFactory.CreateFromStartAndStop(result.Start + p.offset, result.Start + p.offset + p.word.Length)).ToArray();
-			return fullList;
+			return words.Select(p =>SelectionFactory.CreateFromStartAndStop(result.Start + p.offset, result.Start + p.offset + p.word.Length)).ToArray();
 
 		}
 	}

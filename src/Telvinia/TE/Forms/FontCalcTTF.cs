@@ -47,8 +47,7 @@ namespace Telvinia.TE.Forms
 			using (Control c = new Control())
 			using (Graphics g = c.CreateGraphics())
 			{
-				Size result = DocumentDraw.GetTextSize(m_unicontext, g, m_font, text, false);
-				return result;
+				return DocumentDraw.GetTextSize(m_unicontext, g, m_font, text, false);
 			}
 		}
 	}

@@ -104,8 +104,6 @@ namespace Telvinia.TE.Forms
             {
                 if (EditingControlDataGridView is SpellCheckDataGridView)
                 {
-                    System.Drawing.Color wordFoundColor = (EditingControlDataGridView as SpellCheckDataGridView).errorColor;
-
                     return (EditingControlDataGridView as SpellCheckDataGridView).errorColor;
                 }
                 else

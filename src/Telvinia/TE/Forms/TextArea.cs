@@ -236,8 +236,7 @@ namespace Telvinia.TE.Forms {
                     size.Width += imageWidthUntilNowInPx;
 
                     if ((!_IsRtl && size.Width > ClientPos.X) || (_IsRtl && size.Width > Width - ClientPos.X)) {
-                        IPosition result = PositionFactory.Create(line, column);
-                        return result;
+                        return PositionFactory.Create(line, column);
                     }
                 }
             }
@@ -614,8 +613,7 @@ namespace Telvinia.TE.Forms {
 
         public IPosition GetPositionFromPoint(Point p) {
             CaretImagePos imgpos = CaretImagePos.None;
-            IPosition pos = GetPositionFromPoint(p, ref imgpos);
-            return pos;
+            return GetPositionFromPoint(p, ref imgpos);
         }
 
         /* Returns the position nearest to the specified point, returns
@@ -2132,8 +2130,7 @@ namespace Telvinia.TE.Forms {
             get {
                 if (_textbox.Parent != null) {
                     Type type = typeof(DataGrid);
-                    bool x = type.IsInstanceOfType(_textbox.Parent);
-                    return x;
+                    return type.IsInstanceOfType(_textbox.Parent);
                 }
 
                 return false;

@@ -195,9 +195,7 @@ namespace Telvinia.TE.Components.Search
 
         private SearchResult findNextCell(GridTraverser gt, SearchEventArgs e)
         {
-            SearchResult ret = DocFindFromPositionEnd(gt, e);
-
-            return ret;
+            return DocFindFromPositionEnd(gt, e);
         }
 
         private SearchResult findNextGrid(GridTraverser gt, SearchEventArgs e)

@@ -62,8 +62,7 @@ namespace Telvinia.TE.Components.Search
 			var eng = new SearchEngineRegex();
 			var plain = e.Clone() as SearchEventArgs;
 			plain.SearchText = Regex.Escape(e.SearchText);
-			SearchResult result = eng.StringFind(txt,index,plain);
-			return result;
+			return eng.StringFind(txt,index,plain);
 		
 		}
 		//---------------------------------------------------------------------------------------

@@ -14,8 +14,7 @@ namespace Telvinia.TE.Components.Search
 
 		String invertPattern (String text)
 		{
-			var ret = text;
-			return ret;
+			return text;
 		}
 
 		private String preparePattern (SearchEventArgs e)
@@ -37,9 +36,7 @@ namespace Telvinia.TE.Components.Search
 
 		private String prepareText (String txt, SearchEventArgs e)
 		{
-			String ret = txt;
-
-			return ret;
+			return txt;
 		}
 
 		private Regex prepareRegex (String pattern, SearchEventArgs e)

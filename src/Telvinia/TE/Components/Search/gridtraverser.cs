@@ -119,8 +119,7 @@ namespace Telvinia.TE.Components.Search
 	    {
 	    	get
 	    	{
-	    		var result = Doc.GetCurrentSelection();
-	    		return result;
+	    		return Doc.GetCurrentSelection();
 	    	}
 	    }
 		/// <summary>
@@ -130,8 +129,7 @@ namespace Telvinia.TE.Components.Search
 		{
 			get
 			{
-				string result = getDocumentText(Selection);
-				return result;
+				return getDocumentText(Selection);
 			}
 		}
 		//------------

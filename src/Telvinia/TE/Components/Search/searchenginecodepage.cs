@@ -58,8 +58,7 @@ namespace Telvinia.TE.Components.Search
 			var inv = new string(invCHars);
 			SearchResult res = new SearchResult();//create fail result | success result
 			res = StringFindForward(inv, original.Length - index, e);
-			SearchResult test = SearchResultFactory.CreateInverted(res,original);
-			return test; //invert
+			return SearchResultFactory.CreateInverted(res,original); //invert
 		}
 		public override SearchResult StringFind(string txt, int index, SearchEventArgs e)
 		{

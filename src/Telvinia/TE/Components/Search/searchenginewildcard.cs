@@ -240,8 +240,7 @@ public static string anySingleChar = "(.){{{0}}}";//single char, not null
 		
  public string invert1(string instr)
 {
-	string result = new string((instr.Reverse()).ToArray());
-	return result;
+	return new string((instr.Reverse()).ToArray());
 }
 public override SearchResult StringFind(string txt, int index, SearchEventArgs e)
 		{
@@ -250,9 +249,7 @@ public override SearchResult StringFind(string txt, int index, SearchEventArgs e
 			eclone.Engine = regexEngine;
 			eclone.SearchText = prepareText(searchText);
 
-			var result = regexEngine.StringFind(txt, index, eclone);
-
-			return result;
+			return regexEngine.StringFind(txt, index, eclone);
 		}
 		
 		public override bool isMatchedSelection(SearchEventArgs e,string selection)//assumed correctness from search backends
@@ -260,8 +257,7 @@ public override SearchResult StringFind(string txt, int index, SearchEventArgs e
 			SearchEventArgs eclone = e.Clone() as SearchEventArgs;
 			eclone.Engine = regexEngine;
 			eclone.SearchText = prepareText(e.SearchText);
-			var result = regexEngine.isMatchedSelection(eclone, selection);
-			return result;
+			return regexEngine.isMatchedSelection(eclone, selection);
 		}
 		
 		/// <summary>
