@@ -257,8 +257,8 @@ namespace Telvinia.TE.Forms
 			targetbox.Dock = DockStyle.Fill;
 			targetbox.Enter += new EventHandler(HandleTextBoxFocus);
 			targetbox.TextArea.LostFocus += new EventHandler(targetbox_Validated); // Mono raises no Validated here before the grid moves on
-			targetbox.SetKeyAction(Keys.LButton | Keys.Space | Keys.Control, prevrecord);
-			targetbox.SetKeyAction(Keys.RButton | Keys.Space | Keys.Control, nextrecord);
+			targetbox.SetKeyAction(Keys.Control | Keys.Prior, prevrecord);
+			targetbox.SetKeyAction(Keys.Control | Keys.Next, nextrecord);
 
 			t.TabPages[0].Controls.Add(targetbox);
 
@@ -516,8 +516,8 @@ namespace Telvinia.TE.Forms
 				source.SessionDocFormats = _sessionDocumentFormat;
 				source.Enter += new EventHandler(HandleTextBoxFocus);
 				source.Validated += new EventHandler(sourcetextbox_Validated);
-				source.SetKeyAction(Keys.LButton | Keys.Space | Keys.Control, prevrecord);
-				source.SetKeyAction(Keys.RButton | Keys.Space | Keys.Control, nextrecord);
+				source.SetKeyAction(Keys.Control | Keys.Prior, prevrecord);
+				source.SetKeyAction(Keys.Control | Keys.Next, nextrecord);
 				source.Dock = DockStyle.Fill;
 				if (!canwrite)
 				{

@@ -38,7 +38,7 @@ namespace Telvinia.TE.Forms
         {
             RemoveKeyAction(Keys.Tab);
             RemoveKeyAction(Keys.Return);
-            SetKeyAction(Keys.Enter | Keys.LButton | Keys.MButton | Keys.Back | Keys.Shift, new EnterNewLine());
+            SetKeyAction(Keys.Shift | Keys.Enter, new EnterNewLine());
             KeepImages = true;
         }
         public override Data.RalroRix.IDocumentCallbacks SessionDocFormats

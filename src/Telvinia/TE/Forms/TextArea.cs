@@ -518,43 +518,37 @@ namespace Telvinia.TE.Forms {
             if (_IsRtl == false) {
                 _actions[Keys.Left] = new CaretStepLeft();
 
-                _actions[Keys.Control | Keys.Space | Keys.MButton | Keys.LButton | Keys.Left] = new CaretWordLeft();
+                _actions[Keys.Control | Keys.Left] = new CaretWordLeft();
 
                 _actions[Keys.Right] = new CaretStepRight();
 
-                _actions[Keys.Control | Keys.Space |  Keys.MButton | Keys.RButton | Keys.LButton |
-                          Keys.Right] = new CaretWordRight();
+                _actions[Keys.Control | Keys.Right] = new CaretWordRight();
 
-                _actions[Keys.Shift | Keys.Space | Keys.MButton | Keys.LButton |
-                          Keys.Left] = new CaretMarkLeft();
+                _actions[Keys.Shift | Keys.Left] = new CaretMarkLeft();
 
-                _actions[Keys.Shift | Keys.Control | Keys.Space | Keys.MButton | Keys.LButton |
-                          Keys.Left] = new CaretMarkWordLeft();
+                _actions[Keys.Shift | Keys.Control | Keys.Left] = new CaretMarkWordLeft();
 
-                _actions[Keys.Shift | Keys.Space | Keys.RButton | Keys.MButton | Keys.LButton |
-                          Keys.Right] = new CaretMarkRight();
+                _actions[Keys.Shift | Keys.Right] = new CaretMarkRight();
 
-                _actions[Keys.Shift | Keys.Control | Keys.Space | Keys.RButton | Keys.MButton |
-                          Keys.LButton | Keys.Right] = new CaretMarkWordRight();
+                _actions[Keys.Shift | Keys.Control | Keys.Right] = new CaretMarkWordRight();
             }
             else {
                 _actions[Keys.Left] = new CaretStepRight();
 
-                _actions[Keys.Control | Keys.Space | Keys.MButton | Keys.LButton] = new CaretWordRight();
+                _actions[Keys.Control | Keys.Left] = new CaretWordRight();
 
                 _actions[Keys.Right] = new CaretStepLeft();
 
-                _actions[Keys.Control | Keys.Space | Keys.MButton | Keys.RButton | Keys.LButton] = new CaretWordLeft();
+                _actions[Keys.Control | Keys.Right] = new CaretWordLeft();
 
-                _actions[Keys.Shift | Keys.Space | Keys.MButton | Keys.LButton] = new CaretMarkRight();
+                _actions[Keys.Shift | Keys.Left] = new CaretMarkRight();
 
-                _actions[Keys.Shift | Keys.Control | Keys.Space  | Keys.MButton | Keys.LButton] = 
+                _actions[Keys.Shift | Keys.Control | Keys.Left] = 
                         new CaretMarkWordRight();
 
-                _actions[Keys.Shift | Keys.Space | Keys.MButton | Keys.RButton | Keys.LButton] = new CaretMarkLeft();
+                _actions[Keys.Shift | Keys.Right] = new CaretMarkLeft();
 
-                _actions[Keys.Shift | Keys.Control | Keys.Space | Keys.MButton | Keys.RButton | 
-                          Keys.LButton] = new CaretMarkWordLeft();
+                _actions[Keys.Shift | Keys.Control | Keys.Right] = new CaretMarkWordLeft();
             }
             #region MouseActiveKeyActions
             _actions[Keys.Up] = new CaretStepUp();
@@ -563,18 +557,18 @@ namespace Telvinia.TE.Forms {
 
             _actions[Keys.Control | Keys.A] = new SelectWholeDoc();
 
-            _actions[Keys.Shift | Keys.RButton | Keys.MButton | Keys.Space | Keys.Up] = new CaretMarkUp();
-            _actions[Keys.Shift | Keys.Space | Keys.Down] = new CaretMarkDown();
+            _actions[Keys.Shift | Keys.Up] = new CaretMarkUp();
+            _actions[Keys.Shift | Keys.Down] = new CaretMarkDown();
 
-            _actions[Keys.Shift | Keys.Space | Keys.RButton | Keys.Next] = new CaretMarkPageDown();
-            _actions[Keys.Shift | Keys.Space | Keys.LButton | Keys.Prior] = new CaretMarkPageUp();
+            _actions[Keys.Shift | Keys.Next] = new CaretMarkPageDown();
+            _actions[Keys.Shift | Keys.Prior] = new CaretMarkPageUp();
 
-            _actions[Keys.Shift | Keys.Space | Keys.LButton | Keys.RButton | Keys.End] = new CaretMarkLineEnd();
-            _actions[Keys.Shift | Keys.Control | Keys.RButton | Keys.LButton | Keys.Space | Keys.End] = 
+            _actions[Keys.Shift | Keys.End] = new CaretMarkLineEnd();
+            _actions[Keys.Shift | Keys.Control | Keys.End] = 
                     new CaretMarkDocEnd();
 
-            _actions[Keys.Shift | Keys.Space | Keys.MButton | Keys.Home] = new CaretMarkLineStart();
-            _actions[Keys.Shift | Keys.Space | Keys.MButton | Keys.Control | Keys.Home] = new CaretMarkDocStart();
+            _actions[Keys.Shift | Keys.Home] = new CaretMarkLineStart();
+            _actions[Keys.Shift | Keys.Control | Keys.Home] = new CaretMarkDocStart();
 
             _actions[Keys.Next] = new CaretPageDown();
 
@@ -584,9 +578,9 @@ namespace Telvinia.TE.Forms {
 
             _actions[Keys.End] = new CaretLineEnd();
 
-            _actions[Keys.Space | Keys.MButton | Keys.Control | Keys.Home] = new CaretDocStart();
+            _actions[Keys.Control | Keys.Home] = new CaretDocStart();
 
-            _actions[Keys.Space | Keys.RButton | Keys.LButton | Keys.Control | Keys.End] = new CaretDocEnd();
+            _actions[Keys.Control | Keys.End] = new CaretDocEnd();
 
             _actions[Keys.Insert] = new SwitchEditMode();
 
