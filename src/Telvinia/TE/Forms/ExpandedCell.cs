@@ -111,7 +111,7 @@ namespace Telvinia.TE.Forms
 
 				TextParserBase parser = TextParserFactory.GetParser(_contenttype);
 
-				// Fix #315 write images which where pasted in it text element in Target or source row
+				// write images which where pasted in it text element in Target or source row
 				targetbox.ContentType = _contenttype;
 				targetbox.Parser = parser;
 				targetbox.KeepImages = true;
@@ -512,7 +512,7 @@ namespace Telvinia.TE.Forms
 			{
 				TabPage t = new TabPage(tabs[key]);
 				TETextBox source = new TETextBox();
-				// Fix #292 Textbox in Cell/Expanded cell da kein RichT f
+				// Textbox in Cell/Expanded cell da kein RichT f
 				source.SessionDocFormats = _sessionDocumentFormat;
 				source.Enter += new EventHandler(HandleTextBoxFocus);
 				source.Validated += new EventHandler(sourcetextbox_Validated);
