@@ -45,7 +45,7 @@ namespace TranslationEditor3.Windows
         {
             if (InvokeRequired)
             {
-                Invoke(new _Timmy(
+                Invoke(new AddMessageCallback(
                     delegate(WindowMessages window, string s)
                     {
                         // Append message
@@ -73,6 +73,6 @@ namespace TranslationEditor3.Windows
         {
         }
 
-        private delegate void _Timmy(WindowMessages window, string text);
+        private delegate void AddMessageCallback(WindowMessages window, string text);
     }
 }
