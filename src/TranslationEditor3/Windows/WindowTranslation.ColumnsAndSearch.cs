@@ -523,17 +523,17 @@ namespace TranslationEditor3.Windows
 					grid.EndEdit();
 					start++;
 				}
-				for (int apple = start; apple < rows; apple++) {
-					TEContentType ct = TEContentType.ParseContentType(cache.Rows[apple]["contenttype"]);
+				for (int rowIndex = start; rowIndex < rows; rowIndex++) {
+					TEContentType ct = TEContentType.ParseContentType(cache.Rows[rowIndex]["contenttype"]);
 					TextParserBase parser = TextParserFactory.GetParser(ct);
-					IDocument doc = parser.ParseData(cache.Rows[apple][column].ToString());
+					IDocument doc = parser.ParseData(cache.Rows[rowIndex][column].ToString());
 					if (matchword) {
 						t = doc.GetText();
 						if (insensitive) {
 							t = t.ToLower(culture);
 						}
 						if (t == search) {
-							grid.CurrentCell = grid[column, apple];
+							grid.CurrentCell = grid[column, rowIndex];
 							if (!grid.CurrentCell.OwningColumn.ReadOnly && grid.BeginEdit(false)) {
 								tb = (TETextBoxEditingControl)grid.EditingControl;
 								tb.Select(PositionFactory.Create(0, 0), PositionFactory.Create(tb.Document.LineCount - 1, tb.Document.GetLineLength(tb.Document.LineCount - 1)));
@@ -543,7 +543,7 @@ namespace TranslationEditor3.Windows
 					} else {
 						IPosition previous, current;
 						if (doc.FindText(search, insensitive, culture, 0, out previous, out current)) {
-							grid.CurrentCell = grid[column, apple];
+							grid.CurrentCell = grid[column, rowIndex];
 							if (!grid.CurrentCell.OwningColumn.ReadOnly && grid.BeginEdit(false)) {
 								tb = (TETextBoxEditingControl)grid.EditingControl;
 								tb.Select(previous, current);
@@ -573,14 +573,14 @@ namespace TranslationEditor3.Windows
 					grid.EndEdit();
 					start++;
 				}
-				for (int apple = start; apple < rows; apple++) {
-					t = cache.Rows[apple][column].ToString();
+				for (int rowIndex = start; rowIndex < rows; rowIndex++) {
+					t = cache.Rows[rowIndex][column].ToString();
 					if (insensitive) {
 						t = t.ToLower(culture);
 					}
 					if (matchword) {
 						if (t == search) {
-							grid.CurrentCell = grid[column, apple];
+							grid.CurrentCell = grid[column, rowIndex];
 							if (!grid.CurrentCell.OwningColumn.ReadOnly) {
 								grid.BeginEdit(true);
 							}
@@ -588,7 +588,7 @@ namespace TranslationEditor3.Windows
 						}
 					} else {
 						if (t.Contains(search)) {
-							grid.CurrentCell = grid[column, apple];
+							grid.CurrentCell = grid[column, rowIndex];
 							if (!grid.CurrentCell.OwningColumn.ReadOnly && grid.BeginEdit(false)) {
 								TextBox tb = (TextBox)grid.EditingControl;
 								tb.Select(t.IndexOf(search), search.Length);
