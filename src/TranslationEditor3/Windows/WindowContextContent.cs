@@ -163,12 +163,12 @@ namespace TranslationEditor3.Windows
 		private void HandleShowContentClick (Object sender, EventArgs e)
 		{
 			String tempfile = null;
-			String massivetype = (String) this.m_datagridview.CurrentRow.Cells ["DataType"].Value;
+			String datatype = (String) this.m_datagridview.CurrentRow.Cells ["DataType"].Value;
 
 			try {
-				String extension = massivetype == null ? String.Empty : massivetype.Trim ().TrimEnd ('.', ' ');
+				String extension = datatype == null ? String.Empty : datatype.Trim ().TrimEnd ('.', ' ');
 				if (extension.IndexOfAny (Path.GetInvalidFileNameChars ()) >= 0) {
-					throw new ArgumentException (String.Format ("Invalid content type '{0}'.", massivetype));
+					throw new ArgumentException (String.Format ("Invalid content type '{0}'.", datatype));
 				}
 
 				String tempfile0 = Telvinia.Data.TempFile.CreateFile ();
@@ -185,7 +185,7 @@ namespace TranslationEditor3.Windows
 				fileStream.Close ();
 				}
 
-				if (!ContentStream.IsUnsafeType (massivetype) && !ContentStream.IsUnsafeType (extension) && !ContentStream.IsUnsafeType (effectivetype)) {
+				if (!ContentStream.IsUnsafeType (datatype) && !ContentStream.IsUnsafeType (extension) && !ContentStream.IsUnsafeType (effectivetype)) {
 					Process process = new Process ();
 					process.StartInfo.FileName = tempfile;
 					process.EnableRaisingEvents = true;
@@ -234,7 +234,7 @@ namespace TranslationEditor3.Windows
 			this.m_localcelladdr = this.m_datagridview.CurrentCellAddress;
 
 			Int32 id = (Int32)this.m_datagridview.CurrentRow.Cells ["Id"].Value;
-			String massivetype = (String) this.m_datagridview.CurrentRow.Cells ["DataType"].Value;
+			String datatype = (String) this.m_datagridview.CurrentRow.Cells ["DataType"].Value;
 
 			this.m_stream = ((List<ContentStream>)this.m_datagridview.DataSource) [this.m_datagridview.CurrentRow.Index].Stream;
 
@@ -249,7 +249,7 @@ namespace TranslationEditor3.Windows
 				if (!m_splitview.Panel2.Controls.Contains (this.pnlscroll)) {
 					m_splitview.Panel2.Controls.Add (this.pnlscroll);
 				}
-			} else if (ContentStream.IsImage (massivetype)) {
+			} else if (ContentStream.IsImage (datatype)) {
 				try {
 					Image oldimage = this.pbxPicture.Image;
 					this.pbxPicture.Image = Image.FromStream (this.m_stream, false, false);
