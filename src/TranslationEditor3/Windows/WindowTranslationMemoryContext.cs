@@ -175,14 +175,14 @@ namespace TranslationEditor3.Windows
         {
             if (dgvTranslationMemoryContext.Columns[e.ColumnIndex].Name == "prob")
             {
-                int row = (int)dgvTranslationMemoryContext[e.ColumnIndex, e.RowIndex].Value;
-                if (row == 100)
+                int percent = (int)dgvTranslationMemoryContext[e.ColumnIndex, e.RowIndex].Value;
+                if (percent == 100)
                 {
                     e.CellStyle.BackColor = Color.Green;
                 }
-                else if (row < 100)
+                else if (percent < 100)
                 {
-                    e.CellStyle.BackColor = Color.FromArgb(255, (row * 255) / 100, 0);
+                    e.CellStyle.BackColor = Color.FromArgb(255, (percent * 255) / 100, 0);
                 }
 
                 if ((bool)m_cache[e.RowIndex][10])
