@@ -891,17 +891,17 @@ namespace TranslationEditor3.Windows
                             {
                                 var sheet = excelSpreadsheet.Sheets[0];
                                 Cul xlscul;
-                                Cul table;
+                                Cul xlstgtcul;
                                 try
                                 {
                                     xlscul = CulFac.FromIETF(sheet.GetValue(1, 1), false);
-                                    table = CulFac.FromIETF(sheet.GetValue(1, 2), false);
+                                    xlstgtcul = CulFac.FromIETF(sheet.GetValue(1, 2), false);
                                 }
                                 catch
                                 {
                                     throw new DataSourceException(LanguageTexts.DefaultTexts.GetText("WindowTerminology.ImportXLSFailed"));
                                 }
-                                if ((!Session_.DataSource.EffSrcCul.Name.Equals(xlscul.Name)) || (!Session_.DataSource.EffTgtCul.Name.Equals(table.Name)))
+                                if ((!Session_.DataSource.EffSrcCul.Name.Equals(xlscul.Name)) || (!Session_.DataSource.EffTgtCul.Name.Equals(xlstgtcul.Name)))
                                 {
                                     throw new DataSourceException(LanguageTexts.DefaultTexts.GetText("WindowTerminology.XLSWrongCultureInfos"));
                                 }
