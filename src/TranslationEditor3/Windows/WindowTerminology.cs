@@ -504,33 +504,33 @@ namespace TranslationEditor3.Windows
                     {
                         sheet.SetValues(srcRow, "", "", "", "", "", "", "", "", "", "");
                         if (Culture.IsSameLanguage(srcTerm.Culture, scul)) {
-                            string scond = "";
-                            string scondDie = "";
+                            string srcComments = "";
+                            string srcAbbreviations = "";
                             sheet.SetValue(srcRow, (uint)XLSColumns.GROUP, termData.Terms[srcTerm].TermRelationID.ToString());
                             sheet.SetFont(srcRow, (uint)XLSColumns.GROUP, fontIDs);
 
                             if (srcTerm.Type == TermType.Abbreviation)
-                                scondDie = srcTerm.Text;
+                                srcAbbreviations = srcTerm.Text;
                             else if (srcTerm.Type == TermType.Description)
-                                scond = srcTerm.Text;
+                                srcComments = srcTerm.Text;
                             else
                                 sheet.SetValue(srcRow, (uint)XLSColumns.SRC, srcTerm.Text);
                             foreach (SubTerm sub in srcTerm.SubTerms.Keys) {
                                 if (sub.Type == TermType.Abbreviation) {
-                                    if (scondDie != "") {
-                                        scondDie += " | ";
+                                    if (srcAbbreviations != "") {
+                                        srcAbbreviations += " | ";
                                     }
-                                    scondDie += sub.Text;
+                                    srcAbbreviations += sub.Text;
                                 }
                                 else if (sub.Type == TermType.Description) {
-                                    if (scond != "") {
-                                        scond += " | ";
+                                    if (srcComments != "") {
+                                        srcComments += " | ";
                                     }
-                                    scond += sub.Text;
+                                    srcComments += sub.Text;
                                 }
                             }
-                            sheet.SetValue(srcRow, (uint)XLSColumns.SRCABB, scondDie);
-                            sheet.SetValue(srcRow, (uint)XLSColumns.SRCCOMMENT, scond);
+                            sheet.SetValue(srcRow, (uint)XLSColumns.SRCABB, srcAbbreviations);
+                            sheet.SetValue(srcRow, (uint)XLSColumns.SRCCOMMENT, srcComments);
                             sheet.SetValue(srcRow, (uint)XLSColumns.SRCID, srcTerm.ID.ToString());
                             sheet.SetFont(srcRow, (uint)XLSColumns.SRCID, fontIDs);
                             srcRow++;
@@ -538,15 +538,15 @@ namespace TranslationEditor3.Windows
                     }
                     uint tgtRow = row;
                     foreach (MainTerm tgtTerm in terms1) {
-                        string tcond = "";
-                        string tcondDie = "";
+                        string tgtComments = "";
+                        string tgtAbbreviations = "";
                         if (Culture.IsSameLanguage(tgtTerm.Culture, tcul)) {
                             sheet.SetValue(tgtRow, (uint)XLSColumns.GROUP, termData.Terms[tgtTerm].TermRelationID.ToString());
                             sheet.SetFont(tgtRow, (uint)XLSColumns.GROUP, fontIDs);
                             if (tgtTerm.Type == TermType.Abbreviation)
-                                tcondDie = tgtTerm.Text;
+                                tgtAbbreviations = tgtTerm.Text;
                             else if (tgtTerm.Type == TermType.Description)
-                                tcond = tgtTerm.Text;
+                                tgtComments = tgtTerm.Text;
                             else
                                 sheet.SetValue(tgtRow, (uint)XLSColumns.TGT, tgtTerm.Text);
 
@@ -556,20 +556,20 @@ namespace TranslationEditor3.Windows
                                 sheet.SetValue(tgtRow, (uint)XLSColumns.TGTNOWORD, "x");
                             foreach (SubTerm sub in tgtTerm.SubTerms.Keys) {
                                 if (sub.Type == TermType.Abbreviation) {
-                                    if (tcondDie != "") {
-                                        tcondDie += " | ";
+                                    if (tgtAbbreviations != "") {
+                                        tgtAbbreviations += " | ";
                                     }
-                                    tcondDie += sub.Text;
+                                    tgtAbbreviations += sub.Text;
                                 }
                                 else if (sub.Type == TermType.Description) {
-                                    if (tcond != "") {
-                                        tcond += " | ";
+                                    if (tgtComments != "") {
+                                        tgtComments += " | ";
                                     }
-                                    tcond += sub.Text;
+                                    tgtComments += sub.Text;
                                 }
                             }
-                            sheet.SetValue(tgtRow, (uint)XLSColumns.TGTABB, tcondDie);
-                            sheet.SetValue(tgtRow, (uint)XLSColumns.TGTCOMMENT, tcond);
+                            sheet.SetValue(tgtRow, (uint)XLSColumns.TGTABB, tgtAbbreviations);
+                            sheet.SetValue(tgtRow, (uint)XLSColumns.TGTCOMMENT, tgtComments);
                             tgtRow++;
                         }
                     }
