@@ -410,25 +410,25 @@ namespace TranslationEditor3
         /// </summary>
         private void updateActiveColumn()
         {
-            DataGridViewColumn colName = getColObjectFromCbo();//for restoring from roll-outs...not that important
+            DataGridViewColumn column = getColObjectFromCbo();//for restoring from roll-outs...not that important
             if (Grid != null && Grid.CurrentCell != null)
             {
-                colName = Grid.CurrentCell.OwningColumn;
+                column = Grid.CurrentCell.OwningColumn;
             }
             foreach (ISearchWin item in AllWins)
             {
                 if (item.cboColumns != null)
                 {
-                    if (colName == null)
+                    if (column == null)
                     {
                         if (item.cboColumns.Items.Count > 0)
                         {
                             item.cboColumns.SelectedIndex = 0;
                         }
                     }
-                    else if (item.cboColumns.Items.Contains(colName))
+                    else if (item.cboColumns.Items.Contains(column))
                     {
-                        item.cboColumns.SelectedItem = colName ?? item.cboColumns.Items[0];
+                        item.cboColumns.SelectedItem = column ?? item.cboColumns.Items[0];
                     }
                     else
                         item.cboColumns.SelectedItem = null;
@@ -626,10 +626,10 @@ namespace TranslationEditor3
                 return new int[0];
 
             List<int> erg = new List<int>();
-            DataGridViewColumn colName = ActiveSearch.cboColumns.SelectedItem as DataGridViewColumn;
-            if (colName == null)
+            DataGridViewColumn column = ActiveSearch.cboColumns.SelectedItem as DataGridViewColumn;
+            if (column == null)
                 return new int[0];
-            bool all = colName.HeaderText.ToLower().StartsWith("all");
+            bool all = column.HeaderText.ToLower().StartsWith("all");
             List<DataGridViewColumn> colsToSearch = ActiveSearch.cboColumns.Items.Cast<DataGridViewColumn>().Where(p => !p.Equals(allCols)).ToList();
             if (all)
             {
@@ -639,7 +639,7 @@ namespace TranslationEditor3
             {
                 foreach (DataGridViewColumn item in colsToSearch)
                 {
-                    if (item.Equals(colName))
+                    if (item.Equals(column))
                     {
                         erg.Add(item.Index);
                         break;
