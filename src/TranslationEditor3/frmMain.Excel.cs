@@ -428,7 +428,7 @@ namespace TranslationEditor3
             BaseSpreadsheet xlsin = (BaseSpreadsheet)BaseSpreadsheet.OpenOrCreate(filename, false, true);
             try
             {
-                BaseSheet Ausgabesheet = (BaseSheet)xlsin.Sheets[0];
+                BaseSheet Eingabesheet = (BaseSheet)xlsin.Sheets[0];
 
                 Cul c1 = null;
                 int iCol1 = -1;
@@ -442,7 +442,7 @@ namespace TranslationEditor3
 
                 for(uint j=1;j<=200;j++)
                 {
-                    string s = Ausgabesheet.GetValue(3, j);
+                    string s = Eingabesheet.GetValue(3, j);
                     
                     if(!string.IsNullOrEmpty(s))
                     {
@@ -515,7 +515,7 @@ namespace TranslationEditor3
                 column = new DataColumn("lengthref", typeof(int));
                 transl.Columns.Add(column);
 
-                uint iLast = Ausgabesheet.RowCount;
+                uint iLast = Eingabesheet.RowCount;
 
                 for (uint i = 4; i <= iLast; i++)
                 {
@@ -528,13 +528,13 @@ namespace TranslationEditor3
                         bw.ReportProgress((int)(i * 100 / iLast));
                     }
 
-                    string trans = Ausgabesheet.GetValue(i, (uint)iCol1);
+                    string trans = Eingabesheet.GetValue(i, (uint)iCol1);
 
                     if (!string.IsNullOrEmpty(trans))
                     {
                         trans = trans.Replace("\r", "").Replace("\n", "\r\n");
 
-                        string work = Ausgabesheet.GetValue(i, (uint)iCol2);
+                        string work = Eingabesheet.GetValue(i, (uint)iCol2);
 
                         work = work.Replace("\r", "").Replace("\n", "\r\n");
 
@@ -542,7 +542,7 @@ namespace TranslationEditor3
 
                         row[session_.DataSource.EffSrcCul.ColNameText] = trans;
                         row[session_.DataSource.EffTgtCul.ColNameText] = work;
-                        row["contenttype"] = Ausgabesheet.GetValue(i, (uint)iColContentType);
+                        row["contenttype"] = Eingabesheet.GetValue(i, (uint)iColContentType);
 
                         transl.Rows.Add(row);
                     }
