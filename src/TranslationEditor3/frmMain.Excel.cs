@@ -122,7 +122,7 @@ namespace TranslationEditor3
 
                 int stat_startZeile = 4;
 
-                int startZeile_gesamt = 2;
+                int Spalte_Projektdaten = 2;
                 int RowProjektnummer = 3;
                 int RowOrganisationseinheit = 4;
                 int RowProjektierung = 5;
@@ -153,10 +153,10 @@ namespace TranslationEditor3
                 }
 
                
-                Ausgabesheet.SetValue(RowProjektnummer, startZeile_gesamt, DBProperties.ProjektNummer);
-                Ausgabesheet.SetValue(RowOrganisationseinheit, startZeile_gesamt, DBProperties.OrgName);
-                Ausgabesheet.SetValue(RowProjektierung, startZeile_gesamt, DBProperties.Projektierung);
-                Ausgabesheet.SetValue(RowTranslang, startZeile_gesamt, DBProperties.Sprachen);
+                Ausgabesheet.SetValue(RowProjektnummer, Spalte_Projektdaten, DBProperties.ProjektNummer);
+                Ausgabesheet.SetValue(RowOrganisationseinheit, Spalte_Projektdaten, DBProperties.OrgName);
+                Ausgabesheet.SetValue(RowProjektierung, Spalte_Projektdaten, DBProperties.Projektierung);
+                Ausgabesheet.SetValue(RowTranslang, Spalte_Projektdaten, DBProperties.Sprachen);
 
                 Ausgabesheet.SetValue(stat_startZeile, Spalte_gesamtText, _Statistics.pWordTransl);
                 Ausgabesheet.SetValue(stat_startZeile, Spalte_gesamtWord, _Statistics.pWordKompr);
