@@ -92,11 +92,11 @@ namespace TranslationEditor3
             RevisionTree tree = _datasource.Revisions;
 
             // rev_path becomes the chain from root to current revision plus the working-copy node.
-            // rev_left[k] and rev_right[k] hold the nodes already placed in row k+1 on the
+            // rev_right[k] and rev_left[k] hold the nodes already placed in row k+1 on the
             // positive and negative x side, so later nodes in that row go further out.
             var rev_path = new List<Revision>();
-            var rev_left = new List<List<Revision>>();
             var rev_right = new List<List<Revision>>();
+            var rev_left = new List<List<Revision>>();
 
             // The ID Guid.Empty marks the working-copy node, which the selection handler keeps
             // from being switched to or deleted. Its empty Children list lets the child loop below
@@ -136,11 +136,11 @@ namespace TranslationEditor3
                     Brushes.White,
                     Brushes.Black);
 
-                // Makes sure rev_left[level] and rev_right[level] exist. AddChildrenNodes may
+                // Makes sure rev_right[level] and rev_left[level] exist. AddChildrenNodes may
                 // already have created that row's list, and then its earlier nodes still count
                 // here.
-                rev_left.Add(new List<Revision>());
                 rev_right.Add(new List<Revision>());
+                rev_left.Add(new List<Revision>());
 
                 foreach (var inner_rev in rev_path[level].Children)
                 {
@@ -152,35 +152,35 @@ namespace TranslationEditor3
                         // x = 150, the second at x = -150 and the third at x = 300. Descendants
                         // that earlier recursive calls placed in this row count too, so a deep
                         // branch pushes later branches outward.
-                        if (rev_right[level].Count < rev_left[level].Count)
-                        {
-                            rev_right[level].Add(inner_rev);
-                            ShapeBase rootShape = CreateShapeAndConnect(
-                                inner_rev,
-                                -1 * rev_right[level].Count * (rev_width + rev_dist_hori),
-                                (level + 1) * (rev_height + rev_dist_vert),
-                                revisionShape,
-                                Brushes.White,
-                                Brushes.Gray);
-
-                            // Branches in rev_right are drawn at negative x, so their descendants
-                            // are placed with left = true, which also negates x.
-                            if (inner_rev.Children.Count > 0)
-                                AddChildrenNodes(inner_rev.Children, rev_right, level + 1, 0, rootShape, true);
-                        }
-                        else
+                        if (rev_left[level].Count < rev_right[level].Count)
                         {
                             rev_left[level].Add(inner_rev);
                             ShapeBase rootShape = CreateShapeAndConnect(
                                 inner_rev,
-                                rev_left[level].Count * (rev_width + rev_dist_hori),
+                                -1 * rev_left[level].Count * (rev_width + rev_dist_hori),
+                                (level + 1) * (rev_height + rev_dist_vert),
+                                revisionShape,
+                                Brushes.White,
+                                Brushes.Gray);
+
+                            // Branches in rev_left are drawn at negative x, so their descendants
+                            // are placed with left = true, which also negates x.
+                            if (inner_rev.Children.Count > 0)
+                                AddChildrenNodes(inner_rev.Children, rev_left, level + 1, 0, rootShape, true);
+                        }
+                        else
+                        {
+                            rev_right[level].Add(inner_rev);
+                            ShapeBase rootShape = CreateShapeAndConnect(
+                                inner_rev,
+                                rev_right[level].Count * (rev_width + rev_dist_hori),
                                 (level + 1) * (rev_height + rev_dist_vert),
                                 revisionShape,
                                 Brushes.White,
                                 Brushes.Gray);
 
                             if (inner_rev.Children.Count > 0)
-                                AddChildrenNodes(inner_rev.Children, rev_left, level + 1, 0, rootShape, false);
+                                AddChildrenNodes(inner_rev.Children, rev_right, level + 1, 0, rootShape, false);
                         }
                     }
                 }
