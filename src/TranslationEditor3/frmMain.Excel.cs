@@ -139,9 +139,9 @@ namespace TranslationEditor3
                 int Spalte_kompText = 17;
                 int Spalte_kompWord = 18;
 
-                BaseSpreadsheet xlsout = (BaseSpreadsheet)BaseSpreadsheet.OpenOrCreate(filename, false, false);
+                BaseSpreadsheet xlsout = BaseSpreadsheet.OpenOrCreate(filename, false, false);
 
-                BaseSheet Ausgabesheet = (BaseSheet)xlsout.Sheets[0];
+                BaseSheet Ausgabesheet = xlsout.Sheets[0];
 
                 KomprKlasse[] Komprstats = _Statistics.KompStatss.getResultsText();
                 var DBProperties = (db as IDbDataSource).GetDBProperties();
@@ -205,10 +205,10 @@ namespace TranslationEditor3
             }
         }
 
-        BaseSpreadsheet xlsout = (BaseSpreadsheet)BaseSpreadsheet.OpenOrCreate(filename, true, false);
+        BaseSpreadsheet xlsout = BaseSpreadsheet.OpenOrCreate(filename, true, false);
         {
 
-            BaseSheet Ausgabesheet = (BaseSheet)xlsout.Sheets[0];
+            BaseSheet Ausgabesheet = xlsout.Sheets[0];
 
             Ausgabesheet.PrepareSheet((uint)translations.Count, 3);
             Ausgabesheet.SetColumnWidth(1, 80);
@@ -425,10 +425,10 @@ namespace TranslationEditor3
         /// </summary>
         private int ImportTranslations(string filename, bool update_tm, BackgroundWorker bw)
         {
-            BaseSpreadsheet xlsin = (BaseSpreadsheet)BaseSpreadsheet.OpenOrCreate(filename, false, true);
+            BaseSpreadsheet xlsin = BaseSpreadsheet.OpenOrCreate(filename, false, true);
             try
             {
-                BaseSheet Eingabesheet = (BaseSheet)xlsin.Sheets[0];
+                BaseSheet Eingabesheet = xlsin.Sheets[0];
 
                 Cul c1 = null;
                 int iCol1 = -1;

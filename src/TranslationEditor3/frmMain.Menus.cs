@@ -505,8 +505,8 @@ namespace TranslationEditor3
                 // get the actual version
                 obj.Load(path);
                 Version other = new Version(obj.SelectNodes("version/lastversion")[0].InnerText);
-                dlurl = (string)obj.SelectNodes("version/downloadurl")[0].InnerText;
-                message = (string)obj.SelectNodes("version/downloadtext")[0].InnerText;
+                dlurl = obj.SelectNodes("version/downloadurl")[0].InnerText;
+                message = obj.SelectNodes("version/downloadtext")[0].InnerText;
                 if (other <= installed)
                 {
                     TEMessageBox.ShowInfo("info.MessageInstalledVersionEqual");

@@ -25,7 +25,7 @@ namespace TranslationEditor3.Windows
         #region Constructor
         public WindowRevisionContext(SessionData session) : base(session, "WindowRevisionContext")
         {
-            this.DockAreas = (WeifenLuo.WinFormsUI.Docking.DockAreas)(WeifenLuo.WinFormsUI.Docking.DockAreas.Float |WeifenLuo.WinFormsUI.Docking.DockAreas.DockLeft |WeifenLuo.WinFormsUI.Docking.DockAreas.DockRight |WeifenLuo.WinFormsUI.Docking.DockAreas.DockTop |WeifenLuo.WinFormsUI.Docking.DockAreas.DockBottom);
+            this.DockAreas = WeifenLuo.WinFormsUI.Docking.DockAreas.Float |WeifenLuo.WinFormsUI.Docking.DockAreas.DockLeft |WeifenLuo.WinFormsUI.Docking.DockAreas.DockRight |WeifenLuo.WinFormsUI.Docking.DockAreas.DockTop |WeifenLuo.WinFormsUI.Docking.DockAreas.DockBottom;
             this.Icon = Resources.Properties.Resources.IconWindowTerminology;
             this.Name = "WindowRevisionContext";
             this.TabText = "WindowRevisionContext";

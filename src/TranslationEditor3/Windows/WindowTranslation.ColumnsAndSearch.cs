@@ -85,7 +85,7 @@ namespace TranslationEditor3.Windows
 							((TETextBoxColumn)column).RTLEnabled = Session_.UserSettings.EnableRTLInput;
 						}
 						m_translationtargetcolumn = column;
-						ReloadSpellCheck((TETextBoxColumn)column, (Cul)Session_.DataSource.CulCol.Tgt.Eff);
+						ReloadSpellCheck((TETextBoxColumn)column, Session_.DataSource.CulCol.Tgt.Eff);
 					} else if (parts[0] == "editstate|") {
 						if (!culture.Equals(Session_.DataSource.CulCol.Tgt.Eff)) {
 							column.Visible = false;

@@ -303,13 +303,13 @@ namespace TranslationEditor3.Windows
                 EventHandler leaveHandler = null;
                 leaveHandler = (o, e)=>
                 {
-                    ((csea.Control as TETextBoxEditingControl) as TETextBox).TextArea.MouseClick -=
+                    (csea.Control as TETextBoxEditingControl).TextArea.MouseClick -=
                         new MouseEventHandler(HandleEditingControlMouseEvent);
                     (csea.Control as TETextBoxEditingControl).Leave -= leaveHandler;
                 };
                 (csea.Control as TETextBoxEditingControl).Leave += leaveHandler;
 
-                ((csea.Control as TETextBoxEditingControl) as TETextBox).TextArea.MouseClick += new MouseEventHandler(HandleEditingControlMouseEvent);
+                (csea.Control as TETextBoxEditingControl).TextArea.MouseClick += new MouseEventHandler(HandleEditingControlMouseEvent);
             }
             // the WinCC flexible tool strip formats the editor of an XML text
             TETextBoxEditingControl editor = csea.Control as TETextBoxEditingControl;
@@ -349,7 +349,7 @@ namespace TranslationEditor3.Windows
         {
             if ((e.Control is TETextBoxEditingControl) && _complWrapper != null && _complWrapper.Control == null)
             {
-                _complWrapper.Control = (m_dgvTranslation.EditingControl as TETextBoxEditingControl as TETextBox).TextArea;
+                _complWrapper.Control = (m_dgvTranslation.EditingControl as TETextBoxEditingControl).TextArea;
                 m_dgvTranslation.EditingControlShowing -= ImplementCompletionOnEditingControlShowing;
             }
         }
