@@ -264,8 +264,7 @@ namespace TranslationEditor3.Windows {
 		void WorkerUpdateContext(object sender, DoWorkEventArgs e) {
 			int item_id = (int)e.Argument;
 			if (Session_.DataSource is IDbDataSource) {
-				DataTable cache = ((IDbDataSource)Session_.DataSource).GetCompressedItems(item_id);
-				e.Result = cache;
+				e.Result = ((IDbDataSource)Session_.DataSource).GetCompressedItems(item_id);
 			}
 		}
 

@@ -206,7 +206,7 @@ namespace TranslationEditor3.Windows
                 sourceColm = m_translationsourcecolumns[isSecond ? 1 : 0];
                 sourceColm2 = m_translationsourcecolumns[isSecond ? 0 : 1];
             }
-            BulkDelegateCallBacks dgt = new BulkDelegateCallBacks()
+            return new BulkDelegateCallBacks()
             {
                 Win = this,
                 Cache = m_translationcache,
@@ -221,8 +221,6 @@ namespace TranslationEditor3.Windows
                 EditStateColname = "editstate|" + Session_.DataSource.EffTgtCul,
                 Session = Session_
             };
-
-            return dgt;
         }
         public bool maskBlanks()
         {
@@ -256,8 +254,7 @@ namespace TranslationEditor3.Windows
         }
         public bool getLineLenghtExceeded(string s)
         {
-            Exception e = new Exception();
-            throw e;
+            throw new Exception();
         }
         private void ShowContextMenuOnHandleMouseClick(object o, MouseEventArgs e)
         {
@@ -291,8 +288,7 @@ namespace TranslationEditor3.Windows
             int lineHeight = font.Height + 2;
             int scrollLines = scrollDelta % lineHeight;
             int targetY = r.Top + ((p.Y - r.Top + scrollLines) / lineHeight + 1) * lineHeight - scrollLines;
-            Point ret = new Point(p.X + 20, targetY+8);
-            return ret;
+            return new Point(p.X + 20, targetY+8);
         }
 
 
