@@ -167,9 +167,9 @@ namespace TranslationEditor3.Windows
                 int kcode = (int)k;
                 if (m_dgvTranslation.CurrentCell.OwningColumn.Name.ToLower().StartsWith("customflags"))
                 {
-                    if (kcode >= 48 & kcode <= 53)
+                    if (kcode >= (int)Keys.D0 & kcode <= (int)Keys.D5)
                     {
-                        setFlagBit(kcode-48, BitOp.Toggle);
+                        setFlagBit(kcode-(int)Keys.D0, BitOp.Toggle);
                         m_dgvTranslation.InvalidateCell(m_dgvTranslation.CurrentCell);
                         return true;
                     }
