@@ -496,7 +496,7 @@ namespace TranslationEditor3.Windows
             // Column Has Content
             col = new DataGridViewCheckBoxColumn(false);
             col.Name = "_hascontent";
-            col.HeaderText = LanguageTexts.DefaultTexts.GetText(string.Format("ContextInformationGrid._hascontent"));
+            col.HeaderText = LanguageTexts.DefaultTexts.GetText("ContextInformationGrid._hascontent");
             col.ReadOnly = true;
             col.DataPropertyName = "_hascontent";
             col.ValueType = typeof(bool);
