@@ -77,9 +77,9 @@ public class DialogsTests : IDisposable
             {
                 Session = session,
                 Cache = new DataRowCache<int>(table, "id"),
-                SourceCoumnlName = ds.EffSrcCul.ColNameText,
+                SourceColumnName = ds.EffSrcCul.ColNameText,
                 TargetColumnName = ds.EffTgtCul.ColNameText,
-                SourceCoumnlDisp = "Deutsch",
+                SourceColumnDisp = "Deutsch",
                 TargetColumnDisp = "English",
                 EditStateColname = "editstate|" + ds.EffTgtCul
             }
@@ -127,7 +127,7 @@ public class DialogsTests : IDisposable
             filter.Start();
             timer.Dispose();
         }
-        return h.Callback.Cache.Rows.Select(r => r[h.Callback.SourceCoumnlName].ToString()).ToArray();
+        return h.Callback.Cache.Rows.Select(r => r[h.Callback.SourceColumnName].ToString()).ToArray();
     }
 
     private static T FindControl<T>(Control parent) where T : Control

@@ -10,7 +10,7 @@ namespace TranslationEditor3
         public override void rowDel(DataRow row, int i, IBulkDelegateCallbackSource paraCB)
         {
             row = paraCB.Callback.Cache.Rows[i];
-            row[paraCB.Callback.TargetColumnName] = row[paraCB.Callback.SourceCoumnlName].ToString();
+            row[paraCB.Callback.TargetColumnName] = row[paraCB.Callback.SourceColumnName].ToString();
             Changed = true;
         }
     }

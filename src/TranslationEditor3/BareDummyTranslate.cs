@@ -12,7 +12,7 @@ namespace TranslationEditor3
         public override void rowDel(DataRow row, int i, IBulkDelegateCallbackSource paraCB)
         {
             row = paraCB.Callback.Cache.Rows[i];
-            string source = row[paraCB.Callback.SourceCoumnlName].ToString();
+            string source = row[paraCB.Callback.SourceColumnName].ToString();
             string target = row[paraCB.Callback.TargetColumnName].ToString();
             if (source.Length == 0)
                 return;

@@ -14,15 +14,15 @@ namespace TranslationEditor3
     // this class just carries the symbols I need in Determinations and Gloschange and writeIntoTarget and so on
     public class BulkDelegateCallBacks
     {
-        public string SourceCoumnlDisp { get; set; }
-        public string SourceCoumnlDisp2 { get; set; }
+        public string SourceColumnDisp { get; set; }
+        public string SourceColumnDisp2 { get; set; }
         public string TargetColumnDisp { get; set; }
-        public List<string> ColDisps { get { var r = new List<string> { SourceCoumnlDisp, TargetColumnDisp }; if (SourceCoumnlDisp2 != null) { r.Insert(1, SourceCoumnlDisp2); } return r.ToList(); } }
+        public List<string> ColDisps { get { var r = new List<string> { SourceColumnDisp, TargetColumnDisp }; if (SourceColumnDisp2 != null) { r.Insert(1, SourceColumnDisp2); } return r.ToList(); } }
 
-        public string SourceCoumnlName { get; set; }
-        public string SourceCoumnlName2 { get; set; }
+        public string SourceColumnName { get; set; }
+        public string SourceColumnName2 { get; set; }
         public string TargetColumnName { get; set; }
-        public List<string> ColNames { get { var r = new List<string> { SourceCoumnlName, TargetColumnName }; if (SourceCoumnlName2 != null) { r.Insert(1, SourceCoumnlName2); } return r.ToList(); } }
+        public List<string> ColNames { get { var r = new List<string> { SourceColumnName, TargetColumnName }; if (SourceColumnName2 != null) { r.Insert(1, SourceColumnName2); } return r.ToList(); } }
         public string EditStateColname { get; set; }
         public Cul SourceCulture
         {

@@ -18,7 +18,7 @@ namespace TranslationEditor3
     protected override void PrepareFilter()
     {
       Delegate = new FilterSimilarity(SimilarityType.Digits, null, null,
-          para.SourceCoumnlName, para.TargetColumnName, para.SourceCulture,
+          para.SourceColumnName, para.TargetColumnName, para.SourceCulture,
           para.TargetCulture, true);
     }
 

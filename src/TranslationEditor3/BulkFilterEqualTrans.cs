@@ -19,7 +19,7 @@ namespace TranslationEditor3
 
     protected override void PrepareFilter()
     {
-      Delegate = new FilterEqualTranslations(new List<string>() { para.SourceCoumnlName }, para.TargetColumnName);
+      Delegate = new FilterEqualTranslations(new List<string>() { para.SourceColumnName }, para.TargetColumnName);
     }
 
   }

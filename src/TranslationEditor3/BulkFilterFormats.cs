@@ -18,7 +18,7 @@ namespace TranslationEditor3
 
     protected override void PrepareFilter()
     {
-      Delegate = new FilterFormats(para.SourceCoumnlName, para.TargetColumnName);
+      Delegate = new FilterFormats(para.SourceColumnName, para.TargetColumnName);
     }
 
   }

@@ -36,7 +36,7 @@ namespace TranslationEditor3
       }
       else if (dialog.CurrentComparison == LengthType.Relative)
       {
-        Delegate = new FilterLengthRelative(para.SourceCoumnlName, para.TargetColumnName,
+        Delegate = new FilterLengthRelative(para.SourceColumnName, para.TargetColumnName,
             dialog.Threshold, dialog.CompareByLineRelative);
       }
       else

@@ -18,7 +18,7 @@ namespace TranslationEditor3
 
     protected override void PrepareFilter()
     {
-      Delegate = new FilterLineCount(para.SourceCoumnlName, para.TargetColumnName);
+      Delegate = new FilterLineCount(para.SourceColumnName, para.TargetColumnName);
     }
 
   }

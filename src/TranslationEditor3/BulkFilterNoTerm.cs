@@ -17,7 +17,7 @@ namespace TranslationEditor3
 
     protected override void PrepareFilter()
     {
-      Delegate = new FilterNoTerminologyEntry(para.SourceCoumnlName,
+      Delegate = new FilterNoTerminologyEntry(para.SourceColumnName,
           para.Session.DataSource.EffSrcCul, para.TargetColumnName,
               para.Session.DataSource.EffTgtCul, para.Session.Terminologies);
     }

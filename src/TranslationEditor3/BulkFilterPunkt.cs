@@ -71,14 +71,14 @@ namespace TranslationEditor3
       if (dialog.WantsString)
       {
         Delegate = new FilterSimilarity(SimilarityType.Strings, null,
-            dialog.Strings, para.SourceCoumnlName, para.TargetColumnName,
+            dialog.Strings, para.SourceColumnName, para.TargetColumnName,
             para.Session.DataSource.EffSrcCul, para.Session.DataSource.EffTgtCul, dialog.UseASCII);
         return;
       }
 
       // if chars have to be filtered
       Delegate = new FilterSimilarity(SimilarityType.Characters, dialog.Characters,
-          null, para.SourceCoumnlName, para.TargetColumnName,
+          null, para.SourceColumnName, para.TargetColumnName,
           para.Session.DataSource.EffSrcCul, para.Session.DataSource.EffTgtCul, dialog.UseASCII);
     }
 

@@ -12,7 +12,7 @@ namespace TranslationEditor3
 
     protected override void PrepareFilter()
     {
-      Delegate = new FilterSimilarTranslations(para.SourceCoumnlName, para.TargetColumnName);
+      Delegate = new FilterSimilarTranslations(para.SourceColumnName, para.TargetColumnName);
     }
 
     public BulkFilterSimilTrans()

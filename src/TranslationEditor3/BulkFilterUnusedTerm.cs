@@ -35,7 +35,7 @@ namespace TranslationEditor3
 
     protected override void PrepareFilter()
     {
-      Delegate = new FilterUnusedTerminology(para.SourceCoumnlName,
+      Delegate = new FilterUnusedTerminology(para.SourceColumnName,
           para.Session.DataSource.EffSrcCul, para.TargetColumnName,
               para.Session.DataSource.EffTgtCul, para.Session.Terminologies, dialog.FilterNotWords, dialog.FilterUnusedTerms);
     }

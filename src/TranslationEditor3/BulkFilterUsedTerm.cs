@@ -18,7 +18,7 @@ namespace TranslationEditor3
 
     protected override void PrepareFilter()
     {
-      Delegate = new FilterUsedTerminology(para.SourceCoumnlName,
+      Delegate = new FilterUsedTerminology(para.SourceColumnName,
           para.Session.DataSource.EffSrcCul, para.TargetColumnName,
               para.Session.DataSource.EffTgtCul, para.Session.Terminologies);
     }

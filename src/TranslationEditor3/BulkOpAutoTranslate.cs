@@ -27,7 +27,7 @@ namespace TranslationEditor3 {
                 row = paraCB.Callback.Cache.Rows[i];
                 var cType = TEContentType.ParseContentType(row["contenttype"]);
 
-                var input = row[paraCB.Callback.SourceCoumnlName].ToString();
+                var input = row[paraCB.Callback.SourceColumnName].ToString();
                 var sansInput = StringOps.SubstituteXMLText(input, false, true, cType);
 
                 if (!(bulkOp.Dialog as frmAutoTranslate).ReplaceExistingTexts()) {
