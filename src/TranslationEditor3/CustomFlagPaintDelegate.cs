@@ -185,11 +185,11 @@ namespace TranslationEditor3
                 return P;
             }
 
-            internal Point getPositionWithOffset(int dataIndex, Rectangle ClipRectangle,Point offset)
+            internal Point getPositionWithOffset(int uiIndex, Rectangle ClipRectangle,Point offset)
             {
-                int i = getXShift(dataIndex);
+                int i = getXShift(uiIndex);
                 int x = offset.X+ClipRectangle.X + (Shift ? i : 0);
-                int j = getYShift(dataIndex);
+                int j = getYShift(uiIndex);
                 int y = offset.Y + ClipRectangle.Y + (Shift ? j : 0);
 
                 Point P = new Point(x, y);
