@@ -60,7 +60,7 @@ namespace TranslationEditor3
                 return;
 
             List<int> rows = new List<int>();
-            DataGridView dgv = cb.dgv as DataGridView;
+            DataGridView dgv = cb.dgv;
             if (dgv != null)
             {
                 rows = dgv.SelectedCells.Cast<DataGridViewCell>().Select(c => c.RowIndex)

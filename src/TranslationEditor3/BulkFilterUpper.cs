@@ -25,11 +25,11 @@ namespace TranslationEditor3
     public override void PrepareDialog()
     {
       DataGridViewColumn cur = null;
-      if (((DataGridView)para.dgv).CurrentCell != null)
+      if (para.dgv.CurrentCell != null)
       {
-        cur = ((DataGridView)para.dgv).CurrentCell.OwningColumn;
+        cur = para.dgv.CurrentCell.OwningColumn;
       }
-      dialog = new frmFilterUppercase(((DataGridView)para.dgv).Columns, cur);
+      dialog = new frmFilterUppercase(para.dgv.Columns, cur);
     }
 
     protected override void PrepareFilter()

@@ -1616,7 +1616,7 @@ namespace TranslationEditor3
                 {
                     int iconwidth = Resources.Properties.Resources.term_unwort.Width;
                     e.Graphics.DrawImage(Resources.Properties.Resources.term_unwort, new Rectangle(e.Bounds.X, e.Bounds.Y, 16, 16));
-                    e.Graphics.DrawString(mt.Text, fnt, forebrush, (RectangleF)new Rectangle(e.Bounds.X + iconwidth, e.Bounds.Y, e.Bounds.Width - iconwidth, e.Bounds.Height), StringFormat.GenericTypographic);
+                    e.Graphics.DrawString(mt.Text, fnt, forebrush, new Rectangle(e.Bounds.X + iconwidth, e.Bounds.Y, e.Bounds.Width - iconwidth, e.Bounds.Height), StringFormat.GenericTypographic);
                 }
                 else
                 {

@@ -497,7 +497,7 @@ namespace TranslationEditor3 {
 
 				//DRAW FLAG
 				if (this.m_nationalflagmappings.ContainsKey(mt.Culture.FlagStr)) {
-					Image flagres = (Image)(this.m_nationalflagmappings[mt.Culture.FlagStr]);
+					Image flagres = this.m_nationalflagmappings[mt.Culture.FlagStr];
 					
 					g.DrawImageUnscaled(flagres, OFFSET_FLAG, py - scroll_y + ((int)stringsize.Height + 2 * padd_y - flagres.Height) / 2);
 				}
