@@ -117,8 +117,7 @@ namespace TranslationEditor3
         /// <returns>MenuItemEntry</returns>
         public MenuItemEntry CreateMenuItemEntry()
         {
-            MenuItemEntry mie = new MenuItemEntry(menuIndex, MenuItem, new MenuEntry(true, true, true, true, true));
-            return mie;
+            return new MenuItemEntry(menuIndex, MenuItem, new MenuEntry(true, true, true, true, true));
         }
 
      

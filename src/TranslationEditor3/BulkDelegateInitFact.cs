@@ -734,9 +734,7 @@ namespace TranslationEditor3 {
 		}
 		public static IBulkOpDelegate CreateBulkOpDelegate(string key) {
 			BulkDelegateInit ini = CreateIniObject(key);
-			BulkOpGeneric delegateObj = new BulkOpGeneric(ini.Delegate, ini);
-
-			return delegateObj;
+			return new BulkOpGeneric(ini.Delegate, ini);
 		}
 		public static IList<IBulkOpDelegate> CreateBulkOpDelegates(IEnumerable<string> keys) {
 			IList<IBulkOpDelegate> result = new List<IBulkOpDelegate>(keys.Count());

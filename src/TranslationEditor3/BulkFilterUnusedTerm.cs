@@ -20,8 +20,7 @@ namespace TranslationEditor3
     protected override bool isApplicable()
     {
       para = WinTrans.Callback;
-      bool b = para.Session.Terminologies.Count == 1;
-      return b;
+      return para.Session.Terminologies.Count == 1;
     }
 
 

@@ -19,7 +19,6 @@ namespace TranslationEditor3
 
             for (int i = 0; i < Parameters.TotalTiles; i ++)
             {
-                int tile = i + Parameters.FirstTile;
                 delegates[i] = new CustomFlagPaintDelegate(i, Parameters, null);
             }
         }

@@ -159,8 +159,7 @@ namespace TranslationEditor3
             }
             public int getDataIndex(int uiIndex)
             {
-                int ii = uiIndex + FirstTile;
-                return ii;
+                return uiIndex + FirstTile;
             }
             public int getXShift(int uiIndex)
             {
@@ -181,8 +180,7 @@ namespace TranslationEditor3
                 int j = getYShift(dataIndex);
                 int y = ClipRectangle.Y + (Shift ? j : 0);
 
-                Point P = new Point(x, y);
-                return P;
+                return new Point(x, y);
             }
 
             internal Point getPositionWithOffset(int uiIndex, Rectangle ClipRectangle,Point offset)
@@ -192,8 +190,7 @@ namespace TranslationEditor3
                 int j = getYShift(uiIndex);
                 int y = offset.Y + ClipRectangle.Y + (Shift ? j : 0);
 
-                Point P = new Point(x, y);
-                return P;
+                return new Point(x, y);
             }
         }
 

@@ -6,9 +6,7 @@ namespace TranslationEditor3
     {
         public static frmFltNumLin getDia(dataFilterLineTarget df)
         {
-            var frm = 
-				new frmFltNumLin(new gbLstFltNumLin(df), new panelOKCancel());
-            return frm;
+            return new frmFltNumLin(new gbLstFltNumLin(df), new panelOKCancel());
         }
     }
 }

@@ -211,8 +211,7 @@ namespace TranslationEditor3
             TestWorker();
             lock (Lock)
             {
-                Job j = Queued.Peek();
-                return j;
+                return Queued.Peek();
             }
         }
         /// <summary>
@@ -294,8 +293,7 @@ namespace TranslationEditor3
         {
             lock (Lock)
             {
-                bool result = Sorted.ContainsKey(index);
-                return result;
+                return Sorted.ContainsKey(index);
             }
         }
 
@@ -382,16 +380,13 @@ namespace TranslationEditor3
 
         private string getThreadInfo()
         {
-            int id = Thread.CurrentThread.ManagedThreadId;
             string thName = _checkedt ? " Event" : (_checkWorker ? "Worker" : " Other");
-            string s = string.Format(", {{Thread:{0}}}", thName);
-            return s;
+            return string.Format(", {{Thread:{0}}}", thName);
         }
 
         private string reportState()
         {
-            string s = string.Format("State: {{Queue:{0,2}}}, {{Sort: {1,2}}}{2}", Queued.Count, Sorted.Count, getThreadInfo());
-            return s;
+            return string.Format("State: {{Queue:{0,2}}}, {{Sort: {1,2}}}{2}", Queued.Count, Sorted.Count, getThreadInfo());
         }
 
         private void reportEnqSch(Job j)
@@ -487,8 +482,7 @@ namespace TranslationEditor3
             public override string ToString()
             {
                 string keys = string.Format(", @({0,2},{1,3})", Key.X, Key.Y);
-                string s = string.Format("{0,-20}{1}", Value, keys);
-                return s;
+                return string.Format("{0,-20}{1}", Value, keys);
             }
             #endregion
         }

@@ -147,13 +147,11 @@ namespace TranslationEditor3
         public static T find<T>(Control c, Dictionary<Type, T> dic)
         {
             Type co = c.GetType();
-            T ret;
             foreach (Type it in dic.Keys)
             {
                 if (co.IsSubclassOf(it))
                 {
-                    ret = dic[it];
-                    return ret;
+                    return dic[it];
                 }
             }
             throw new Exception();

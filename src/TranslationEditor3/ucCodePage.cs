@@ -84,8 +84,7 @@ namespace TranslationEditor3
         foreach (var c in cp.chars)
           if (!collection.ContainsKey(c))
             collection.Add(c, true);
-      string chars = new string(collection.Keys.ToArray());
-      return chars;
+      return new string(collection.Keys.ToArray());
     }
 
     public string AllChars
