@@ -260,9 +260,9 @@ namespace TranslationEditor3
         {
             bool isTranslation = w is WindowTranslation;
             this.MenuEntrys[0].menuitem.Enabled = this.MenuEntrys[1].menuitem.Enabled = dss.Exists && dss.IsDB
-                && dss.CanTransRead && isTranslation && dss.Taskrigths.CanReadTextState;
+                && dss.CanTransRead && isTranslation && dss.TaskRights.CanReadTextState;
             this.MenuItem.Enabled = dss.IsPGSQL_or_IsDCCXML
-                && isTranslation && dss.Taskrigths.CanReadTextState  ;
+                && isTranslation && dss.TaskRights.CanReadTextState  ;
         }
     }
 

@@ -22,7 +22,7 @@ namespace TranslationEditor3 {
 			IsPGSQL_or_IsDCCXML = (Exists && (ds.ApplicationType == ApplicationType.RW2007_XML || ds.ApplicationType == ApplicationType.TELVINIA_Xml));
 			_escb = s.TaskRights.IsSupportedEditState;
 			CanWCCTag = (Exists && CanTransRead && CanTransWrite && ds.SupportsWinCCTags);
-			Taskrigths = s.TaskRights;
+			TaskRights = s.TaskRights;
         }
         public bool Isloggedin { get; protected set; }
         public bool Exists { get; protected set; }
@@ -41,6 +41,6 @@ namespace TranslationEditor3 {
         public object Window { get; protected set; }
         public bool HasSpellcheck { get; set; }
         public Func<TEMaster.EditState, bool> _escb { get; protected set; }
-		public TEMaster.TaskRights Taskrigths { get; protected set; }
+		public TEMaster.TaskRights TaskRights { get; protected set; }
     }
 }
