@@ -49,7 +49,6 @@ namespace TranslationEditor3
 		/// Pens are shared between shapes and redraws, one per border brush.
 		/// </summary>
 		private Dictionary<Brush, Pen> border_pens = new Dictionary<Brush, Pen>();
-		private Pen pen_selected = new Pen(Brushes.Black, 2F);
 
 		public frmRevisions(SessionData data)
 		{
@@ -206,7 +205,6 @@ namespace TranslationEditor3
                 border_pens.Add(border, borderPen);
             }
             rShape.BorderPen = borderPen;
-            rShape.BorderSelectedPen = pen_selected;
             rShape.Font = font_reg;
             rShape.SmallFont = font_small;
 
