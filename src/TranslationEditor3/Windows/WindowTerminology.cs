@@ -809,11 +809,9 @@ namespace TranslationEditor3.Windows
         }
 
         private void HandleClickTerminologyGenerate(object sender, EventArgs e) {
-            var dlg = new frmAutoGenerateTerminology(this.Session_);
-            if (dlg.ShowDialog() == DialogResult.Cancel) {
-                dlg.Dispose();
+            using (var dlg = new frmAutoGenerateTerminology(this.Session_)) {
+            if (dlg.ShowDialog() == DialogResult.Cancel)
                 return;
-            }
             ProgressWorker findTermWorker = new ProgressWorker(LanguageTexts.DefaultTexts.GetText("progress.GenerateTerminology"), null);
             int selectedIndex = this.cbxTerm.SelectedIndex;
             findTermWorker.DoWork = delegate(object _sender, DoWorkEventArgs _e) {
@@ -982,7 +980,7 @@ namespace TranslationEditor3.Windows
                 Notify(WindowInfo.UpdateMenu);
             };
             findTermWorker.DoWorkerAndWait(true);
-            dlg.Dispose();
+            }
         }
 
         private void HandleTerminologySelectedIndexChanged(object sender, EventArgs e) {

@@ -262,8 +262,8 @@ namespace TranslationEditor3.Windows
 				}
 			}
 			DataRow datarow = m_translationcache.Rows[rowindex];
-			Control c = new Control();
 			int rowheight = 0;
+			using (Control c = new Control())
 			using (Graphics g = c.CreateGraphics()) {
 				foreach (TETextBoxColumn column in TeTextBoxColumns) {
 					Font font;
@@ -282,7 +282,6 @@ namespace TranslationEditor3.Windows
 				m_translationcache.SetRowHeight(datarow, rowheight + 8);
 				m_dgvTranslation.UpdateRowHeightInfo(rowindex, false);
 			}
-			c.Dispose();
 		}
 		private void UpdateRowHeights() {
 			if (m_translationcache == null) {
@@ -310,7 +309,7 @@ namespace TranslationEditor3.Windows
 						}
 					}
 				}
-				Control c = new Control();
+				using (Control c = new Control())
 				using (Graphics g = c.CreateGraphics()) {
 					foreach (DataRow datarow in Session_.DataSource.GetTranslations().Rows) {
 						rowheight = 0;
@@ -331,7 +330,6 @@ namespace TranslationEditor3.Windows
 						m_translationcache.SetRowHeight(datarow, rowheight + 8);
 					}
 				}
-				c.Dispose();
 				return;
 			};
 			bw.RunWorkerCompleted += delegate(object _sender, RunWorkerCompletedEventArgs _e) {
