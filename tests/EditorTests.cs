@@ -330,6 +330,28 @@ public class EditorTests
         });
     }
 
+    [Fact]
+    public void TextBox_OverwriteModeBesideAField()
+    {
+        OnUiThread(() =>
+        {
+            using (Form f = NewForm())
+            {
+                TETextBox tb = ShowWinCCFlexBox(f, "<text><field type=\"tag\"><handle>M1</handle><datatype>Int</datatype><length>2</length></field>abc<field type=\"tag\"><handle>M2</handle><datatype>Int</datatype><length>2</length></field></text>");
+                TextArea area = tb.TextArea;
+                area.Focus();
+                Pump();
+                Press(area, Keys.Insert);                     // overwrite mode
+                area.Caret.Position = new Point(3, 0);        // before "c", behind the field
+                Type(area, "X");
+                Assert.Equal("abX", tb.Document.GetText());
+                Type(area, "YZ");                             // before the last field the letters are added
+                Assert.Equal("abXYZ", tb.Document.GetText());
+                Assert.Contains("</field>abXYZ<field", tb.GetData());
+            }
+        });
+    }
+
     /// <summary>A translation grid over a table (id, contenttype, German and English text).</summary>
     private static SpellCheckDataGridView NewGrid(Form f, DataTable t)
     {

@@ -585,14 +585,14 @@ namespace Telvinia.Data.RalroRix
 			int l = this.GetLineLength(textpos.Line) - this.GetImages(textpos.Line).Length;
 			int length = text.Length;
 
-			// On a line of 5 text characters with no images, "ab" at column 3 overwrites columns 3
-			// and 4, while "abc" at column 3 (3 + 3 > 5) is inserted whole with nothing
-			// overwritten. Neither path pushes an undo entry.
-			bool invalid = (pos.Column + length) > l;
+			// On a line of 5 text characters, "ab" at text column 3 overwrites columns 3 and 4,
+			// while "abc" at column 3 (3 + 3 > 5) is inserted whole with nothing overwritten, as
+			// Insert does it (with its undo entry); the overwriting path pushes no undo entry.
+			bool invalid = (textpos.Column + length) > l;
 			if(invalid)
 			{
 				// out of bounds (end of line) - do the insert
-				_textbuffer.Insert(startoffset, text);
+				this.Insert(pos, text);
 			}
 			else
 			{
@@ -1000,7 +1000,7 @@ namespace Telvinia.Data.RalroRix
 			{
 				if(this.HasSelected)
 				{
-					offset = _PositionToOffset(this.SelectionStart);
+					offset = _PositionToTextOffsetWONLCR(GetTextPosition(this.SelectionStart));
 				}
 				else
 				{
