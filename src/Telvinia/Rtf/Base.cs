@@ -343,7 +343,7 @@ namespace Telvinia.Rtf
 
         protected internal void setChildParaStyle(InlTextParaFormat itpf, int? columnIndex = null)
         {
-            if ((columnIndex ?? -1) > 0)
+            if ((columnIndex ?? -1) >= 0)
             {
                 _children[columnIndex ?? -1].setChildParaStyle(itpf);
                 return;
@@ -355,7 +355,7 @@ namespace Telvinia.Rtf
         }
         protected internal void setChildCharStyle(InlCharFormat itpf, int? columnIndex = null)
         {
-            if ((columnIndex ?? -1) > 0)
+            if ((columnIndex ?? -1) >= 0)
             {
                 _children[columnIndex ?? -1].setChildCharStyle(itpf);
                 return;
