@@ -167,7 +167,7 @@ namespace Telvinia.TE.Forms
                 if (!locked)
                 {
                     changed = value;
-                    datagridview.NotifyCurrentCellDirty(true);
+                    datagridview.NotifyCurrentCellDirty(value);
                 }
             }
         }
