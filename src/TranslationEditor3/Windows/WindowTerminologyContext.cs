@@ -53,10 +53,10 @@ namespace TranslationEditor3.Windows
 
         private void UpdateSelf(DataGridViewCell cell)
         {
+            m_currentcell = cell;
             if (DockState == DockState.Hidden || DockState == DockState.Unknown)    // No work when we are hidden or not docked
                 return;
 
-            m_currentcell = cell;
             if (cell == null || cell.RowIndex < 0 || cell.ColumnIndex < 0 || Session_.DataSource == null)    // Not selected or nothing to work with
                 return;
 
@@ -74,6 +74,15 @@ namespace TranslationEditor3.Windows
             m_termviewer.CurrentDragSourceCell = cell;
 
             m_termviewer.UpdateTerminologyContext();
+        }
+
+        /// <summary>
+        /// Shown again, the window takes the string chosen while it was hidden.
+        /// </summary>
+        protected override void OnDockStateChanged(EventArgs e)
+        {
+            base.OnDockStateChanged(e);
+            UpdateSelf(m_currentcell);
         }
 
         public override void Update(string name, WindowInfo info, params object[] data)
