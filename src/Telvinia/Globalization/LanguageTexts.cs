@@ -225,7 +225,9 @@ namespace Telvinia.Globalization
                 throw new ArgumentException("Language does not exist");
             if (!textcollection.ContainsKey(key))
                 return null;
-            return textcollection[key][culture];
+            string text;
+            // a text not translated into this language is empty
+            return textcollection[key].TryGetValue(culture, out text) ? text : "";
         }
 
         public string GetText(string key, Cul culture)
