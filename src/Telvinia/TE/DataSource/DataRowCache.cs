@@ -328,7 +328,8 @@ namespace Telvinia.TE.DataSource
             }
             rows = rws;
             if (sorter != null)
-                rows.Sort(sorter);
+                lock (rows)
+                    rows.Sort(sorter);
 
             bool hasID = table.Columns.Contains("_id");
             for (int i = 0; i < rows.Count; i++)
@@ -430,7 +431,8 @@ namespace Telvinia.TE.DataSource
         {
             string propertyname = table.Columns[index].ColumnName;
             sorter = new DataRowSorter(propertyname, order, specialcontenttype);
-            rows.Sort(sorter);
+            lock (rows)
+                rows.Sort(sorter);
             RebuildRowIndex();
         }
 
@@ -459,7 +461,8 @@ namespace Telvinia.TE.DataSource
             if (table.Rows.IndexOf(row) == -1)
                 table.Rows.Add(row);
             if (!rows.Contains(row))
-                rows.Add(row);
+                lock (rows)
+                    rows.Add(row);
             newrowindex = rows.IndexOf(row);
             if (!rowheights.ContainsKey(row))
                 rowheights.Add(row, minimumheight);
@@ -469,7 +472,8 @@ namespace Telvinia.TE.DataSource
 
         public void RemoveRow(int idx)
         {
-            rows.RemoveAt(idx);
+            lock (rows)
+                rows.RemoveAt(idx);
             RebuildRowIndex();
         }
 
@@ -485,7 +489,8 @@ namespace Telvinia.TE.DataSource
         {
             dictrowindex.Remove((TKey)rows[newrowindex][rowkey]);
             rowheights.Remove(rows[newrowindex]);
-            rows.RemoveAt(newrowindex);
+            lock (rows)
+                rows.RemoveAt(newrowindex);
             newrowindex = -1;
             inaddition = false;
         }
@@ -625,10 +630,12 @@ namespace Telvinia.TE.DataSource
                         }
                     }
 
-                    //find row number
-                    for (i = 0; i < Rows.Count; i++)
-                        if (Equals(Rows[i]["id"], rowid))
-                            break;
+                    //find row number, in the list the UI thread has now and does not change meanwhile
+                    List<DataRow> rws = Rows;
+                    lock (rws)
+                        for (i = 0; i < rws.Count; i++)
+                            if (Equals(rws[i]["id"], rowid))
+                                break;
 
                     //trigger event or write to dict
                     while (!queueempty || !ROWresult_saved)
