@@ -219,6 +219,8 @@ public class FilesTests : IDisposable
     {
         string de = Write("java/texts_de.properties", "# Texte\nk1=Hallo\nk2=Gr\\u00f6\\u00dfe\n", Ansi);
         string en = Write("java/texts_en.properties", "k1=Hello\nk2=Size\n", Ansi);
+        Write("java/texts.properties", "k1=Hi\n", Ansi);            // the default bundle and another bundle beside them
+        Write("java/menu_de.properties", "m1=Datei\n", Ansi);
         EditSaveReopen(de, "de", Texts2(de), "en", "Size", "Dimension");
         Assert.Contains("k2=Dimension", File.ReadAllText(en, Ansi));
         Assert.Contains("k1=Hello", File.ReadAllText(en, Ansi));

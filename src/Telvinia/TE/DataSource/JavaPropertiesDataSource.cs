@@ -220,19 +220,20 @@ namespace Telvinia.TE.DataSource
 			String[] files = Directory.GetFiles(Path.GetDirectoryName(filename), "*.properties");
 			List<string> knowncultures = CreateSupportedCulturesList();
 			List<string> srcfiles = new List<string>();
+			string basename = GetBaseAndCulture(filename)[0];
 
 			foreach (string temp in files)
 			{
 				try
 				{
-					if (knowncultures.Contains(GetBaseAndCulture(temp)[1]))
+					if (knowncultures.Contains(GetBaseAndCulture(temp)[1]) && GetBaseAndCulture(temp)[0] == basename)
 					{
 						srcfiles.Add(temp);
 					}
 				}
 				catch (DataSourceException)
 				{
-					throw new DataSourceException("Konnte Dateipfade nicht bestimmen.");
+					// a file without a base name and culture (the default bundle) is no translation
 				}
 			}
 			return srcfiles;
@@ -240,7 +241,7 @@ namespace Telvinia.TE.DataSource
 
 		private static List<string> GetWorkPropertyFilePaths(String filename)
 		{
-			String[] files = Directory.GetFiles(Path.GetDirectoryName(filename), "*.properties");
+			List<string> files = GetPropertyFilePaths(filename);
 			List<string> knowncultures = CreateSupportedCulturesList();
 			List<string> worksrcfiles = new List<string>();
 			foreach (string temp in files)
