@@ -1092,7 +1092,9 @@ namespace Telvinia.TE.DataSource
                                 else
                                 {
                                     subtermdict.Add(txt.ID, txt);
-                                    AddSubTerm(maintermdict[term.ID], txt.Type, txt.Text);
+                                    AddSubTerm(maintermdict[term.ID], txt, action);
+                                    maintermdict[term.ID].SubTerms.Add(txt, null);
+                                    m_cache.SubTerms.Add(txt, maintermdict[term.ID]);
                                 }
                             }
                             continue;
