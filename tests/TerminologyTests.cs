@@ -135,6 +135,25 @@ public class TerminologyTests : IDisposable
     }
 
     [Fact]
+    public void ContextWindowShownAgainListsTheTermsOfTheRowChosenMeanwhile()
+    {
+        string file = WriteDtx();
+        MainTests.WithMainWindow(true, (f, session) =>
+        {
+            Assert.True((bool)MainTests.Call(f, "OpenFile", file));
+            DataGridView grid = (DataGridView)f.Controls.Find("dgvTranslation", true)[0];
+            grid.CurrentCell = grid[session.DataSource.EffTgtCul.ColNameText, 1];
+            MainTests.Pump();
+            ToolStripMenuItem view = MainTests.Field<ToolStripMenuItem>(f, "mnuViewTerminologyContextWindow");
+            view.PerformClick();                                      // hidden
+            grid.CurrentCell = grid[session.DataSource.EffTgtCul.ColNameText, 0];
+            view.PerformClick();                                      // shown again
+            MainTests.Pump();
+            Assert.Equal(new[] { "motor", "Motor" }, ContextTerms(f));
+        });
+    }
+
+    [Fact]
     public void TerminologyWindowIsShownBesideTheTranslationsOfAProjectWithATerminology()
     {
         string file = WriteDtx();
@@ -236,11 +255,14 @@ public class TerminologyTests : IDisposable
         });
     }
 
-    /// <summary>The CSV project opened in the shown window and its TBX added, the terminology's tab picked by the user:
-    /// hands the project's file, the TBX and the term editor.</summary>
-    private void WithTbxInTheTermEditor(Action<frmMain, SessionData, string, string, TermEditor> body)
+    /// <summary>The CSV project opened in the shown window and its TBX added (with a second English term for motor,
+    /// in the same language set, if asked), the terminology's tab picked by the user: hands the project's file,
+    /// the TBX and the term editor.</summary>
+    private void WithTbxInTheTermEditor(Action<frmMain, SessionData, string, string, TermEditor> body, bool engine = false)
     {
         string tbx, file = WriteCsv(out tbx);
+        if (engine)
+            File.WriteAllText(tbx, Tbx().Replace("</tig></langSet></termEntry>", "</tig><tig><term id=\"" + Guid.NewGuid() + "\">engine</term><termNote type=\"termType\">Term</termNote></tig></langSet></termEntry>"));
         MainTests.WithMainWindow(true, (f, session) =>
         {
             Assert.True((bool)MainTests.Call(f, "OpenFile", file));
@@ -265,6 +287,32 @@ public class TerminologyTests : IDisposable
             Assert.Null(session.DataSource);
             Assert.Contains(">Pumpe</term>", File.ReadAllText(tbx));
         });
+    }
+
+    [Fact]
+    public void TranslationDeletedInTheEditorLeavesTheOtherOfItsLanguage()
+    {
+        WithTbxInTheTermEditor((f, session, file, tbx, editor) =>
+        {
+            ListBox targets = (ListBox)editor.Controls.Find("lstTargetTerms", true)[0];
+            targets.SelectedIndex = targets.Items.Cast<ListItem<ITerm>>().ToList().FindIndex(t => t.Text == "engine");
+            using (System.Windows.Forms.Timer yes = new System.Windows.Forms.Timer() { Interval = 50 })
+            {
+                yes.Tick += delegate
+                {
+                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Visible && x.GetType().Name == "MessageBoxForm");
+                    if (box != null)
+                        box.DialogResult = DialogResult.Yes;
+                };
+                yes.Start();
+                ((Button)editor.Controls.Find("btnDeleteTermTarget", true)[0]).PerformClick();
+            }
+            MainTests.Field<ToolStripMenuItem>(f, "mnuFileClose").PerformClick();
+            MainTests.Pump();
+            string saved = File.ReadAllText(tbx);
+            Assert.DoesNotContain(">engine</term>", saved);
+            Assert.Contains(">motor</term>", saved);
+        }, true);
     }
 
     [Fact]
@@ -488,5 +536,37 @@ public class TerminologyDbTests : IClassFixture<PgFixture>
         // the one-word row's target text is stored as the target term of its source term's entry
         Assert.Equal("Street", fx.Sql("term_" + name, "select t.txt from tbl_term s join tbl_termrelation rs on rs.termid = s.id " +
             "join tbl_termrelation rt on rt.id = rs.id join tbl_term t on t.id = rt.termid where s.txt = 'straße' and t.culture = 'en-US'"));
+    }
+
+    [Fact]
+    public void RestoreOfADatabaseTerminologyBringsBackASubTermWithItsId()
+    {
+        PostgreSQLDataSource ds = CreateProject("termrestore");
+        string name = fx.CreateDatabase("termrestore", Telvinia.DbFactory.TelviniaDBType.Terminology);
+        new PostgresDBTerminology(fx.Master, name).PrepareTerminology(PgFixture.De);
+        ds.AddTerminologyConnection(new PostgresDBTerminology(fx.Master, name));
+        string backup = Path.Combine(fx.Dir, "termrestore.dtb");
+        Guid id = Guid.Empty;
+        MainTests.WithMainWindow((f, session) =>
+        {
+            session.TEMaster = fx.Master;
+            Assert.True((bool)MainTests.Call(f, "OpenDataSource", ds));
+            ITerminology terms = session.Terminologies.CurrentTerminology;
+            terms.GetTerminology(PgFixture.De, PgFixture.En);
+            MainTerm welt = terms.AddTerm(TermType.Term, "Welt", PgFixture.De, "", PartOfSpeech.Noun, null);
+            SubTerm note = terms.AddSubTerm(welt, TermType.Description, "die Erde");
+            id = note.ID;
+            // backed up, the description deleted, then Database > Restore of the terminologies
+            MainTests.Call(f, "BackupDatabase", backup, false, true, false);
+            terms.DeleteTerm(note, false);
+            using (MainTests.Answer("frmRestoreDatabase", dlg =>
+            {
+                dlg.Controls.Find("txtFile", true)[0].Text = backup;
+                ((CheckBox)dlg.Controls.Find("chkTerminology", true)[0]).Checked = true;
+                ((Button)dlg.Controls.Find("btnBackup", true)[0]).PerformClick();
+            }))
+                MainTests.Call(f, "HandleClickDatabaseRestore", new object(), EventArgs.Empty);
+        });
+        Assert.Equal("die Erde", fx.Sql("term_" + name, "select txt from tbl_subterm where id = '" + id + "'"));
     }
 }

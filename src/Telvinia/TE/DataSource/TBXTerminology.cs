@@ -459,7 +459,10 @@ namespace Telvinia.TE.DataSource
                 }
                 else
                 {
-                    System.Xml.XmlNode tigterm = m_martifnode.SelectSingleNode(string.Format("text/body/termEntry/langSet/tig/term[@id='{0}']/../..", mterm.ID.ToString()));
+                    // the term's tig, or its language set when the term is the only one of its language
+                    System.Xml.XmlNode tigterm = m_martifnode.SelectSingleNode(string.Format("text/body/termEntry/langSet/tig/term[@id='{0}']/..", mterm.ID.ToString()));
+                    if (tigterm.ParentNode.SelectNodes("tig").Count == 1)
+                        tigterm = tigterm.ParentNode;
                     tigterm.ParentNode.RemoveChild(tigterm);
                     m_haschanged = true;
                     OnDataChanged();
