@@ -67,11 +67,18 @@ namespace Telvinia.TE.ApplicationSettings
 
 			// Confirm that the file exists
 			XmlDocument doc = new XmlDocument();
-			// A missing file leaves the document empty, so every lookup below misses and each
-			// property falls back to its default.
+			// A missing file, or one that is not well-formed, leaves the document empty, so every
+			// lookup below misses and each property falls back to its default.
 			if (File.Exists(m_settingsfilename))
 			{
-				doc.Load(m_settingsfilename);
+				try
+				{
+					doc.Load(m_settingsfilename);
+				}
+				catch (XmlException)
+				{
+					doc = new XmlDocument();
+				}
 			}
 
 			XmlElement tempXml = doc.CreateElement("temp");
