@@ -71,6 +71,9 @@ public class CoreTests : IDisposable
             Assert.Equal(new[] { "motor", "pump" }, r.SearchHistory);
             Assert.Equal("temaster", r.Servers["db.example:5432"]);
             Assert.Contains("DockPanel", new StreamReader(r.DockingLayout).ReadToEnd());
+
+            File.WriteAllText(file, File.ReadAllText(file).Substring(0, 40));   // a file cut off gives the defaults
+            Assert.Equal(5, new TEUserSettings("core").RowHeightLines);
         }
         finally
         {
@@ -144,6 +147,11 @@ public class CoreTests : IDisposable
         // upwards: the last cell first, and patterns that are no palindromes are found
         Assert.Equal(new[] { "1,3:12 Stopp", "1,2:12 stop" }, FindAll(new SearchEngineRegex(), @"\d+ st\w+", false));
         Assert.Null(FindAll(new SearchEngineRegex(), "(unclosed", true));
+        // from a start index on: down the next match behind it, up the last one before it
+        var from = new SearchEventArgs { SearchText = @"p\d", SearchDown = true, Options = new SearchExtraSettings() };
+        Assert.Equal(3, new SearchEngineRegex().StringFind("p1 p2 p3", 1, from).StartIndex);
+        from.SearchDown = false;
+        Assert.Equal(3, new SearchEngineRegex().StringFind("p1 p2 p3", 6, from).StartIndex);
         // ? one char, * any run, # a digit
         Assert.Equal(new[] { "1,2:Pump 12", "1,3:Pumpe 12" }, FindAll(new SearchEngineWildCard(), "Pump* ##", true));
         Assert.Equal(new[] { "2,3:Tempo" }, FindAll(new SearchEngineWildCard(), "?e??o", false));

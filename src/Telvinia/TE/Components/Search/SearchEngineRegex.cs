@@ -62,7 +62,8 @@ namespace Telvinia.TE.Components.Search
 				}
 				int iSelect = -1;
 				for (int i = 0; i < matchmat.Count; i++) {
-					if (matchmat [i].Length > 0) {
+					// down, the first match from index on; up, the last one that ends by index
+					if (matchmat [i].Length > 0 && (e.SearchDown ? matchmat [i].Index >= index : matchmat [i].Index + matchmat [i].Length <= index)) {
 						iSelect = i;
 						if (e.SearchDown)
 							break;
