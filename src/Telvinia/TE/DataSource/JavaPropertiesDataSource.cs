@@ -226,7 +226,8 @@ namespace Telvinia.TE.DataSource
 			{
 				try
 				{
-					if (knowncultures.Contains(GetBaseAndCulture(temp)[1]) && GetBaseAndCulture(temp)[0] == basename)
+					String[] names = GetBaseAndCulture(temp);
+					if (knowncultures.Contains(names[1]) && names[0] == basename)
 					{
 						srcfiles.Add(temp);
 					}
