@@ -256,13 +256,13 @@ public class TerminologyTests : IDisposable
     }
 
     /// <summary>The CSV project opened in the shown window and its TBX added (with a second English term for motor,
-    /// in the same language set, if asked), the terminology's tab picked by the user: hands the project's file,
+    /// in the same language set and with a description, if asked), the terminology's tab picked by the user: hands the project's file,
     /// the TBX and the term editor.</summary>
     private void WithTbxInTheTermEditor(Action<frmMain, SessionData, string, string, TermEditor> body, bool engine = false)
     {
         string tbx, file = WriteCsv(out tbx);
         if (engine)
-            File.WriteAllText(tbx, Tbx().Replace("</tig></langSet></termEntry>", "</tig><tig><term id=\"" + Guid.NewGuid() + "\">engine</term><termNote type=\"termType\">Term</termNote></tig></langSet></termEntry>"));
+            File.WriteAllText(tbx, Tbx().Replace("</tig></langSet></termEntry>", "</tig><tig><term id=\"" + Guid.NewGuid() + "\">engine</term><termNote type=\"termType\">Term</termNote><descrip id=\"" + Guid.NewGuid() + "\">drive</descrip></tig></langSet></termEntry>"));
         MainTests.WithMainWindow(true, (f, session) =>
         {
             Assert.True((bool)MainTests.Call(f, "OpenFile", file));
@@ -289,13 +289,15 @@ public class TerminologyTests : IDisposable
         });
     }
 
-    [Fact]
-    public void TranslationDeletedInTheEditorLeavesTheOtherOfItsLanguage()
+    [Theory]
+    [InlineData("engine", ">engine</term>")]
+    [InlineData("drive", ">drive</descrip>")]     // a description of the translation
+    public void TranslationDeletedInTheEditorLeavesTheOtherOfItsLanguage(string deleted, string node)
     {
         WithTbxInTheTermEditor((f, session, file, tbx, editor) =>
         {
             ListBox targets = (ListBox)editor.Controls.Find("lstTargetTerms", true)[0];
-            targets.SelectedIndex = targets.Items.Cast<ListItem<ITerm>>().ToList().FindIndex(t => t.Text == "engine");
+            targets.SelectedIndex = targets.Items.Cast<ListItem<ITerm>>().ToList().FindIndex(t => t.Text == deleted);
             using (System.Windows.Forms.Timer yes = new System.Windows.Forms.Timer() { Interval = 50 })
             {
                 yes.Tick += delegate
@@ -310,7 +312,7 @@ public class TerminologyTests : IDisposable
             MainTests.Field<ToolStripMenuItem>(f, "mnuFileClose").PerformClick();
             MainTests.Pump();
             string saved = File.ReadAllText(tbx);
-            Assert.DoesNotContain(">engine</term>", saved);
+            Assert.DoesNotContain(node, saved);
             Assert.Contains(">motor</term>", saved);
         }, true);
     }
@@ -568,5 +570,11 @@ public class TerminologyDbTests : IClassFixture<PgFixture>
                 MainTests.Call(f, "HandleClickDatabaseRestore", new object(), EventArgs.Empty);
         });
         Assert.Equal("die Erde", fx.Sql("term_" + name, "select txt from tbl_subterm where id = '" + id + "'"));
+        // read again from the database, the description keeps who changed it and when, as a backup writes them
+        PostgresDBTerminology again = new PostgresDBTerminology(fx.Master, name);
+        again.Open();
+        SubTerm read = again.GetTerminology(PgFixture.De, PgFixture.En).SubTerms.Keys.Single(s => s.ID == id);
+        Assert.Equal(PgFixture.Admin, read.ChangeUser);
+        Assert.True(read.ChangeDate > DateTime.Now.AddHours(-1));
     }
 }

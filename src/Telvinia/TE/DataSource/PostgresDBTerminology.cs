@@ -96,7 +96,7 @@ namespace Telvinia.TE.DataSource
     private void UpgradeToVersion1(DbTransaction action)
     {
         // Create tbl_info table
-        DbCommand cmd = m_dbfactory.CreateCommand(action, "create table tbl_info(infoid serial not NULL,version integer,createdate timestamp with time zone,createusr character varying(255),changedate timestamp with time zone,changeusr character varying(255),CONSTRAINT pk_tbl_info PRIMARY KEY (infoid))");
+        DbCommand cmd = m_dbfactory.CreateCommand(action, "create table tbl_info(infoid serial not NULL,version integer,languages text,createdate timestamp with time zone,createusr character varying(255),changedate timestamp with time zone,changeusr character varying(255),CONSTRAINT pk_tbl_info PRIMARY KEY (infoid))");
         cmd.ExecuteNonQuery();
         // Insert first version value
         cmd = m_dbfactory.CreateCommand(action, "insert into tbl_info (version,changedate,changeusr,createdate,createusr) values (:version,:changedate,:changeusr,:createdate,:createusr)");
@@ -885,6 +885,10 @@ namespace Telvinia.TE.DataSource
                         t.ID = (Guid)dr["id"];
                         t.Type = (TermType)Enum.Parse(typeof(TermType), (string)dr["type"]);
                         t.Text = (string)dr["txt"];
+                        t.CreateDate = Convert.ToDateTime(dr["createdate"]);
+                        t.CreateUser = dr["createusr"].ToString();
+                        t.ChangeDate = Convert.ToDateTime(dr["changedate"]);
+                        t.ChangeUser = dr["changeusr"].ToString();
                         Guid termid = (Guid)dr["termid"];
                         maintermdict[termid].SubTerms.Add(t, null);
                     }

@@ -490,7 +490,11 @@ namespace Telvinia.TE.DataSource
                 }
 
                 if (tigterm != null)
+                {
                     tigterm.ParentNode.RemoveChild(tigterm);
+                    m_haschanged = true;
+                    OnDataChanged();
+                }
 
                 if (m_cache.SubTerms.ContainsKey(sterm))
                 {
