@@ -130,6 +130,24 @@ public class ModelTests : IDisposable
     }
 
     [Fact]
+    public void RawPositionsBesideAnImage_MatchTheFormatsAndTheText()
+    {
+        // an image, "abcd" with "b" bold, then the line "ef"
+        IDocument doc = TextParserFactory.CreateDocument("Text", "abcd" + Environment.NewLine + "ef");
+        doc.InsertFormat(P(0, 1), 1, new FormatInformation(new Font(doc.DefaultFormat.Font, FontStyle.Bold), Color.Red));
+        doc.Insert(P(0, 0), new FieldImageTIAV11("T", 2, FieldType.Tag, 1));
+        Assert.True(doc.GetFormats(P(0, 2), P(0, 3)).Single().Font.Bold);    // the toolbar's view of the selected "b"
+        Assert.True(((Document)doc).getFontAt(P(0, 2)).Bold);
+
+        doc.Select(P(0, 0), P(0, 3));                                       // the image and "ab": Find Next goes on after "ab"
+        Assert.Equal(2, doc.SelectionEndOffset);
+
+        GeneralSelection[] lines = doc.getAllLineIndices();
+        Assert.Equal(4, lines[1].Start);
+        Assert.Equal(2, lines[1].Length);
+    }
+
+    [Fact]
     public void DocumentOnTheClipboard_SerializesAndMergesWithFormatsAndImages()
     {
         IDocument src = TextParserFactory.CreateDocument("Text", "one two");

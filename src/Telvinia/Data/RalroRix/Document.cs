@@ -355,7 +355,7 @@ namespace Telvinia.Data.RalroRix
 		{
 			get
 			{
-				return this._PositionToTextOffsetWONLCR(this.SelectionEnd);
+				return this.GetTextOffsetWONLCR(this.SelectionEnd);
 			}
 		}
 
@@ -1405,7 +1405,7 @@ namespace Telvinia.Data.RalroRix
 			// length 0; each returned Start is rebased to that offset, so a format beginning 3
 			// characters earlier gets Start -3.
 			IPosition textpos = GetTextPosition(pos);
-			int offset = GetTextOffsetWONLCR(textpos);
+			int offset = _PositionToTextOffsetWONLCR(textpos);
 			FormatInformation[] res = _formatmanager.GetFormats(offset, 0);
 
 			foreach(FormatInformation fmt in res)
@@ -1418,17 +1418,17 @@ namespace Telvinia.Data.RalroRix
 
 		public Font getFontAt(IPosition pos)
 		{
-			// Keeps the formats whose Start is at least offset and takes the one with the largest
-			// Start; DefaultFormat.Font is used when none remain.
-			int offset = GetTextOffsetWONLCR(pos);
+			// GetFormatAt gives Starts relative to the position: keeps the formats that begin at
+			// or before it and takes the one with the largest Start; DefaultFormat.Font is used
+			// when none remain.
 			FormatInformation[] fmts = GetFormatAt(pos);
 
-			// Mehr oder gleich (da position ja exakt sein kann
+			// Kleiner oder gleich (da position ja exakt sein kann)
 			var format = fmts.Where 
 				(
 					delegate (FormatInformation p)
 					{
-						return p.Start >= offset;
+						return p.Start <= 0;
 					}
 				).OrderBy
 				(
@@ -1476,10 +1476,10 @@ namespace Telvinia.Data.RalroRix
 		/// </summary>
 		public FormatInformation[] GetFormats(IPosition start, IPosition end)
 		{
-			// These offsets come from _PositionToOffset, which counts images as characters; the
+			// Raw positions become buffer offsets without images, as the format ranges count; the
 			// formats are clipped the same way as the per-line ones.
-			int offset_start = _PositionToOffset(start);
-			int offset_end = _PositionToOffset(end);
+			int offset_start = GetTextOffsetWONLCR(start);
+			int offset_end = GetTextOffsetWONLCR(end);
 			FormatInformation[] res = _formatmanager.GetFormats(offset_start, (offset_end-offset_start));
 			int lineoffset;
 
@@ -2314,7 +2314,7 @@ namespace Telvinia.Data.RalroRix
 			{
 				selections[i] = SelectionFactory.CreateFromStartAndStop(lines[i], lines[i+1], -1);
 			}
-			selections[lines.Length-1] = SelectionFactory.CreateFromOffsetAndLength(lines[lines.Length-1], _textbuffer.Length, -1);
+			selections[lines.Length-1] = SelectionFactory.CreateFromStartAndStop(lines[lines.Length-1], _textbuffer.Length, -1);
 			return selections;
 		}
 		#endregion	// Get functions (GetLineLength and GetLineStart)
