@@ -85,6 +85,14 @@ public class BaseTests : IDisposable
             r.Seek(0, SeekOrigin.Begin);
             Assert.Throws<IOException>(() => r.ReadCSVLine());
         }
+        // a file without a byte order mark has one byte a character: a line that can't be held is not begun
+        f = NewFile(Encoding.ASCII.GetBytes("a\r\n"));
+        using (var w = new FileReaderWriter(f, false))
+        {
+            w.Seek(0, SeekOrigin.End);
+            Assert.Throws<OverflowException>(() => w.WriteLine("Motor \u03a9"));
+        }
+        Assert.Equal(3, new FileInfo(f).Length);
     }
 
     // ---- compressed streams over the native stand-in ----
@@ -248,6 +256,8 @@ public class BaseTests : IDisposable
         t.Rows[0]["txt"] = "ignored";
         h.Resume();
         Assert.False(h.CanUndo);
+        t.Rows[1]["txt"] = "b3";             // an edit after the undos: nothing is left to redo over it
+        Assert.False(h.CanRedo);
     }
 
     [Fact]

@@ -145,6 +145,8 @@ namespace Telvinia.Data {
 
 			if(this.undonodes.Count==this.capacity) this.undonodes.RemoveAt(this.undonodes.Count-1); //remove last
 			this.undonodes.Insert(0,newnode);
+			// a new change ends what could be redone
+			this.redonodes.Clear();
 		}
 
 		protected DataRow GetRow(object id) {

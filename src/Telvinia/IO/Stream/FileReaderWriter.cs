@@ -216,6 +216,9 @@ namespace Telvinia.IO.Stream
 		public void WriteLine(string text)
 		{
 			if (m_isreadonly) { throw new InvalidOperationException("File is readonly"); }
+			// one byte a character: a line with a character above 255 fails before any of it is written
+			if (m_encoding == FileEncoding.Other)
+				foreach (char c in text) Convert.ToByte(c);
 
 			// a file written from its start gets the byte order mark of its encoding
 			if (Position == 0)
