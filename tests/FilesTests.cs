@@ -234,6 +234,7 @@ public class FilesTests : IDisposable
         {
             string[] t = Texts(ds, "de").ToArray();
             Assert.Equal(new[] { "Größe", "Hallo" }, t.OrderBy(s => s, StringComparer.Ordinal).ToArray());
+            Assert.Equal(2, ds.GetTextCount());         // as Statistics shows it
             return t;
         }
         finally { ds.Close(); }
@@ -286,23 +287,29 @@ public class FilesTests : IDisposable
         EditSaveReopen(file, "de", new[] { "Hallo", "Größe" }, "en", "Size", "Dimension");
     }
 
-    [Fact]
-    public void WinCCFlexible2005Xls()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]      // a third language, as many as the format holds
+    public void WinCCFlexible2005Xls(bool third)
     {
         string file = Path.Combine(dir, "flex2005.xls");
         BaseSpreadsheet wb = BaseSpreadsheet.OpenOrCreate(file, true, false);
         BaseSheet sheet = wb.Sheets[0];
         sheet.SetValues(1, "$_Languages");
-        sheet.SetValues(2, "7(1) Deutsch", "9(1) English");
+        int n = third ? 3 : 2;
+        sheet.SetValues(2, new[] { "7(1) Deutsch", "9(1) English", "12(1) Francais" }.Take(n).ToArray());
         sheet.SetValues(3, "$_Typ Text");
-        sheet.SetValues(4, "Hallo", "Hello");
-        sheet.SetValues(5, "Welt", "World");
+        sheet.SetValues(4, new[] { "Hallo", "Hello", "Bonjour" }.Take(n).ToArray());
+        sheet.SetValues(5, new[] { "Welt", "World", "Monde" }.Take(n).ToArray());
         wb.Save();
         wb.Close();
         DataSourceBase ds = DataSourceBase.CreateFileDatasource(file, true);
         try { Assert.IsType<WinCCFlex2005XLSDataSource>(ds); }
         finally { ds.Close(); }
-        EditSaveReopen(file, "de", new[] { "Hallo", "Welt" }, "en", "World", "Earth");
+        if (third)
+            EditSaveReopen(file, "de", new[] { "Hallo", "Welt" }, "fr", "Monde", "Terre");
+        else
+            EditSaveReopen(file, "de", new[] { "Hallo", "Welt" }, "en", "World", "Earth");
     }
 
     [Fact]
@@ -456,6 +463,10 @@ public class FilesTests : IDisposable
         }
         finally { ds.Close(); }
         Assert.Contains("height=30", File.ReadAllText(file + ".te3.ini"));
+        // written quoted, read and written quoted again: each value keeps one pair of quotes
+        for (int i = 0; i < 2; i++)
+            new Telvinia.Data.IniObjectFile(file + ".te3.ini", false).Save(true);
+        Assert.Contains("height=\"30\"" + Environment.NewLine, File.ReadAllText(file + ".te3.ini"));
     }
 
     [Fact]

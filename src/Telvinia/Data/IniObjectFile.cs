@@ -61,7 +61,8 @@ namespace Telvinia.Data
 					d = Sections[key];
 					foreach(string subkey in d.Keys)
 					{
-						sw.WriteLine(ast, subkey, d[subkey]);
+						// a value read in quotes is written quoted once, not wrapped again
+						sw.WriteLine(ast, subkey, GetSectionValue(key, subkey, quoted, null));
 					}// foreach
 				}// foreach sections
 				

@@ -284,7 +284,10 @@ namespace Telvinia.TE.DataSource
 		public override int GetTextCount()
 		{
 			JavaProperties properties = new JavaProperties();
-			properties.Load(m_filestream);
+			// the opened file itself: its stream is moved into the lists once the texts are read,
+			// and a read-only source never has one
+			using (System.IO.FileStream stream = new System.IO.FileStream(Filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+				properties.Load(stream);
 
 			return properties.Count;
 		}

@@ -86,7 +86,8 @@ namespace Telvinia.TE.DataSource
             int lngid;
             int stdid;
 
-            for (uint i = 1; i < 3; i++)
+            // two language columns, and a third one up to MaxCultures when it is filled
+            for (uint i = 1; i < 3 || (i <= MaxCultures && !String.IsNullOrEmpty(sheet.GetValue(2, i))); i++)
             {
                 cultval = sheet.GetValue(2, i).Trim().Split(new char[] { ' ' });
                 lngid = Convert.ToInt32(cultval[0].Replace("\"", "").Split(new char[] { '(' })[0]);
