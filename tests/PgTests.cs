@@ -175,6 +175,15 @@ public class PgTests : IClassFixture<PgFixture>
         Assert.Equal(TaskType.Translation, stored.TaskType);
         Assert.Equal(db.Id, stored.DatabaseId);
         Assert.True(fx.Master.TranslationDatabaseExists(dbname));
+
+        // a revision of the same language follows it, a correction of another language lies between their steps
+        Guid other = languages.First(l => l.Id != de && l.Id != en).Id;
+        foreach (var step in new[] { Tuple.Create(TaskType.Revision, en), Tuple.Create(TaskType.Correction, other) })
+            Assert.True(fx.Master.AddTask(new Task { ProjectId = project.Id, DatabaseId = db.Id, TaskDefinitionId = fx.Master.GetTaskDefinitions().Single(t => t.TaskStep == (int)step.Item1).Id,
+                TargetLanguageId = step.Item2, TaskState = TaskState.NotFinished, StartDate = new DateTime(2026, 1, 5), Duration = 5 }, new List<Role>()));
+        Task revision = fx.Master.GetProjectTasks(project.Id).Single(t => t.TaskType == TaskType.Revision);
+        Assert.Equal(stored.Id, fx.Master.GetPreviousTask(revision.Id).Id);  // where rejected texts are handed back
+        Assert.Equal(revision.Id, fx.Master.GetNextTask(stored.Id).Id);
         Assert.True(fx.Master.DeleteProject(project));
     }
 

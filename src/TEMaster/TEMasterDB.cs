@@ -2751,6 +2751,7 @@ namespace TEMaster
                     "select *, t4.language_full as targetlanguage from tbl_tasks t1 left join tbl_taskdefinitions t2 on t1.taskdefinitionid=t2.id left join tbl_languages t4 on t1.targetlanguageid=t4.id where t2.taskstep=" +
                     "(select max(taskstep) from tbl_tasks t5 left join tbl_taskdefinitions t6 on t6.id=t5.taskdefinitionid where taskstep<" +
                     "(select taskstep from tbl_tasks left join tbl_taskdefinitions on tbl_taskdefinitions.id=taskdefinitionid where tbl_tasks.id=:id)" +
+                    " and t5.databaseid=(select databaseid from tbl_tasks where id=:id) and t5.targetlanguageid=(select targetlanguageid from tbl_tasks where id=:id)" +
                     ") and t1.databaseid=(select databaseid from tbl_tasks where id=:id) and t1.targetlanguageid=(select targetlanguageid from tbl_tasks where id=:id);");
                 cmd.Parameters.Add(m_dbfactory.CreateParameter("id", DbType.Guid, taskid));
                 using (DbDataReader dr = cmd.ExecuteReader())
@@ -2792,6 +2793,7 @@ namespace TEMaster
                     "select *, t4.language_full as targetlanguage from tbl_tasks t1 left join tbl_taskdefinitions t2 on t1.taskdefinitionid=t2.id " +
                     "left join tbl_languages t4 on t1.targetlanguageid=t4.id where t2.taskstep=(select min(taskstep) from tbl_tasks t5 left join tbl_taskdefinitions t6 on t6.id=t5.taskdefinitionid where taskstep>" +
                     "(select taskstep from tbl_tasks left join tbl_taskdefinitions on tbl_taskdefinitions.id=taskdefinitionid where tbl_tasks.id=:id)" +
+                    " and t5.databaseid=(select databaseid from tbl_tasks where id=:id) and t5.targetlanguageid=(select targetlanguageid from tbl_tasks where id=:id)" +
                     ") and t1.databaseid=(select databaseid from tbl_tasks where id=:id) and t1.targetlanguageid=(select targetlanguageid from tbl_tasks where id=:id);");
                 cmd.Parameters.Add(m_dbfactory.CreateParameter("id", DbType.Guid, taskid));
                 using (DbDataReader dr = cmd.ExecuteReader())
