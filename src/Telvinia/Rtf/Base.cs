@@ -305,7 +305,7 @@ namespace Telvinia.Rtf
         protected internal override bool mustHaveChildren { get { return false; } }
         protected internal override IEnumerable<BaseElement> children
         {
-            get { return _children.Cast<BaseElement>(); }
+            get { return (_children ?? new ParaGraph[0]).Cast<BaseElement>(); }
             protected set { _children = value.Cast<ParaGraph>(); }
         }
 

@@ -86,7 +86,7 @@ namespace Telvinia.TE.Forms
 
         private void _setBaseBackColor()
         {
-            if (_useHighLight && (EditingControlDataGridView as SpellCheckDataGridView).SessionDocFormats.showLineExceeded() && _defBackColor != System.Drawing.Color.Empty)
+            if (_useHighLight && SessionDocFormats != null && SessionDocFormats.showLineExceeded() && _defBackColor != System.Drawing.Color.Empty)
                 base.BackColor = HighlightBackColor;
             else
                 base.BackColor = DefaultBackColor;
