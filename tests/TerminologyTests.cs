@@ -521,6 +521,17 @@ public class TerminologyDbTests : IClassFixture<PgFixture>
     }
 
     [Fact]
+    public void TerminologyDatabaseOfTheTimeBeforeItsInfoTableIsUpgraded()
+    {
+        string name = fx.CreateDatabase("termold", Telvinia.DbFactory.TelviniaDBType.Terminology);
+        fx.Sql("term_" + name, "create table tbl_term(id serial, termentryid integer, culture text, txt text, abbrev text); create table tbl_term_comment(id integer, txt text); " +
+            "insert into tbl_term(termentryid, culture, txt, abbrev) values (1, 'de-DE', 'Motor', 'M'), (1, 'en-US', 'motor', '')");
+        new PostgresDBTerminology(fx.Master, name).UpgradeDatabase();
+        Assert.Equal(PostgresDBTerminology.CURRENT_DB_VERSION, Convert.ToInt32(fx.Sql("term_" + name, "select version from tbl_info")));
+        Assert.Equal("M", fx.Sql("term_" + name, "select s.txt from tbl_subterm s join tbl_term t on t.id = s.termid where t.txt = 'Motor'"));
+    }
+
+    [Fact]
     public void FillOfADatabaseTerminologyTakesOverTheTranslations()
     {
         PostgreSQLDataSource ds = CreateProject("termfill");
