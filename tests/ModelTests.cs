@@ -139,7 +139,7 @@ public class ModelTests : IDisposable
         Assert.True(doc.GetFormats(P(0, 2), P(0, 3)).Single().Font.Bold);    // the toolbar's view of the selected "b"
         Assert.True(((Document)doc).getFontAt(P(0, 2)).Bold);
 
-        doc.Select(P(0, 0), P(0, 3));                                       // the image and "ab": Find Next goes on after "ab"
+        doc.Select(P(0, 0), P(0, 3));                                       // the image and "ab": the text offset after "ab"
         Assert.Equal(2, doc.SelectionEndOffset);
 
         GeneralSelection[] lines = doc.getAllLineIndices();
