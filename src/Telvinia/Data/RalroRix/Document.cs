@@ -1000,7 +1000,7 @@ namespace Telvinia.Data.RalroRix
 			{
 				if(this.HasSelected)
 				{
-					offset = _PositionToTextOffsetWONLCR(GetTextPosition(this.SelectionStart));
+					offset = GetTextOffsetWONLCR(this.SelectionStart);
 				}
 				else
 				{
@@ -1404,8 +1404,7 @@ namespace Telvinia.Data.RalroRix
 			// The raw position becomes a buffer offset, and formats covering it are fetched with
 			// length 0; each returned Start is rebased to that offset, so a format beginning 3
 			// characters earlier gets Start -3.
-			IPosition textpos = GetTextPosition(pos);
-			int offset = _PositionToTextOffsetWONLCR(textpos);
+			int offset = GetTextOffsetWONLCR(pos);
 			FormatInformation[] res = _formatmanager.GetFormats(offset, 0);
 
 			foreach(FormatInformation fmt in res)
@@ -2559,34 +2558,6 @@ namespace Telvinia.Data.RalroRix
 				line++;
 			}
 			return null;
-		}
-
-		/// <summary>
-		/// Returns the raw offset from the absolute position (also shiftet positions are possible, also related to the function you call it from).
-		/// </summary>
-		private int _PositionToOffset(IPosition pos)
-		{
-			int result = 0;
-			int resultlength = 0;
-
-			// Offsets here count images as characters but no line breaks; a line past the end
-			// gives the text length plus all images.
-			if(pos.Line >= LineCount)
-			{
-				return _linemanager.TotalLength + this.GetImages().Length;
-			}
-
-			for(int i=0; i < pos.Line; i++)
-			{
-				result += _linemanager.GetLengthWONLCR(i);
-				result += GetImages(i).Length;
-			}
-
-			resultlength = _linemanager.GetLengthWONLCR(pos.Line) + GetImages(pos.Line).Length;
-			// A column past the raw line length throws instead of being clamped.
-			if(pos.Column > resultlength) throw new ArgumentOutOfRangeException("pos.Column", pos.Column, "Column exceeds the maximum length of the line");
-
-			return result + pos.Column;
 		}
 
 		#endregion	// Private document text functions
