@@ -577,11 +577,7 @@ namespace Telvinia.Data.RalroRix
 			try{
 				_CreateContent(reader, doc);
 				_SetFormats(doc);
-			}catch(XmlException){
-				_formats.Clear();
-				doc.Clear();
-				doc.Insert(0, 0, text);
-			}catch(FormatException){
+			}catch(Exception e) when (e is XmlException || e is FormatException){
 				_formats.Clear();
 				doc.Clear();
 				doc.Insert(0, 0, text);

@@ -774,12 +774,7 @@ namespace Telvinia.Data.RalroRix {
 				this._CreateContent(xmlreader, doc);
 				this._SetFormats(doc);
 			}
-			catch (XmlException) {
-				this._formats.Clear();
-				doc.Clear();
-				doc.Insert(0, 0, content);
-			}
-			catch (FormatException) {
+			catch (Exception e) when (e is XmlException || e is FormatException) {
 				this._formats.Clear();
 				doc.Clear();
 				doc.Insert(0, 0, content);
