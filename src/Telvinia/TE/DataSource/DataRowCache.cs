@@ -331,14 +331,7 @@ namespace Telvinia.TE.DataSource
                 lock (rows)
                     rows.Sort(sorter);
 
-            bool hasID = table.Columns.Contains("_id");
-            for (int i = 0; i < rows.Count; i++)
-            {
-                if (!rowheights.ContainsKey(rows[i]))
-                    rowheights.Add(rows[i], minimumheight);
-                if (hasID) dictrowindex.Add((TKey)rows[i]["_id"], i);
-                else dictrowindex.Add((TKey)rows[i][rowkey], i);
-            }
+            RebuildRowIndex();
             OnCacheChanged();
         }
 
@@ -366,18 +359,10 @@ namespace Telvinia.TE.DataSource
             List<DataRow> retv = filter.ApplyFilter(rows);
             if (retv == null)
                 return;
-            dictrowindex.Clear();
             rows = retv;
             filters.Add(filter);
 
-            bool hasID = table.Columns.Contains("_id");
-            for (int i = 0; i < rows.Count; i++)
-            {
-                if (!rowheights.ContainsKey(rows[i]))
-                    rowheights.Add(rows[i], minimumheight);
-                if (hasID) dictrowindex.Add((TKey)rows[i]["_id"], i);
-                else dictrowindex.Add((TKey)rows[i][rowkey], i);
-            }
+            RebuildRowIndex();
         }
 
         public void ReapplyFilters()
@@ -436,12 +421,17 @@ namespace Telvinia.TE.DataSource
             RebuildRowIndex();
         }
 
+        /// <summary>
+        /// Indexes the shown rows by their key (or _id) and gives each new row the minimum height.
+        /// </summary>
         private void RebuildRowIndex()
         {
             dictrowindex.Clear();
             bool hasID = table.Columns.Contains("_id");
             for (int i = 0; i < rows.Count; i++)
             {
+                if (!rowheights.ContainsKey(rows[i]))
+                    rowheights.Add(rows[i], minimumheight);
                 if (hasID) dictrowindex.Add((TKey)rows[i]["_id"], i);
                 else dictrowindex.Add((TKey)rows[i][rowkey], i);
             }
