@@ -34,9 +34,8 @@ public class DialogsTests : IDisposable
     public DialogsTests()
     {
         Directory.CreateDirectory(dir);
-        // the program's UI texts (another test class may have set a smaller file; the length filter maps its
-        // comparison back through these texts)
-        if (LanguageTexts.DefaultTexts == null || LanguageTexts.DefaultTexts.GetText("frmLengthFilter.GreaterThan") == "")
+        // the program's UI texts (the length filter maps its comparison back through them)
+        if (LanguageTexts.DefaultTexts == null)
             LanguageTexts.DefaultTexts = new LanguageTexts(Path.Combine(Path.GetDirectoryName(typeof(BulkOpGeneric).Assembly.Location), "TranslationEditor3.xml"));
     }
 

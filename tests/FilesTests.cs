@@ -23,18 +23,9 @@ public class FilesTests : IDisposable
     public FilesTests()
     {
         Directory.CreateDirectory(dir);
+        // the program's UI texts, which the main window's tests of the same run need in full
         if (LanguageTexts.DefaultTexts == null)
-        {
-            string texts = Write("texts/ui.xml", "<languagetexts>" +
-                "<ltext tag=\"session.FileEmpty\"><translation lang=\"en-GB\">The file is empty.</translation></ltext>" +
-                "<ltext tag=\"session.FileTypeError\"><translation lang=\"en-GB\">Unknown file type.</translation></ltext>" +
-                "<ltext tag=\"error.SameCultures\"><translation lang=\"en-GB\">A language appears twice.</translation></ltext>" +
-                "<ltext tag=\"info.StatisticSourcefileLines\"><translation lang=\"en-GB\">{0} lines</translation></ltext>" +
-                "<ltext tag=\"info.StatisticSourcefileWords\"><translation lang=\"en-GB\">{0} words</translation></ltext>" +
-                "<ltext tag=\"info.StatisticAlreadyTranslatedWords\"><translation lang=\"en-GB\">{0}% translated</translation></ltext>" +
-                "</languagetexts>", Encoding.UTF8);
-            LanguageTexts.DefaultTexts = new LanguageTexts(texts);
-        }
+            LanguageTexts.DefaultTexts = new LanguageTexts(Path.Combine(Path.GetDirectoryName(typeof(LanguageTexts).Assembly.Location), "TranslationEditor3.xml"));
     }
 
     public void Dispose()
