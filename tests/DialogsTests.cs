@@ -35,8 +35,7 @@ public class DialogsTests : IDisposable
     {
         Directory.CreateDirectory(dir);
         // the program's UI texts (the length filter maps its comparison back through them)
-        if (LanguageTexts.DefaultTexts == null)
-            LanguageTexts.DefaultTexts = new LanguageTexts(Path.Combine(Path.GetDirectoryName(typeof(BulkOpGeneric).Assembly.Location), "TranslationEditor3.xml"));
+        MainTests.UseProgramTexts();
     }
 
     public void Dispose()

@@ -23,9 +23,7 @@ public class FilesTests : IDisposable
     public FilesTests()
     {
         Directory.CreateDirectory(dir);
-        // the program's UI texts, which the main window's tests of the same run need in full
-        if (LanguageTexts.DefaultTexts == null)
-            LanguageTexts.DefaultTexts = new LanguageTexts(Path.Combine(Path.GetDirectoryName(typeof(LanguageTexts).Assembly.Location), "TranslationEditor3.xml"));
+        MainTests.UseProgramTexts();
     }
 
     public void Dispose()

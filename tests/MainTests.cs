@@ -82,8 +82,7 @@ public class MainTests : IDisposable
             {
                 // no licence file: the demo, as Program.Main starts it
                 ValidateLicense.Init(Path.Combine(Path.GetTempPath(), "no-licence.lic"), "LICENSE_KEY_PLACEHOLDER", 13912, "te3", "1.1");
-                if (LanguageTexts.DefaultTexts == null)
-                    LanguageTexts.DefaultTexts = new LanguageTexts(Path.Combine(Path.GetDirectoryName(typeof(frmMain).Assembly.Location), "TranslationEditor3.xml"));
+                UseProgramTexts();
                 SessionData session = new SessionData();
                 session.UserSettings = new TEUserSettings("MainTests");
                 session.UserSettings.CheckForUpdates = false;
@@ -123,6 +122,13 @@ public class MainTests : IDisposable
         }
         if (failure != null)
             throw new Exception("main window test failed", failure);
+    }
+
+    /// <summary>The program's own UI texts for the run, as Program.Main loads them, unless a test class already did.</summary>
+    internal static void UseProgramTexts()
+    {
+        if (LanguageTexts.DefaultTexts == null)
+            LanguageTexts.DefaultTexts = new LanguageTexts(Path.Combine(Path.GetDirectoryName(typeof(frmMain).Assembly.Location), "TranslationEditor3.xml"));
     }
 
     /// <summary>Answers the dialog of the given name once it shows, as a user would.</summary>

@@ -27,8 +27,7 @@ public class UpdaterTests : IDisposable
     public UpdaterTests()
     {
         Directory.CreateDirectory(dir);
-        if (LanguageTexts.DefaultTexts == null)
-            LanguageTexts.DefaultTexts = new LanguageTexts(Path.Combine(Bin, "TranslationEditor3.xml"));
+        MainTests.UseProgramTexts();
     }
 
     public void Dispose()
